@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class ScriptedCompleteStage : TimedScriptedAction
+{
+	public override void Execute ()
+	{
+		base.Execute ();
+		Managers.Stage.CompleteStage ();
+	}
+}

@@ -1,0 +1,20 @@
+using Ink.Runtime;
+using Wizards.Interactive;
+using Hint = Wizards.Messages.Hint;
+using HintTrigger = Wizards.Messages.HintTrigger;
+
+namespace Wizards.LevelBuilding
+{
+	/// <summary>
+	/// Victory condition for reaching the green zone but not until bomb is placed
+	/// </summary>
+	public class ReachGreenZoneAfterBombPlaced : AllReachGreenZoneObjective
+	{
+		/// <summary>
+		/// Stays hidden until the bomb is placed, but failure shows it early so the player can see
+		/// why the level was lost.
+		/// </summary>
+		public override bool hidden => !this.IsObjectiveFailed() && !Lists.BombPlaced();
+	}
+
+}
