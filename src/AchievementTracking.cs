@@ -2,12 +2,9 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Wizards;
-using Wizards.MenusEtc;
-using Wizards.Tutorial;
 using Wizards.People;
 using Wizards.LevelBuilding;
 using Wizards.SaveSystem;
-using Wizards.Factions;
 
 
     /// <summary>

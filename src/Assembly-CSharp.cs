@@ -13,20 +13,11 @@ using TMPro;
 
 using Wizards;
 using Wizards.SaveSystem;
-using Wizards.Maps;
 using Wizards.People;
-using Wizards.Numerics;
-using WQuadTreeHelpers;
 using Ink.Runtime;
-using Wizards.AutoUI;
-using Wizards.Cheats;
 using Wizards.Controls;
 using Wizards.Dialog;
 using Wizards.Effects;
-using Wizards.Actions;
-using Wizards.Unity;
-using Wizards.Inventory;
-using Wizards.Spells;
 using Wizards.AI;
 using Wizards.UI;
 

@@ -73,10 +73,10 @@ public class BreachDoor : UseInteractibleSO
 		Managers.Instructions.HandleMessage(InstructionManager.breachMessage);
 		// Slows time to 0.2 for half a second, then eases back to normal over 0.8 seconds.
 		Managers.Time.ChangeTimeScale(
-			timeScale: 0.2f,
-			timeUntilResume: 0.5f, // length of the time slowdown
-			returnTimeDuration: 0.8f, // length of drifting back to normal
-			afterDelay: 0
+			_newScale: 0.2f,
+			_duration: 0.5f, // length of the time slowdown
+			_leadOutTime: 0.8f, // length of drifting back to normal
+			_startDelay: 0
 			);
 	}
 	public override void FixedUpdate()

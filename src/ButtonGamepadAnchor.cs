@@ -41,7 +41,7 @@ public class ButtonGamepadAnchor : GamepadAnchor
             MainMenuButton mmb = button as MainMenuButton;
             // Back and cancel buttons always show the menu-back binding, taking precedence over
             // any alt binding.
-            if (mmb != null && (mmb.actionType == MainMenuButton.ActionType.Back || mmb.isCancelButton))
+            if (mmb != null && (mmb.actionType == MainMenuButton.ButtonAction.Back || mmb.isCancelButton))
             {
                 icon.sprite = Managers.Input.GetBindingSprite("MenuBack", InputManager.Device.Gamepad);
                 icon.enabled = true;

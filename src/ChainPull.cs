@@ -76,7 +76,7 @@ public class ChainPull : CustomChainLightning
     {
         if (_targetPosition != GridPosition.NullGridPosition && _sourcePosition != GridPosition.NullGridPosition && CanTargetPositionFrom(_targetPosition, _sourcePosition))
         {
-            Managers.TileSprite.PlaceTileSprite(TileSprite.TileSpriteType.Cursor, _targetPosition);
+            Managers.TileSprite.PlaceTileSprite(Wizards.TileSprite.TileSpriteType.Cursor, _targetPosition);
             Managers.Cursor.Set(CursorManager.CursorType.action);
             SignalAbilityUsePreview();
             TargetableObject target = Dev.SolidTargetAtPosition(_targetPosition);

@@ -6,7 +6,6 @@ using Wizards.Stages;
 using UnityEngine.UI;
 using TMPro;
 using UnityEngine.Serialization;
-using static Wizards.SaveData.SaveData;
 using Wizards.Controls;
 using Wizards.UI;
 

@@ -305,7 +305,7 @@ public class Charge : AbilitySO
 	public override void LoadData(DataBlock _data)
 	{
 		base.LoadData(_data);
-		rampageUsedThisTurn = _data.GetBoolValueOrDefault("rampageUsedThisTurn", defaultValue: false);
-		hitAVictimLastTime = _data.GetBoolValueOrDefault("hitAVictimLastTime", defaultValue: false);
+		rampageUsedThisTurn = _data.GetBoolValueOrDefault("rampageUsedThisTurn", false);
+		hitAVictimLastTime = _data.GetBoolValueOrDefault("hitAVictimLastTime", false);
     }
 }

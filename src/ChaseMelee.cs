@@ -1,7 +1,6 @@
 using Wizards;
 using Wizards.Effects;
 using Wizards.People;
-using Wizards.InstructionImplementations;
 using UnityEngine;
 using System.Linq;
 

@@ -1,5 +1,4 @@
 using Wizards;
-using Wizards.InstructionImplementations;
 using UnityEngine;
 using System.Linq;
 

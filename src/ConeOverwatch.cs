@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Wizards;
 using Wizards.People;
-using static Wizards.Lists;
+using static Lists;
 
 [CreateAssetMenu(menuName = "Abilities/Cone Overwatch")]
 public class ConeOverwatch : Overwatch
@@ -44,7 +44,7 @@ public class ConeOverwatch : Overwatch
         bestScore = 0;
         int wizardScore = 10;
         int palScore = -1;
-        GridPosition bestDirection = NullGridPosition;
+        GridPosition bestDirection = GridPosition.NullGridPosition;
 
         foreach (GridPosition direction in Dev.cardinalDirections)
         {
@@ -90,7 +90,7 @@ public class ConeOverwatch : Overwatch
 
         }
 
-        if (bestDirection != NullGridPosition)
+        if (bestDirection != GridPosition.NullGridPosition)
         {
                                                 Dev.Log("ConeAI", "found best pos, dir is", bestDirection, "pos is", _fromPosition + bestDirection);
             // Returns the adjacent tile in the chosen direction, not the direction itself;
@@ -99,7 +99,7 @@ public class ConeOverwatch : Overwatch
         }
         else
         {
-            return NullGridPosition;
+            return GridPosition.NullGridPosition;
         }
 
     }

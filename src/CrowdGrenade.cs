@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 
 using Wizards.Interactive;
-using Wizards.PowerPerkFramework;
 
 using Wizards.People;
 

@@ -5,7 +5,6 @@ using Wizards.People;
 using UnityEngine.Serialization;
 using static ExtensionMethods;
 using Wizards.SaveSystem;
-using Wizards.Things;
 
 /// <summary>
 /// Plans a three-wide lane in a cardinal direction, shows it as a hazard, then launches a car down
@@ -271,7 +270,7 @@ public class CrushHour : PredictedAbilitySO
             {
                 Dev.Log("TargetTilesVectors", "marking position dangerous", tile);
 
-                Managers.TileSprite.PlaceTileSprite(TileSprite.TileSpriteType.Hazard, tile, displayName, description);
+                Managers.TileSprite.PlaceTileSprite(Wizards.TileSprite.TileSpriteType.Hazard, tile, displayName, description);
                 Managers.DangerGrid.SetTileAsDangerous(tile);
                 
             }

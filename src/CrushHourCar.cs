@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Wizards;
 using Wizards.People;
-using Wizards.Things;
 using TMPro;
 
 /// <summary>

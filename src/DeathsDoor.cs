@@ -1,6 +1,5 @@
 using UnityEngine;
 using Wizards;
-using Wizards.MessageSystem;
 
 [CreateAssetMenu(menuName = "Abilities/Death's Door")]
 public class DeathsDoor : WizardPreciseAbility

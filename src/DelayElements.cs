@@ -34,7 +34,7 @@ public class DelayElements : MonoBehaviour
 	protected virtual void Awake()
 	{
 		// Real time lets the sequence play while the game is paused.
-		timer = new ManualTimer(delay: 0, realTime: useRealTime);
+		timer = new ManualTimer(_delay: 0, _realTime: useRealTime);
 		if (disableAllOnAwake)
 		{
 			foreach (GameObject element in elements)

@@ -4,7 +4,7 @@ using Wizards;
 /// Selects a difficulty mode; it is fully opaque when it is the current mode or hovered, and dimmed
 /// otherwise.
 /// </summary>
-public class DifficultyModeButton : Wizards.UI.Button
+public class DifficultyModeButton : Button
 {
     public Difficulty.Mode difficultyMode;
 

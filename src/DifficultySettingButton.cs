@@ -6,7 +6,7 @@ using Wizards;
 /// Base for a button that picks one value of a difficulty option; subclasses map it to the options
 /// field.
 /// </summary>
-public abstract class DifficultySettingButton<T> : Wizards.UI.Button
+public abstract class DifficultySettingButton<T> : Button
 {
     public T settingValue;
 

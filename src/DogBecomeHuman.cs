@@ -1,8 +1,6 @@
 using UnityEngine;
 using Wizards;
-using Wizards.MessageSystem;
 using Wizards.People;
-using Wizards.UI.Highlights;
 
 [CreateAssetMenu(menuName = "Abilities/DogBecomeHuman")]
 public class DogBecomeHuman : AbilitySO 

@@ -70,10 +70,8 @@ public class DogIntelBite : DogPounce
         {
             if (CanTargetPosition(i.gridPosition))
             {
-                Managers.TileSprite.PlaceTileSprite(TileSprite.TileSpriteType.Target,
-                                                        i.gridPosition,
-                                                        null,
-                                                        null);
+                Managers.TileSprite.PlaceTileSprite(Wizards.TileSprite.TileSpriteType.Target,
+                                                        i.gridPosition);
             }
         }
     }

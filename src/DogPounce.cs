@@ -256,7 +256,7 @@ public class DogPounce : Move
         if (_targetPosition != GridPosition.NullGridPosition
         && _sourcePosition != GridPosition.NullGridPosition && CanTargetPositionFrom(_targetPosition, _sourcePosition))
         {
-            Managers.TileSprite.PlaceTileSprite(TileSprite.TileSpriteType.Cursor, _targetPosition, null, null);
+            Managers.TileSprite.PlaceTileSprite(Wizards.TileSprite.TileSpriteType.Cursor, _targetPosition);
             Managers.Cursor.Set(CursorManager.CursorType.action);
             TargetableObject previewTarget = Dev.SolidTargetAtPosition(_targetPosition, false);
             if (previewTarget != null)
@@ -276,10 +276,8 @@ public class DogPounce : Move
             // we'll see
             if (CanTargetPosition(p.gridPosition))
             {
-                Managers.TileSprite.PlaceTileSprite(TileSprite.TileSpriteType.Target,
-                                                        p.gridPosition,
-                                                        null,
-                                                        null);
+                Managers.TileSprite.PlaceTileSprite(Wizards.TileSprite.TileSpriteType.Target,
+                                                        p.gridPosition);
             }
         }
     }

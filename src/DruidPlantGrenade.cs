@@ -2,10 +2,7 @@ using System;
 using UnityEngine;
 using Wizards.Interactive;
 using Wizards.SaveSystem;
-using Wizards.Steamworks;
 using Wizards.People;
-using Wizards.TriggeredEffect;
-using Wizards.PowerPerkFramework;
 
 public class DruidPlantGrenade : Throwable
 {

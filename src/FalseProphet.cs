@@ -114,8 +114,8 @@ public class FalseProphet : AbilitySO
         PlayUseSound();
     }
 
-    protected override TileSprite.TileSpriteType GetTileSpriteTypeForTargetPosition(GridPosition _targetPosition)
+    protected override Wizards.TileSprite.TileSpriteType GetTileSpriteTypeForTargetPosition(GridPosition _targetPosition)
     {
-        return TileSprite.TileSpriteType.Move;
+        return Wizards.TileSprite.TileSpriteType.Move;
     }
 }

@@ -1,6 +1,4 @@
-using UnityEditor;
 using UnityEngine;
-using UnityEngine.UI.Extensions;
 
 public class FixArtPrefabRotation : MonoBehaviour
 {

@@ -9,11 +9,12 @@ using System.Linq;
 public struct GridPosition
 {
     /// <summary>
-    /// Only exists so a null literal cast to it converts to a null GridPosition.
+    /// Only exists so a null literal converts to a null GridPosition.
     /// </summary>
-    public sealed class NullGridPosition {
-        private NullGridPosition() {}
+    public sealed class NullLiteral {
+        private NullLiteral() {}
     }
+    public static readonly GridPosition NullGridPosition = new GridPosition { isNull = true };
     bool isNull;
 
     Vector2Int vector2Int;
@@ -66,7 +67,7 @@ public struct GridPosition
     /// keep the first direction in the list.
     /// </summary>
     public GridPosition Normalized4Dir() {
-        GridPosition minGridPos = (GridPosition.NullGridPosition)null;
+        GridPosition minGridPos = GridPosition.NullGridPosition;
         float minDist = float.MaxValue;
         foreach (var dir in Dev.cardinalDirections) {
             float dist = GridPosition.Distance(this, dir);
@@ -152,8 +153,8 @@ public struct GridPosition
         return _integer * _gridPosition;
     }
 
-    public static implicit operator GridPosition(GridPosition.NullGridPosition _pos) {
-        return new GridPosition { isNull = true };
+    public static implicit operator GridPosition(GridPosition.NullLiteral _pos) {
+        return NullGridPosition;
     }
 }
 
@@ -165,7 +166,7 @@ public static class GridPositionExtensions
     public static GridPosition AsGridPosition(this Vector3 _vector3) {
 
         if (_vector3 == Dev.nullVector) {
-            return (GridPosition.NullGridPosition)null;
+            return GridPosition.NullGridPosition;
         }
         return new GridPosition(Mathf.RoundToInt(_vector3.x), Mathf.RoundToInt(_vector3.z));
     }
@@ -173,7 +174,7 @@ public static class GridPositionExtensions
     public static GridPosition AsGridPosition(this Vector3Int _vector3Int) {
 
         if ((Vector3)_vector3Int == Dev.nullVector) {
-            return (GridPosition.NullGridPosition)null;
+            return GridPosition.NullGridPosition;
         }
         return new GridPosition(_vector3Int.x, _vector3Int.z);
     }

@@ -172,7 +172,7 @@ public class Helicopter : EnemyDoor
         // standing under it once no unit is acting.
         if (secondsTravelled == -1)
         {
-            Managers.TileSprite.PlaceTileSprite(TileSprite.TileSpriteType.Hazard, gridPosition);
+            Managers.TileSprite.PlaceTileSprite(Wizards.TileSprite.TileSpriteType.Hazard, gridPosition);
             
             if( WillSpawnEnemy  // can be false if drop animation started before Witch left
                 && !Managers.Turn.GetUnitIsActing()
@@ -232,7 +232,7 @@ public class Helicopter : EnemyDoor
             && transform.parent == Managers.Level.levelContainer
             && AnyEnemiesLeftToSpawn)
         {
-            Color quotaColor = Managers.TileSprite.GetConfigForType(TileSprite.TileSpriteType.SealDoorActive).color.WithChangedAlpha(1f);
+            Color quotaColor = Managers.TileSprite.GetConfigForType(Wizards.TileSprite.TileSpriteType.SealDoorActive).color.WithChangedAlpha(1f);
             Managers.UI.ShowInfoPanel("Helicopter", "Drops reinforcements.");
             if (ShowCount && !spawnFriendly)
             {

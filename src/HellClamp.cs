@@ -1,6 +1,5 @@
 using UnityEngine;
 using Wizards.People;
-using Wizards.Walls;
 
 [CreateAssetMenu(menuName = "Abilities/Hellclamp")]
 public class HellClamp : AbilitySO {

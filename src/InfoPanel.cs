@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using TMPro;
 using UnityEngine.EventSystems;
 using Wizards.UI;
-using UnityEngine.Analytics;
 using Wizards;
 using Random=UnityEngine.Random;
 

@@ -22,7 +22,7 @@ public class LeaveCover: AbilitySO
     //Overridden to always highlight your own position in white (target color) 
     public override void HighlightPositionsTargetableWithAbility()
     {
-        Managers.TileSprite.PlaceTileSprite(TileSprite.TileSpriteType.Target, user.gridPosition);
+        Managers.TileSprite.PlaceTileSprite(Wizards.TileSprite.TileSpriteType.Target, user.gridPosition);
         if(useImmediatelyWhenSelected)
         {
             SignalAbilityUsePreview();

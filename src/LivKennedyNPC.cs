@@ -53,7 +53,7 @@ public class LivKennedyNPC : NPC
                     {
                         Managers.Time.LivMoveSlowmo();
                         PlaySound(moveSound);
-                        PathfindToPositionIfPossible(destination, ignoreActivePeople: true);
+                        PathfindToPositionIfPossible(destination);
                         // Deactivating the marker removes it from Lists.Markers, so the same
                         // destination is not walked to again.
                         marker.gameObject.SetActive(false);

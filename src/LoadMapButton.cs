@@ -1,6 +1,5 @@
 using UnityEngine;
 using Wizards;
-using Wizards.LevelData;
 using Wizards.SaveSystem;
 
 public class LoadMapButton : MonoBehaviour

@@ -1,5 +1,4 @@
 using Wizards;
-using Wizards.Architecture;
 using UnityEngine;
 using System;
 

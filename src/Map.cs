@@ -7,8 +7,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
-using static MetaMenu;
-using static WierdButton;
 
 public class MapSaveProgressButton : MapButton
 {

@@ -80,9 +80,9 @@ public class MapDialogueBubble : MonoBehaviour {
 		delayedMessage = _message;
 	}
 
-	public void ShowCustomMessage(string _message, float _delay)
+	public void ShowCustomMessage(string _message, float textDelay = 0f)
 	{
-		delay.SetAndStart(_delay);
+		delay.SetAndStart(textDelay);
 		delayedMessage = _message;
 	}
 

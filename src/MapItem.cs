@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using DG.Tweening;					// For animations
 using Wizards.People;
 using UnityEngine.Serialization;
 using Wizards.SaveSystem;

@@ -52,7 +52,6 @@ using Wizards.Stages;
 
 
 
-using Wizards.Map;
 
 
 

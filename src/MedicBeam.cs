@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Wizards.Events;
 using Wizards.People;
 
 [CreateAssetMenu(menuName = "Abilities/Medic Beam")]

@@ -47,7 +47,7 @@ public class MeleeOverwatch : AbilitySO
         {
             foreach (var _overwatchPosition in GetOverwatchTiles())
             {
-                Managers.TileSprite.PlaceTileSprite(TileSprite.TileSpriteType.Overwatch, _overwatchPosition, displayName, description, 1f);
+                Managers.TileSprite.PlaceTileSprite(Wizards.TileSprite.TileSpriteType.Overwatch, _overwatchPosition, displayName, description, 1f);
             }
         }
     }

@@ -1,11 +1,8 @@
 using Wizards;
-using Wizards.Particles;
-using Wizards.Events;
 using Wizards.Interactive;
 using UnityEngine;
 using Wizards.TileSprite;
 using System.Collections.Generic;
-using LineOfSight;
 using Wizards.Effects;
 using Wizards.People;
 

@@ -4,7 +4,6 @@ using TMPro;
 using Wizards.Dialog.Speech;
 using Wizards.Animation;
 using Wizards.People;
-using Wizards.Events;
 
 public class Mines2Speech : GameSpeechScript
 {

@@ -9,8 +9,6 @@ using Wizards.Stages;
 using Wizards.UI;
 using UnityEngine.Serialization;
 using TMPro;
-using Wizards.SaveData;
-using Wizards.UI.Tooltips;
 using UnityEngine.UI;
 
 

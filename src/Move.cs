@@ -13,7 +13,7 @@ public class Move : AbilitySO
     [Header("Move")]
     public float stopTime;
 
-    public TileSprite.TileSpriteType tileSprite;
+    public Wizards.TileSprite.TileSpriteType tileSprite;
 
     public PathPreview PathPreview
     {
@@ -216,7 +216,7 @@ public class Move : AbilitySO
         }
         if (dangerHighlightPositions.Count > 0)
         {
-            Managers.TileSprite.PlaceTileSpriteArea(TileSprite.TileSpriteType.MoveDanger, dangerHighlightPositions, null, null);
+            Managers.TileSprite.PlaceTileSpriteArea(Wizards.TileSprite.TileSpriteType.MoveDanger, dangerHighlightPositions, null, null);
         }
         if (highlightTargettablePositionsAsArea)
         {
@@ -366,7 +366,7 @@ public class Move : AbilitySO
         }
     }
 
-    protected override TileSprite.TileSpriteType GetTileSpriteTypeForTargetPosition(GridPosition _targetPosition)
+    protected override Wizards.TileSprite.TileSpriteType GetTileSpriteTypeForTargetPosition(GridPosition _targetPosition)
     {
         return tileSprite;
     }

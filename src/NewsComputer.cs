@@ -4,7 +4,7 @@ using Wizards.UI;
 public class NewsComputer : MonoBehaviour
 {
     public WordByWordText text;
-    public BasicMenuPanel menu;
+    public ResponsiveMenu menu;
 
     void Awake()
     {

@@ -195,7 +195,7 @@ public class Overwatch : PredictedAbilitySO
             {
                 if (Dev.PositionIsOnGround(tile) && !Dev.TheresCoverAt(tile))
                 {
-                    Managers.TileSprite.PlaceTileSprite(TileSprite.TileSpriteType.Overwatch, tile, displayName, description);
+                    Managers.TileSprite.PlaceTileSprite(Wizards.TileSprite.TileSpriteType.Overwatch, tile, displayName, description);
                     Managers.DangerGrid.SetTileAsDangerous(tile);
                 }
             }
@@ -440,7 +440,7 @@ public class Overwatch : PredictedAbilitySO
     public bool PositionIsInOverwatch(GridPosition _checkPosition, GridPosition _fromPosition, GridPosition _direction, bool _blockedByNonTarget=true)
         => GetMyTiles(_fromPosition, _direction, _blockedByNonTarget).Contains(_checkPosition);
 
-    public override void SaveData(SaveSystem.IDataBlockRecorder _writer)
+    public override void SaveData(Wizards.SaveSystem.IDataBlockRecorder _writer)
     {
         base.SaveData(_writer);
         _writer.WriteData(AbilityClassName + "Direction", myDirection);
@@ -448,7 +448,7 @@ public class Overwatch : PredictedAbilitySO
         _writer.WriteData(AbilityClassName + "TimeSinceShot", timeSinceShot);
     }
 
-    public override void LoadData(SaveSystem.DataBlock _data)
+    public override void LoadData(Wizards.SaveSystem.DataBlock _data)
     {
         base.LoadData(_data);
         myDirection = _data.GetGridPositionValueOrDefault(AbilityClassName + "Direction", GridPosition.NullGridPosition);

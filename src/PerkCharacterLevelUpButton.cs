@@ -264,13 +264,13 @@ public class PerkCharacterLevelUpButton : Button, IPerkCharacterButton
 
 	public override bool IsAvailable()
 	{
-		return character != CharacterNames.ANY && ShouldBeVisible();
+		return character != CharacterNames.None && ShouldBeVisible();
 	}
 
 	protected override void OnClicked()
     {
         base.OnClicked();
-		if (character != CharacterNames.ANY)
+		if (character != CharacterNames.None)
 		{
 			Managers.ActivePerksMenu.SelectPerkCharacter(character);
 		}
@@ -283,8 +283,8 @@ public class PerkCharacterLevelUpButton : Button, IPerkCharacterButton
 
 	protected override bool ShouldBeVisible()
 	{
-		// CharacterNames.ANY marks an unassigned button and keeps it hidden and unclickable.
-		return Mode.AnyMenu() && gameObject.activeInHierarchy && character != CharacterNames.ANY;
+		// CharacterNames.None marks an unassigned button and keeps it hidden and unclickable.
+		return Mode.AnyMenu() && gameObject.activeInHierarchy && character != CharacterNames.None;
 	}
 
 	protected override bool ShouldShowBorder()

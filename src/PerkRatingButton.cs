@@ -4,8 +4,6 @@ using UnityEngine.Serialization;
 using TMPro;
 using Wizards;
 using Wizards.People;
-using Wizards.Abilities;
-using Wizards.Movement;
 using Wizards.Perks;
 using Wizards.UI;
 using Wizards.Interactive;

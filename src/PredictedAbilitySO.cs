@@ -168,7 +168,7 @@ public abstract class PredictedAbilitySO : AbilitySO
         CancelPlan();
     }
 
-    public override void LoadData(SaveSystem.DataBlock _data)
+    public override void LoadData(Wizards.SaveSystem.DataBlock _data)
     {
         base.LoadData(_data);
         usedThisTurn = _data.GetBoolValueOrDefault(AbilityClassName + "UsedThisTurn", usedThisTurn);
@@ -188,7 +188,7 @@ public abstract class PredictedAbilitySO : AbilitySO
         }
     }
 
-    public override void SaveData(SaveSystem.IDataBlockRecorder _writer)
+    public override void SaveData(Wizards.SaveSystem.IDataBlockRecorder _writer)
     {
         base.SaveData(_writer);
         _writer.WriteData(AbilityClassName + "UsedThisTurn", usedThisTurn);

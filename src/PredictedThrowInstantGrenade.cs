@@ -240,7 +240,7 @@ public class PredictedThrowInstantGrenade : PredictedAbilitySO
         {
             ForEachTileInBlastRadius(targetPosition, _pos =>
             {
-                Managers.TileSprite.PlaceTileSprite(TileSprite.TileSpriteType.Hazard, _pos);
+                Managers.TileSprite.PlaceTileSprite(Wizards.TileSprite.TileSpriteType.Hazard, _pos);
                 Person p = Dev.LivingPersonAtPosition(_pos);
 
                 if (p != null)

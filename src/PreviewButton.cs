@@ -3,9 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using Wizards;
-using Pathfinding;
 using Wizards.Interactive;
-using Wizards.Abilities;
 using Wizards.Controls;
 
 /// <summary>

@@ -5,7 +5,6 @@ using TMPro;
 using Wizards.Dialog.Speech;
 using Wizards.Animation;
 using Wizards.People;
-using Wizards.Events;
 using Wizards.Instructions;
 public class PrologueFlashbackSpeech : GameSpeechScript
 {

@@ -58,7 +58,7 @@ public class QuickPerksButton : Button
                Managers.Level != null &&
                Managers.Save != null &&
                Managers.Turn.CanShowTurnButtons() && 
-               Managers.Stage.loadedStageType == LevelData.Stage.StageType.Floor && 
+               Managers.Stage.loadedStageType == Wizards.Stages.StageType.Gameplay && 
                Managers.Level.InFlashback;
     }
 }

@@ -28,7 +28,7 @@ public class ResetCameraPositionButton : Button
             return false;
         }
 
-        if (Managers.UI.visibility != UIVisibility.full)
+        if (Managers.UI.visibility != UIManager.Visibility.allOn)
         {
             return false;
         }

@@ -301,7 +301,7 @@ public class SeerOverwatch : Overwatch
 		{
 			if (Dev.PositionIsOnGround(pos) && !Dev.TheresCoverAt(pos))
 			{
-				Managers.TileSprite.PlaceTileSprite(TileSprite.TileSpriteType.InvisibleEnemyHazard, pos);
+				Managers.TileSprite.PlaceTileSprite(Wizards.TileSprite.TileSpriteType.InvisibleEnemyHazard, pos);
 				Managers.DangerGrid.SetTileAsDangerous(pos);
 			}
 		}
@@ -648,7 +648,7 @@ public class SeerOverwatch : Overwatch
 				{
 					if (Dev.PositionIsOnGround(precedingTile) && !Dev.TheresCoverAt(precedingTile))
 					{
-						Managers.TileSprite.PlaceTileSprite(TileSprite.TileSpriteType.Invalid, precedingTile);
+						Managers.TileSprite.PlaceTileSprite(Wizards.TileSprite.TileSpriteType.Invalid, precedingTile);
 					}
 				}
 			}

@@ -1,7 +1,6 @@
 using System.Linq;
 using UnityEngine;
 using Wizards;
-using Wizards.AnalyticsScripts;
 using Wizards.People;
 using Wizards.SaveSystem;
 

@@ -186,7 +186,7 @@ public class SoundManager : SaveOptionsBehaviour, ISaveableComponent {
         }
     }
 
-    public void PlayFootstep(Vector3 _position, float _volume)
+    public void PlayFootstep(Vector3 _position, float _volume = 1f)
     {
         PlaySound(Dev.GetRandomElementFromList(footsteps), _position, _volume, SoundType.GameplayFootstep);
     }

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Wizards.People;
 
 [CreateAssetMenu(menuName = "Abilities/Stun Shot")]
 public class StunShot : AbilitySO

@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.AI;
 using Wizards;
-using Wizards.Characters.AbilityController.Peeking;
 using Wizards.Interactive;
 using Wizards.People;
 
@@ -32,7 +31,7 @@ public class TakeCover : AbilitySO
 		return base.IsAvailable() && CanTargetPositionFrom(user.gridPosition, user.gridPosition);
 	}
 
-	public static void PlaceTileSprites( GridPosition _userPosition, TileSprite.TileSpriteType _spriteType )
+	public static void PlaceTileSprites( GridPosition _userPosition, Wizards.TileSprite.TileSpriteType _spriteType )
 	{
 		SetCoveredPositions(_userPosition);
 		foreach ( var _position in coveredPositions )
@@ -72,7 +71,7 @@ public class TakeCover : AbilitySO
 
 	public override void HighlightPositionsTargetableWithAbility()
 	{
-		PlaceTileSprites( user.gridPosition, TileSprite.TileSpriteType.TakeCover );
+		PlaceTileSprites( user.gridPosition, Wizards.TileSprite.TileSpriteType.TakeCover );
 		if ( useImmediatelyWhenSelected )
 			SignalAbilityUsePreview();
 	}

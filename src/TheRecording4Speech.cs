@@ -4,9 +4,7 @@ using TMPro;
 using Wizards.Dialog.Speech;
 using Wizards.Animation;
 using Wizards.People;
-using Wizards.Events;
 using Wizards.Instructions;
-using Wizards.Crt;
 using Wizards;
 
 public class TheRecording4Speech : GameSpeechScript

@@ -79,7 +79,7 @@ public class ThrowCrowdGrenade : ThrowInstantGrenade
 			SignalAbilityUsePreview();
 			Dev.ForEachTileInExplosion( _targetPosition, explosionRange, ( _pos ) =>
 			{
-				Managers.TileSprite.PlaceTileSprite( TileSprite.TileSpriteType.Cursor, _pos );
+				Managers.TileSprite.PlaceTileSprite( Wizards.TileSprite.TileSpriteType.Cursor, _pos );
 				TargetableObject _targetAtPosition = Dev.SolidTargetAtPosition( _pos );
 				if ( _targetAtPosition != null )
 				{

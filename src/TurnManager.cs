@@ -205,6 +205,8 @@ public class TurnManager : SingletonSaveBehaviour {
     Lists.ReorderEnemies();
     // Enemies are reordered before planning so each plan is made in the same order the actions
     // will later run.
+    Managers.DamagePlanner.ClearPlans();
+    Managers.ResurrectionPlanner.ClearPlans();
     foreach (Enemy e in Lists.Enemies) {
       e.PlanPredictedAbilityIfPossible();
     }
@@ -999,6 +1001,8 @@ public class TurnManager : SingletonSaveBehaviour {
             e.SetPreviewPosition(Dev.nullVector);
           }
           Lists.ReorderEnemies(); // Enemy update of their plans must be ordered (the otherwise the plan of another unit might be co-dependent on another unit, which causes bugs)
+          Managers.DamagePlanner.ClearPlans();
+          Managers.ResurrectionPlanner.ClearPlans();
           foreach (Enemy e in Lists.Enemies) {
             e.AllUnitsCompletedActing();
             e.UpdatePlanIfAble();

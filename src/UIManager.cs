@@ -6,7 +6,6 @@ using UnityEngine.Serialization;
 using Wizards.Interactive;
 using Wizards.People;
 using Wizards.UI;
-using Wizards.Archipelago;
 using Wizards.Controls;
 using Wizards.LevelBuilding;
 public class UIManager : MonoBehaviour

@@ -3,7 +3,6 @@ using System.Linq;
 using Wizards;
 using Wizards.People;
 using Wizards.LevelBuilding;
-using Wizards.FX;
 using UnityEngine;
 using Wizards.SaveSystem;
 
@@ -140,7 +139,7 @@ public abstract class WizardPreciseAbility : AbilitySO
     {
         if (_sourcePosition != null
         && CanTargetPositionFrom(_targetPosition, _sourcePosition)) {
-            Managers.TileSprite.PlaceTileSprite(TileSprite.TileSpriteType.Cursor, _targetPosition.AsGridPosition());
+            Managers.TileSprite.PlaceTileSprite(Wizards.TileSprite.TileSpriteType.Cursor, _targetPosition.AsGridPosition());
             Managers.Cursor.Set(CursorManager.CursorType.action);
             SignalAbilityUsePreview();
             TargetableObject target = Dev.SolidTargetAtPosition(_targetPosition);

@@ -36,7 +36,7 @@ public class WorkshopPanelEntry : MonoBehaviour
                 state = item.state;
                 switch(item.state)
                 {
-                    case SubscribedItem.State.Installed:
+                    case SubscribedItem.State.Ready:
                         // An installed item still needs the version check before Play is enabled;
                         // otherwise the button stays disabled and the description is replaced with
                         // a red warning.
@@ -56,7 +56,7 @@ public class WorkshopPanelEntry : MonoBehaviour
                         break;
                     case SubscribedItem.State.Subscribed:
                         playButton.SetLabel("Download");
-                        // Download reuses the play button by swapping its action; the Installed
+                        // Download reuses the play button by swapping its action; the Ready
                         // branch reassigns OnPlayClicked to swap it back.
                         playButton.AssignAction(OnDownloadClicked);
                         playButton.SetButtonEnabled(true);

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Wizards.People;
 using Wizards.SaveSystem;
+using Wizards.LevelBuilding;
 
 namespace Wizards
 {

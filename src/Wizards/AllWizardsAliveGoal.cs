@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Linq;
 using Wizards.People;
+using Wizards.LevelBuilding;
 
 namespace Wizards
 {

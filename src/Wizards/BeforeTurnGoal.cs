@@ -1,6 +1,7 @@
 using UnityEngine;
 using Wizards.People;
 using Wizards.SaveSystem;
+using Wizards.LevelBuilding;
 
 namespace Wizards
 {

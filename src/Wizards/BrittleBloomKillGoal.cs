@@ -1,6 +1,7 @@
 using UnityEngine;
 using Wizards.SaveSystem;
 using Wizards.People;
+using Wizards.LevelBuilding;
 
 namespace Wizards
 {

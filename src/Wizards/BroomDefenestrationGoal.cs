@@ -1,4 +1,5 @@
 using Wizards.People;
+using Wizards.LevelBuilding;
 
 namespace Wizards
 {

@@ -1,5 +1,6 @@
 using UnityEngine;
 using Wizards.SaveSystem;
+using Wizards.LevelBuilding;
 
 namespace Wizards
 {

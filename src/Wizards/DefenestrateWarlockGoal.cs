@@ -1,5 +1,6 @@
 using UnityEngine;
 using Wizards.People;
+using Wizards.LevelBuilding;
 
 namespace Wizards
 {

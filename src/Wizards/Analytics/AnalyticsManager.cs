@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Wizards.LevelBuilding;
-using Wizards.Map;
 using Wizards.Perks;
 using Wizards.Stages;
 using Wizards.UI;

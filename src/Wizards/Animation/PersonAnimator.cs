@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AI;
-using Wizards.InkIntegration;
 
 namespace Wizards.Animation
 {

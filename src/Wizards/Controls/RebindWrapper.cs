@@ -2,9 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.LowLevel;
-using UnityEngine.InputSystem.Layouts;
-using NaughtyAttributes;
-using Wizards.Events;
 
 namespace Wizards.Controls
 {

@@ -1,7 +1,5 @@
-using PixelCrushers;
 using Wizards.Dialog.Speech;
 using Wizards.People;
-using Wizards.Turn;
 
 namespace Wizards.Instructions
 {

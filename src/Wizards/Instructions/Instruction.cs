@@ -866,7 +866,7 @@ namespace Wizards.Instructions
             {
                 // Compared against the seer's move range, so the hostage must be reachable in one
                 // move next turn.
-                int dist = Dev.FindNavDistanceFromAndTo(seer.gridPosition, hostage.gridPosition, true, true, false);
+                float dist = Dev.FindNavDistanceFromAndTo(seer.gridPosition, hostage.gridPosition, true, true, false);
                 if (dist <= seer.moveAbility.range)
                 {
                     return true;
@@ -970,9 +970,9 @@ namespace Wizards.Instructions
         public override void Update()
         {
             base.Update();
-            // Any targeting click mode also counts, so a player who starts using abilities is not
-            // kept on this step.
-            if (Managers.Input.ControlDown("MenuOpen") || Managers.Input.ControlDown("Escape") || Managers.Input.GetClickMode() != ClickMode.NoTargetingMode)
+            // A click mode changed from the default preset also counts, so a player who has
+            // already changed the controls is not kept on this step.
+            if (Managers.Input.ControlDown("MenuOpen") || Managers.Input.ControlDown("Escape") || Managers.Input.GetClickMode() != Wizards.Controls.InputManager.ClickMode.rightOrders)
             {
                 completed = true;
             }

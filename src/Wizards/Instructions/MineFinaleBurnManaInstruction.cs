@@ -116,7 +116,7 @@ namespace Wizards.Instructions
 				}
 				else if (veinBurns)
 				{
-					AddEntry("Survive til Jen & Dall arrive");
+					AddEntry("Survive til Jen & Dall arrive", null);
 					Managers.UI.instructionPanel.AppearInstantly();
 				}
 			}

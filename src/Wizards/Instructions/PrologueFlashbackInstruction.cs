@@ -1,7 +1,4 @@
 using System.Linq;
-using Wizards.Dialogue;
-using Wizards.Grid;
-using Wizards.Movement;
 using Wizards.People;
 using Wizards.UI;
 using UnityEngine;

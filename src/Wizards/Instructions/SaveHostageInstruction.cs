@@ -1,4 +1,3 @@
-using Wizards.Dialogue;
 using Wizards.People;
 
 namespace Wizards.Instructions

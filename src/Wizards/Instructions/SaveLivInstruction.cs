@@ -1,5 +1,4 @@
 using System.Linq;
-using Wizards.Dialogue;
 using Wizards.People;
 
 namespace Wizards.Instructions

@@ -1,4 +1,3 @@
-using Wizards.Abilities;
 using Wizards.People;
 using System.Linq;
 

@@ -1,5 +1,3 @@
-using Wizards.Grid;
-using Wizards.Movement;
 using Wizards.People;
 using UnityEngine;
 

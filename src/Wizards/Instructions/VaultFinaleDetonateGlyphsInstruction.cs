@@ -1,4 +1,3 @@
-using Wizards.Grid;
 using Wizards.Interactive;
 using Wizards.People;
 

@@ -1,5 +1,4 @@
 using System.Linq;
-using Wizards.Grid;
 using Wizards.Interactive;
 using Wizards.People;
 

@@ -868,7 +868,7 @@ namespace Wizards.Interactive
             {
                 Managers.Events.SetUnimportantColour();
                 Managers.Events.Log(displayName, "healed", _amount, "health");
-                Sentiment _sentiment = (this is Wizard) ? Sentiment.Positive : Sentiment.Negative;
+                Sentiment _sentiment = (this is Wizard) ? Sentiment.positive : Sentiment.negative;
                 Managers.UI.ShowAnnotation(this, string.Format("Healed: +{0} health", _amount), Managers.StatusItems["Health"], _sentiment);
                 currentHealth += _amount;
                 if (_flinch)
@@ -897,7 +897,7 @@ namespace Wizards.Interactive
                 _damage = Mathf.Max(0, _damage - currentArmour);
                 Managers.Events.SetUnimportantColour();
                 Managers.Events.Log(displayName, "armour blocked", armourBlock, "damage");
-                Sentiment _sentiment = (this is Wizard) ? Sentiment.Positive : Sentiment.Negative;
+                Sentiment _sentiment = (this is Wizard) ? Sentiment.positive : Sentiment.negative;
 
                 // If the armour was the difference between taking some damage, and taking no damage (killing us in either circumstance).
                 if (_damage < currentHealth)
@@ -1061,7 +1061,7 @@ namespace Wizards.Interactive
                 int resistedKnockback = Mathf.Min(stability, _squaresToTravel);
                 Managers.Events.Log(displayName, "stability prevented", resistedKnockback, "knockback");
                 _squaresToTravel -= resistedKnockback;
-                Sentiment _sentiment = (this is Wizard) ? Sentiment.Positive : Sentiment.Negative;
+                Sentiment _sentiment = (this is Wizard) ? Sentiment.positive : Sentiment.negative;
                 Managers.UI.ShowAnnotation(this, string.Format("Stability: {0} knockback resisted", resistedKnockback), Managers.StatusItems["Stability"], _sentiment);
             }
             // Negative stability adds knockback only when some knockback was dealt, so
@@ -1069,7 +1069,7 @@ namespace Wizards.Interactive
             if (stability < 0 && takingAnyKnockback)
             {
                 _squaresToTravel -= stability;
-                Sentiment _sentiment = (this is Wizard) ? Sentiment.Negative : Sentiment.Positive;
+                Sentiment _sentiment = (this is Wizard) ? Sentiment.negative : Sentiment.positive;
                 Managers.UI.ShowAnnotation(this, string.Format("Unsteady: knockback +{0}", stability * -1), Managers.StatusItems["Stability"], _sentiment);
             }
 
@@ -1208,7 +1208,7 @@ namespace Wizards.Interactive
         }
         #endregion
     
-        public void TakeDamageAndKnockback(int _damage, int _knockback, GridPosition _sourcePosition, Person _damageDealer, bool _ignoreArmour = false)
+        public void TakeDamageAndKnockback(int _damage, int _knockback, GridPosition _sourcePosition, Person _damageDealer = null, bool _ignoreArmour = false)
         {
             TakeDamageAndKnockback(_damage, _knockback, _sourcePosition.AsVector3(), _damageDealer, _ignoreArmour);
         }

@@ -1,10 +1,7 @@
 using System.Linq;
 using UnityEngine;
 using Wizards.Effects;
-using Wizards.Extensions;
 using Wizards.LevelBuilding;
-using Wizards.Pathfinding;
-using Wizards.Rooms;
 
 namespace Wizards.Interactive
 {

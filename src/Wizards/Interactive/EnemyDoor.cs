@@ -547,7 +547,7 @@ namespace Wizards.Interactive
 			Dev.ForEachTileInAxisRange(backTile, axisRange, _adjacent => {
 				// With axisRange 1, a tile qualifies only if it is clear ground and the path to it
 				// has fewer than 2 entries.
-				if (Dev.PositionIsClearGround(_adjacent.AsGridPosition()) && Dev.FindPathFromAndTo(backTile, _adjacent).Length<axisRange*2) {
+				if (Dev.PositionIsClearGround(_adjacent.AsGridPosition()) && Dev.FindPathFromAndTo(backTile, _adjacent).Length()<axisRange*2) {
 					_possibleDestinations.Add(_adjacent);
 				}
 			});

@@ -49,7 +49,7 @@ namespace Wizards.Interactive
 
                                 // The condition added is Globbed, stacked brittleToApply times;
                                 // nothing is added when brittleToApply is zero or less.
-                                _person.conditions.AddCondition(nameof(Globbed), brittleToApply);
+                                _person.conditions.AddCondition("Globbed", brittleToApply);
 
                                 Dev.Log("BrittlePlant", _person.conditions.GetConditionCount("Globbed"));
                             }

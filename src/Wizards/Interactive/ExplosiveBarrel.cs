@@ -2,7 +2,6 @@ using Wizards.Effects;
 using Wizards.People;
 using Wizards.SaveSystem;
 
-using UnityEngine.Audio;
 
 namespace Wizards.Interactive
 {
@@ -130,7 +129,7 @@ namespace Wizards.Interactive
                             var _person = _obj as Wizards.People.Person;
                             if (stun > 0 && _person != null)
                             {
-                                _person.conditions.AddCondition(nameof(Wizards.People.Stunned), stun);
+                                _person.conditions.AddCondition("Stunned", stun);
                             }
                         }
                     });

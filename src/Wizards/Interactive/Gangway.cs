@@ -1,5 +1,4 @@
 using System.Linq;
-using UnityEngine.Audio;
 
 namespace Wizards.Interactive
 {

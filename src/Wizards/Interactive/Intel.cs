@@ -15,7 +15,7 @@ namespace Wizards.Interactive
         void FindModel()
         {
             // Finds the model again on each use because the placeholder tile may have swapped it.
-            UnityEngine.Transform[] _models = GetComponent<PlaceholderTile>().GetIntelTransforms(false);
+            System.Collections.Generic.List<UnityEngine.Transform> _models = GetComponent<PlaceholderTile>().GetIntelTransforms(false);
             model = _models.FirstOrDefault();
             fire = GetComponentInChildren<Effects.ContinuousParticleEffect>()?.gameObject;
         }

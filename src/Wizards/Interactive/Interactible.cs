@@ -1,9 +1,7 @@
 using Wizards.Dialog.Speech;
 using Wizards.People;
 using Wizards.SaveSystem;
-using Wizards.Viewscreens;
 
-using UnityEngine.Audio;
 using UnityEngine.Serialization;
 
 namespace Wizards.Interactive

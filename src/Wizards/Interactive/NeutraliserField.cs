@@ -3,7 +3,6 @@ using System.Linq;
 using UnityEngine;
 using Wizards.People;
 using Wizards.LevelBuilding;
-using Wizards.Audio;
 using Wizards.SaveSystem;
 using Wizards.TileSprite;
 

@@ -3,7 +3,6 @@ using Wizards.SaveSystem;
 using Wizards.LevelBuilding;
 using System.Collections.Generic;
 using Wizards.People;
-using Wizards.Audio;
 using System.Linq;
 
 namespace Wizards.Interactive

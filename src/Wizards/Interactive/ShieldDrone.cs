@@ -6,7 +6,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Wizards.Interactive;
-using Wizards.Audio;
 using Wizards.SaveSystem;
 
 namespace Wizards.Interactive

@@ -1,10 +1,8 @@
 using UnityEngine;
 using System;
 using Wizards.Effects;
-using Wizards.Pickups;
 using Wizards.TileSprite;
 using Wizards.People;
-using PixelCrushers;
 using Wizards.SaveSystem;
 using Wizards.LevelBuilding;
 
@@ -147,7 +145,7 @@ namespace Wizards.Interactive
 
                 ForEachTileInExplosion((_tile) =>
                 {
-                    TargetableObject victim = _tile.SolidTargetAtPosition();
+                    TargetableObject victim = Dev.SolidTargetAtPosition(_tile);
                     if (victim != null)
                     {
                         // The explosion is passed no damage dealer, so no person is credited with

@@ -1,5 +1,4 @@
 using UnityEngine;
-using PixelCrushers;
 using Wizards.TileSprite;
 using System.Linq;
 using Wizards.SaveSystem;

@@ -1,4 +1,3 @@
-using PixelCrushers;
 using Wizards.Instructions;
 using Wizards.People;
 using Wizards.TileSprite;

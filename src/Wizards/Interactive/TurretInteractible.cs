@@ -1,4 +1,3 @@
-using PixelCrushers;
 using Wizards.People;
 
 namespace Wizards.Interactive

@@ -463,7 +463,7 @@ namespace Wizards.LevelBuilding
             // otherwise it is reset to its full height, so running this twice gives the same type.
             if (OrientationIsSwapAngle(_placeholder) || placeholders.FloorsAtPosition(_placeholder.FacingPosition).Any() || placeholders.TileTypeAtPosition(_placeholder.FacingPosition, TileType.SpaceFill).Any())
             {
-                _placeholder.type = TileTypeTools.IsDarkWall(_placeholder.type) ? TileType.LowDarkWall : TileType.LowWall;
+                _placeholder.type = TileTypeTools.IsDarkWall(_placeholder.type) ? TileType.DarkLowWall : TileType.LowWall;
             }
             else
             {

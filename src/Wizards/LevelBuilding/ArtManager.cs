@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Wizards.UI.WorldEditor;
 using UnityEngine;
 
 namespace Wizards.LevelBuilding

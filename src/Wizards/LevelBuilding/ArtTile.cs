@@ -1,9 +1,8 @@
 using System.Collections.Generic;
-using Cadence;
 using UnityEngine;
 using System.Linq;
-using Wizards.Interactive.Door;
-using Wizards.Interactive.Window;
+using static Wizards.Interactive.Door;
+using static Wizards.Interactive.Window;
 
 namespace Wizards.LevelBuilding
 {

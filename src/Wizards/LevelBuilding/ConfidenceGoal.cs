@@ -1,12 +1,9 @@
 using System.Collections.Generic;
-using Wizards.Items;
-using UnityEngine.Assertions;
 using Wizards.SaveSystem;
 using Wizards.LevelBuilding;
 using Wizards.People;
 using UnityEngine;
 using UnityEngine.UI;
-using Wiz_Art;
 
 namespace Wizards.LevelBuilding
 {
@@ -17,6 +14,10 @@ namespace Wizards.LevelBuilding
 	public abstract class ConfidenceGoal : Objective
 	{
 		protected bool irreversiblyCompleted = false;
+		/// <summary>
+		/// Width in characters of the number fields in the level editor.
+		/// </summary>
+		protected const int turnFieldWidth = 3;
 		public string unlockAchievement = null;
 		public abstract People.CharacterNames character { get; }
 		public abstract string goalName { get; }

@@ -283,14 +283,14 @@ namespace Wizards.LevelBuilding
 			{
 				// Characters with zero or negative points are not written, so after a load they
 				// have no entry and GetPoints returns 0.
-				if (person == CharacterNames.Null) { continue; }
+				if (person == CharacterNames.None) { continue; }
 				if (confidencePoints[person] > 0) { _writer.WriteData(person + "ConfidencePoints", confidencePoints[person]);}
 			}
 			
 			_writer.WriteComment("Costumes");
 			foreach (var character in unlockedCostumes.Keys)
 			{
-				if (character == CharacterNames.Null) { continue; }
+				if (character == CharacterNames.None) { continue; }
 				if (unlockedCostumes[character].Count <= 0) { continue; }
 				foreach (var skin in unlockedCostumes[character])
 				{

@@ -664,7 +664,7 @@ namespace Wizards.LevelBuilding {
                                 Wizard charWithName = Managers.Characters.FindCharacterInGameplay(_name) as Wizard;
                                 // Only wizards present in the level, plus none, can be chosen as
                                 // the initially selected wizard.
-                                if (charWithName != null || _name == CharacterNames.none) {
+                                if (charWithName != null || _name == CharacterNames.None) {
                                     if (this.LayoutButton(_name.ToString())) {
                                         Managers.Level.initialSelectedWizard = _name;
                                         this.selectedWizardPopup = false;
@@ -3553,7 +3553,7 @@ namespace Wizards.LevelBuilding {
             }
         }
 
-        bool DropDownButton(string _label, bool _active, bool _warning = false) {
+        bool DropDownButton(string _label, bool _active = false, bool _warning = false) {
             // A warning button gets its own style copy so the shared button style is not
             // recoloured.
             GUIStyle buttonStyle = _active ? this.dropDownButtonActive : UnityEngine.GUI.skin.button;

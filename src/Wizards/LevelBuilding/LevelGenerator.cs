@@ -1,6 +1,5 @@
 namespace Wizards.LevelBuilding {
     using Interactive;
-    using Level;
     using People;
     using SaveSystem;
     using System;

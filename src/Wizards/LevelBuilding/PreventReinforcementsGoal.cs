@@ -1,4 +1,4 @@
-using Managers;
+using static Managers;
 using UnityEngine;
 using Wizards.People;
 using Wizards.SaveSystem;
@@ -22,12 +22,12 @@ namespace Wizards.LevelBuilding
             reinforcementsPrevented = 0;
             // The constructor subscribes, so OnRemoved must run before the goal is dropped or the
             // handler keeps firing.
-            Message.StartListening<string>("ReinforcementBlocked", this.OnReinforcementBlocked);
+            Managers.Message.StartListening<string>("ReinforcementBlocked", this.OnReinforcementBlocked);
         }
 
         public override void OnRemoved()
         {
-            Message.StopListening<string>("ReinforcementBlocked", this.OnReinforcementBlocked);
+            Managers.Message.StopListening<string>("ReinforcementBlocked", this.OnReinforcementBlocked);
         }
 
         public override string goalName => 

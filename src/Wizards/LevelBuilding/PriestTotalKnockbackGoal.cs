@@ -1,4 +1,4 @@
-using Managers;
+using static Managers;
 using UnityEngine;
 using Wizards.People;
 using Wizards.SaveSystem;
@@ -20,11 +20,11 @@ namespace Wizards.LevelBuilding
         {
             kbNeeded = 3;
             kbDealt = 0;
-            Message.StartListening<string>("PriestKnockback", this.OnKnockback);
+            Managers.Message.StartListening<string>("PriestKnockback", this.OnKnockback);
         }
         public override void OnRemoved()
         {
-            Message.StopListening<string>("PriestKnockback", this.OnKnockback);
+            Managers.Message.StopListening<string>("PriestKnockback", this.OnKnockback);
         }
 
         public override string goalName => $"Have Dall deal a total of {kbNeeded} knockback (cumulative)";

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Managers;
+using static Managers;
 using UnityEngine;
 using Wizards.People;
 using Wizards.SaveSystem;

@@ -1,4 +1,4 @@
-using Managers;
+using static Managers;
 using UnityEngine;
 // ReSharper disable InconsistentNaming
 
@@ -22,12 +22,12 @@ namespace Wizards.LevelBuilding
             distanceNeeded = 10;
             distanceAchieved = 0;
             // Subscribed under "RabidBiteDistance"; OnRemoved must use the same name and handler.
-            Message.StartListening<string>("RabidBiteDistance", this.OnDeathsDoor);
+            Managers.Message.StartListening<string>("RabidBiteDistance", this.OnDeathsDoor);
         }
 
         public override void OnRemoved()
         {
-            Message.StopListening<string>("RabidBiteDistance", this.OnDeathsDoor);
+            Managers.Message.StopListening<string>("RabidBiteDistance", this.OnDeathsDoor);
         }
 
         public override string goalName => "Run at least " + Dev.CountStringPluralised(distanceNeeded, "tile") + " as a dog";

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Managers;
+using static Managers;
 using UnityEngine;
 // ReSharper disable InconsistentNaming
 
@@ -52,12 +52,12 @@ namespace Wizards.LevelBuilding
         {
             damageNeeded = 3;
             damageDealt = new Dictionary<int, int>();
-            Message.StartListening<RabidDamage>("RabidDamage", this.OnRabidDamage);
+            Managers.Message.StartListening<RabidDamage>("RabidDamage", this.OnRabidDamage);
         }
 
         public override void OnRemoved()
         {
-            Message.StopListening<RabidDamage>("RabidDamage", this.OnRabidDamage);
+            Managers.Message.StopListening<RabidDamage>("RabidDamage", this.OnRabidDamage);
         }
 
         public override string goalName => $"Have a Rabid enemy deal {damageNeeded} total damage to other enemies";

@@ -1,4 +1,4 @@
-using Managers;
+using static Managers;
 using Wizards.People;
 
 namespace Wizards.LevelBuilding
@@ -14,12 +14,12 @@ namespace Wizards.LevelBuilding
 
         public ResurrectAllyGoal()
         {
-            Message.StartListening<Person>("Resurrecting", this.OnResurrect);
+            Managers.Message.StartListening<Person>("Resurrecting", this.OnResurrect);
         }
 
         public override void OnRemoved()
         {
-            Message.StopListening<Person>("Resurrecting", this.OnResurrect);
+            Managers.Message.StopListening<Person>("Resurrecting", this.OnResurrect);
         }
 
         public override string goalName => "Use Resurrect on a teammate (living or dead) who has no mana left";

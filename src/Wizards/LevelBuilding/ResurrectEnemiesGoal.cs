@@ -1,4 +1,4 @@
-using Managers;
+using static Managers;
 using UnityEngine;
 using Wizards.People;
 
@@ -18,12 +18,12 @@ namespace Wizards.LevelBuilding
         {
             enemiesNeeded = 1;
             enemiesResurrected = 0;
-            Message.StartListening<Person>("Resurrecting", this.OnResurrect);
+            Managers.Message.StartListening<Person>("Resurrecting", this.OnResurrect);
         }
 
         public override void OnRemoved()
         {
-            Message.StopListening<Person>("Resurrecting", this.OnResurrect);
+            Managers.Message.StopListening<Person>("Resurrecting", this.OnResurrect);
         }
 
         public override string goalName

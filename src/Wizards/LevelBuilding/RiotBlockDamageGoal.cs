@@ -1,4 +1,4 @@
-using Managers;
+using static Managers;
 using UnityEngine;
 
 namespace Wizards.LevelBuilding
@@ -25,12 +25,12 @@ namespace Wizards.LevelBuilding
         {
             damageRequired = 3;
             // The parameterless overload is used because the message carries no payload.
-            Message.StartListening("RiotBlockDamage", this.OnRiotBlockHit);
+            Managers.Message.StartListening("RiotBlockDamage", this.OnRiotBlockHit);
         }
 
         public override void OnRemoved()
         {
-            Message.StopListening("RiotBlockDamage", this.OnRiotBlockHit);
+            Managers.Message.StopListening("RiotBlockDamage", this.OnRiotBlockHit);
         }
 
         public void OnRiotBlockHit()

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using Managers;
+using static Managers;
 using UnityEngine;
 using UnityEngine.UI;
 using Wizards.People;

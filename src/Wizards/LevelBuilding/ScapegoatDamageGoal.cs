@@ -1,4 +1,3 @@
-using Managers;
 using UnityEngine;
 using Wizards.People;
 using Wizards.SaveSystem;
@@ -21,12 +20,12 @@ namespace Wizards.LevelBuilding
         public ScapegoatDamageGoal()
         {
             damageNeeded = 3;
-            Message.StartListening<TransferenceObject.TransferenceData>("TransferDamage", this.OnTransferDamage);
+            Managers.Message.StartListening<TransferenceObject.TransferenceData>("TransferDamage", this.OnTransferDamage);
         }
 
         public override void OnRemoved()
         {
-            Message.StopListening<TransferenceObject.TransferenceData>("TransferDamage", this.OnTransferDamage);
+            Managers.Message.StopListening<TransferenceObject.TransferenceData>("TransferDamage", this.OnTransferDamage);
         }
 
         public void OnTransferDamage(TransferenceObject.TransferenceData _transferenceData)

@@ -1,4 +1,3 @@
-using Managers;
 using Wizards.People;
 
 namespace Wizards.LevelBuilding
@@ -16,12 +15,12 @@ namespace Wizards.LevelBuilding
 
         public ScapegoatFinaleGoal()
         {
-            Message.StartListening<TransferenceObject.TransferenceData>("TransferDamage", this.OnTransferDamage);
+            Managers.Message.StartListening<TransferenceObject.TransferenceData>("TransferDamage", this.OnTransferDamage);
         }
 
         public override void OnRemoved()
         {
-            Message.StopListening<TransferenceObject.TransferenceData>("TransferDamage", this.OnTransferDamage);
+            Managers.Message.StopListening<TransferenceObject.TransferenceData>("TransferDamage", this.OnTransferDamage);
         }
 
         public void OnTransferDamage(TransferenceObject.TransferenceData _transferenceData)

@@ -1,4 +1,4 @@
-using Managers;
+using static Managers;
 using UnityEngine;
 
 namespace Wizards.LevelBuilding
@@ -23,12 +23,12 @@ namespace Wizards.LevelBuilding
         public SedativeDamageGoal()
         {
             damageRequired = 3;
-            Message.StartListening<string>("SedativeDamage", this.OnSedativeDamage);
+            Managers.Message.StartListening<string>("SedativeDamage", this.OnSedativeDamage);
         }
 
         public override void OnRemoved()
         {
-            Message.StopListening<string>("SedativeDamage", this.OnSedativeDamage);
+            Managers.Message.StopListening<string>("SedativeDamage", this.OnSedativeDamage);
         }
 
         public void OnSedativeDamage(string _damageString)

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Managers;
+using static Managers;
 using Wizards.People;
 using Wizards.SaveSystem;
 
@@ -29,12 +29,12 @@ namespace Wizards.LevelBuilding
         {
             abilitiesNeeded = 1;
             actionsTaken = new Dictionary<CharacterNames, int>();
-            Message.StartListening<AbilitySO>("WizardAbilityUsed", this.OnAbilityUsed);
+            Managers.Message.StartListening<AbilitySO>("WizardAbilityUsed", this.OnAbilityUsed);
         }
 
         public override void OnRemoved()
         {
-            Message.StopListening<AbilitySO>("WizardAbilityUsed", this.OnAbilityUsed);
+            Managers.Message.StopListening<AbilitySO>("WizardAbilityUsed", this.OnAbilityUsed);
         }
 
         private int AbilitiesUsedThisTurn()

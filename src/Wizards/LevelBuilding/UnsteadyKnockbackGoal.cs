@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Assertions;
 using Wizards;
 using Wizards.SaveSystem;
 using Wizards.LevelBuilding;

@@ -1,5 +1,4 @@
 using Wizards.People;
-using Wiz_Art;
 using UnityEngine;
 using Wizards.SaveSystem;
 using Wizards.LevelBuilding;

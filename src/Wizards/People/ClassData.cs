@@ -1,4 +1,4 @@
-using Managers;
+using static Managers;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -72,7 +72,7 @@ namespace Wizards.People {
 		}
 		public virtual void OnCleared(bool _onDestroy = false) {
 			if (personPFXPrefab != null) {
-				owner.RemovePFX(personPFXPrefab, isOwnerDestroyed: _onDestroy);
+				owner.RemovePFX(personPFXPrefab, _onDestroy);
 				personPFX = null;
 			}
 		}
@@ -102,7 +102,7 @@ namespace Wizards.People {
 			if (personPFXPrefab != null && personPFX == null) {
 				// Attached with the saved start so a loaded effect resumes, and only if one is not
 				// already attached.
-				personPFX = owner.AttachPFX(personPFXPrefab, _useSavedStart: true);
+				personPFX = owner.AttachPFX(personPFXPrefab, _prewarm: true);
 			}
 		}
 	}

@@ -39,7 +39,7 @@ namespace Wizards.People
         /// Add a number of a named condition.  Adds a new condition if it doesn't already exist, 
         /// otherwise just adds to the count.  Returns the condition.
 
-        public Condition AddCondition(string _conditionName, int _count)
+        public Condition AddCondition(string _conditionName, int _count = 1)
         {
             // Signal an error if adding a count of less than 1.  Shouldn't happen but let's be safe
             if (_count < 1) { Dev.LogError("trying to add a status with 0 count"); }

@@ -593,7 +593,7 @@ namespace Wizards.People
             }
             return list;
         }
-        public override IEnumerable<Person> GetFriendlyTargetsList(bool _includeSelf)
+        public override IEnumerable<Person> GetFriendlyTargetsList(bool _includeSelf = true)
         {
             // Confused or rabid enemies treat nobody as a friend.
             if(conditions.HasCondition("Confused") || conditions.HasCondition("Rabid"))

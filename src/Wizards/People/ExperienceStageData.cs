@@ -55,7 +55,7 @@ namespace Wizards.People {
 		public void ParseStageList(StageListSO _stageList) {
 			var characterList = new HashSet<CharacterNames>();
 			foreach (var stage in _stageList.stageOrder) {
-				if (stage.Type == StageType.Character) {
+				if (stage.Type == StageType.Gameplay) {
 					var charNames = stage.GetCharacterUnlocks();
 					foreach (var charName in charNames) {
 						if (!characterList.Contains(charName)) {

@@ -7,7 +7,6 @@ using Wizards.SaveSystem;
 using Wizards.Interactive;
 using Wizards.AI;
 using Wizards.Perks;
-using Wizards.Visibility;
 using Wizards.Animation;
 using System.Linq;
 using Wizards.Effects;
@@ -787,7 +786,7 @@ namespace Wizards.People
             if (!skipPerks) {
                 Dev.Log("AllPerks", "apply perks for", gameObject.name);
                 CharacterNames perkCharacter = Managers.Characters.GetCharacterName(classSO);
-                if (classSO.getPerksFromCharacter != CharacterNames.NoCharacterSelected)
+                if (classSO.getPerksFromCharacter != CharacterNames.None)
                 {
                     perkCharacter = classSO.getPerksFromCharacter;
                 }
@@ -1843,6 +1842,8 @@ namespace Wizards.People
             attachedPFX.Clear();
         }
 
+        public bool IsDog() => this is DruidWizard _druid && _druid.isDog;
+
         public bool IsAliveAndStanding()
         {
             if (Alive())
@@ -1958,7 +1959,7 @@ namespace Wizards.People
             return null;
         }
 
-        public virtual IEnumerable<Person> GetFriendlyTargetsList(bool _includeSelf)
+        public virtual IEnumerable<Person> GetFriendlyTargetsList(bool _includeSelf = true)
         {
             if (!_includeSelf)
             {

@@ -23,7 +23,7 @@ namespace Wizards.People
         {
             Dev.Log("PoisonDMG", "Sedated condition ticking");
             // Deals the whole count every phase; the count is never reduced here.
-            owner.TakeDamage(count, owner.transform.position);
+            owner.TakeDamage(count, owner.transform.position, null);
             Managers.Message.SendMessage("SedativeDamage", count.ToString());
             Managers.Turn.UnitIsActingFor(0.3f);
         }

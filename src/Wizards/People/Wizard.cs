@@ -101,8 +101,8 @@ namespace Wizards.People
                 base.Awake();
                 seenByAI = false;
                 allegiance = Allegiance.Wizards;
-                myClassPanelObject = Managers.UI.CreateClassPanelFor(this, isDetailed: true);
-                mySmallClassPanelObject = Managers.UI.CreateClassPanelFor(this, isDetailed: false);
+                myClassPanelObject = Managers.UI.CreateClassPanelFor(this, big: true);
+                mySmallClassPanelObject = Managers.UI.CreateClassPanelFor(this, big: false);
                 Dev.Log("Premonition", "wizard awake", name);
                 // Marked complete so the first TurnToFacePosition call is not held back by the
                 // rotate delay.
@@ -784,7 +784,7 @@ namespace Wizards.People
             return null;
         }
 
-        public override IEnumerable<Person> GetFriendlyTargetsList(bool _includeSelf)
+        public override IEnumerable<Person> GetFriendlyTargetsList(bool _includeSelf = true)
         {
             var result = Lists.LivingPeopleFriendlyToAllegiance(Allegiance.Wizards);
             if (_includeSelf)
@@ -920,13 +920,13 @@ namespace Wizards.People
             
             seenByAI = data.GetBoolValueOrDefault("seenByAI");
             illusion = data.GetBoolValueOrDefault("illusion");
-            illusionOwnerID = data.GetIntValueOrDefault("illusionOwnerID", defaultValue: -1);
+            illusionOwnerID = data.GetIntValueOrDefault("illusionOwnerID", -1);
             // A missing key counts as a completed decoy turn.
-            illusionTurnCompleted = data.GetBoolValueOrDefault("illusionTurnCompleted", defaultValue: true);
-            lastAbilityUsed = data.GetValueOrDefault("lastAbilityUsed", defaultValue: "");
-            stoodUpThisTurn = data.GetBoolValueOrDefault("stoodUpThisTurn", defaultValue: stoodUpThisTurn);
-            ignoreHardStartingMana = data.GetBoolValueOrDefault("ignoreHardStartingMana", defaultValue: false);
-            hasTapePlayer = data.GetBoolValueOrDefault("hasTapePlayer", defaultValue: false);
+            illusionTurnCompleted = data.GetBoolValueOrDefault("illusionTurnCompleted", true);
+            lastAbilityUsed = data.GetValueOrDefault("lastAbilityUsed", "");
+            stoodUpThisTurn = data.GetBoolValueOrDefault("stoodUpThisTurn", stoodUpThisTurn);
+            ignoreHardStartingMana = data.GetBoolValueOrDefault("ignoreHardStartingMana", false);
+            hasTapePlayer = data.GetBoolValueOrDefault("hasTapePlayer", false);
         }
 
         public override void FinishLoadingData()

@@ -1,4 +1,3 @@
-using Perks;
 using UnityEngine;
 using Wizards.People;
 

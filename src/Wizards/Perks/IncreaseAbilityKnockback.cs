@@ -1,6 +1,5 @@
 using UnityEngine;
 using Wizards;
-using Perks;
 using Wizards.People;
 
 namespace Wizards.Perks {

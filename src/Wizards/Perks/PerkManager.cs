@@ -79,7 +79,7 @@ namespace Wizards.Perks
             get
             {
                 bool useTemp = Mode.InGameMenu() && Managers.InGameMenu.MenuMode == MenuMode.quickPerks
-                    || Managers.Stage.loadedStageType == StageType.Mission && Managers.Level.InFlashback
+                    || Managers.Stage.loadedStageType == StageType.Gameplay && Managers.Level.InFlashback
                     || Managers.Debug.DeveloperMode() && TemporaryAcquiredPerks.Any();
                 // Copies only when the temporary set is empty, so temporary choices already made
                 // are never overwritten.
@@ -464,7 +464,7 @@ namespace Wizards.Perks
             foreach (CharacterNames name in perkPoints.Keys)
             {
                 // Unchosen is never written, so it is never loaded either.
-                if (name != CharacterNames.Unchosen)
+                if (name != CharacterNames.None)
                 {
                     _writer.WriteData(name + "PerkPoints", perkPoints[name]);
                 }
@@ -472,7 +472,7 @@ namespace Wizards.Perks
             _writer.WriteComment("Total Perk Points (Additive for entire campaign)");
             foreach (CharacterNames name in totalPerkPoints.Keys)
             {
-                if (name != CharacterNames.Unchosen)
+                if (name != CharacterNames.None)
                 {
                     _writer.WriteData(name + "TotalPerkPoints", totalPerkPoints[name]);
                 }

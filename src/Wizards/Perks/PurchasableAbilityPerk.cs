@@ -1,4 +1,3 @@
-using Perks;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

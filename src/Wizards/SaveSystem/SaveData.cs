@@ -46,7 +46,7 @@ namespace Wizards.SaveSystem
             }
         }
 
-        public string GetValueOrDefault(string _key, string _default)
+        public string GetValueOrDefault(string _key, string _default = null)
         {
             if (dataPairs.ContainsKey(_key))
             {
@@ -60,7 +60,7 @@ namespace Wizards.SaveSystem
         /// A missing key and an unparsable value both give the default; only the unparsable case
         /// logs an error.
         /// </summary>
-        public int GetIntValueOrDefault(string _key, int _default)
+        public int GetIntValueOrDefault(string _key, int _default = 0)
         {
             if (dataPairs.ContainsKey(_key))
             {
@@ -118,7 +118,7 @@ namespace Wizards.SaveSystem
             return null;
         }
 
-        public bool GetBoolValueOrDefault(string _key, bool _default)
+        public bool GetBoolValueOrDefault(string _key, bool _default = false)
         {
             if (dataPairs.ContainsKey(_key))
             {
@@ -173,6 +173,8 @@ namespace Wizards.SaveSystem
 
             return _default;
         }
+
+        public GridPosition GetGridPositionValueOrDefault(string _key) => GetGridPositionValueOrDefault(_key, GridPosition.NullGridPosition);
 
         public GridPosition GetGridPositionValueOrDefault(string _key, GridPosition _default)
         {

@@ -1107,7 +1107,7 @@ namespace Wizards.SaveSystem
 								else
 								{
 									CharacterNames name = Managers.Characters.GetCharacterName(saveable.GetComponent<Wizard>());
-									if (name != CharacterNames.Invalid)
+									if (name != CharacterNames.None)
 									{
 										Managers.Level.AddCharacterToBuilding(name);
 									}
@@ -1252,7 +1252,7 @@ namespace Wizards.SaveSystem
 			Managers.Turn.repeatAbilityString = null;
 		}
 
-		public void SaveMoveState(string _description, string _abilityString)
+		public void SaveMoveState(string _description, string _abilityString = null)
 		{
 			SaveMoveState(_description, _abilityString, Managers.Level.currentFile);
 		}

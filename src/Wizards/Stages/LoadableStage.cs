@@ -7,7 +7,6 @@ using Wizards.SaveSystem;
 using Wizards.People;
 using Wizards.LevelBuilding;
 using Wizards.Perks;
-using Wizards.Ambience;
 
 namespace Wizards.Stages
 {

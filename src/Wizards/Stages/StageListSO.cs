@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using JetBrains.Annotations;
 using UnityEngine;
-using Wizards.Menu;
 using Wizards.SaveSystem;
 
 namespace Wizards.Stages

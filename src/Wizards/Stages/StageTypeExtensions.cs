@@ -8,7 +8,7 @@ namespace Wizards.Stages
         /// </summary>
         public static bool AllowedInStageList(this StageType _type)
         {
-            return _type == StageType.Stage ||
+            return _type == StageType.Gameplay ||
                    _type == StageType.Dialog ||
                    _type == StageType.Perks ||
                    _type == StageType.Map ||

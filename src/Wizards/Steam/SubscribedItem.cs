@@ -1,4 +1,5 @@
 using Steamworks;
+using Wizards.SaveSystem;
 
 namespace Wizards.Steam
 {
@@ -58,6 +59,14 @@ namespace Wizards.Steam
 
 
         public enum State { Ready, Downloading, Subscribed, Other }
+
+
+        /// <summary>
+        /// The install folder, which holds the mission's levels and its mission file.
+        /// </summary>
+        public LevelFile GetLevelDirectory () => new LevelFile(folder, "", LevelFile.LevelType.Workshop);
+
+        public bool CompatibleWithCurrentVersion () => SaveManager.LoadMissionDataStatic(GetLevelDirectory()).workshopFileVersion == SteamManager.workshopFileVersion;
 
 
         /// <summary>

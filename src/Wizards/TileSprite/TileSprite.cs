@@ -1,4 +1,3 @@
-using Wizards.Utility;
 using UnityEngine;
 using Wizards.Controls;
 

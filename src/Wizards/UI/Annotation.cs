@@ -26,13 +26,13 @@ namespace Wizards.UI
 
         void Awake()
         {
-            // A fader is created for each note. Unless tutorial visibility is FullTransparent, the
+            // A fader is created for each note. Unless UI visibility is allOn, the
             // lifetime is set to 0 and the fader starts at zero, so the note is removed on its
             // first LateUpdate.
             fader = new Fader(0.1f, 0.5f);
             myRectTra = GetComponent<RectTransform>();
             myCanvas = GetComponentInParent<Canvas>();
-            if(Managers.UI.visibility == TutorialVisibility.FullTransparent)
+            if(Managers.UI.visibility == UIManager.Visibility.allOn)
             {
                 fader.on = true;
             }

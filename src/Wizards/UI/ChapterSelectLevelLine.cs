@@ -3,6 +3,7 @@ using Wizards.SaveSystem;
 using UnityEngine;
 using UnityEngine.UI;
 using Wizards.LevelBuilding;
+using Wizards.People;
 
 namespace Wizards.UI
 {
@@ -54,7 +55,7 @@ namespace Wizards.UI
 
 			// Confidence Goals are level-specific, not hardcoded.
 			confidenceEntries.ForEach(e => e.gameObject.SetActive(false));
-			ConfidenceGoal[] goals = Managers.Save.LoadLevelConfidenceGoals(_level);
+			ConfidenceGoalList goals = Managers.Save.LoadLevelConfidenceGoals(_level);
 			foreach (ConfidenceGoal goal in goals)
 			{
 				if (Managers.Progress.IsCharacterUnlocked(goal.character))

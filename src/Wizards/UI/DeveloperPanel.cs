@@ -114,7 +114,7 @@ namespace Wizards.UI {
 		}
 
 		private void OnToggleUIClick() {
-			Managers.UI.visibility = Managers.UI.visibility.Next();
+			Managers.UI.TogglePhotoMode();
 		}
 
 		public void OnLoadStageClick() {

@@ -182,7 +182,7 @@ namespace Wizards.UI
         {
             // During a mission outside the menu scene, the new settings need a level restart.
             // Nothing is saved until the popup is confirmed.
-            if (!Mode.MenuScene() && Managers.Stage.loadedStageType == StageType.Type.mission)
+            if (!Mode.MenuScene() && Managers.Stage.loadedStageType == Stages.StageType.Gameplay)
             {
                 showConfirmPopup = true;
                 return;

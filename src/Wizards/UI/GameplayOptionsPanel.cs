@@ -114,7 +114,7 @@ namespace Wizards.UI
 
             // The popup is only raised when an episode stage is loaded, and at most once per
             // opening of the panel, whichever way the setting was flipped.
-            if ( !hasShownPopup && Managers.Stage.loadedStageType==StageType.Episode )
+            if ( !hasShownPopup && Managers.Stage.loadedStageType==Stages.StageType.Gameplay )
             {
                 commentaryPopup.gameObject.SetActive(true);
                 hasShownPopup = true;

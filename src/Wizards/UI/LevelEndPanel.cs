@@ -12,6 +12,7 @@ using Wizards.UI;
 using Wizards.Controls;
 using Wizards.LevelBuilding;
 using Wizards.Interactive;
+using Wizards.People;
 
 namespace Wizards.UI
 {

@@ -115,7 +115,7 @@ namespace Wizards.UI
 			// Launch the Analytics Consent screen if it's the first time or has a policy update
 			if (Managers.InGameMenu != null && Wizards.Analytics.AnalyticsManager.analyticsEnabledInBuild)
 			{
-				if (Managers.Analytics.dataCollectionStatus == Wizards.Analytics.AnalyticsManager.DataCollection.firstTime || Managers.Progress.LoadedOutdatedVersion())
+				if (Managers.Analytics.dataCollectionStatus == Wizards.Analytics.AnalyticsManager.DataCollectionStatus.none || Managers.Progress.LoadedOutdatedVersion())
 				{
 					// The consent screen becomes the root mode, so back navigation cannot leave
 					// it.

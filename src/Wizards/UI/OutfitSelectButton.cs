@@ -3,7 +3,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
 using TMPro;
-using Wizards.Settings;
 
 namespace Wizards.UI
 {

@@ -98,7 +98,7 @@ namespace Wizards.UI
         /// <summary>
         /// Neutral counts as no rating, so only other values enable sending.
         /// </summary>
-        private bool AnyRatings => perkRatings.Values.Any( _r => _r != PerkRatings.neutral) || abilityRatings.Values.Any( _r => _r.rating != PerkRatings.neutral);
+        private bool AnyRatings => perkRatings.Values.Any( _r => _r != PerkRatings.none) || abilityRatings.Values.Any( _r => _r.rating != PerkRatings.none);
         private bool AnyFeedback => !string.IsNullOrWhiteSpace(abilityInput.text) || !string.IsNullOrWhiteSpace(perkInput.text); 
 
 
@@ -117,8 +117,8 @@ namespace Wizards.UI
 
         public string GetCharacterRatingString(People.CharacterNames _character)
         {
-            int abiltiesRated = abilityRatings.Values.Where(entry => entry.rating != PerkRatings.neutral && entry.owner == _character).Count();
-            int perksRated = perkRatings.Where(entry => entry.Key.ApplicableCharacter == _character && entry.Value != PerkRatings.neutral).Count();
+            int abiltiesRated = abilityRatings.Values.Where(entry => entry.rating != PerkRatings.none && entry.owner == _character).Count();
+            int perksRated = perkRatings.Where(entry => entry.Key.ApplicableCharacter == _character && entry.Value != PerkRatings.none).Count();
             return Dev.CountStringPluralised(abiltiesRated, "ability", "abilities")
                 + " rated\n" + Dev.CountStringPluralised(perksRated, "perk")
                 + " rated";

@@ -383,7 +383,7 @@ namespace Wizards.UI
             // applied to them directly.
             if (!inPerksScene)
             {
-                foreach (var wizard in Wizards.Lists.Wizards)
+                foreach (var wizard in Lists.Wizards)
                 {
                     wizard.ApplyPerks();
                 }

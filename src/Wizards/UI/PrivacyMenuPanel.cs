@@ -1,6 +1,5 @@
 using TMPro;
 using UnityEngine;
-using UnityEngine.Networking;
 using Unity.Services.Analytics;
 using Unity.Services.Core;
 

@@ -98,7 +98,7 @@ namespace Wizards.UI
             // grab the target stage for visualising perk progress
             suggestedPerkPoints = null;
             Stages.LoadableStage stage = null;
-            if (Managers.Stage.loadedStageType == Stages.StageType.Loadable)
+            if (Managers.Stage.loadedStageType == Stages.StageType.Gameplay)
             {
                 stage = Managers.Stage.stageList.FindStageByLevel(Managers.Level.currentFile);
             }

@@ -17,7 +17,7 @@ namespace Wizards.UI
             activeStatusItems = new ActivePoolableList<StatusItem>(Managers.StatusItems.prefab, _parent);
         }
 
-        public void ShowStatusItem(string _header, string _content, Color _color, bool showDescription, Sprite _sprite = null)
+        public void ShowStatusItem(string _header, string _content, Color _color, bool showDescription = true, Sprite _sprite = null)
         {
             StatusItem item = activeStatusItems.GetInstance();
             item.SetText(_header, _content, _color, showDescription, _sprite);

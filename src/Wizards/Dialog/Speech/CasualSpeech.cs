@@ -1,10 +1,7 @@
 using UnityEngine;
-using Wizards.Sound;
 using Wizards.SaveSystem;
 using Wizards.People;
-using Wizards.Allies.AllyRecruiting;
 using Wizards.Controls;
-using Wizards.Scripted;
 
 namespace Wizards.Dialog.Speech {
     // casual speech doesn't have exciting tricks like letting you focus the camera on people you're saying things about

@@ -1,14 +1,9 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Wizards.Sound;
 using Wizards.SaveSystem;
 using Wizards.People;
-using Wizards.Allies.AllyRecruiting;
 using Wizards.Controls;
-using Wizards.Mods;
-using Wizards.Scripted;
-using Wizards.GameState;
 
 
 namespace Wizards.Dialog.Speech {

@@ -1,6 +1,5 @@
 using Wizards.SaveSystem;
 using System.Collections.Generic;
-using Wizards.Progression;
 
 namespace Wizards.Dialog.Speed
 {
