@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Steamworks;
-using BS = BuildSettings;
-using LS = LocalizedStrings;
 using TMPro;
 
 public class FeedbackURLButton : MenuURLButton

@@ -32,16 +32,6 @@ public class MapConnection : MonoBehaviour
         rectTra = GetComponent<RectTransform>();
     }
 
-    void OnEnable()
-    {
-        Lists.MapConnections.Add(this);
-    }
-
-    void OnDisable()
-    {
-        Lists.MapConnections.Remove(this);
-    }
-
     void OnDestroy()
     {
         if (label != null)

@@ -2,8 +2,6 @@ using UnityEngine;
 using Ink.Runtime;
 using Wizards.Interactive;
 using Wizards.People;
-using Hint = Wizards.Messages.Hint;
-using HintTrigger = Wizards.Messages.HintTrigger;
 
 namespace Wizards.LevelBuilding
 {

@@ -3,8 +3,6 @@ using Wizards.Interactive;
 using Wizards.Messages;
 using Wizards.Music;
 using Wizards.People;
-using Hint = Wizards.Messages.Hint;
-using HintTrigger = Wizards.Messages.HintTrigger;
 
 namespace Wizards.LevelBuilding
 {

@@ -1,7 +1,5 @@
 using Ink.Runtime;
 using Wizards.Interactive;
-using Hint = Wizards.Messages.Hint;
-using HintTrigger = Wizards.Messages.HintTrigger;
 
 namespace Wizards.LevelBuilding
 {

@@ -5,8 +5,6 @@ using Wizards.Interactive;
 using Wizards.Messages;
 using Wizards.People;
 using Wizards.SaveSystem;
-using Hint = Wizards.Messages.Hint;
-using HintTrigger = Wizards.Messages.HintTrigger;
 
 namespace Wizards.LevelBuilding
 {

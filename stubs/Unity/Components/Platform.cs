@@ -23,15 +23,12 @@ namespace UnityEngine
         /// <summary>The window size; the host may set it (default 1920x1080).</summary>
         public static int width { get; set; } = 1920;
         public static int height { get; set; } = 1080;
-        public static float dpi { get; set; } = 96;
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
-        public static bool fullScreen { get => fullScreenMode != FullScreenMode.Windowed; set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; }
-        /// <summary>The display's modes; the host may set them.</summary>
-        public static Resolution[] resolutions { get; set; } = new[] { (1280, 720), (1600, 900), (1920, 1080), (2560, 1440) }
+        /// <summary>The display's modes, the last being the display's own; the host may set them.</summary>
+        public static Resolution[] resolutions { get; set; } = new[] { (1280, 720), (1600, 900), (1920, 1080) }
             .Select(r => new Resolution { width = r.Item1, height = r.Item2, refreshRate = 60 }).ToArray();
         public static Resolution currentResolution => fullScreenMode == FullScreenMode.Windowed && resolutions.Length > 0 ? resolutions[resolutions.Length - 1] : new Resolution { width = width, height = height, refreshRate = 60 };
         public static void SetResolution(int w, int h, FullScreenMode mode) { width = w; height = h; fullScreenMode = mode; }
-        public static void SetResolution(int w, int h, bool fullscreen) => SetResolution(w, h, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
     }
 
     public static class QualitySettings
@@ -68,7 +65,6 @@ namespace UnityEngine
         public static string graphicsDeviceVendor => "";
         public static int graphicsMemorySize => 0;
         public static int maxTextureSize => 16384;
-        public static string deviceUniqueIdentifier => Environment.MachineName;
     }
 
     public enum CursorMode { Auto, ForceSoftware }
@@ -105,7 +101,6 @@ namespace UnityEngine
         public static void DrawCube(Vector3 center, Vector3 size) { }
         public static void DrawWireCube(Vector3 center, Vector3 size) { }
         public static void DrawSphere(Vector3 center, float radius) { }
-        public static void DrawWireSphere(Vector3 center, float radius) { }
         public static void DrawLine(Vector3 from, Vector3 to) { }
     }
 }

@@ -190,16 +190,12 @@ namespace UnityEngine
 
 
     /// <summary>Camera: keeps its settings; the projections between world, screen and viewport are computed from
-    /// its transform, field of view (or orthographic size) and pixel size (the Screen size or its target texture).</summary>
+    /// its transform, field of view (or orthographic size) and the Screen size.</summary>
     public class Camera : Behaviour
     {
         [NonSerialized] readonly Dictionary<CameraEvent, List<CommandBuffer>> buffers = new Dictionary<CameraEvent, List<CommandBuffer>>();
-        public float fieldOfView = 60, nearClipPlane = 0.3f, farClipPlane = 1000, orthographicSize = 5, depth;
+        public float fieldOfView = 60, nearClipPlane = 0.3f, farClipPlane = 1000, orthographicSize = 5;
         public bool orthographic;
-        public int cullingMask = -1;
-        public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0);
-        public RenderTexture targetTexture;
-        public Rect rect = new Rect(0, 0, 1, 1);
 
         public static Camera main
         {
@@ -216,12 +212,10 @@ namespace UnityEngine
             }
         }
         public static Camera[] allCameras => Array.FindAll(FindObjectsOfType<Camera>(), c => c.enabled);
-        public static int allCamerasCount => allCameras.Length;
 
-        public int pixelWidth => (int)((targetTexture != null ? targetTexture.width : Screen.width) * rect.width);
-        public int pixelHeight => (int)((targetTexture != null ? targetTexture.height : Screen.height) * rect.height);
+        public int pixelWidth => Screen.width;
+        public int pixelHeight => Screen.height;
         public float aspect => pixelHeight == 0 ? 1 : (float)pixelWidth / pixelHeight;
-        public void Render() { }
         public void AddCommandBuffer(CameraEvent evt, CommandBuffer buffer)
         {
             if (!buffers.TryGetValue(evt, out var list)) buffers[evt] = list = new List<CommandBuffer>();
@@ -253,7 +247,6 @@ namespace UnityEngine
         }
         public Vector3 ScreenToWorldPoint(Vector3 screen) => ViewportToWorldPoint(ScreenToViewportPoint(screen));
         public Vector3 ScreenToViewportPoint(Vector3 screen) => new Vector3(screen.x / pixelWidth, screen.y / pixelHeight, screen.z);
-        public Vector3 ViewportToScreenPoint(Vector3 v) => new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z);
         public Ray ViewportPointToRay(Vector3 viewport)
         {
             Vector3 near = ViewportToWorldPoint(new Vector3(viewport.x, viewport.y, nearClipPlane));

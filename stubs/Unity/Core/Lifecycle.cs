@@ -30,6 +30,7 @@ namespace UnityEngine
                     Time.fixedTime += Time.fixedDeltaTime;
                     Time.inFixedStep = true;
                     try { Lifecycle.Each("FixedUpdate", mb => mb.started, null); } finally { Time.inFixedStep = false; }
+                    Physics.Simulate(Time.fixedDeltaTime);
                 }
                 Lifecycle.Each("Update", mb => mb.started, null);
                 Coroutines.Run();

@@ -26,18 +26,20 @@ namespace UnityEngine
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
 
         /// <summary>World-space axis-aligned box around the collider (empty for a plain Collider).</summary>
-        public Bounds bounds => LocalBoxToWorld(LocalCenter, LocalSize);
+        public Bounds bounds
+        {
+            get
+            {
+                Transform t = transform;
+                Quaternion q = t.rotation;
+                Vector3 h = Vector3.Scale(LocalSize * 0.5f, t.lossyScale);
+                Vector3 ax = q * new Vector3(h.x, 0f, 0f), ay = q * new Vector3(0f, h.y, 0f), az = q * new Vector3(0f, 0f, h.z);
+                Vector3 e = new Vector3(Math.Abs(ax.x) + Math.Abs(ay.x) + Math.Abs(az.x), Math.Abs(ax.y) + Math.Abs(ay.y) + Math.Abs(az.y), Math.Abs(ax.z) + Math.Abs(ay.z) + Math.Abs(az.z));
+                return new Bounds(t.TransformPoint(LocalCenter), e * 2f);
+            }
+        }
         internal virtual Vector3 LocalCenter => Vector3.zero;
         internal virtual Vector3 LocalSize => Vector3.zero;
-
-        Bounds LocalBoxToWorld(Vector3 c, Vector3 s)
-        {
-            Transform t = transform;
-            Bounds b = new Bounds(t.TransformPoint(c), Vector3.zero);
-            for (int i = 0; i < 8; i++)
-                b.Encapsulate(t.TransformPoint(c + Vector3.Scale(s * 0.5f, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1))));
-            return b;
-        }
     }
 
     public class BoxCollider : Collider
