@@ -41,7 +41,11 @@ public class LevelManager : SingletonSaveBehaviour
 		}
 	}
 
-	public static readonly LevelFile defaultLevel = new LevelFile("Default", "1 Default", LevelFile.LevelType.Template);
+	/// <summary>
+	/// The level the editor opens when it has nothing else: the first level of the first
+	/// template folder.
+	/// </summary>
+	public static LevelFile defaultLevel => LevelFile.GetFolders(LevelFile.LevelType.Template).Select(_folder => _folder.GetFirstLevelInFolder()).DefaultIfEmpty(LevelFile.none).First();
 
 	public override string SaveName => "LevelManager";
 	public override SaveModes SaveMode => SaveModes.LevelAndTurnState;

@@ -1,0 +1,86 @@
+// The example's Unity side: the scenes the game loads by name, the two Essentials prefabs with the
+// managers, and the assets (stage list, scene list, characters) built in code. Tests call the same code.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Wizards.Stages;
+using Wizards.UI;
+using static Placeholders;
+
+public static class ExampleGame
+{
+    public const string MainMenuScene = "Scene-MainMenu", MetaMenuScene = "Scene-MetaMenu", TitleCardScene = "Scene-TitleCard",
+        OfficeScene = "Scene-Office", DialogScene = "Scene-Dialog";
+    public const string Mission = "Example Mission";
+
+    public static GameObject PermanentEssentials { get; private set; }
+    public static GameObject Essentials { get; private set; }
+    public static StageListSO StageList { get; private set; }
+
+    /// <summary>Points the game at its data and save folders, builds prefabs and assets, registers the scenes and loads the title menu.</summary>
+    public static void Boot(string streamingAssets, string persistent)
+    {
+        Application.SetPaths(streamingAssets, persistent);
+        Directory.CreateDirectory(persistent);
+        ExampleAssets.Build();
+        StageList = ExampleAssets.StageList;
+        PermanentEssentials = ExamplePrefabs.BuildPermanentEssentials();
+        Essentials = ExamplePrefabs.BuildEssentials();
+        RegisterScenes();
+        // The pointer rests mid-screen, as a desktop cursor would, not on the menus' corner.
+        UnityEngine.InputSystem.Mouse.current?.MoveTo(new Vector2(Screen.width / 2, Screen.height / 2));
+        SceneManager.LoadScene(MainMenuScene);
+    }
+
+    /// <summary>Steps n frames (stops early once the game quits); returns the frames run.</summary>
+    public static int RunFrames(int n, float dt = 1f / 60f)
+    {
+        int i = 0;
+        for (; i < n && !Host.QuitRequested; i++) Host.Frame(dt);
+        return i;
+    }
+
+    /// <summary>Steps frames until the condition holds or max frames pass; true if it holds.</summary>
+    public static bool RunUntil(Func<bool> done, int max = 600)
+    {
+        for (int i = 0; i < max && !Host.QuitRequested; i++) { if (done()) return true; Host.Frame(); }
+        return done();
+    }
+
+    /// <summary>One line on where the game is: scene, stage, menu mode or turn state.</summary>
+    public static string Status()
+    {
+        var s = "scene " + SceneManager.GetActiveScene().name + ", stage " + (Managers.Stage?.currentStage?.stageID ?? "none");
+        if (Managers.MainMenu != null && Managers.MainMenu.mainMenuLoaded) s += ", title menu mode " + Managers.MainMenu.MenuMode;
+        if (Managers.Turn != null && Managers.Level != null && Managers.Level.currentFile != Wizards.SaveSystem.LevelFile.none) s += ", level " + Managers.Level.currentFile + ", turn " + Managers.Turn.state;
+        return s;
+    }
+
+    /// <summary>J3: the title menu's new game on the normal difficulty, as its Start button does once the zoom is done.</summary>
+    public static void NewGame(Difficulty.Mode mode = Difficulty.Mode.normal)
+        => UnityEngine.Object.FindObjectOfType<NewGameDifficultyPanel>(true).OnStartButtonClick(mode);
+
+    /// <summary>True once the loaded level's wizards have their first turn.</summary>
+    public static bool InFirstTurn() => Managers.Turn != null && Managers.Level != null && Managers.Level.currentFile.folder == Mission
+        && Lists.RealWizards.Count > 0 && Managers.Turn.IsWizardTurn();
+
+    static void RegisterScenes()
+    {
+        SceneManager.RegisterScene(MainMenuScene, () => { Creator(StageType.MainMenu); ExampleMenus.BuildTitleMenu(); });
+        SceneManager.RegisterScene(MetaMenuScene, () => Creator(StageType.MetaMenu));
+        SceneManager.RegisterScene(TitleCardScene, () => Creator(StageType.TitleCard));
+        SceneManager.RegisterScene(OfficeScene, () => Creator(StageType.Gameplay));
+        SceneManager.RegisterScene(DialogScene, () => Creator(StageType.Dialog));
+    }
+
+    /// <summary>The EssentialsCreator every scene holds.</summary>
+    static void Creator(StageType type)
+    {
+        var creator = new GameObject("EssentialsCreator").AddComponent<EssentialsCreator>();
+        creator.essentialsPrefab = Essentials;
+        creator.permanentEssentialsPrefab = PermanentEssentials;
+        creator.stageType = type;
+    }
+}

@@ -1,0 +1,36 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+
+/// <summary>
+/// Boots the example scene (the same code the start runs) in a fresh save folder, and records
+/// the errors and exceptions the game logs.
+/// </summary>
+public static class Game
+{
+    public static string SaveFolder { get; private set; }
+    public static readonly List<string> Errors = new List<string>();
+
+    public static void Boot()
+    {
+        Host.Reset();
+        Errors.Clear();
+        Application.logMessageReceived += (message, stack, type) =>
+        {
+            if (type == LogType.Exception || type == LogType.Error) Errors.Add(type + ": " + message + "\n" + stack);
+        };
+        SaveFolder = Path.Combine(Path.GetTempPath(), "wizards-test-" + Guid.NewGuid().ToString("N"));
+        ExampleGame.Boot(Path.Combine(AppContext.BaseDirectory, "StreamingAssets"), SaveFolder);
+        Run(() => Managers.MainMenu != null && Managers.MainMenu.mainMenuLoaded);
+    }
+
+    /// <summary>Steps frames until the condition holds; fails the test if it never does.</summary>
+    public static void Run(Func<bool> done, int maxFrames = 900)
+    {
+        if (!ExampleGame.RunUntil(done, maxFrames))
+            throw new Xunit.Sdk.XunitException("Not reached within " + maxFrames + " frames: " + ExampleGame.Status() + "\n" + string.Join("\n", Errors));
+    }
+
+    public static void Frames(int n) => ExampleGame.RunFrames(n);
+}

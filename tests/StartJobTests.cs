@@ -1,0 +1,22 @@
+using System.IO;
+using Wizards.SaveSystem;
+using Wizards.UI;
+using Xunit;
+
+// J1 boot, J3 new game: through the example scene the start builds.
+public class StartJobTests
+{
+    [Fact]
+    public void BootBringsUpTheManagersTheSaveFolderAndTheTitleMenu()
+    {
+        Game.Boot();
+        Assert.NotNull(Managers.instance);
+        Assert.NotNull(Managers.Save);
+        Assert.NotNull(Managers.Level);
+        Assert.NotNull(Managers.Camera);
+        Assert.NotNull(Managers.DangerGrid);
+        Assert.True(Directory.Exists(SaveManager.saveDirectory));
+        Assert.StartsWith(Game.SaveFolder, SaveManager.saveDirectory);
+        Assert.True(Managers.MainMenu.mainMenuLoaded);
+    }
+}
