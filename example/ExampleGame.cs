@@ -19,6 +19,12 @@ public static class ExampleGame
     public static GameObject Essentials { get; private set; }
     public static StageListSO StageList { get; private set; }
 
+    /// <summary>The shipped data (example/StreamingAssets, copied next to the program and to what references it).</summary>
+    public static string ShippedData => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
+
+    /// <summary>Boot on the shipped data with the save folder at persistent.</summary>
+    public static void Boot(string persistent) => Boot(ShippedData, persistent);
+
     /// <summary>Points the game at its data and save folders, builds prefabs and assets, registers the scenes and loads the title menu.</summary>
     public static void Boot(string streamingAssets, string persistent)
     {
@@ -28,6 +34,8 @@ public static class ExampleGame
         StageList = ExampleAssets.StageList;
         PermanentEssentials = ExamplePrefabs.BuildPermanentEssentials();
         Essentials = ExamplePrefabs.BuildEssentials();
+        ExampleMetaJobs.Build(PermanentEssentials, Essentials);
+        ExampleCombatJobs.Build();
         RegisterScenes();
         // The pointer rests mid-screen, as a desktop cursor would, not on the menus' corner.
         UnityEngine.InputSystem.Mouse.current?.MoveTo(new Vector2(Screen.width / 2, Screen.height / 2));
@@ -58,9 +66,16 @@ public static class ExampleGame
         return s;
     }
 
-    /// <summary>J3: the title menu's new game on the normal difficulty, as its Start button does once the zoom is done.</summary>
+    /// <summary>
+    /// J3 from the title menu, as its buttons do: Play's "New Game" (PlayPanel.OnNewGameClick), then a difficulty
+    /// (NewGameDifficultyPanel.OnStartButtonAnimate: the camera zoom, then OnStartButtonClick). Step frames afterwards.
+    /// </summary>
     public static void NewGame(Difficulty.Mode mode = Difficulty.Mode.normal)
-        => UnityEngine.Object.FindObjectOfType<NewGameDifficultyPanel>(true).OnStartButtonClick(mode);
+    {
+        UnityEngine.Object.FindObjectOfType<PlayPanel>(true).OnNewGameClick();
+        Host.Frame();
+        UnityEngine.Object.FindObjectOfType<NewGameDifficultyPanel>(true).OnStartButtonAnimate(mode);
+    }
 
     /// <summary>True once the loaded level's wizards have their first turn.</summary>
     public static bool InFirstTurn() => Managers.Turn != null && Managers.Level != null && Managers.Level.currentFile.folder == Mission
@@ -68,8 +83,8 @@ public static class ExampleGame
 
     static void RegisterScenes()
     {
-        SceneManager.RegisterScene(MainMenuScene, () => { Creator(StageType.MainMenu); ExampleMenus.BuildTitleMenu(); });
-        SceneManager.RegisterScene(MetaMenuScene, () => Creator(StageType.MetaMenu));
+        SceneManager.RegisterScene(MainMenuScene, () => { Creator(StageType.MainMenu); ExampleMetaJobs.BuildTitleOptions(ExampleMenus.BuildTitleMenu()); });
+        SceneManager.RegisterScene(MetaMenuScene, () => { Creator(StageType.MetaMenu); ExampleMenuJobs.BuildMetaMenu(); });
         SceneManager.RegisterScene(TitleCardScene, () => Creator(StageType.TitleCard));
         SceneManager.RegisterScene(OfficeScene, () => Creator(StageType.Gameplay));
         SceneManager.RegisterScene(DialogScene, () => Creator(StageType.Dialog));

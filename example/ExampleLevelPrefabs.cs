@@ -40,7 +40,7 @@ public static class ExampleLevelPrefabs
     });
 
     /// <summary>A tile with its collider on the physics layer the grid queries look for (floor "Ground", wall "Walls").</summary>
-    static PrefabSaveBehaviour Tile(string name, TileType type, string layer, Vector3 center, Vector3 size)
+    public static PrefabSaveBehaviour Tile(string name, TileType type, string layer, Vector3 center, Vector3 size)
     {
         var go = Root(name);
         go.layer = LayerMask.NameToLayer(layer);

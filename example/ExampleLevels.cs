@@ -38,6 +38,7 @@ public static class ExampleLevels
             Managers.Save.SaveLevelFromEditor(level, name, "An example level.", true);
             Debug.Log("Wrote " + level.FullName);
         }
+        ExampleTacticsJobs.WriteLevels();
     }
 
     static void Place(string prefab, Vector3 at)

@@ -54,14 +54,20 @@ public static class ExamplePrefabs
             .Set("defaultTitleCardScene", Scene(ExampleGame.TitleCardScene)).Set("defaultPerkScene", Scene(ExampleGame.MetaMenuScene))
             .Set("defaultChapterScreenScene", Scene(ExampleGame.TitleCardScene)).Set("defaultPerkUnlockScene", Scene(ExampleGame.MetaMenuScene));
         Get<SaveManager>(root).saveablesList = ExampleLevelPrefabs.Build();
+        Get<SaveManager>(root).saveablesList.AddRange(ExampleTacticsJobs.Prefabs());
         Get<CameraManager>(root).gameObject.AddComponent<Camera>();
+        var sound = new GameObject("Sound Object");
+        Host.MakePrefab(sound);
+        sound.AddComponent<AudioSource>();
+        sound.AddComponent<SoundObjectBehaviour>();
+        Get<SoundManager>(root).soundObject = sound;
         Get<StatusItemManager>(root).statusDataList = ExampleAssets.StatusList();
         Get<DebugManager>(root).gameObject.AddComponent<AudioSource>();
         var fade = Get<FadeManager>(root);
         fade.gameObject.AddComponent<Canvas>();
         Add<UnityEngine.UI.Image>(fade.transform, "Fade");
         FillAll(root);
-        Add<TMPro.TextMeshProUGUI>(Get<StatusItemManager>(root).prefab.transform, "Text");
+        Get<StatusItemManager>(root).prefab.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
         return root;
     }
 
@@ -69,6 +75,7 @@ public static class ExamplePrefabs
     {
         var root = Prefab("Essentials", perScene);
         FillAll(root);
+        ExampleMenuJobs.BuildInGameMenu(root);
         // The in-game UI the level start and the first turns drive every frame.
         var instructions = Show<InstructionPanel>(root);
         instructions.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
@@ -85,6 +92,17 @@ public static class ExamplePrefabs
         Get<GameSpeechManager>(root).canvasPrefab.gameObject.AddComponent<Canvas>();
         Get<CasualSpeechManager>(root).canvasPrefab.gameObject.AddComponent<Canvas>();
         Get<EventManager>(root).logItemPrefab = UIPrefab<LogItem>(typeof(UnityEngine.UI.Image), typeof(CanvasGroup)).gameObject;
+        var tiles = Get<TileSpriteManager>(root);
+        tiles.uiSpritePrefab.iconPrefab.AddComponent<UnityEngine.UI.Image>();
+        tiles.linePrefab.gameObject.AddComponent<LineRenderer>();
+        foreach (var sprite in new[] { tiles.tilePrefab, tiles.verticalPrefab, tiles.vertical2Prefab, tiles.vertical3Prefab, tiles.vertical4Prefab })
+            sprite.gameObject.AddComponent<SpriteRenderer>();
+        foreach (var text in new[] { tiles.verticalTextPrefab, tiles.verticalTextSpritePrefab })
+            text.gameObject.AddComponent<TMPro.TextMeshPro>();
+        var effects = Get<EffectsManager>(root);
+        foreach (var field in new[] { "meleePathPreview", "shotgunPathPreview", "medicPathPreview", "movePreview", "enemyMovePreview",
+            "chaserForeseeMove", "chaserForeseeAttack", "chaserForeseeAttackOverlap", "chaserReactiveMove", "chaserReactiveAttack" })
+            effects.Set(field, PathPreview(field));
         var ui = Get<UIManager>(root);
         Live(ui.infoPanel);
         Live(ui.enemyAbilityPanel);
@@ -128,6 +146,18 @@ public static class ExamplePrefabs
         var c = go.AddComponent<T>();
         Fill(c, go.transform, go.transform);
         return c;
+    }
+
+    /// <summary>A path preview prefab: the line it draws and the marker sprite at its end.</summary>
+    static GameObject PathPreview(string name)
+    {
+        var marker = UIPrefab<SpriteRenderer>();
+        var go = new GameObject(name);
+        Host.MakePrefab(go);
+        var preview = go.AddComponent<PathPreview>();
+        preview.line = go.AddComponent<LineRenderer>();
+        preview.spritePrefab = marker.gameObject;
+        return go;
     }
 
     static GameObject Prefab(string name, Type[] managers)

@@ -177,17 +177,18 @@ namespace UnityEngine
 
         static bool ActiveChain(GameObject go) { for (var t = go.transform; t != null; t = t.parent) if (!t.gameObject.activeSelf) return false; return true; }
 
-        internal static IEnumerable<Component> InChildren(Transform t, bool includeInactive)
+        // The object it is called on is always searched; below it, inactive objects only with includeInactive.
+        internal static IEnumerable<Component> InChildren(Transform t, bool includeInactive, bool self = true)
         {
-            if (!includeInactive && !ActiveChain(t.gameObject)) yield break;
+            if (!self && !includeInactive && !ActiveChain(t.gameObject)) yield break;
             foreach (var c in t.gameObject.components.ToArray()) if (!c.destroyed) yield return c;
             foreach (var child in t.children.ToArray())
-                foreach (var c in InChildren(child, includeInactive)) yield return c;
+                foreach (var c in InChildren(child, includeInactive, false)) yield return c;
         }
         internal static IEnumerable<Component> InParents(Transform t, bool includeInactive)
         {
-            for (; t != null; t = t.parent)
-                if (includeInactive || ActiveChain(t.gameObject))
+            for (var self = t; t != null; t = t.parent)
+                if (includeInactive || t == self || ActiveChain(t.gameObject))
                     foreach (var c in t.gameObject.components.ToArray()) if (!c.destroyed) yield return c;
         }
 
