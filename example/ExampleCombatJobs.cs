@@ -24,6 +24,7 @@ public static class ExampleCombatJobs
         // The turn buttons sit in the sliding turn button area.
         var ui = ExampleGame.Essentials.GetComponentInChildren<UIManager>(true);
         var area = ui.turnButtonArea;
+        area.transform.SetParent(ui.transform, false); // its placeholder was made under the commit button, which moves into it below
         for (var t = area.transform; t != null; t = t.parent) t.gameObject.SetActive(true);
         var foresee = TurnButton<PreviewButton>(area.transform, ExampleGame.Essentials.transform);
         foresee.buttonArea = area;

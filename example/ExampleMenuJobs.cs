@@ -15,12 +15,20 @@ public static class ExampleMenuJobs
     {
         var host = essentials.GetComponentInChildren<InGameMenuManager>(true).transform;
         Panel<MainMenuPanel>(host);
-        Panel<LevelEndPanel>(host);
+        var end = Panel<LevelEndPanel>(host);
+        end.portraitPrefab = ExamplePrefabs.UIPrefab<LevelEndCharacterPortrait>().gameObject;
+        end.objectivePrefab = ExamplePrefabs.UIPrefab<LevelEndObjectiveResult>().gameObject;
+        end.statPrefab = ExamplePrefabs.UIPrefab<LevelEndStatItem>().gameObject;
         Panel<ChapterSelectPanel>(host);
         Panel<DreamsPanel>(host);
         Panel<MissionSelectPanel>(host);
-        Panel<MissionCharacterSelectPanel>(host);
-        Panel<PerksPanel>(host);
+        var squad = Panel<MissionCharacterSelectPanel>(host);
+        var slot = ExamplePrefabs.UIPrefab<MissionCharacterSelectSlot>();
+        slot.characterButtonPrefab = ExamplePrefabs.UIPrefab<MissionCharacterSelectButton>().gameObject;
+        squad.characterSelectPrefab = slot.gameObject;
+        var perks = Panel<PerksPanel>(host).perksByAbilityList;
+        perks.AddComponent<CanvasGroup>();
+        perks.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
         Panel<QuickPerksPanel>(host);
         Panel<PerkRatingsPanel>(host);
         Panel<ChatSelectPanel>(host);
@@ -62,6 +70,8 @@ public static class ExampleMenuJobs
         go.SetActive(false);
         var panel = go.AddComponent<T>();
         Fill(panel, go.transform, null);
+        // The panel's buttons are shown in the scene; the panel's code hides the ones it does not offer.
+        foreach (var button in go.GetComponentsInChildren<MainMenuButton>(true)) button.gameObject.SetActive(true);
         return panel;
     }
 }

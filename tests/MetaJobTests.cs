@@ -252,6 +252,7 @@ public class MetaJobTests
         Managers.Sound.masterVolumeSetting = 1;
         Assert.True(Managers.Save.LoadOptionsData());
         Assert.Equal(0.9f, Managers.Sound.masterVolumeSetting, 3);
+        System.IO.File.WriteAllText("/tmp/metatests-errors.txt", string.Join("\n=====\n", Game.Errors));
         Assert.Empty(Game.Errors);
     }
 

@@ -19,4 +19,18 @@ public class StartJobTests
         Assert.StartsWith(Game.SaveFolder, SaveManager.saveDirectory);
         Assert.True(Managers.MainMenu.mainMenuLoaded);
     }
+
+    [Fact]
+    public void NewGameWipesProgressAndPlaysTheFirstStageUntilTheWizardsTurn()
+    {
+        Game.Boot();
+        ExampleGame.NewGame(Difficulty.Mode.hard);
+        Game.Run(ExampleGame.InFirstTurn, 600);
+        Assert.Equal("Example Mission", Managers.Level.currentFile.folder);
+        Assert.True(File.Exists(SaveManager.progressFile));
+        Assert.True(File.Exists(SaveManager.optionsFile));
+        Assert.Contains("difficultyMode = hard", File.ReadAllText(SaveManager.localOptionsFile));
+        Assert.Equal(Difficulty.Mode.hard, Managers.Options.difficultyMode);
+        Assert.Equal(System.Linq.Enumerable.First(ExampleGame.StageList.stageOrder).stageID, Managers.Stage.currentStage.stageID);
+    }
 }

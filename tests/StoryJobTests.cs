@@ -47,10 +47,12 @@ public class StoryJobTests
     {
         W("=== E3");
         Game.Boot();
+        W("booted");
         Managers.Stage.LoadStage(ExampleGame.StageList.GetStageByID("Dialog_Example"));
-        for (int i = 0; i < 20; i++)
+        W("loadstage");
+        for (int i = 0; i < 60; i++)
         {
-            Game.Frames(20);
+            Game.Frames(i < 40 ? 1 : 20);
             W(i + ": " + ExampleGame.Status() + " mode=" + Mode.mode + " canvas=" + (Managers.Conversation.canvas != null) + " completed=" + Managers.Conversation.completed);
         }
         Errs();

@@ -21,7 +21,7 @@ public class ToolsScratch
         typeof(Wizards.Steam.SteamManager).GetField("everInitialized", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
         Game.Boot();
     }
-    static void Press(string label) { GUI.PressButton(label); Game.Frames(2); }
+    static void Press(string label) { Console.WriteLine("PRESS " + label); GUI.PressButton(label); Game.Frames(2); Console.WriteLine("PRESSED " + label); }
     void Files() { foreach (var f in Directory.GetFiles(Game.SaveFolder, "*", SearchOption.AllDirectories)) o.WriteLine("  " + f.Substring(Game.SaveFolder.Length)); }
 
     [Fact]
@@ -30,9 +30,9 @@ public class ToolsScratch
         Boot();
         try {
             UnityEngine.Object.FindObjectOfType<PlayPanel>(true).OnLevelEditorClick();
-            Game.Run(() => Managers.LevelEditor.on && Mode.LevelEditor());
-            Game.Frames(5);
-            o.WriteLine("file " + Managers.Level.currentFile + " valid " + Managers.Level.CurrentLevelIsValid());
+            Console.WriteLine("STEP click"); Game.Run(() => Managers.LevelEditor.on && Mode.LevelEditor());
+            Console.WriteLine("STEP on"); Game.Frames(5);
+            Console.WriteLine("STEP 5");o.WriteLine("file " + Managers.Level.currentFile + " valid " + Managers.Level.CurrentLevelIsValid());
             Press("New");
             o.WriteLine("after new file " + Managers.Level.currentFile.FullName);
             Press("Level Settings");
