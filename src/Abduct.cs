@@ -157,7 +157,7 @@ public class Abduct : PredictedAbilitySO {
 
         if(mySnareEffect != null) {
             Dev.Log("CancelFX", "cancelplan");
-            Dev.PoolIfPossible(mySnareEffect);
+            mySnareEffect.PoolIfPossible();
             mySnareEffect = null;
         }
     }
@@ -166,7 +166,7 @@ public class Abduct : PredictedAbilitySO {
         // Pools a live effect so it does not outlive this asset.
         if (mySnareEffect != null) {
             Dev.Log("CancelFX", "destroy");
-            Dev.PoolIfPossible(mySnareEffect);
+            mySnareEffect.PoolIfPossible();
             mySnareEffect = null;
         }
     }

@@ -480,7 +480,7 @@ public class ControlManager : MonoBehaviour {
     }
 
     private void SelectionControls() {
-        TargetableObject tempTO = Dev.SolidTargetAtPosition(CursorGridPosition, false);
+        TargetableObject tempTO = Dev.SolidTargetAtPosition(CursorGridPosition);
 
         if (Mode.Game()) { // select wizards, select abilities
             // Undeployed people are treated as empty cells for hovering and selection.

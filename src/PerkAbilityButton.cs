@@ -158,7 +158,7 @@ public class PerkAbilityButton : Button
             activeColour = Managers.Characters.GetClassData(character).signatureColour;
 
             // Hidden perks are listed only once acquired.
-            return Managers.Perks.GetAbilityPerks(character, ability).Where(_perk => _perk.hideUntilUnlocked == false || Managers.Perks.IsAcquired(_perk, false));
+            return Managers.Perks.GetAbilityPerks(character, ability).Where(_perk => _perk.hideUntilUnlocked == false || Managers.Perks.IsAcquired(_perk));
         }
     }
 

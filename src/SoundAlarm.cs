@@ -231,7 +231,7 @@ public class SoundAlarm : PredictedAbilitySO, PrioritizableAbility
 
         if (PlanIsValid() && !Managers.Turn.GetUnitIsActing() && _isWizardTurn)
         {
-            PathPreview.Show(user.gridPosition, movePosition, movePosition, true, false);
+            PathPreview.Show(user.gridPosition, movePosition, movePosition);
             TagNearestAlarm();
         }
     }

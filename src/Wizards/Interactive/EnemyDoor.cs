@@ -546,7 +546,7 @@ namespace Wizards.Interactive
 			const int axisRange = 1;
 			Dev.ForEachTileInAxisRange(backTile, axisRange, _adjacent => {
 				// With axisRange 1, a tile qualifies only if it is clear ground and the path to it
-				// has fewer than 2 entries.
+				// is shorter than 2 tiles.
 				if (Dev.PositionIsClearGround(_adjacent.AsGridPosition()) && Dev.FindPathFromAndTo(backTile, _adjacent).Length()<axisRange*2) {
 					_possibleDestinations.Add(_adjacent);
 				}

@@ -145,7 +145,7 @@ namespace Wizards.Interactive
 
                 ForEachTileInExplosion((_tile) =>
                 {
-                    TargetableObject victim = Dev.SolidTargetAtPosition(_tile);
+                    TargetableObject victim = _tile.SolidTargetAtPosition();
                     if (victim != null)
                     {
                         // The explosion is passed no damage dealer, so no person is credited with

@@ -306,9 +306,9 @@ namespace Wizards.LevelBuilding
             if (type.IsWallOrWindowOrDoor() && _other.type.IsWallOrWindowOrDoor())
             {
                 // Both are on the same edge and face the same direction
-                if ((gridPosition == _other.gridPosition && Dev.SameYRotation(this, _other)) ||
+                if ((gridPosition == _other.gridPosition && this.SameYRotation(_other)) ||
                     // This is on another tile, but the other tile's wall is facing this one
-                    (FacingPosition == _other.gridPosition && Dev.YRotationIs(_other.transform, transform.eulerAngles.y + 180)))
+                    (FacingPosition == _other.gridPosition && _other.transform.YRotationIs(transform.eulerAngles.y + 180)))
                 {
                     return true;
                 }
@@ -334,9 +334,9 @@ namespace Wizards.LevelBuilding
             if (type.IsWallOrWindowOrDoor() && _other.type.IsWallOrWindowOrDoor())
             {
                 // Both are on the same edge and face the same direction
-                if ((gridPosition == _other.gridPosition && Dev.SameYRotation(this, _other)) ||
+                if ((gridPosition == _other.gridPosition && this.SameYRotation(_other)) ||
                     // This is on another tile, but the other tile's wall is facing this one
-                    (FacingPosition == _other.gridPosition && Dev.YRotationIs(_other.transform, transform.eulerAngles.y + 180)))
+                    (FacingPosition == _other.gridPosition && _other.transform.YRotationIs(transform.eulerAngles.y + 180)))
                 {
                     return true;
                 }
