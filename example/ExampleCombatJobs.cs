@@ -1,45 +1,65 @@
-// What the fights need beyond the first turn: the enemies' planned shot, the witch's stunning punch, the
-// conditions the status list holds, and the turn buttons (Foresee, End Turn, Rewind, Restart) the player presses.
+// What the fights of the "Combat Drills" mission need: a gunman who plans a tracking shot and fires it when the
+// wizards foresee, a one-health recruit, the witch's stunning punch, the conditions the status list holds, and the
+// turn buttons (Foresee, End Turn, Rewind, Restart) the player presses. Its levels are in StreamingAssets/Levels/Combat Drills.
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Wizards.People;
+using Wizards.SaveSystem;
 using static Placeholders;
 
 public static class ExampleCombatJobs
 {
+    public const string Mission = "Combat Drills";
+    public static ClassData Gunman, Recruit;
+
     /// <summary>After the assets and both Essentials prefabs are built, before any scene loads.</summary>
     public static void Build()
     {
-        // The cop plans a tracking shot in the wizards' turn and fires it when they foresee; its plain shot stays for the enemy turn.
-        ExampleAssets.Cop.abilityList.Insert(0, ExampleAssets.Asset<PredictedShootWizard>("Tracking Shot",
-            a => { a.displayName = "Tracking Shot"; a.standardDamage = 1; a.range = 6; a.adaptive = true; }));
+        Gunman = Character("Gunman", 3, 1, ExampleAssets.Asset<PredictedShootWizard>("Tracking Shot",
+            a => { a.displayName = "Tracking Shot"; a.standardDamage = 1; a.range = 6; a.adaptive = true; }), ExampleAssets.Cop.abilityList[0]);
+        Recruit = Character("Recruit", 1, 2, ExampleAssets.Witch.abilityList[0]);
         ExampleAssets.Witch.abilityList[0].Set("stunAmount", 1);
+        ExampleGame.PermanentEssentials.GetComponentInChildren<SaveManager>(true).saveablesList.AddRange(new[]
+        {
+            ExampleLevelPrefabs.Person<Enemy>("Enemy Gunman", Gunman, "Enemies"),
+            ExampleLevelPrefabs.Person<Wizard>("Wizard Recruit", Recruit, "Wizards"),
+        });
 
         var statusList = ExampleGame.PermanentEssentials.GetComponentInChildren<StatusItemManager>(true).statusDataList;
         var status = statusList.assets.Where(s => s.name != "Stunned").ToList();
-        statusList.Set("list", status);
         status.Add(ExampleAssets.Asset<StunnedCondition>("Stunned", c => { c.displayName = "Stunned"; c.showCount = true; }).Set("saveName", "Stunned"));
-        status.Add(ExampleAssets.Asset<PoisonedCondition>("Poisoned", c => c.displayName = "Poisoned").Set("saveName", "Poisoned"));
+        statusList.Set("list", status);
 
         // The turn buttons sit in the sliding turn button area.
         var ui = ExampleGame.Essentials.GetComponentInChildren<UIManager>(true);
         var area = ui.turnButtonArea;
-        area.transform.SetParent(ui.transform, false); // its placeholder was made under the commit button, which moves into it below
         for (var t = area.transform; t != null; t = t.parent) t.gameObject.SetActive(true);
-        var foresee = TurnButton<PreviewButton>(area.transform, ExampleGame.Essentials.transform);
+        area.curve = AnimationCurve.Linear(0, 0, 1, 1);
+        var foresee = TurnButton<PreviewButton>(area.transform);
         foresee.buttonArea = area;
         ui.forseeButton = foresee;
         ui.commitButton.transform.SetParent(area.transform, false);
         ui.commitButton.gameObject.SetActive(true);
+        ui.commitButton.gameObject.AddComponent<RoundedPanel>();
         ui.commitButton.buttonArea = area;
-        TurnButton<RewindButton>(area.transform, ExampleGame.Essentials.transform);
-        TurnButton<RestartButton>(area.transform, ExampleGame.Essentials.transform);
+        TurnButton<RewindButton>(area.transform);
+        TurnButton<RestartButton>(area.transform);
     }
 
-    static T TurnButton<T>(Transform area, Transform root) where T : Button
+    static ClassData Character(string name, int health, int actionPoints, params AbilitySO[] abilities)
     {
-        var button = Child(area, typeof(T).Name, true).AddComponent<T>();
-        Fill(button, button.transform, root, 1);
+        var data = ExampleAssets.Asset<ClassData>(name, d => { d.className = d.personalName = name; d.character = CharacterNames.None; d.health = health; d.actionPointsPerTurn = actionPoints; d.mana = 2; d.moveRange = 4; });
+        data.abilityList = new List<AbilitySO>(abilities);
+        return data;
+    }
+
+    static T TurnButton<T>(Transform area) where T : Button
+    {
+        var go = Child(area, typeof(T).Name, true);
+        go.AddComponent<RoundedPanel>();
+        var button = go.AddComponent<T>();
+        Fill(button, button.transform, ExampleGame.Essentials.transform, 2);
         return button;
     }
 }

@@ -29,6 +29,7 @@ public static class ExampleGame
     public static void Boot(string streamingAssets, string persistent)
     {
         Application.SetPaths(streamingAssets, persistent);
+        Application.version = Wizards.SaveSystem.ProgressManager.newFormatVersion; // the build's version: saves from it are current
         Directory.CreateDirectory(persistent);
         ExampleAssets.Build();
         StageList = ExampleAssets.StageList;
@@ -36,6 +37,8 @@ public static class ExampleGame
         Essentials = ExamplePrefabs.BuildEssentials();
         ExampleMetaJobs.Build(PermanentEssentials, Essentials);
         ExampleCombatJobs.Build();
+        ExampleToolsJobs.Build(PermanentEssentials, Essentials);
+        ExampleStoryJobs.Build(Essentials);
         RegisterScenes();
         // The pointer rests mid-screen, as a desktop cursor would, not on the menus' corner.
         UnityEngine.InputSystem.Mouse.current?.MoveTo(new Vector2(Screen.width / 2, Screen.height / 2));
@@ -83,11 +86,11 @@ public static class ExampleGame
 
     static void RegisterScenes()
     {
-        SceneManager.RegisterScene(MainMenuScene, () => { Creator(StageType.MainMenu); ExampleMetaJobs.BuildTitleOptions(ExampleMenus.BuildTitleMenu()); });
+        SceneManager.RegisterScene(MainMenuScene, () => { Creator(StageType.MainMenu); ExampleMetaJobs.BuildTitleOptions(ExampleToolsJobs.BuildTitlePanels(ExampleMenus.BuildTitleMenu())); });
         SceneManager.RegisterScene(MetaMenuScene, () => { Creator(StageType.MetaMenu); ExampleMenuJobs.BuildMetaMenu(); });
         SceneManager.RegisterScene(TitleCardScene, () => Creator(StageType.TitleCard));
         SceneManager.RegisterScene(OfficeScene, () => Creator(StageType.Gameplay));
-        SceneManager.RegisterScene(DialogScene, () => Creator(StageType.Dialog));
+        SceneManager.RegisterScene(DialogScene, () => { ExampleStoryJobs.BuildDialogScene(); Creator(StageType.Dialog); });
     }
 
     /// <summary>The EssentialsCreator every scene holds.</summary>

@@ -55,7 +55,7 @@ public static class ExampleLevelPrefabs
         return tile;
     }
 
-    static PrefabSaveBehaviour Person<T>(string name, ClassData classData, string layer) where T : Person
+    public static PrefabSaveBehaviour Person<T>(string name, ClassData classData, string layer) where T : Person
     {
         var go = Root(name);
         go.layer = LayerMask.NameToLayer(layer);
@@ -67,6 +67,7 @@ public static class ExampleLevelPrefabs
         box.size = new Vector3(0.8f, 2, 0.8f);
         var person = go.AddComponent<T>();
         person.classSO = classData;
+        if (person is Enemy) person.allegiance = Allegiance.Enemies; // set on the prefab, as the inspector would
         var art = Child(go.transform, "Art");
         person.myArtPrefab = art.AddComponent<PersonArtPrefab>();
         person.myArtPrefab.muzzle = Child(art.transform, "Muzzle");

@@ -1,26 +1,35 @@
 // The menus between and around the levels: the in-game menu panels InGameMenuManager hosts (pause menu,
 // level end, chapter select, dreams, perks, chats, outfits, squad select) and the meta-menu hub scene
 // with its three additive sub-scenes.
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using Wizards.SaveSystem;
 using Wizards.UI;
 using static Placeholders;
 
 public static class ExampleMenuJobs
 {
-    public const string PerksScene = "Scene-Perks", OutfitScene = "Scene-Outfit", MapScene = "Scene-Map";
+    public const string PerksScene = "Scene-Perks", OutfitScene = "Scene-Outfit", MapScene = "Scene-Map", Dream = "Example Dream";
 
     /// <summary>The panels under the Essentials prefab's InGameMenuManager (its Awake collects them).</summary>
     public static void BuildInGameMenu(GameObject essentials)
     {
+        BuildDream(ExampleGame.PermanentEssentials);
         var host = essentials.GetComponentInChildren<InGameMenuManager>(true).transform;
         Panel<MainMenuPanel>(host);
         var end = Panel<LevelEndPanel>(host);
         end.portraitPrefab = ExamplePrefabs.UIPrefab<LevelEndCharacterPortrait>().gameObject;
         end.objectivePrefab = ExamplePrefabs.UIPrefab<LevelEndObjectiveResult>().gameObject;
         end.statPrefab = ExamplePrefabs.UIPrefab<LevelEndStatItem>().gameObject;
-        Panel<ChapterSelectPanel>(host);
-        Panel<DreamsPanel>(host);
+        // The level card lists a line per level of the chosen mission; no scripted intro plays.
+        var chapters = Panel<ChapterSelectPanel>(host);
+        chapters.missionLevelsPopup.levelLinePrefab = ExamplePrefabs.UIPrefab<ChapterSelectLevelLine>(typeof(UnityEngine.UI.LayoutElement));
+        chapters.actions = null;
+        chapters.chapterLines.Add(ChapterLine(chapters.transform));
+        var dreams = Panel<DreamsPanel>(host);
+        dreams.missionLevelsPopup.levelLinePrefab = chapters.missionLevelsPopup.levelLinePrefab;
+        dreams.actions = null;
         Panel<MissionSelectPanel>(host);
         var squad = Panel<MissionCharacterSelectPanel>(host);
         var slot = ExamplePrefabs.UIPrefab<MissionCharacterSelectSlot>();
@@ -33,6 +42,15 @@ public static class ExampleMenuJobs
         Panel<PerkRatingsPanel>(host);
         Panel<ChatSelectPanel>(host);
         Panel<OutfitsPanel>(host);
+    }
+
+    /// <summary>The side mission ("dream") the campaign's end unlocks, listed with the progress manager's missions.</summary>
+    public static void BuildDream(GameObject permanentEssentials)
+    {
+        var dream = ExampleAssets.StageList.GetStageByID("SdMsn_3ProvingGroundsUnlock").StageMissionUnlock;
+        dream.missionFolders = new List<string> { Dream };
+        permanentEssentials.GetComponentInChildren<ProgressManager>(true).missionAssets
+            = ExampleAssets.Asset<UnlockableMissionList>("Missions").Set("list", new List<UnlockableMission> { dream });
     }
 
     /// <summary>The hub scene's MetaMenu: its canvas, camera and tab buttons; the sub-scenes it loads additively.</summary>
@@ -53,6 +71,19 @@ public static class ExampleMenuJobs
         menu.nextStageButton = Tab<MetaMenuNextStageButton>(menu.buttonPanel.transform, "nextStageButton");
         Fill(menu, go.transform, null);
         return menu;
+    }
+
+    /// <summary>A chapter's line of mission polaroids: one polaroid, which takes the first gameplay stage.</summary>
+    static ChapterLineBehaviour ChapterLine(Transform panel)
+    {
+        var line = Child(panel, "Chapter", true).AddComponent<ChapterLineBehaviour>();
+        line.polaroidParent = Child(line.transform, "Polaroids", true).transform;
+        line.polaroidParent.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
+        var polaroid = Child(line.polaroidParent, "Polaroid", true).AddComponent<MissionPolaroid>();
+        Fill(polaroid, polaroid.transform, null);
+        Fill(line, line.transform, null);
+        line.additionalPolaroidParent = null;
+        return line;
     }
 
     static T Tab<T>(Transform parent, string name) where T : Button

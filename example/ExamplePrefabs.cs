@@ -30,8 +30,8 @@ public static class ExamplePrefabs
     {
         typeof(DebugManager), typeof(SaveManager), typeof(StageManager), typeof(ProgressManager), typeof(PerkManager),
         typeof(SteamManager), typeof(AnalyticsManager), typeof(TotalTimeManager), typeof(OptionsSettings), typeof(RatingsManager),
-        typeof(ConfidencePointManager), typeof(CharacterManager), typeof(ConversationManager), typeof(RegretManager),
-        typeof(TutorialBoxManager), typeof(SoundManager), typeof(MusicManager), typeof(FontManager), typeof(DialogSpeedSettings),
+        typeof(ConfidencePointManager), typeof(CharacterManager), typeof(RegretManager),
+        typeof(SoundManager), typeof(MusicManager), typeof(FontManager), typeof(DialogSpeedSettings),
         typeof(InputManager), typeof(VirtualCursor), typeof(CursorManager), typeof(CameraManager), typeof(FadeManager),
         typeof(TimeManager), typeof(StatusItemManager), typeof(FeedbackManager), typeof(ScreenshotManager),
     };
@@ -43,6 +43,8 @@ public static class ExamplePrefabs
         typeof(EventManager), typeof(InstructionManager), typeof(ClickPriorityManager), typeof(MapManager),
         typeof(GameSpeechManager), typeof(CasualSpeechManager), typeof(MissionGenManager), typeof(TurnPhaseGuideManager),
         typeof(TipsManager),
+        // Awake finds the scene's ConversationCanvas; OnEnable listens on the scene's MessageManager.
+        typeof(ConversationManager), typeof(TutorialBoxManager),
     };
 
     public static GameObject BuildPermanentEssentials()

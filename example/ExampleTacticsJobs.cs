@@ -15,9 +15,6 @@ public static class ExampleTacticsJobs
     /// <summary>The level prefabs SaveManager.saveablesList adds for this mission.</summary>
     public static IEnumerable<PrefabSaveBehaviour> Prefabs()
     {
-        var bis = System.Environment.GetEnvironmentVariable("BIS") ?? "";
-        System.Console.WriteLine("bis " + bis);
-        if (bis.Contains("a")) yield break;
         yield return ExampleLevelPrefabs.Tile("Dark Floor", TileType.DarkFloor, "Dark Ground", new Vector3(0, -0.05f, 0), new Vector3(1, 0.1f, 1));
         var start = new GameObject("Starting Position");
         Host.MakePrefab(start);
@@ -26,21 +23,14 @@ public static class ExampleTacticsJobs
         save.prefabName = start.name;
         yield return save;
 
-        System.Console.WriteLine("bis2");
-        if (bis.Contains("b")) yield break;
         var intel = new GameObject("Intel");
         Host.MakePrefab(intel);
         var tile = intel.AddComponent<PlaceholderTile>();
         tile.type = TileType.Intel;
         tile.prefabName = intel.name;
-        System.Console.WriteLine("bis3");
-        if (bis.Contains("c")) yield break;
         new GameObject("IntelPlaceholder").transform.SetParent(intel.transform, false);
-        System.Console.WriteLine("bis4");
-        if (bis.Contains("d")) yield break;
         var item = intel.AddComponent<Intel>();
         item.abilityMaster = ExampleAssets.Asset<UseIntel>("Use Intel", a => { a.displayName = "Use Intel"; a.isContextAbility = true; a.range = 1; });
-        System.Console.WriteLine("bis5");
         item.displayName = "Intel";
         item.saveName = "intel";
         item.alwaysGrantsMana = true;

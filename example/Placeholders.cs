@@ -86,8 +86,8 @@ public static class Placeholders
         if (typeof(Component).IsAssignableFrom(type))
         {
             if (depth <= 0) return null;
-            if (root != null && type.Assembly == typeof(Managers).Assembly) { var found = root.gameObject.GetComponentInChildren(type, true); if (found != null) return found; }
             if (typeof(Wizards.Interactive.ActiveObject).IsAssignableFrom(type) || typeof(Wizards.SaveSystem.AbstractSaveBehaviour).IsAssignableFrom(type)) return null;
+            if (root != null && type.Assembly == typeof(Managers).Assembly) { var found = root.gameObject.GetComponentInChildren(type, true); if (found != null) return found; }
             var go = Child(owner, name, true);
             // The game's own behaviours stand by inactive: they wake only if the game shows them.
             if (type.Assembly == typeof(Managers).Assembly) go.SetActive(false);

@@ -34,13 +34,15 @@ public abstract class TargetableObject : ActiveObject {
 
     public HealthUI myHealthUI { get; private set; }
 
-    protected virtual void OnEnable()
+    protected override void OnEnable()
     {
+        base.OnEnable();
         Lists.AddTarget(this);
     }
 
-    protected virtual void OnDisable()
+    protected override void OnDisable()
     {
+        base.OnDisable();
         Lists.RemoveTarget(this);
     }
 

@@ -2,6 +2,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Wizards.People;
+using Wizards.SaveSystem;
 using Xunit;
 using Xunit.Abstractions;
 
@@ -13,31 +14,42 @@ public class CombatJobTests
     void W(string s) { output.WriteLine(s); System.IO.File.AppendAllText("/tmp/ct/log", s + "\n"); }
     void Dump(string tag)
     {
-        W("== " + tag + ": " + ExampleGame.Status() + " frame " + Time.frameCount);
-        foreach (var p in Lists.People) W(p.name + " " + p.gridPosition + " hp " + p.currentHealth + " ap " + p.actionPointsRemaining + " abilities " + string.Join(",", p.abilityInstanceList.Select(a => a.name)) + " pred " + p.predictedAbility + " target " + (p.predictedAbility as PredictedAbilitySO)?.plannedTarget);
+        W("== " + tag + ": " + ExampleGame.Status() + " frame " + Time.frameCount + " mode " + Mode.mode);
+        foreach (var p in Lists.People) W(p.name + " " + p.gridPosition + " hp " + p.currentHealth + " ap " + p.actionPointsRemaining + " abilities " + string.Join(",", p.abilityInstanceList.Select(a => a.name)) + " pred " + p.predictedAbility + " target " + (p.predictedAbility as PredictedAbilitySO)?.plannedTarget?.name + " all " + p.allegiance + " conds " + string.Join(",", p.conditions.Select(c => c.SaveName + c.count)) + " sel " + p.SelectedAbility);
         var t = Managers.Turn;
-        W("anything " + t.AnythingToForesee() + " canForesee " + t.CanForesee() + " canCommit " + t.CanCommit() + " allow " + Managers.Instructions.AllowCommit() + " trans " + Managers.UI.turnButtonArea.Transitioning + " entered " + t.WizardsEnteredLevel() + " deployed " + t.AllWizardsAreDeployed() + " turns " + t.turnsCompleted + " count " + t.GetPredictedActionCount() + " gameOver " + t.gameOver);
-        W("errors " + Game.Errors.Count + "\n" + string.Join("\n", Game.Errors.Distinct().Take(3)));
+        W("anything " + t.AnythingToForesee() + " canForesee " + t.CanForesee() + " canCommit " + t.CanCommit() + " allow " + Managers.Instructions.AllowCommit() + " complete " + Managers.Instructions.LevelComplete() + " trans " + Managers.UI.turnButtonArea.Transitioning + " turns " + t.turnsCompleted + " count " + t.GetPredictedActionCount() + " gameOver " + t.gameOver + " rewinds " + Managers.Save.RewindCount);
+        W("errors " + Game.Errors.Count + "\n" + string.Join("\n", Game.Errors.Select(e => string.Join(" | ", e.Split('\n').Take(3))).Distinct().Take(8)));
+    }
+
+    static void Play(string level)
+    {
+        foreach (var button in new[] { "leftButton", "rightButton" }) Mouse.current.Release(button);
+        Game.Boot();
+        Managers.Stage.LoadFlashbackLevel(new LevelFile(ExampleCombatJobs.Mission, level));
+        Game.Run(() => Managers.Turn != null && Lists.RealWizards.Count > 0 && Managers.Turn.IsWizardTurn() && !Managers.UI.turnButtonArea.Transitioning, 1200);
+        Game.Errors.Clear();
+    }
+
+    static void Key(Key key)
+    {
+        Keyboard.current.Press(key);
+        Game.Frames(1);
+        Keyboard.current.Release(key);
+        Game.Frames(1);
     }
 
     [Fact]
     public void Explore()
     {
-        W("boot");
-        Game.Boot();
-        W("booted");
-        ExampleGame.NewGame();
-        W("new game");
-        for (int i = 0; i < 1200 && !ExampleGame.InFirstTurn(); i++) { Game.Frames(1); if (i % 50 == 0) W(i + " " + ExampleGame.Status()); }
-        Game.Frames(30);
+        System.IO.File.Delete("/tmp/ct/log");
+        Play("01 Standoff");
         Dump("first turn");
-        Keyboard.current.Press(Key.Enter); Game.Frames(1); Keyboard.current.Release(Key.Enter);
-        Game.Frames(2);
+        Key(UnityEngine.InputSystem.Key.Enter);
         Dump("after enter");
         Game.Frames(120);
         Dump("later");
-        Keyboard.current.Press(Key.Enter); Game.Frames(1); Keyboard.current.Release(Key.Enter);
-        Game.Frames(2);
+        Key(UnityEngine.InputSystem.Key.Enter);
+        Key(UnityEngine.InputSystem.Key.Enter);
         Dump("after enter2");
         Game.Frames(300);
         Dump("later2");

@@ -53,7 +53,16 @@ public class MenuJobTests
         Click(PauseMenu().skipLevelButton);
         Game.Run(() => Level == "02 Office" && ExampleGame.InFirstTurn());
         Click(PauseMenu().skipLevelButton);
-        Game.Run(() => Managers.Stage.currentStage?.stageID == "Dialog_Example" && Scene == ExampleGame.DialogScene);
+        Game.Run(() => Managers.Stage.currentStage?.stageID == "Dialog_Example" && Scene == ExampleGame.DialogScene && Mode.Dialogue());
+    }
+
+    /// <summary>Plays the example campaign to its end, skipping from the pause menu: the hub opens on the dreams it unlocked.</summary>
+    static void FinishCampaign()
+    {
+        StartCampaign();
+        SkipMission();
+        Click(PauseMenu().skipLevelButton); // "Skip Scene": the dialog completes
+        Game.Run(() => Managers.MetaMenu != null && Managers.InGameMenu.MenuMode == MenuMode.dreamSelect && Managers.DreamsPanel.IsActive);
     }
 
     /// <summary>A new session on the same save folder, up to the title menu.</summary>
@@ -101,6 +110,7 @@ public class MenuJobTests
     public void J4_FinishingEachLevelShowsTheLevelEndAndTheLastCompletesTheStage()
     {
         StartCampaign();
+        Assert.True(Managers.Save.StageHasMissionCheckpointFile("Game_Example")); // the mission's start is a checkpoint
         Managers.Turn.CompleteLevel();
         Click(Managers.InGameMenu.levelEndPanel.advanceButton);
         Game.Run(() => Level == "02 Office" && ExampleGame.InFirstTurn());
@@ -112,26 +122,143 @@ public class MenuJobTests
         Assert.Contains("completedStage[] = Game_Example", Progress);
         Assert.Contains("currentStage = Dialog_Example", Progress);
     }
-}
-public class MenuJobExplore
-{
-    static void W(string s) => File.AppendAllText("/tmp/mt/out.txt", s + "\n");
+
+    /// <summary>The title menu's Play panel (past the first-launch privacy screen).</summary>
+    static PlayPanel PlayPanel()
+    {
+        if (MenuHelper.GetMode() == MenuMode.privacyFirstLaunch)
+            Click(UnityEngine.Object.FindObjectOfType<FirstLaunchMenuPanel>(true).playButton);
+        Click(UnityEngine.Object.FindObjectsOfType<MainMenuButton>().First(b => b.name == "Play"));
+        return UnityEngine.Object.FindObjectOfType<PlayPanel>(true);
+    }
+
+    static bool SubSceneShown(string scene) => SceneManager.GetSceneByName(scene).GetRootGameObjects().All(r => r.activeSelf);
+
     [Fact]
-    public void Explore()
+    public void J6_TheHubsTabsShowTheirSubScenesAndNextLoadsTheNextStage()
     {
         Game.Boot();
-        ExampleGame.NewGame();
-        Game.Run(ExampleGame.InFirstTurn, 1200);
-        Managers.Stage.SkipLevelButtonPressed(); Game.Frames(100);
-        Managers.Stage.SkipLevelButtonPressed(); Game.Frames(100);
-        W(ExampleGame.Status() + " completed " + Managers.Stage.NumberOfCompletedStages);
-        var folder = Path.GetDirectoryName(SaveManager.saveDirectory.TrimEnd('/'));
-        W("folder " + folder + " save " + SaveManager.saveDirectory);
-        Host.Reset();
-        ExampleGame.Boot(Path.Combine(AppContext.BaseDirectory, "StreamingAssets"), folder);
+        Click(PlayPanel().missionSelectButton);
+        Game.Run(() => Managers.MetaMenu != null && Managers.MetaMenu.currentScene == MetaMenu.MetaMenuScene.Chapter);
+        Assert.Equal(MenuMode.newGameChapterSelect, Managers.InGameMenu.MenuMode);
+        var hub = Managers.MetaMenu;
+
+        Click(hub.perkButton);
+        Assert.Equal(MenuMode.perks, Managers.InGameMenu.MenuMode);
+        Assert.True(SubSceneShown(ExampleMenuJobs.PerksScene));
+        Click(hub.outfitButton);
+        Assert.Equal(MenuMode.outfits, Managers.InGameMenu.MenuMode);
+        Assert.True(SubSceneShown(ExampleMenuJobs.OutfitScene));
+        Assert.False(SubSceneShown(ExampleMenuJobs.PerksScene));
+
+        Click(hub.nextStageButton);
+        Game.Run(ExampleGame.InFirstTurn);
+        Assert.Equal("Game_Example", Managers.Stage.currentStage.stageID);
+    }
+
+    [Fact]
+    public void J7_AChapterReplaysAsAFlashbackWithoutLosingProgress()
+    {
+        FinishCampaign();
+        Assert.True(Managers.Stage.LastStageCompleted);
+        Click(Managers.MetaMenu.chapterButton);
+        Game.Run(() => Managers.InGameMenu.chapterSelectPanel.IsActive);
+
+        var card = Managers.InGameMenu.chapterSelectPanel.missionLevelsPopup;
+        card.SetStageID("Game_Example");
+        card.OnPlayAllClick();
+        Game.Run(() => Managers.InGameMenu.MenuMode == MenuMode.missionCharacterSelect && Level == "01 Lobby");
+        Click(Managers.InGameMenu.GetComponentInChildren<MissionCharacterSelectPanel>(true).StartButton);
+        Game.Run(ExampleGame.InFirstTurn);
+        Assert.Equal(LevelManager.ReturnMode.FlashbackMission, Managers.Level.returnMode);
+        Assert.Contains("completedStage[] = Game_Example", Progress);
+        Assert.Contains("completedStage[] = Dialog_Example", Progress);
+    }
+
+    [Fact]
+    public void J8_AnUnlockedDreamPlaysWithTheChosenSquad()
+    {
+        FinishCampaign();
+        var folder = LevelFile.Directory(ExampleMenuJobs.Dream, LevelFile.LevelType.Official);
+        Assert.Equal(1, Managers.Progress.GetNewMissionCount());
+        var card = Managers.DreamsPanel.missionLevelsPopup;
+        card.SetDirectory(folder);
+        card.OnPlayAllClick();
+        Game.Run(() => Managers.InGameMenu.MenuMode == MenuMode.missionCharacterSelect);
+        Click(Managers.InGameMenu.GetComponentInChildren<MissionCharacterSelectPanel>(true).StartButton);
+        Game.Run(() => Managers.Turn.IsWizardTurn() && Lists.RealWizards.Count > 0);
+        Assert.Equal(ExampleMenuJobs.Dream, Managers.Level.currentFile.folder);
+        Assert.Equal(LevelManager.ReturnMode.FlashbackMission, Managers.Level.returnMode);
+        Assert.Equal(Managers.Level.currentFile.GetSaveDataString(), Managers.Level.replacementLevelName);
+    }
+
+    [Fact]
+    public void ContinueIsOfferedOnlyWithProgressAndAfterTheCampaignOpensTheChapters()
+    {
+        Game.Boot();
+        var play = PlayPanel();
+        Game.Frames(2);
+        Assert.False(play.playButton.gameObject.activeSelf);
+
+        FinishCampaign();
+        Reboot();
+        Click(PlayPanel().playButton);
+        Game.Run(() => Managers.MetaMenu != null && Managers.InGameMenu.MenuMode == MenuMode.chapterSelect);
+        Assert.Null(Managers.Stage.currentStage);
+    }
+
+    [Fact]
+    public void PauseMenuOffersWhatTheStageAllowsAndMenuReturnsToTheTitle()
+    {
+        StartCampaign();
+        var menu = PauseMenu();
+        Assert.True(menu.restartButton.gameObject.activeSelf);
+        Assert.Equal("Skip Level", menu.skipLevelButton.myText.text);
+        Assert.False(menu.missionSelectButton.gameObject.activeSelf);
+        Press(Key.Escape);
+
+        SkipMission();
+        menu = PauseMenu();
+        Assert.Equal("Restart Scene", menu.restartButton.myText.text);
+        Assert.Equal("Skip Scene", menu.skipLevelButton.myText.text);
+
+        Click(menu.menuButton);
         Game.Run(() => Managers.MainMenu != null && Managers.MainMenu.mainMenuLoaded);
-        Game.Frames(10);
-        W(ExampleGame.Status() + " completed " + Managers.Stage.NumberOfCompletedStages + " loaded " + Managers.Stage.hasBeenLoaded + " save " + SaveManager.saveDirectory);
-        W(File.ReadAllText(Path.Combine(SaveManager.saveDirectory, "Progress.txt")));
+        Assert.Equal(ExampleGame.MainMenuScene, Scene);
+        Assert.Equal(MenuMode.main, Managers.MainMenu.MenuMode);
+    }
+
+    [Fact]
+    public void QuitFromTheTitleOrThePauseMenuEndsTheGame()
+    {
+        Game.Boot();
+        if (MenuHelper.GetMode() == MenuMode.privacyFirstLaunch)
+            Click(UnityEngine.Object.FindObjectOfType<FirstLaunchMenuPanel>(true).playButton);
+        Click(Managers.MainMenu.quitButton);
+        Assert.True(Host.QuitRequested);
+
+        StartCampaign();
+        Assert.False(Host.QuitRequested);
+        Click(PauseMenu().quitButton);
+        Assert.True(Host.QuitRequested);
+    }
+
+    [Fact]
+    public void ReplayingAChapterFromTheTitleRewindsProgressToItsCheckpoint()
+    {
+        FinishCampaign();
+        Reboot();
+        Click(PlayPanel().missionSelectButton);
+        var chapters = Managers.InGameMenu.chapterSelectPanel;
+        Game.Run(() => chapters.IsActive && chapters.NewGameChapterSelect);
+        var polaroid = chapters.chapterLines[0].polaroids[0];
+        Assert.Equal("Game_Example", polaroid.myStage.stageID);
+
+        chapters.MissionPolaroidClicked(polaroid);
+        Click(chapters.confirmOverwriteButton);
+        Game.Run(ExampleGame.InFirstTurn);
+        Assert.Equal("Game_Example", Managers.Stage.currentStage.stageID);
+        Assert.Equal(LevelManager.ReturnMode.Campaign, Managers.Level.returnMode);
+        Assert.DoesNotContain("completedStage", Progress);
     }
 }

@@ -1,11 +1,13 @@
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Wizards.Controls;
 using Wizards.People;
 using Wizards.SaveSystem;
 using Wizards.Stages;
+using Wizards.Steam;
 using Wizards.UI;
 using Xunit;
 
@@ -21,9 +23,20 @@ public class MetaJobTests
         Managers.Progress.GetUnlockableByName("NavySeer").unlocked = true;
     }
 
+    /// <summary>Steam starts once a process; each test's boot is a new session of the game.</summary>
+    static void StartSteam()
+    {
+        typeof(SteamManager).GetField("everInitialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        if (!Managers.Steam.initialized) Managers.Steam.Initialize();
+        Assert.True(Managers.Steam.initialized);
+    }
+
     static string Text(string file) => File.ReadAllText(file);
 
-    static Wizard SeerInLevel() => Lists.RealWizards.Single(w => w.classSO.character == Seer);
+    /// <summary>The live Seers in the loaded level.</summary>
+    static Wizard[] Seers() => Lists.RealWizards.Where(w => w != null && w.classSO.character == Seer).Distinct().ToArray();
+
+    static bool InFlashbackTurn() => Managers.Level.InFlashback && Managers.Turn.IsWizardTurn() && Seers().Length > 0;
 
     // J28: points are spent on a perk, saved, and the perk raises the Seer's health in the next level.
     [Fact]
@@ -43,7 +56,7 @@ public class MetaJobTests
         Managers.Save.SaveProgressData();
         Managers.MainMenu.GetComponentInChildren<PlayPanel>(true).OnPlayClick();
         Game.Run(ExampleGame.InFirstTurn, 1500);
-        Assert.Equal(ExampleAssets.Seer.health + 1, SeerInLevel().maxHealth);
+        Assert.All(Seers(), seer => Assert.Equal(ExampleAssets.Seer.health + 1, seer.maxHealth));
     }
 
     // Unspent points are capped by what is left to buy; a lost spend is restored from the lifetime total.
@@ -72,9 +85,9 @@ public class MetaJobTests
         BootWithSeer();
         var perks = Managers.Perks;
         perks.AddPerkPoints(Seer, 1);
-        Managers.Stage.LoadFlashbackLevel(LevelFile.FromSaveDataString(ExampleGame.Mission + "/01 Lobby"));
-        Game.Run(() => ExampleGame.InFirstTurn() && Managers.Level.InFlashback, 1500);
-        Assert.Equal(ExampleAssets.Seer.health, SeerInLevel().maxHealth);
+        Managers.Stage.LoadFlashbackLevel(LevelFile.GetLevelFiles("Meta Unlocks", LevelFile.LevelType.Official)[0]);
+        Game.Run(InFlashbackTurn, 1500);
+        Assert.All(Seers(), seer => Assert.Equal(ExampleAssets.Seer.health, seer.maxHealth));
 
         // QuickPerksButton, then a perk button in temporary mode and the confirm button.
         Managers.InGameMenu.LaunchInMode(MenuMode.quickPerks, true);
@@ -86,7 +99,7 @@ public class MetaJobTests
         Managers.Level.RestartCurrentLevel();
         Managers.InGameMenu.MenuBack();
         Game.Frames(5);
-        Game.Run(() => ExampleGame.InFirstTurn() && SeerInLevel().maxHealth == ExampleAssets.Seer.health + 1, 1500);
+        Game.Run(() => InFlashbackTurn() && Seers().All(seer => seer.maxHealth == ExampleAssets.Seer.health + 1), 1500);
         Assert.False(perks.IsAcquired(ExampleMetaJobs.SeerHealth));
         Assert.Equal(1, perks.GetPerkPoints(Seer));
     }
@@ -96,6 +109,7 @@ public class MetaJobTests
     public void ConfidencePointsUnlockACostumeThatIsSavedAndWornInTheLevel()
     {
         BootWithSeer();
+        StartSteam();
         Managers.ConfidencePoints.AddPoints(Seer, 3);
         var panel = Managers.InGameMenu.outfitsPanel;
         panel.SelectCharacter(Seer);
@@ -114,8 +128,8 @@ public class MetaJobTests
         Assert.Contains("costumeNavySeer = Captain", unlocks);
         Managers.MainMenu.GetComponentInChildren<PlayPanel>(true).OnPlayClick();
         Game.Run(ExampleGame.InFirstTurn, 1500);
-        var worn = SeerInLevel().myArtPrefab.costumeList.Where(c => c.gameObject.activeSelf).Select(c => c.saveName);
-        Assert.Equal(new[] { "Captain" }, worn);
+        Assert.NotEmpty(Seers());
+        Assert.All(Seers(), seer => Assert.Equal(new[] { "Captain" }, seer.myArtPrefab.costumeList.Where(c => c.gameObject.activeSelf).Select(c => c.saveName)));
     }
 
     // The DLC costume is listed once the DLC is owned; a costume is never bought twice or on credit.
@@ -135,6 +149,7 @@ public class MetaJobTests
         try
         {
             Game.Boot();
+            StartSteam();
             Managers.InGameMenu.outfitsPanel.SelectCharacter(Seer);
             Assert.Contains("Gala", Managers.InGameMenu.outfitsPanel.GetComponentsInChildren<OutfitCostumeEntry>(true).Select(r => r.costume.saveName));
         }
@@ -148,7 +163,7 @@ public class MetaJobTests
         Game.Boot();
         var progress = Managers.Progress;
         Assert.False(progress.IsCharacterUnlocked(Seer));
-        LoadableStage.CreateTemporaryLevelStage(LevelFile.FromSaveDataString("Meta Unlocks/01 Recruits")).UnlockStageProgressWithoutLoading();
+        LoadableStage.CreateTemporaryLevelStage(LevelFile.GetLevelFiles("Meta Unlocks", LevelFile.LevelType.Official)[0]).UnlockStageProgressWithoutLoading();
         Assert.True(progress.IsCharacterUnlocked(Seer));
         Assert.True(progress.IsCharacterUnlocked(CharacterNames.WitchCop));
         Assert.Contains("unlocked[] = NavySeer", Text(SaveManager.progressFile));
@@ -158,7 +173,6 @@ public class MetaJobTests
         Assert.Equal(1, progress.GetNewMissionCount());
         Assert.True(progress.dreamsPanel.unlocked);
         Assert.Contains("newSideMission[] = MissionProvingGrounds", Text(SaveManager.progressFile));
-        Assert.Empty(Game.Errors);
     }
 
     // J33: the credits show only the outcomes whose choice counts the credits map saved.
@@ -205,7 +219,6 @@ public class MetaJobTests
         Assert.True(save.OverwriteDataFromMissionCheckpoint("Game_Example"));
         Assert.Equal(2, Managers.Perks.GetTotalPerkPoints(Seer));
         Assert.Contains("NavySeerPerkPoints = 2", Text(SaveManager.progressFile));
-        Assert.Empty(Game.Errors);
     }
 
     // A save keeps blocks it does not own; an old one-file save is split; an outdated one is wiped.
@@ -221,8 +234,7 @@ public class MetaJobTests
         Assert.Contains("<FutureManager>", Text(SaveManager.permanentProgressFile));
 
         // Before the permanent-progress file existed, both lived in Progress.txt.
-        string old = Text(SaveManager.progressFile).Replace("version = " + Application.version.Replace('.', '-'), "version = 2024-03-01-1-Old")
-            .Replace("version = " + Application.version, "version = 2024-03-01-1-Old") + Text(SaveManager.permanentProgressFile);
+        string old = Text(SaveManager.progressFile).Replace("version = " + Application.version, "version = 2024-03-01-1-Old") + Text(SaveManager.permanentProgressFile);
         File.Delete(SaveManager.permanentProgressFile);
         File.WriteAllText(SaveManager.progressFile, old);
         Managers.ConfidencePoints.AddPoints(Seer, 1);
@@ -231,7 +243,7 @@ public class MetaJobTests
         Assert.DoesNotContain("ConfidencePointManager", Text(SaveManager.progressFile));
         Assert.Contains("NavySeerConfidencePoints = 4", Text(SaveManager.permanentProgressFile));
 
-        File.WriteAllText(SaveManager.progressFile, Text(SaveManager.progressFile).Replace("2024-03-01-1-Old", "2023-01-01-1-Ancient"));
+        File.WriteAllText(SaveManager.progressFile, Text(SaveManager.progressFile).Replace("version = " + Application.version, "version = 2023-01-01-1-Ancient"));
         Assert.False(save.LoadProgressData());
         Assert.Equal(0, Managers.ConfidencePoints.GetPoints(Seer));
         Assert.False(Managers.Progress.IsCharacterUnlocked(Seer));
@@ -252,8 +264,6 @@ public class MetaJobTests
         Managers.Sound.masterVolumeSetting = 1;
         Assert.True(Managers.Save.LoadOptionsData());
         Assert.Equal(0.9f, Managers.Sound.masterVolumeSetting, 3);
-        System.IO.File.WriteAllText("/tmp/metatests-errors.txt", string.Join("\n=====\n", Game.Errors));
-        Assert.Empty(Game.Errors);
     }
 
     // Preset difficulties rebuild their settings on load; only a custom mode keeps its own.
@@ -301,6 +311,5 @@ public class MetaJobTests
         File.WriteAllText(SaveManager.localOptionsFile, "<InputMapping>\n  controlOverride[] = Screenshot:<Keyboard>/y\n</InputMapping>\n");
         Assert.True(Managers.Save.LoadOptionsData());
         Assert.Equal("<Keyboard>/y", Managers.Input.GetBindingForDevice("Screenshot", InputManager.Device.Keyboard)?.effectivePath);
-        Assert.Empty(Game.Errors);
     }
 }

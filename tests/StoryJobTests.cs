@@ -1,60 +1,160 @@
 using System.IO;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.InputSystem;
+using Wizards.Dialog;
+using Wizards.LevelBuilding;
+using Wizards.People;
 using Wizards.SaveSystem;
+using Wizards.UI;
 using Xunit;
 
+// J21 resume, J22 instructions, J23 tips and popups, J24 confidence goals, J25 ratings, J26 ink dialogue,
+// J27 in-level speech: through the example scene, the "Example Story" mission and the Dialog stage.
 public class StoryJobTests
 {
-    static void W(string s) => File.AppendAllText("/tmp/st/out.txt", s + "\n");
-    static void Errs() => W("ERRORS:\n" + string.Join("\n", Game.Errors.Select(e => string.Join("\n", e.Split('\n').Take(4))).Distinct()));
+    const string Story = "Example Story";
+
+    /// <summary>Boots and plays one level of the Example Story mission on its own, up to the wizards' first turn.</summary>
+    static void PlayStoryLevel(string file)
+    {
+        Game.Boot();
+        Managers.Stage.LoadFlashbackLevel(new LevelFile(Story, file));
+        Game.Run(() => Managers.Level != null && Managers.Level.currentFile.folder == Story && Lists.RealWizards.Count > 0 && Managers.Turn.IsWizardTurn(), 1500);
+        Game.Frames(5);
+    }
+
+    static void Click()
+    {
+        Mouse.current.Press("leftButton");
+        Game.Frames(1);
+        Mouse.current.Release("leftButton");
+        Game.Frames(1);
+    }
+
+    static void Key(Key key)
+    {
+        Keyboard.current.Press(key);
+        Game.Frames(1);
+        Keyboard.current.Release(key);
+        Game.Frames(1);
+    }
+
+    static void Defeat(Person enemy) => enemy.TakeDamage(99, enemy.transform.position, Lists.RealWizards[0]);
+
+    static string Saved(string file) => File.ReadAllText(Path.Combine(SaveManager.saveDirectory, file));
 
     [Fact]
-    public void E1Campaign()
+    public void J21_QuittingMidLevelAndContinuingResumesTheLatestTurnState()
     {
-        W("=== E1");
         Game.Boot();
         ExampleGame.NewGame();
         Game.Run(ExampleGame.InFirstTurn, 1500);
-        Game.Frames(10);
-        W(ExampleGame.Status());
-        W("files: " + string.Join(", ", Directory.GetFiles(SaveManager.saveDirectory).Select(Path.GetFileName)));
-        var t0 = Directory.GetFiles(SaveManager.saveDirectory, "Turn state 0*").FirstOrDefault();
-        if (t0 != null) W(string.Join("\n", File.ReadAllLines(t0).Take(14)));
-        W("instr: " + string.Join(",", Managers.Instructions.instructionQueue.Select(i => i.GetType().Name)) + " tut=" + Managers.Instructions.currentTutorialName + " allow=" + Managers.Instructions.AllowCommit() + " complete=" + Managers.Instructions.LevelComplete());
-        W("tips: " + Managers.Tips.thisLevelTips.Count);
-        W("prevsession: " + Managers.Save.GetPreviousSessionLevel() + " should=" + Managers.Save.ShouldLoadPreviousTurnState());
-        Errs();
+        var seer = Lists.RealWizards.First(w => w.classSO.className == "Seer");
+        seer.TakeDamage(2, seer.transform.position + Vector3.forward, Lists.Enemies[0]);
+        Game.Frames(30);
+        Managers.Save.SaveTurnState(); // as the start of the next wizard turn does
+        Assert.True(Managers.Save.ShouldLoadPreviousTurnState());
+
+        Managers.Stage.LoadMainMenuScene(); // quit to the title menu mid-level
+        Game.Run(() => Managers.MainMenu != null && Managers.MainMenu.mainMenuLoaded);
+        Managers.Stage.ContinueGame();
+        Game.Run(ExampleGame.InFirstTurn, 1500);
+        Assert.Equal(4, Lists.RealWizards.First(w => w.classSO.className == "Seer").currentHealth);
     }
 
     [Fact]
-    public void E2Story()
+    public void J22_TheTutorialInstructionBlocksCommitUntilDoneAndTheObjectivesCompleteTheLevel()
     {
-        W("=== E2");
-        Game.Boot();
-        Managers.Stage.LoadMissionWithoutStage(new LevelFile("Example Story", ""));
-        for (int i = 0; i < 400; i++)
-        {
-            Game.Frames(i < 100 ? 1 : 20); if (i > 100 && i % 10 != 0 && !Mode.GameSpeech()) continue;
-            W(i + ": " + ExampleGame.Status() + " mode=" + Mode.mode + " script=" + Managers.Speech.ScriptName + " stage=" + Managers.Speech.currentScript?.stage + " canvas=" + (Managers.Speech.canvas != null) + " instr=" + string.Join(",", Managers.Instructions.instructionQueue.Select(x => x.GetType().Name)) + " tips=" + Managers.Tips.thisLevelTips.Count);
-            if (Mode.GameSpeech()) { UnityEngine.InputSystem.Keyboard.current.Press(UnityEngine.InputSystem.Key.Space); Game.Frames(1); UnityEngine.InputSystem.Keyboard.current.Release(UnityEngine.InputSystem.Key.Space); }
-        }
-        Errs();
+        PlayStoryLevel("01 Briefing");
+        Assert.Equal("SaveSeer", Managers.Instructions.currentTutorialName);
+        Assert.Contains("Save Zan", Managers.Instructions.CurrentInstruction.GetText());
+        Assert.False(Managers.Instructions.AllowCommit());
+        Assert.False(Managers.Instructions.LevelComplete());
+
+        foreach (var enemy in Lists.Enemies.ToList()) Defeat(enemy);
+        Game.Run(() => Managers.Instructions.LevelComplete(), 600);
+        Assert.True(Managers.Instructions.AllowCommit());
     }
 
     [Fact]
-    public void E3Dialog()
+    public void J23_LevelTipsShowAndADismissedPopupIsRememberedInUnlockProgress()
     {
-        W("=== E3");
+        PlayStoryLevel("01 Briefing");
+        Assert.Equal(3, Managers.Tips.thisLevelTips.Count); // the default tip and the level's two
+        Managers.Tips.NextTip();
+        Assert.Equal("Punch the cop before he shoots.", Managers.Tips.text.text);
+
+        var seer = Lists.RealWizards[0];
+        Managers.Message.SendMessage("FreeMovement", seer);
+        Assert.Empty(Game.Errors.Where(e => e.Contains("TutorialBox")));
+        var box = Object.FindObjectsOfType<TutorialBox>(true).Single();
+        Assert.Equal("FreeMovement", box.tutorialID);
+        box.HideTutorialBox(); // its close button
+        Assert.Contains("tutorialID[] = FreeMovement", Saved("UnlockProgress.txt"));
+    }
+
+    [Fact]
+    public void J24_CompletedGoalsGiveConfidencePointsOnceAndAreSaved()
+    {
+        PlayStoryLevel("02 Goals");
+        var goals = Managers.Level.confidenceGoals.ToList();
+        Assert.Equal(2, goals.Count);
+        foreach (var enemy in Lists.Enemies.ToList()) Defeat(enemy);
+        Game.Frames(5);
+
+        foreach (var goal in goals) Managers.ConfidencePoints.ProcessGoal(goal); // as the level end results do
+        foreach (var goal in goals) Managers.ConfidencePoints.ProcessGoal(goal);
+        Managers.Save.SaveProgressData();
+        Assert.Equal(1, Managers.ConfidencePoints.GetPoints(CharacterNames.NavySeer));
+        var saved = Saved("UnlockProgress.txt");
+        Assert.Contains("02 Goals|Official|ZanClearEnemiesByTurnGoal", saved);
+        Assert.DoesNotContain("AllWizardsFullHealthGoal", saved);
+    }
+
+    [Fact]
+    public void J25_ALevelRatingIsStoredInRatingsAndShownNextTime()
+    {
         Game.Boot();
-        W("booted");
+        ExampleGame.NewGame();
+        Game.Run(ExampleGame.InFirstTurn, 1500);
+        Managers.InGameMenu.LaunchInMode(MenuMode.levelRating);
+        Game.Frames(2);
+        var panel = Object.FindObjectOfType<LevelRatingPanel>();
+        panel.OnRatingNegativeClicked();
+        panel.problemTextField.text = "";
+        panel.OnProblemSubmitClicked();
+        Assert.Contains(Managers.Level.currentFile.MetricName + " = -1|", Saved("Ratings.txt"));
+
+        Managers.InGameMenu.LaunchInMode(MenuMode.levelRating);
+        Game.Frames(2);
+        Assert.True(panel.ratingNegativeButton.isSelected);
+        panel.OnRatingPositiveClicked();
+        Assert.Equal(1, Managers.Ratings.GetRatingForLevel(Managers.Level.currentFile.MetricName).rating);
+    }
+
+    [Fact]
+    public void J26_TheDialogStageShowsItsLinesCompletesAndRecordsTheDialog()
+    {
+        Game.Boot();
         Managers.Stage.LoadStage(ExampleGame.StageList.GetStageByID("Dialog_Example"));
-        W("loadstage");
-        for (int i = 0; i < 60; i++)
-        {
-            Game.Frames(i < 40 ? 1 : 20);
-            W(i + ": " + ExampleGame.Status() + " mode=" + Mode.mode + " canvas=" + (Managers.Conversation.canvas != null) + " completed=" + Managers.Conversation.completed);
-        }
-        Errs();
+        Game.Run(() => Managers.Conversation?.canvas != null && Managers.Conversation.canvas.SpeechBubbleCount > 0, 300);
+        Assert.Equal("Example Dialog", Managers.Conversation.lastDialogFile);
+        Game.Run(() => { Click(); return Managers.Stage.IsStageCompleted("Dialog_Example"); }, 300);
+        Assert.Contains("lastDialogFile = Example Dialog", Saved("Progress.txt"));
+        Assert.Empty(Game.Errors.Where(e => e.Contains("Conversation")));
+    }
+
+    [Fact]
+    public void J27_TheLevelScriptMakesTheWizardsSpeakAndPlayResumesAfterTheLastLine()
+    {
+        Game.Boot();
+        Managers.Stage.LoadMissionWithoutStage(new LevelFile(Story, ""));
+        Game.Run(() => Mode.GameSpeech(), 900);
+        Assert.Equal("TrainDoorSpeech", Managers.Speech.ScriptName);
+        Game.Run(() => Managers.Speech.canvas != null && Managers.Speech.canvas.GetComponentsInChildren<GameSpeechBubble>().Any(b => b.HasText), 300);
+        Game.Run(() => { Click(); return !Mode.GameSpeech(); }, 900);
+        Assert.True(Mode.Game());
+        Assert.Equal(1, Managers.Speech.currentScript.stage);
     }
 }

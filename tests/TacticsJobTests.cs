@@ -12,10 +12,13 @@ public class TacticsJobTests
 
     static void FirstTurn()
     {
+        foreach (var button in new[] { "leftButton", "rightButton" }) Mouse.current.Release(button);
+        foreach (var key in new[] { UnityEngine.InputSystem.Key.Space, UnityEngine.InputSystem.Key.LeftCtrl }) Keyboard.current.Release(key);
         Game.Boot();
-        Managers.Stage.LoadFlashbackLevel(new Wizards.SaveSystem.LevelFile(ExampleGame.Mission, "01 Lobby"));
-        Game.Run(ExampleGame.InFirstTurn, 1200);
-        Game.Frames(5);
+        Managers.Stage.LoadFlashbackLevel(new Wizards.SaveSystem.LevelFile(ExampleTacticsJobs.Mission, "01 Corridor"));
+        Game.Run(() => Managers.Turn != null && Lists.RealWizards.Count > 0 && Managers.Turn.IsWizardTurn(), 1200);
+        Game.Frames(60); // the camera glides to the level's view
+        Game.Errors.Clear();
     }
 
     static Wizard WizardNamed(string name) => Lists.RealWizards.First(w => w.classSO.className == name);
@@ -45,6 +48,18 @@ public class TacticsJobTests
     }
 
     [Fact]
+    public void Explore()
+    {
+        FirstTurn();
+        W(ExampleGame.Status());
+        foreach (var w in Lists.RealWizards) W(w.name + " " + w.gridPosition + " deployed " + w.IsDeployed + " sel " + w.SelectedAbility + " abilities " + string.Join(",", w.abilityInstanceList.Select(a => a.GetType().Name)));
+        W("selected " + Managers.Control.GetSelectedWizard() + " starts " + Lists.StartingPositions.Count + " interactibles " + Lists.Interactibles.Count + " corridor " + Dev.PositionIsCorridorFloor(new GridPosition(2, 1)));
+        W("cam " + Managers.Camera.camera.transform.position + " " + Managers.Camera.camera.transform.rotation.eulerAngles);
+        W("buttons " + Managers.UI.abilityButtons.ActiveItems.Count());
+        W("errors " + Game.Errors.Count + "\n" + string.Join("\n", Game.Errors.Select(e => string.Join("\n", e.Split('\n').Take(4))).Distinct().Take(8)));
+    }
+
+    [Fact]
     public void TabNumberKeysAndClicksSelectWizardsAndAbilitiesAndHighlightTheirTargets()
     {
         FirstTurn();
@@ -63,6 +78,71 @@ public class TacticsJobTests
 
         Click("leftButton", seer.gridPosition);
         Assert.Same(seer, Managers.Control.GetSelectedWizard());
+        W(string.Join("\n", Game.Errors.Select(e => e.Split('\n')[0]).Distinct()));
+        Assert.Empty(Game.Errors);
+    }
+
+    [Fact]
+    public void ReleasingTheOrderButtonOnAReachableTileWalksTheWizardThereAndSavesAnUndoPoint()
+    {
+        FirstTurn();
+        Wizard seer = WizardNamed("Seer");
+        Assert.IsType<Move>(seer.SelectedAbility);
+        int actionPoints = seer.actionPointsRemaining;
+        var target = new GridPosition(2, 3);
+
+        Click("rightButton", target);
+        Game.Run(() => seer.gridPosition == target && !Managers.Turn.GetUnitIsActing(), 600);
+        Assert.Equal(actionPoints - 1, seer.actionPointsRemaining);
+        Assert.True(System.IO.File.Exists(Wizards.SaveSystem.SaveManager.saveDirectory + "Move state 0.gsf"));
+        W(string.Join("\n", Game.Errors.Select(e => e.Split('\n')[0]).Distinct()));
+        Assert.Empty(Game.Errors);
+    }
+
+    [Fact]
+    public void ScrollDragAndKeysZoomPanRotateAndResetTheCameraAndCtrlSlowsTime()
+    {
+        FirstTurn();
+        Transform camera = Managers.Camera.camera.transform;
+        float Distance() => Vector3.Distance(camera.position, Managers.Camera.lookPosition);
+        float distance = Distance();
+        Vector3 look = Managers.Camera.lookPosition;
+        Quaternion rotation = camera.rotation;
+
+        Mouse.current.Scroll(new Vector2(0, 1));
+        Game.Frames(2);
+        Assert.True(Distance() > distance + 1f);
+
+        Mouse.current.MoveTo(new Vector2(900, 500));
+        Keyboard.current.Press(UnityEngine.InputSystem.Key.Space);
+        Game.Frames(2);
+        Mouse.current.MoveTo(new Vector2(600, 500));
+        Game.Frames(2);
+        Keyboard.current.Release(UnityEngine.InputSystem.Key.Space);
+        Game.Frames(2);
+        W("look " + look + " -> " + Managers.Camera.lookPosition);
+        Assert.True(Managers.Camera.lookPosition.x > look.x + 1f); // the ground follows the pointer left
+
+        Mouse.current.Press("rightButton");
+        for (int x = 600; x <= 1000; x += 20) { Mouse.current.MoveTo(new Vector2(x, 500)); Game.Frames(1); }
+        W("rot " + rotation.eulerAngles + " -> " + camera.rotation.eulerAngles + " ts " + Time.timeScale);
+        Assert.True(Quaternion.Angle(rotation, camera.rotation) > 10f);
+        Assert.True(Time.timeScale < 1f);
+        Mouse.current.Release("rightButton");
+
+        Key(UnityEngine.InputSystem.Key.C);
+        Game.Frames(120);
+        Assert.Equal(distance, Distance(), 1);
+        Assert.True(Vector3.Distance(look, Managers.Camera.lookPosition) < 0.1f);
+        Assert.True(Quaternion.Angle(rotation, camera.rotation) < 1f);
+        Assert.Equal(1f, Time.timeScale);
+
+        Keyboard.current.Press(UnityEngine.InputSystem.Key.LeftCtrl);
+        Game.Frames(2);
+        Assert.Equal(0.2f, Time.timeScale, 2);
+        Keyboard.current.Release(UnityEngine.InputSystem.Key.LeftCtrl);
+        Game.Frames(60);
+        Assert.Equal(1f, Time.timeScale);
         W(string.Join("\n", Game.Errors.Select(e => e.Split('\n')[0]).Distinct()));
         Assert.Empty(Game.Errors);
     }

@@ -179,12 +179,12 @@ namespace Wizards.Interactive
         #endregion
 
         #region Updates and Lists
-        private void OnEnable()
+        protected virtual void OnEnable()
         {
             Lists.AddActiveObject(this);
         }
 
-        private void OnDisable()
+        protected virtual void OnDisable()
         {
             Lists.RemoveActiveObject(this);
         }

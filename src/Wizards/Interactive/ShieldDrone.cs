@@ -143,14 +143,16 @@ namespace Wizards.Interactive
 		public override Vector3 ActionButtonPosition { get { return transform.position + Vector3.up; } }
 
 
-		protected virtual void OnEnable()
+		protected override void OnEnable()
 		{
+			base.OnEnable();
 			Lists.ShieldDrones.Add(this);
 		}
 
 
-		protected virtual void OnDisable()
+		protected override void OnDisable()
 		{
+			base.OnDisable();
 			Lists.ShieldDrones.Remove(this);
 		}
 

@@ -60,14 +60,16 @@ namespace Wizards.Interactive
             }
         }
 
-        protected virtual void OnEnable()
+        protected override void OnEnable()
         {
+            base.OnEnable();
             Managers.Message.StartListening("Rewind", DestroyMe);
             Managers.Message.StartListening("LevelComplete", DestroyMe);
         }
 
-        protected virtual void OnDisable()
+        protected override void OnDisable()
         {
+            base.OnDisable();
             Managers.Message.StopListening("Rewind", DestroyMe);
             Managers.Message.StopListening("LevelComplete", DestroyMe);
         }

@@ -1446,7 +1446,7 @@ namespace Wizards.SaveSystem
 				LevelMeta header = LoadLevelMeta(result);
 				// Sessions that return to another mode are not offered, except LevelEditor
 				// sessions when developer mode is on.
-				if(header.header.returnMode == null || header.header.returnMode == LevelManager.ReturnMode.None || (Managers.Debug.DeveloperMode() && header.header.returnMode == LevelManager.ReturnMode.LevelEditor))
+				if(header.header.returnMode == null || header.header.returnMode == LevelManager.ReturnMode.Campaign || (Managers.Debug.DeveloperMode() && header.header.returnMode == LevelManager.ReturnMode.LevelEditor))
 				{
 					return header.header.levelFile;
 				}

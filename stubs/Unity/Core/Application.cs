@@ -17,7 +17,8 @@ namespace UnityEngine
         static string persistent = Path.Combine(Path.GetTempPath(), "UnityPersistentData");
         public static string persistentDataPath { get { Directory.CreateDirectory(persistent); return persistent; } }
         public static bool isEditor => false;
-        public static string version => "1.0";
+        /// <summary>The build's version (Player Settings); the host sets it.</summary>
+        public static string version { get; set; } = "1.0";
         public static string unityVersion => "stand-in";
         public static int targetFrameRate { get; set; } = -1;
 
