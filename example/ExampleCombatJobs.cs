@@ -17,7 +17,7 @@ public static class ExampleCombatJobs
     public static void Build()
     {
         Gunman = Character("Gunman", 3, 1, ExampleAssets.Asset<PredictedShootWizard>("Tracking Shot",
-            a => { a.displayName = "Tracking Shot"; a.standardDamage = 1; a.range = 6; a.adaptive = true; }), ExampleAssets.Cop.abilityList[0]);
+            a => { a.displayName = "Tracking Shot"; a.standardDamage = 1; a.range = 6; a.adaptive = true; a.beamObject = null; }), ExampleAssets.Cop.abilityList[0]);
         Recruit = Character("Recruit", 1, 2, ExampleAssets.Witch.abilityList[0]);
         ExampleAssets.Witch.abilityList[0].Set("stunAmount", 1);
         ExampleGame.PermanentEssentials.GetComponentInChildren<SaveManager>(true).saveablesList.AddRange(new[]
@@ -36,11 +36,15 @@ public static class ExampleCombatJobs
         var area = ui.turnButtonArea;
         for (var t = area.transform; t != null; t = t.parent) t.gameObject.SetActive(true);
         area.curve = AnimationCurve.Linear(0, 0, 1, 1);
+        area.actionsWarningText = Add<TMPro.TextMeshProUGUI>(area.actionsWarning.transform, "Text");
+        area.wizardsOutsideRoomNoticeText = Add<TMPro.TextMeshProUGUI>(area.wizardsOutsideRoomNotice.transform, "Text");
+        // The objectives panel's entries show an icon beside their text.
+        foreach (var panel in ExampleGame.Essentials.GetComponentsInChildren<InstructionPanel>(true))
+            Add<UnityEngine.UI.Image>(panel.entryPrefab.transform, "Icon");
         var foresee = TurnButton<PreviewButton>(area.transform);
         foresee.buttonArea = area;
         ui.forseeButton = foresee;
-        ui.commitButton.transform.SetParent(area.transform, false);
-        ui.commitButton.gameObject.SetActive(true);
+        for (var t = ui.commitButton.transform; t != null; t = t.parent) t.gameObject.SetActive(true);
         ui.commitButton.gameObject.AddComponent<RoundedPanel>();
         ui.commitButton.buttonArea = area;
         TurnButton<RewindButton>(area.transform);

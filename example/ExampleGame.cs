@@ -37,7 +37,7 @@ public static class ExampleGame
         Essentials = ExamplePrefabs.BuildEssentials();
         ExampleMetaJobs.Build(PermanentEssentials, Essentials);
         ExampleCombatJobs.Build();
-        ExampleToolsJobs.Build(PermanentEssentials, Essentials);
+        ExampleToolsJobs.Build(PermanentEssentials);
         ExampleStoryJobs.Build(Essentials);
         RegisterScenes();
         // The pointer rests mid-screen, as a desktop cursor would, not on the menus' corner.

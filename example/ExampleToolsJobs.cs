@@ -9,7 +9,7 @@ public static class ExampleToolsJobs
 {
     public const string Commentary = "Lobby Commentary";
 
-    public static void Build(GameObject permanentEssentials, GameObject essentials)
+    public static void Build(GameObject permanentEssentials)
     {
         var t = permanentEssentials.transform;
         t.GetComponentInChildren<FeedbackManager>(true).Set("trelloBoard", "Example Feedback");

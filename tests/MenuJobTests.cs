@@ -249,8 +249,8 @@ public class MenuJobTests
         FinishCampaign();
         Reboot();
         Click(PlayPanel().missionSelectButton);
+        Game.Run(() => Managers.InGameMenu.chapterSelectPanel.IsActive && Managers.InGameMenu.chapterSelectPanel.NewGameChapterSelect);
         var chapters = Managers.InGameMenu.chapterSelectPanel;
-        Game.Run(() => chapters.IsActive && chapters.NewGameChapterSelect);
         var polaroid = chapters.chapterLines[0].polaroids[0];
         Assert.Equal("Game_Example", polaroid.myStage.stageID);
 

@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using Wizards;
 using Wizards.Dialog;
 using Wizards.LevelBuilding;
 using Wizards.People;
@@ -107,6 +108,7 @@ public class StoryJobTests
         foreach (var goal in goals) Managers.ConfidencePoints.ProcessGoal(goal);
         Managers.Save.SaveProgressData();
         Assert.Equal(1, Managers.ConfidencePoints.GetPoints(CharacterNames.NavySeer));
+        Assert.Throws<System.ArgumentOutOfRangeException>(() => Managers.ConfidencePoints.ProcessGoal(new AllWizardsFullHealthGoal())); // not this level's
         var saved = Saved("UnlockProgress.txt");
         Assert.Contains("02 Goals|Official|ZanClearEnemiesByTurnGoal", saved);
         Assert.DoesNotContain("AllWizardsFullHealthGoal", saved);
@@ -156,5 +158,35 @@ public class StoryJobTests
         Game.Run(() => { Click(); return !Mode.GameSpeech(); }, 900);
         Assert.True(Mode.Game());
         Assert.Equal(1, Managers.Speech.currentScript.stage);
+    }
+
+    [Fact]
+    public void StoredRatingsReadBackTheirProblemsTrimmedWithoutBlanks()
+    {
+        var rating = new LevelRatingData("-1| too long , ,confusing");
+        Assert.Equal(-1, rating.rating);
+        Assert.Equal(new[] { "confusing", "too long" }, rating.problems.OrderBy(p => p));
+        Assert.Equal(rating.ToString(), new LevelRatingData(rating.ToString()).ToString());
+    }
+
+    // Choose. / * [Spare her] She lives. #livlives / * [Leave] She goes. / - -> END  (as inklecate compiles it)
+    const string ChoiceDialog = "{\"inkVersion\":21,\"root\":[[\"^Choose.\",\"\\n\",\"ev\",\"str\",\"^Spare her\",\"/str\",\"/ev\",{\"*\":\"0.c-0\",\"flg\":20},"
+        + "\"ev\",\"str\",\"^Leave\",\"/str\",\"/ev\",{\"*\":\"0.c-1\",\"flg\":20},{\"c-0\":[\"\\n\",\"^She lives.\",\"#\",\"^livlives\",\"/#\",\"\\n\",{\"->\":\"0.g-0\"},{\"#f\":5}],"
+        + "\"c-1\":[\"\\n\",\"^She goes.\",\"\\n\",{\"->\":\"0.g-0\"},{\"#f\":5}],\"g-0\":[\"end\",null]}],\"done\",{\"#f\":1}],\"listDefs\":{}}";
+
+    [Fact]
+    public void AChosenBranchPlaysAndItsStoryFlagIsSavedInProgress()
+    {
+        Game.Boot();
+        Managers.Stage.LoadStage(ExampleGame.StageList.GetStageByID("Dialog_Example"));
+        Game.Run(() => Managers.Conversation?.canvas != null);
+        var dialog = new TextAsset(ChoiceDialog) { name = "Choice Dialog" };
+        Managers.Conversation.StartDialogStage(dialog); // as the Dialog stage does with its file
+        Game.Run(() => Managers.Conversation.canvas.ShowingChoices, 300);
+        Managers.Conversation.SelectChoiceIndex(0); // the first choice button's click
+        Game.Frames(2);
+        Assert.True(Managers.Conversation.ProgressFlagSet("sparedliv"));
+        Game.Run(() => { Click(); return Managers.Stage.IsStageCompleted("Dialog_Example"); }, 300);
+        Assert.Contains("savedFlag[] = sparedliv", Saved("Progress.txt"));
     }
 }

@@ -78,7 +78,7 @@ public class TacticsJobTests
 
         Click("leftButton", seer.gridPosition);
         Assert.Same(seer, Managers.Control.GetSelectedWizard());
-        W(string.Join("\n", Game.Errors.Select(e => e.Split('\n')[0]).Distinct()));
+        W(string.Join("\n", Game.Errors.Select(e => string.Join("\n", e.Split('\n').Take(12))).Distinct()));
         Assert.Empty(Game.Errors);
     }
 
@@ -95,7 +95,7 @@ public class TacticsJobTests
         Game.Run(() => seer.gridPosition == target && !Managers.Turn.GetUnitIsActing(), 600);
         Assert.Equal(actionPoints - 1, seer.actionPointsRemaining);
         Assert.True(System.IO.File.Exists(Wizards.SaveSystem.SaveManager.saveDirectory + "Move state 0.gsf"));
-        W(string.Join("\n", Game.Errors.Select(e => e.Split('\n')[0]).Distinct()));
+        W(string.Join("\n", Game.Errors.Select(e => string.Join("\n", e.Split('\n').Take(12))).Distinct()));
         Assert.Empty(Game.Errors);
     }
 
@@ -143,7 +143,7 @@ public class TacticsJobTests
         Keyboard.current.Release(UnityEngine.InputSystem.Key.LeftCtrl);
         Game.Frames(60);
         Assert.Equal(1f, Time.timeScale);
-        W(string.Join("\n", Game.Errors.Select(e => e.Split('\n')[0]).Distinct()));
+        W(string.Join("\n", Game.Errors.Select(e => string.Join("\n", e.Split('\n').Take(12))).Distinct()));
         Assert.Empty(Game.Errors);
     }
 }
