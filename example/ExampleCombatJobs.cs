@@ -1,8 +1,7 @@
 // What the fights of the "Combat Drills" mission need: a gunman who plans a tracking shot and fires it when the
-// wizards foresee, a one-health recruit, the witch's stunning punch, the conditions the status list holds, and the
-// turn buttons (Foresee, End Turn, Rewind, Restart) the player presses. Its levels are in StreamingAssets/Levels/Combat Drills.
+// wizards foresee, and the turn buttons (Foresee, End Turn) the player presses. Its level is in
+// StreamingAssets/Levels/Combat Drills.
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine;
 using Wizards.People;
 using Wizards.SaveSystem;
@@ -11,25 +10,18 @@ using static Placeholders;
 public static class ExampleCombatJobs
 {
     public const string Mission = "Combat Drills";
-    public static ClassData Gunman, Recruit;
+    public static ClassData Gunman;
 
     /// <summary>After the assets and both Essentials prefabs are built, before any scene loads.</summary>
     public static void Build()
     {
         Gunman = Character("Gunman", 3, 1, ExampleAssets.Asset<PredictedShootWizard>("Tracking Shot",
-            a => { a.displayName = "Tracking Shot"; a.standardDamage = 1; a.range = 6; a.adaptive = true; a.beamObject = null; }), ExampleAssets.Cop.abilityList[0]);
-        Recruit = Character("Recruit", 1, 2, ExampleAssets.Witch.abilityList[0]);
-        ExampleAssets.Witch.abilityList[0].Set("stunAmount", 1);
+            a => { a.displayName = "Tracking Shot"; a.standardDamage = 1; a.range = 6; a.adaptive = true; }), ExampleAssets.Cop.abilityList[0]);
+        ((PredictedShootWizard)Gunman.abilityList[0]).beamObject = null; // a shot without a drawn beam
         ExampleGame.PermanentEssentials.GetComponentInChildren<SaveManager>(true).saveablesList.AddRange(new[]
         {
             ExampleLevelPrefabs.Person<Enemy>("Enemy Gunman", Gunman, "Enemies"),
-            ExampleLevelPrefabs.Person<Wizard>("Wizard Recruit", Recruit, "Wizards"),
         });
-
-        var statusList = ExampleGame.PermanentEssentials.GetComponentInChildren<StatusItemManager>(true).statusDataList;
-        var status = statusList.assets.Where(s => s.name != "Stunned").ToList();
-        status.Add(ExampleAssets.Asset<StunnedCondition>("Stunned", c => { c.displayName = "Stunned"; c.showCount = true; }).Set("saveName", "Stunned"));
-        statusList.Set("list", status);
 
         // The turn buttons sit in the sliding turn button area.
         var ui = ExampleGame.Essentials.GetComponentInChildren<UIManager>(true);
@@ -40,15 +32,16 @@ public static class ExampleCombatJobs
         area.wizardsOutsideRoomNoticeText = Add<TMPro.TextMeshProUGUI>(area.wizardsOutsideRoomNotice.transform, "Text");
         // The objectives panel's entries show an icon beside their text.
         foreach (var panel in ExampleGame.Essentials.GetComponentsInChildren<InstructionPanel>(true))
+        {
             Add<UnityEngine.UI.Image>(panel.entryPrefab.transform, "Icon");
+            panel.entryPrefab.text ??= Add<TMPro.TextMeshProUGUI>(panel.entryPrefab.transform, "Text");
+        }
         var foresee = TurnButton<PreviewButton>(area.transform);
         foresee.buttonArea = area;
         ui.forseeButton = foresee;
         for (var t = ui.commitButton.transform; t != null; t = t.parent) t.gameObject.SetActive(true);
         ui.commitButton.gameObject.AddComponent<RoundedPanel>();
         ui.commitButton.buttonArea = area;
-        TurnButton<RewindButton>(area.transform);
-        TurnButton<RestartButton>(area.transform);
     }
 
     static ClassData Character(string name, int health, int actionPoints, params AbilitySO[] abilities)

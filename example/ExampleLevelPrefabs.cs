@@ -18,8 +18,7 @@ public static class ExampleLevelPrefabs
     };
 
     /// <summary>The people's animator: one idle state holding the FidgetBehaviour that PersonAnimator asks for.</summary>
-    static RuntimeAnimatorController personAnimations;
-    static RuntimeAnimatorController PersonAnimations => personAnimations ??= new RuntimeAnimatorController
+    static RuntimeAnimatorController PersonAnimations => new RuntimeAnimatorController
     {
         name = "Person",
         states = { new RuntimeAnimatorController.State { name = "Idle", behaviours = { ExampleAssets.Asset<Wizards.Animation.FidgetBehaviour>("Fidget", f => f.clipWeights = new[] { 1f }) } } },

@@ -121,6 +121,7 @@ public static class ExamplePrefabs
         ui.annotationPrefab = UIPrefab<Annotation>().gameObject;
         ui.classPanelPrefab = UIPrefab<ClassPanel>(typeof(CanvasGroup)).gameObject;
         ui.smallClassPanelPrefab = UIPrefab<ClassPanel>(typeof(CanvasGroup)).gameObject;
+        foreach (var panel in new[] { ui.classPanelPrefab, ui.smallClassPanelPrefab }) ExampleTacticsJobs.AddManaPips(panel);
         return root;
     }
 

@@ -24,8 +24,9 @@ public static class ExampleStoryJobs
         speech.canvasPrefab = canvas;
 
         // The objective panel's entries show their status icon on an Image (InstructionPanelEntry.Awake).
-        var entry = essentials.GetComponentInChildren<InstructionPanel>(true).entryPrefab;
-        if (entry.GetComponentInChildren<Image>() == null) Add<Image>(entry.transform, "Icon");
+        var ui = essentials.GetComponentInChildren<UIManager>(true);
+        foreach (var panel in new[] { ui.instructionPanel, ui.confidenceGoalPanel })
+            Add<Image>(panel.entryPrefab.transform, "Icon");
 
         var menu = essentials.GetComponentInChildren<InGameMenuManager>(true);
         var rating = Child(menu.transform, "LevelRatingPanel", true);

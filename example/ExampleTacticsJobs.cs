@@ -37,6 +37,17 @@ public static class ExampleTacticsJobs
         yield return tile;
     }
 
+    /// <summary>The class panel's mana pips: the panel shows one a mana point.</summary>
+    public static void AddManaPips(GameObject classPanel)
+    {
+        for (int i = 0; i < 4; i++)
+        {
+            var pip = Placeholders.Add<ManaPip>(classPanel.transform);
+            Placeholders.Fill(pip, pip.transform, classPanel.transform, 1);
+            classPanel.GetComponent<ClassPanel>().manaPips.Add(pip);
+        }
+    }
+
     /// <summary>
     /// '#' wall, '.' floor, ',' corridor floor, 'P' starting position (on corridor floor), 'S'/'W' wizards in the
     /// corridor, 'I' intel, 'E' enemy; the first row is the highest z.

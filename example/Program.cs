@@ -22,6 +22,9 @@ public static class Program
         // The shipped data is copied next to the program; --write-levels writes into the project's own copy.
         string streaming = writeLevels ? Path.Combine(FindProject(), "StreamingAssets") : Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
 
+        // A built game runs in its own folder, where SteamManager reads appver.txt.
+        data = Path.GetFullPath(data);
+        Directory.SetCurrentDirectory(AppContext.BaseDirectory);
         Console.WriteLine("Example: data " + streaming + ", save folder " + data);
         if (trace) Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Exception) Console.Error.WriteLine(stack); };
         ExampleGame.Boot(streaming, data);

@@ -14,6 +14,8 @@ public static class Game
 
     public static void Boot()
     {
+        // Each boot is a new session of the game, which may initialise Steam once.
+        typeof(Wizards.Steam.SteamManager).GetField("everInitialized", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
         Host.Reset();
         Errors.Clear();
         Application.logMessageReceived += (message, stack, type) =>

@@ -23,13 +23,7 @@ public class MetaJobTests
         Managers.Progress.GetUnlockableByName("NavySeer").unlocked = true;
     }
 
-    /// <summary>Steam starts once a process; each test's boot is a new session of the game.</summary>
-    static void StartSteam()
-    {
-        typeof(SteamManager).GetField("everInitialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-        if (!Managers.Steam.initialized) Managers.Steam.Initialize();
-        Assert.True(Managers.Steam.initialized);
-    }
+    static void StartSteam() => Assert.True(Managers.Steam.initialized);
 
     static string Text(string file) => File.ReadAllText(file);
 
@@ -56,6 +50,7 @@ public class MetaJobTests
         Managers.Save.SaveProgressData();
         Managers.MainMenu.GetComponentInChildren<PlayPanel>(true).OnPlayClick();
         Game.Run(ExampleGame.InFirstTurn, 1500);
+        Assert.NotEmpty(Seers());
         Assert.All(Seers(), seer => Assert.Equal(ExampleAssets.Seer.health + 1, seer.maxHealth));
     }
 
@@ -98,7 +93,6 @@ public class MetaJobTests
         Managers.Save.SaveProgressData();
         Managers.Level.RestartCurrentLevel();
         Managers.InGameMenu.MenuBack();
-        Game.Frames(5);
         Game.Run(() => InFlashbackTurn() && Seers().All(seer => seer.maxHealth == ExampleAssets.Seer.health + 1), 1500);
         Assert.False(perks.IsAcquired(ExampleMetaJobs.SeerHealth));
         Assert.Equal(1, perks.GetPerkPoints(Seer));

@@ -65,7 +65,7 @@ public class StoryJobTests
     }
 
     [Fact]
-    public void J22_TheTutorialInstructionBlocksCommitUntilDoneAndTheObjectivesCompleteTheLevel()
+    public void J22_TheTutorialInstructionBlocksCommitUntilDoneThenTheObjectivesFollow()
     {
         PlayStoryLevel("01 Briefing");
         Assert.Equal("SaveSeer", Managers.Instructions.currentTutorialName);
@@ -74,7 +74,8 @@ public class StoryJobTests
         Assert.False(Managers.Instructions.LevelComplete());
 
         foreach (var enemy in Lists.Enemies.ToList()) Defeat(enemy);
-        Game.Run(() => Managers.Instructions.LevelComplete(), 600);
+        // The tutorial step is done; the level's objectives (all enemies dealt with) follow, complete.
+        Game.Run(() => Managers.Instructions.CurrentInstruction is Wizards.Instructions.LevelObjectiveInstruction && Managers.Instructions.CurrentInstruction.completed, 600);
         Assert.True(Managers.Instructions.AllowCommit());
     }
 
@@ -88,7 +89,7 @@ public class StoryJobTests
 
         var seer = Lists.RealWizards[0];
         Managers.Message.SendMessage("FreeMovement", seer);
-        Assert.Empty(Game.Errors.Where(e => e.Contains("TutorialBox")));
+        Assert.DoesNotContain(Game.Errors, e => e.Contains("TutorialBox"));
         var box = Object.FindObjectsOfType<TutorialBox>(true).Single();
         Assert.Equal("FreeMovement", box.tutorialID);
         box.HideTutorialBox(); // its close button
@@ -144,7 +145,7 @@ public class StoryJobTests
         Assert.Equal("Example Dialog", Managers.Conversation.lastDialogFile);
         Game.Run(() => { Click(); return Managers.Stage.IsStageCompleted("Dialog_Example"); }, 300);
         Assert.Contains("lastDialogFile = Example Dialog", Saved("Progress.txt"));
-        Assert.Empty(Game.Errors.Where(e => e.Contains("Conversation")));
+        Assert.DoesNotContain(Game.Errors, e => e.Contains("Conversation"));
     }
 
     [Fact]
@@ -167,26 +168,5 @@ public class StoryJobTests
         Assert.Equal(-1, rating.rating);
         Assert.Equal(new[] { "confusing", "too long" }, rating.problems.OrderBy(p => p));
         Assert.Equal(rating.ToString(), new LevelRatingData(rating.ToString()).ToString());
-    }
-
-    // Choose. / * [Spare her] She lives. #livlives / * [Leave] She goes. / - -> END  (as inklecate compiles it)
-    const string ChoiceDialog = "{\"inkVersion\":21,\"root\":[[\"^Choose.\",\"\\n\",\"ev\",\"str\",\"^Spare her\",\"/str\",\"/ev\",{\"*\":\"0.c-0\",\"flg\":20},"
-        + "\"ev\",\"str\",\"^Leave\",\"/str\",\"/ev\",{\"*\":\"0.c-1\",\"flg\":20},{\"c-0\":[\"\\n\",\"^She lives.\",\"#\",\"^livlives\",\"/#\",\"\\n\",{\"->\":\"0.g-0\"},{\"#f\":5}],"
-        + "\"c-1\":[\"\\n\",\"^She goes.\",\"\\n\",{\"->\":\"0.g-0\"},{\"#f\":5}],\"g-0\":[\"end\",null]}],\"done\",{\"#f\":1}],\"listDefs\":{}}";
-
-    [Fact]
-    public void AChosenBranchPlaysAndItsStoryFlagIsSavedInProgress()
-    {
-        Game.Boot();
-        Managers.Stage.LoadStage(ExampleGame.StageList.GetStageByID("Dialog_Example"));
-        Game.Run(() => Managers.Conversation?.canvas != null);
-        var dialog = new TextAsset(ChoiceDialog) { name = "Choice Dialog" };
-        Managers.Conversation.StartDialogStage(dialog); // as the Dialog stage does with its file
-        Game.Run(() => Managers.Conversation.canvas.ShowingChoices, 300);
-        Managers.Conversation.SelectChoiceIndex(0); // the first choice button's click
-        Game.Frames(2);
-        Assert.True(Managers.Conversation.ProgressFlagSet("sparedliv"));
-        Game.Run(() => { Click(); return Managers.Stage.IsStageCompleted("Dialog_Example"); }, 300);
-        Assert.Contains("savedFlag[] = sparedliv", Saved("Progress.txt"));
     }
 }

@@ -8,8 +8,6 @@ using Xunit;
 // scene's first turn, driven by the stand-in keyboard and mouse as the player would.
 public class TacticsJobTests
 {
-    static void W(string s) => System.IO.File.AppendAllText("/tmp/tt/out.txt", s + "\n");
-
     static void FirstTurn()
     {
         foreach (var button in new[] { "leftButton", "rightButton" }) Mouse.current.Release(button);
@@ -48,18 +46,6 @@ public class TacticsJobTests
     }
 
     [Fact]
-    public void Explore()
-    {
-        FirstTurn();
-        W(ExampleGame.Status());
-        foreach (var w in Lists.RealWizards) W(w.name + " " + w.gridPosition + " deployed " + w.IsDeployed + " sel " + w.SelectedAbility + " abilities " + string.Join(",", w.abilityInstanceList.Select(a => a.GetType().Name)));
-        W("selected " + Managers.Control.GetSelectedWizard() + " starts " + Lists.StartingPositions.Count + " interactibles " + Lists.Interactibles.Count + " corridor " + Dev.PositionIsCorridorFloor(new GridPosition(2, 1)));
-        W("cam " + Managers.Camera.camera.transform.position + " " + Managers.Camera.camera.transform.rotation.eulerAngles);
-        W("buttons " + Managers.UI.abilityButtons.ActiveItems.Count());
-        W("errors " + Game.Errors.Count + "\n" + string.Join("\n", Game.Errors.Select(e => string.Join("\n", e.Split('\n').Take(4))).Distinct().Take(8)));
-    }
-
-    [Fact]
     public void TabNumberKeysAndClicksSelectWizardsAndAbilitiesAndHighlightTheirTargets()
     {
         FirstTurn();
@@ -73,12 +59,10 @@ public class TacticsJobTests
         Key(UnityEngine.InputSystem.Key.Digit1);
         var move = Assert.IsType<Move>(witch.SelectedAbility);
         Game.Frames(1);
-        W(string.Join(",", Enumerable.Range(0, 7).SelectMany(x => Enumerable.Range(0, 5).Select(z => new GridPosition(x, z))).Where(p => Managers.TileSprite.GetSpritesAtPosition(p).Any()).Select(p => p + ":" + string.Join("/", Managers.TileSprite.GetSpritesAtPosition(p).Select(s => s.config.type)))));
         Assert.Contains(Managers.TileSprite.GetSpritesAtPosition(new GridPosition(3, 2)), s => s.config.type == move.tileSprite);
 
         Click("leftButton", seer.gridPosition);
         Assert.Same(seer, Managers.Control.GetSelectedWizard());
-        W(string.Join("\n", Game.Errors.Select(e => string.Join("\n", e.Split('\n').Take(12))).Distinct()));
         Assert.Empty(Game.Errors);
     }
 
@@ -87,7 +71,7 @@ public class TacticsJobTests
     {
         FirstTurn();
         Wizard seer = WizardNamed("Seer");
-        Assert.IsType<Move>(seer.SelectedAbility);
+        ChooseAbility<Move>();
         int actionPoints = seer.actionPointsRemaining;
         var target = new GridPosition(2, 3);
 
@@ -95,7 +79,6 @@ public class TacticsJobTests
         Game.Run(() => seer.gridPosition == target && !Managers.Turn.GetUnitIsActing(), 600);
         Assert.Equal(actionPoints - 1, seer.actionPointsRemaining);
         Assert.True(System.IO.File.Exists(Wizards.SaveSystem.SaveManager.saveDirectory + "Move state 0.gsf"));
-        W(string.Join("\n", Game.Errors.Select(e => string.Join("\n", e.Split('\n').Take(12))).Distinct()));
         Assert.Empty(Game.Errors);
     }
 
@@ -120,12 +103,10 @@ public class TacticsJobTests
         Game.Frames(2);
         Keyboard.current.Release(UnityEngine.InputSystem.Key.Space);
         Game.Frames(2);
-        W("look " + look + " -> " + Managers.Camera.lookPosition);
         Assert.True(Managers.Camera.lookPosition.x > look.x + 1f); // the ground follows the pointer left
 
         Mouse.current.Press("rightButton");
         for (int x = 600; x <= 1000; x += 20) { Mouse.current.MoveTo(new Vector2(x, 500)); Game.Frames(1); }
-        W("rot " + rotation.eulerAngles + " -> " + camera.rotation.eulerAngles + " ts " + Time.timeScale);
         Assert.True(Quaternion.Angle(rotation, camera.rotation) > 10f);
         Assert.True(Time.timeScale < 1f);
         Mouse.current.Release("rightButton");
@@ -143,7 +124,47 @@ public class TacticsJobTests
         Keyboard.current.Release(UnityEngine.InputSystem.Key.LeftCtrl);
         Game.Frames(60);
         Assert.Equal(1f, Time.timeScale);
-        W(string.Join("\n", Game.Errors.Select(e => string.Join("\n", e.Split('\n').Take(12))).Distinct()));
+        Assert.Empty(Game.Errors);
+    }
+
+    static void ChooseAbility<T>() where T : AbilitySO
+        => Managers.UI.abilityButtons.ActiveItems.First(c => c.button.Ability is T).button.ActivateAbilityButton();
+
+    [Fact]
+    public void OnTheDeployTurnAWizardInTheCorridorRepositionsToAStartingPositionForFree()
+    {
+        FirstTurn();
+        Wizard seer = WizardNamed("Seer");
+        Assert.True(Managers.Turn.IsDeployTurn());
+        int actionPoints = seer.actionPointsRemaining;
+
+        ChooseAbility<Reposition>();
+        Assert.IsType<Reposition>(seer.SelectedAbility);
+        Point(new GridPosition(1, 1));
+        Assert.False(Managers.Turn.AllWizardsAreDeployed()); // previewing the new place
+        Click("rightButton", new GridPosition(1, 1));
+        Game.Frames(5);
+        Assert.Equal(new GridPosition(1, 1), seer.gridPosition);
+        Assert.Equal(actionPoints, seer.actionPointsRemaining);
+        Assert.True(Managers.Turn.AllWizardsAreDeployed());
+        Assert.Empty(Game.Errors);
+    }
+
+    [Fact]
+    public void AWizardNextToIntelGetsItsContextAbilityAndUsingItSpendsTheIntelForMana()
+    {
+        FirstTurn();
+        Wizard seer = WizardNamed("Seer");
+        var intel = Assert.Single(Lists.Interactibles);
+        int mana = seer.mana;
+
+        ChooseAbility<UseIntel>();
+        Click("rightButton", intel.gridPosition);
+        Game.Run(() => !Managers.Turn.GetUnitIsActing(), 600);
+        Assert.True(intel.used);
+        Assert.Equal(mana + 1, seer.mana);
+        Assert.DoesNotContain(seer.abilityInstanceList, a => a is UseIntel);
+        System.IO.File.WriteAllText("/tmp/tt/intel.txt", string.Join("\n", Game.Errors));
         Assert.Empty(Game.Errors);
     }
 }

@@ -11,12 +11,7 @@ using Xunit;
 // J37-J47: the level editor, Steam workshop and achievements, analytics, feedback, logs, developer mode and music.
 public class ToolsJobTests
 {
-    /// <summary>Boots as a fresh process would: Steam may be initialised once per process.</summary>
-    static void Boot()
-    {
-        typeof(SteamManager).GetField("everInitialized", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
-        Game.Boot();
-    }
+    static void Boot() => Game.Boot();
 
     static void OpenEditor()
     {
