@@ -86,6 +86,7 @@ public static class ExamplePrefabs
         var art = Get<ArtManager>(root);
         art.buildingTileset = ExampleLevelPrefabs.Tileset("Building");
         art.levelTilesets = new[] { ExampleLevelPrefabs.Tileset("Office") };
+        ExampleTacticsJobs.AddIntelModels(art);
         var prefabs = Get<PrefabManager>(root);
         prefabs.moveAbilityMaster = ExampleAssets.Asset<Move>("Move", m => { m.displayName = "Move"; m.isSpell = false; });
         prefabs.repositionAbilityMaster = ExampleAssets.Asset<Reposition>("Reposition");

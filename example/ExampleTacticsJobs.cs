@@ -1,6 +1,6 @@
 // The level prefabs (corridor floor, starting position, intel) of the "Tactics Examples" mission, where
-// wizards deploy from a corridor and collect intel. Its level is written with the game's own writer:
-// `dotnet run --project example -- --write-levels`.
+// wizards deploy from a corridor and collect intel, with the intel art's model and the class panels' mana
+// pips. Its level is written with the game's own writer: `dotnet run --project example -- --write-levels`.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -28,7 +28,6 @@ public static class ExampleTacticsJobs
         var tile = intel.AddComponent<PlaceholderTile>();
         tile.type = TileType.Intel;
         tile.prefabName = intel.name;
-        new GameObject("IntelPlaceholder").transform.SetParent(intel.transform, false);
         var item = intel.AddComponent<Intel>();
         item.abilityMaster = ExampleAssets.Asset<UseIntel>("Use Intel", a => { a.displayName = "Use Intel"; a.isContextAbility = true; a.range = 1; });
         item.displayName = "Intel";
@@ -37,7 +36,15 @@ public static class ExampleTacticsJobs
         yield return tile;
     }
 
-    /// <summary>The class panel's mana pips: the panel shows one a mana point.</summary>
+    /// <summary>The intel art tiles' model, which Intel hides once used.</summary>
+    public static void AddIntelModels(ArtManager art)
+    {
+        foreach (var set in new List<Tileset>(art.levelTilesets) { art.buildingTileset })
+            foreach (var tile in set.tiles)
+                if (tile.type == TileType.Intel) Placeholders.Child(tile.transform, "IntelPlaceholder");
+    }
+
+    /// <summary>The class panel's mana pips: one a mana point the wizard holds.</summary>
     public static void AddManaPips(GameObject classPanel)
     {
         for (int i = 0; i < 4; i++)

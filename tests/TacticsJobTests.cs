@@ -4,8 +4,9 @@ using UnityEngine.InputSystem;
 using Wizards.People;
 using Xunit;
 
-// J9 select, J10 move, J11 deploy, J13 level objects, J14 camera and time: through the example
-// scene's first turn, driven by the stand-in keyboard and mouse as the player would.
+// J9 select, J10 move, J11 deploy, J13 level objects, J14 camera and time: through the first turn of the
+// example's "Tactics Examples" level (wizards in a corridor with starting positions, intel, an enemy),
+// played as chapter select replays a level and driven by the stand-in keyboard and mouse as the player would.
 public class TacticsJobTests
 {
     static void FirstTurn()
@@ -45,6 +46,11 @@ public class TacticsJobTests
         Game.Frames(1);
     }
 
+    /// <summary>Clicks the selected wizard's ability button for T, as the number keys do.</summary>
+    static void ChooseAbility<T>() where T : AbilitySO
+        => Managers.UI.abilityButtons.ActiveItems.First(c => c.button.Ability is T).button.ActivateAbilityButton();
+
+    // J9
     [Fact]
     public void TabNumberKeysAndClicksSelectWizardsAndAbilitiesAndHighlightTheirTargets()
     {
@@ -66,6 +72,7 @@ public class TacticsJobTests
         Assert.Empty(Game.Errors);
     }
 
+    // J10
     [Fact]
     public void ReleasingTheOrderButtonOnAReachableTileWalksTheWizardThereAndSavesAnUndoPoint()
     {
@@ -82,6 +89,7 @@ public class TacticsJobTests
         Assert.Empty(Game.Errors);
     }
 
+    // J14
     [Fact]
     public void ScrollDragAndKeysZoomPanRotateAndResetTheCameraAndCtrlSlowsTime()
     {
@@ -127,11 +135,9 @@ public class TacticsJobTests
         Assert.Empty(Game.Errors);
     }
 
-    static void ChooseAbility<T>() where T : AbilitySO
-        => Managers.UI.abilityButtons.ActiveItems.First(c => c.button.Ability is T).button.ActivateAbilityButton();
-
+    // J11
     [Fact]
-    public void OnTheDeployTurnAWizardInTheCorridorRepositionsToAStartingPositionForFree()
+    public void OnTheDeployTurnAWizardInTheCorridorRepositionsToAStartingPositionOnlyAndForFree()
     {
         FirstTurn();
         Wizard seer = WizardNamed("Seer");
@@ -140,6 +146,8 @@ public class TacticsJobTests
 
         ChooseAbility<Reposition>();
         Assert.IsType<Reposition>(seer.SelectedAbility);
+        Click("rightButton", new GridPosition(2, 1)); // corridor, but no starting position
+        Assert.Equal(new GridPosition(3, 1), seer.gridPosition);
         Point(new GridPosition(1, 1));
         Assert.False(Managers.Turn.AllWizardsAreDeployed()); // previewing the new place
         Click("rightButton", new GridPosition(1, 1));
@@ -150,6 +158,7 @@ public class TacticsJobTests
         Assert.Empty(Game.Errors);
     }
 
+    // J13
     [Fact]
     public void AWizardNextToIntelGetsItsContextAbilityAndUsingItSpendsTheIntelForMana()
     {
@@ -164,7 +173,6 @@ public class TacticsJobTests
         Assert.True(intel.used);
         Assert.Equal(mana + 1, seer.mana);
         Assert.DoesNotContain(seer.abilityInstanceList, a => a is UseIntel);
-        System.IO.File.WriteAllText("/tmp/tt/intel.txt", string.Join("\n", Game.Errors));
         Assert.Empty(Game.Errors);
     }
 }
