@@ -80,10 +80,7 @@ public class MenuJobTests
         StartCampaign();
         SkipMission();
         Reboot();
-        if (MenuHelper.GetMode() == MenuMode.privacyFirstLaunch)
-            Click(UnityEngine.Object.FindObjectOfType<FirstLaunchMenuPanel>(true).playButton);
-        Click(UnityEngine.Object.FindObjectsOfType<MainMenuButton>().First(b => b.name == "Play"));
-        Click(UnityEngine.Object.FindObjectOfType<PlayPanel>(true).playButton);
+        Click(PlayPanel().playButton);
         Game.Run(() => Scene == ExampleGame.DialogScene);
         Assert.Equal("Dialog_Example", Managers.Stage.currentStage.stageID);
         Assert.True(Managers.Stage.IsStageCompleted("Game_Example"));
