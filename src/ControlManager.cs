@@ -108,7 +108,7 @@ public class ControlManager : MonoBehaviour {
         SelectionControls();
         IssueOrderControls();
 
-        if (Managers.Input.ControlDown("CameraReset")) {
+        if (Managers.Input.ControlDown(InputManager.Control.CameraReset)) {
             Managers.Camera.ResetCamera();
         }
 
@@ -120,7 +120,7 @@ public class ControlManager : MonoBehaviour {
         !Mode.TitleCard() &&
         !(Mode.AnyMenu() && MenuHelper.GetMode() == MenuMode.chapterIntro)) {
             bool backClicked = false;
-            if (Managers.Input.ControlDown("MenuBack") || Managers.Input.ControlDown("Escape")) {
+            if (Managers.Input.ControlDown(InputManager.Control.MenuBack) || Managers.Input.ControlDown(InputManager.Control.Escape)) {
                 // A visible, available cancel button on an interactable canvas takes Back and
                 // Escape first. Only if there is none does the menu fallback below run.
                 var clickableBackButtons = GameObject.FindObjectsOfType<MainMenuButton>()
@@ -133,50 +133,50 @@ public class ControlManager : MonoBehaviour {
             }
             if (!backClicked) {
                 if (Mode.InGameMenu() || Mode.MenuScene()) {
-                    if ((Managers.Input.ControlDown("MenuBack") || Managers.Input.ControlDown("Escape")) &&
+                    if ((Managers.Input.ControlDown(InputManager.Control.MenuBack) || Managers.Input.ControlDown(InputManager.Control.Escape)) &&
                         MenuHelper.CanUseMenuBackControl()) {
                         MenuHelper.Back();
                     }
-                    else if (Mode.InGameMenu() && (Managers.Input.ControlDown("MenuOpen") || Managers.Input.ControlDown("Escape"))) {
+                    else if (Mode.InGameMenu() && (Managers.Input.ControlDown(InputManager.Control.MenuOpen) || Managers.Input.ControlDown(InputManager.Control.Escape))) {
                         Managers.InGameMenu.ExitMenuViaMenuOpenControl();
                     }
                 }
-                else if (Managers.Input.ControlDown("MenuOpen") || Managers.Input.ControlDown("Escape")) {
+                else if (Managers.Input.ControlDown(InputManager.Control.MenuOpen) || Managers.Input.ControlDown(InputManager.Control.Escape)) {
                     Managers.InGameMenu.LaunchInMode(MenuMode.main);
                 }
             }
         }
 
-        if (Managers.Input.ControlDown("Screenshot")) {
+        if (Managers.Input.ControlDown(InputManager.Control.Screenshot)) {
             Managers.Screenshot.ScreenshotKeyPressed();
         }
 
         if (Mode.Game()) {
 
-            if (Managers.Input.ControlDown("Foresee")) {
+            if (Managers.Input.ControlDown(InputManager.Control.Foresee)) {
                 Managers.UI.forseeButton.SimulateClick();
             }
 
-            if (Managers.Input.ControlDown("EndTurn")) {
+            if (Managers.Input.ControlDown(InputManager.Control.EndTurn)) {
                 Dev.Log("EnterNoUI", "Endturn pressed");
                 Managers.UI.commitButton.SimulateClick();
             }
 
-            if (Managers.Input.ControlDown("Rewind")) {
+            if (Managers.Input.ControlDown(InputManager.Control.Rewind)) {
                 Managers.Turn.rewindSignal = true;
             }
 
-            if (Managers.Input.ControlDown("SelectNextWizard")) {
+            if (Managers.Input.ControlDown(InputManager.Control.SelectNextWizard)) {
                 SelectNextWizard();
             }
-            else if (Managers.Input.ControlDown("SelectPrevWizard")) {
+            else if (Managers.Input.ControlDown(InputManager.Control.SelectPrevWizard)) {
                 SelectNextWizard(true);
             }
             AbilitySO foundAbility = null;
-            if (Managers.Input.ControlDown("SelectNextAbility")) {
+            if (Managers.Input.ControlDown(InputManager.Control.SelectNextAbility)) {
                 foundAbility = GetNextAbility();
             }
-            else if (Managers.Input.ControlDown("SelectPrevAbility")) {
+            else if (Managers.Input.ControlDown(InputManager.Control.SelectPrevAbility)) {
                 foundAbility = GetNextAbility(true);
             }
             // Setting the ability can change it from under the cursor, so in gamepad mode the
@@ -213,14 +213,14 @@ public class ControlManager : MonoBehaviour {
             // With the gamepad pan button held, the virtual cursor stick pans the camera, and the
             // cursor is locked so that stick does not also move it. Releasing Pan unlocks the
             // cursor.
-            if (Managers.Input.ControlIsPressed("Pan") &&
-                Managers.Input.CurrentControlIsDevice("Pan", InputManager.Device.Gamepad)) {
-                panStickVector = Managers.Input.VectorValue("VirtualCursor");
+            if (Managers.Input.ControlIsPressed(InputManager.Control.Pan) &&
+                Managers.Input.CurrentControlIsDevice(InputManager.Control.Pan, InputManager.Device.Gamepad)) {
+                panStickVector = Managers.Input.VectorValue(InputManager.Control.VirtualCursor);
                 if (panStickVector.magnitude > 0) {
                     Managers.VirtualCursor.locked = true;
                 }
             }
-            else if (!Managers.Input.ControlIsPressed("Pan")) {
+            else if (!Managers.Input.ControlIsPressed(InputManager.Control.Pan)) {
                 Managers.VirtualCursor.locked = false;
             }
             Vector3 input = new Vector3(panStickVector.x, 0, panStickVector.y);
@@ -231,12 +231,12 @@ public class ControlManager : MonoBehaviour {
             }
         }
         if (Mode.Game() || Mode.GameSpeech()) {
-            if (Managers.Input.ControlDown("CameraRotationLock")) {
+            if (Managers.Input.ControlDown(InputManager.Control.CameraRotationLock)) {
                 Managers.Camera.autoRotate = !Managers.Camera.autoRotate;
             }
         }
 
-        if (Managers.Input.ControlIsPressed("SlowMo")) {
+        if (Managers.Input.ControlIsPressed(InputManager.Control.SlowMo)) {
             Managers.Time.ChangeTimeScale(0.2f, 0.1f, 0.1f);
         }
         // Zoom
@@ -247,24 +247,24 @@ public class ControlManager : MonoBehaviour {
             if (Mode.Game() &&
                 Managers.Debug.DeveloperMode() &&
                 Keyboard.current.shiftKey.IsPressed()) {
-                if (Managers.Input.AxisValue("Zoom") > 0) {
+                if (Managers.Input.AxisValue(InputManager.Control.Zoom) > 0) {
                     Managers.Camera.DecreaseClipLerp(levelEditor: controlPressed);
                 }
-                else if (Managers.Input.AxisValue("Zoom") < 0) {
+                else if (Managers.Input.AxisValue(InputManager.Control.Zoom) < 0) {
                     Managers.Camera.IncreaseClipLerp(levelEditor: controlPressed);
                 }
             }
             else {
-                if (Managers.Input.AxisValue("Zoom") > 0) {
+                if (Managers.Input.AxisValue(InputManager.Control.Zoom) > 0) {
                     Managers.Camera.IncreaseZoomDistance(levelEditor: controlPressed);
                 }
-                else if (Managers.Input.AxisValue("Zoom") < 0) {
+                else if (Managers.Input.AxisValue(InputManager.Control.Zoom) < 0) {
                     Managers.Camera.DecreaseZoomDistance(levelEditor: controlPressed);
                 }
-                else if (Managers.Input.ControlIsPressed("ZoomOut")) {
+                else if (Managers.Input.ControlIsPressed(InputManager.Control.ZoomOut)) {
                     Managers.Camera.DecreaseZoomContinuous();
                 }
-                else if (Managers.Input.ControlIsPressed("ZoomIn")) {
+                else if (Managers.Input.ControlIsPressed(InputManager.Control.ZoomIn)) {
                     Managers.Camera.IncreaseZoomContinuous();
                 }
             }
@@ -272,31 +272,31 @@ public class ControlManager : MonoBehaviour {
         Dev.Log("Skip", "textmodefalse");
 
         if (Managers.Debug.DeveloperMode()) {
-            if (Managers.Input.ControlDown("Pause")) {
+            if (Managers.Input.ControlDown(InputManager.Control.Pause)) {
                 Managers.Time.TogglePauseMode();
             }
-            if (Managers.Input.ControlDown("ToggleUI")) { // Toggle all UI for screenshots
+            if (Managers.Input.ControlDown(InputManager.Control.ToggleUI)) { // Toggle all UI for screenshots
                 Dev.Log("UIToggle", "toggle button pressed");
                 Managers.UI.TogglePhotoMode();
             }
 
-            if (Managers.Input.ControlDown("LevelEditor") && !Mode.SaveList() && !Mode.LevelEditor()) {
+            if (Managers.Input.ControlDown(InputManager.Control.LevelEditor) && !Mode.SaveList() && !Mode.LevelEditor()) {
                 Managers.Stage.LoadLevelEditor();
             }
 
             if (Mode.Game() ||
                 Mode.GameSpeech() ||
                 Mode.Dialogue()) {
-                if (Managers.Input.ControlDown("SkipLevel")) {
+                if (Managers.Input.ControlDown(InputManager.Control.SkipLevel)) {
                     Dev.Log("Skip", "Skip button pressed");
                     Managers.Stage.SkipLevelButtonPressed();
                 }
-                if (Managers.Input.ControlDown("CompleteMission")) {
+                if (Managers.Input.ControlDown(InputManager.Control.CompleteMission)) {
                     Managers.Level.CompleteMission();
                 }
             }
 
-            if (Mode.Game() && Managers.Input.ControlDown("RepeatLastAction")) {
+            if (Mode.Game() && Managers.Input.ControlDown(InputManager.Control.RepeatLastAction)) {
                 Managers.Turn.repeatSignal = true;
             }
         }
@@ -378,8 +378,8 @@ public class ControlManager : MonoBehaviour {
     private void PanControls() {
         if ((Mode.Game() || LevelEditorEnabled || Mode.GameSpeech()) &&
             !Managers.Level.usingCreditsCamera &&
-            Managers.Input.ControlIsPressed("Pan") &&
-            !Managers.Input.CurrentControlIsDevice("Pan", InputManager.Device.Gamepad)) {
+            Managers.Input.ControlIsPressed(InputManager.Control.Pan) &&
+            !Managers.Input.CurrentControlIsDevice(InputManager.Control.Pan, InputManager.Device.Gamepad)) {
             if (!panning && Managers.ClickPriority.Check(ClickPriority.startPanningPriority)) {
                 Managers.Camera.SetPanAnchor(Managers.Input.CursorPosition);
                 panning = true;
@@ -390,7 +390,7 @@ public class ControlManager : MonoBehaviour {
                 // (0.5) or more. Below that the press may still be a click, so priority is not
                 // claimed. Non-mouse pan devices claim priority at once.
                 if (Managers.Camera.currentPanDistance >= panTolerance ||
-                    !Managers.Input.CurrentControlIsDevice("Pan", InputManager.Device.Mouse)) {
+                    !Managers.Input.CurrentControlIsDevice(InputManager.Control.Pan, InputManager.Device.Mouse)) {
                     Managers.ClickPriority.Request(ClickPriority.alreadyPanningPriority);
                     clickMustBeCounted = true;
                 }
@@ -417,7 +417,7 @@ public class ControlManager : MonoBehaviour {
         Vector3 _heightVector = UpdateMousePosition();
         if ((Mode.Game() || LevelEditorEnabled || Mode.GameSpeech()) &&
             !Managers.Level.usingCreditsCamera &&
-            Managers.Input.ControlIsPressed("CameraRotate") &&
+            Managers.Input.ControlIsPressed(InputManager.Control.CameraRotate) &&
             !Managers.LevelEditor.IsPaintingNow()) {
             // Mouse rotation needs a dead zone: the drag length builds up in cumulativeRotateDelta
             // until it passes _deltaToRotateAt (100 pixels), and only then does the camera turn.
@@ -462,7 +462,7 @@ public class ControlManager : MonoBehaviour {
                 Managers.Cursor.SetVisible(false);
             }
         }
-        else if ((!Managers.Input.ControlUp("CameraRotate") && !Managers.Input.ControlIsPressed("CameraRotate"))) {
+        else if ((!Managers.Input.ControlUp(InputManager.Control.CameraRotate) && !Managers.Input.ControlIsPressed(InputManager.Control.CameraRotate))) {
             cumulativeRotateDelta = 0;
             if (!Mode.LevelEditor() &&
                (Managers.UI == null ||
@@ -476,7 +476,7 @@ public class ControlManager : MonoBehaviour {
 
     public bool MouseIsRotating() {
         return (cumulativeRotateDelta > _deltaToRotateAt ||
-            !Managers.Input.CurrentControlIsDevice("CameraRotate", InputManager.Device.Mouse));
+            !Managers.Input.CurrentControlIsDevice(InputManager.Control.CameraRotate, InputManager.Device.Mouse));
     }
 
     private void SelectionControls() {
@@ -494,7 +494,7 @@ public class ControlManager : MonoBehaviour {
                 if (Managers.ClickPriority.Check(tempTO.clickPriority)) {
                     tempTO.OnCursorHover();
                     if (CanSelectWizardsAndAbilities()) {
-                        if (Managers.Input.ControlIsPressed("Select")) {
+                        if (Managers.Input.ControlIsPressed(InputManager.Control.Select)) {
                             Managers.ClickPriority.Request(tempTO.clickPriority);
                         }
                         if (tempTO as Wizard != null && tempTO != selectedWizard) {
@@ -502,7 +502,7 @@ public class ControlManager : MonoBehaviour {
                         }
                         // Selection happens on release, so a press that turns into a pan or rotate
                         // drag can take priority first.
-                        if (Managers.Input.ControlUp("Select") && CanSelectWizardsAndAbilities()) {
+                        if (Managers.Input.ControlUp(InputManager.Control.Select) && CanSelectWizardsAndAbilities()) {
                             Managers.ClickPriority.Request(tempTO.clickPriority);
                             SelectWizardUnderCursor();
                         }
@@ -522,7 +522,7 @@ public class ControlManager : MonoBehaviour {
                     }
                 }
             }
-            if (Managers.Input.ControlUp("Deselect") && Managers.ClickPriority.Check(ClickPriority.deselectPriority)) {
+            if (Managers.Input.ControlUp(InputManager.Control.Deselect) && Managers.ClickPriority.Check(ClickPriority.deselectPriority)) {
                 Managers.ClickPriority.Request(ClickPriority.deselectPriority);
                 // Deselect steps back one level: first the ability, then the wizard. In gamepad
                 // mode the ability step goes through SelectMoveOrDeselect instead.
@@ -552,7 +552,7 @@ public class ControlManager : MonoBehaviour {
                     selectedWizard.SelectedAbility.IsAvailable()) {
                     // Abilities used on selection fire on a held press, not on release, and target
                     // their own best position rather than the cursor.
-                    if (Managers.Input.ControlIsPressed("IssueOrder")) {
+                    if (Managers.Input.ControlIsPressed(InputManager.Control.IssueOrder)) {
                         Managers.ClickPriority.Request(ClickPriority.issueOrderPriority);
                         var usageString = string.Format("{0} used {1}", selectedWizard.name, selectedWizard.SelectedAbility.AbilityClassName);
                         var extraUsageString = selectedWizard.SelectedAbility.GetUsageString(selectedWizard.SelectedAbility.FindBestTargetPosition(selectedWizard.gridPosition));
@@ -576,10 +576,10 @@ public class ControlManager : MonoBehaviour {
                         // Claiming priority while the button is held stops other handlers from
                         // taking the click before the release frame, where the order is actually
                         // issued.
-                        if (Managers.Input.ControlIsPressed("IssueOrder")) {
+                        if (Managers.Input.ControlIsPressed(InputManager.Control.IssueOrder)) {
                             Managers.ClickPriority.Request(ClickPriority.issueOrderPriority);
                         }
-                        if (Managers.Input.ControlUp("IssueOrder")) {
+                        if (Managers.Input.ControlUp(InputManager.Control.IssueOrder)) {
                             Managers.ClickPriority.Request(ClickPriority.issueOrderPriority);
 
                             var usageString = string.Format("{0} used {1}", selectedWizard.name, selectedWizard.SelectedAbility.AbilityClassName);

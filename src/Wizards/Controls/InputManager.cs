@@ -14,7 +14,7 @@ namespace Wizards.Controls
     /// standard map whose bindings can be overridden, reset and saved. Lookups always check the
     /// immutable map first, so a name defined in both resolves to the immutable action.
     /// </summary>
-    public class InputManager : SaveOptionsBehaviour, ISaveableComponent
+    public partial class InputManager : SaveOptionsBehaviour, ISaveableComponent
     {
         /// <summary>
         /// Key for the set of overrides to persist. Equality uses action name plus device, so each
