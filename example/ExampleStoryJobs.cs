@@ -1,6 +1,6 @@
 // The Dialog scene's own objects: the ConversationCanvas the Dialog stage's ink lines and choices appear on,
-// with a player bubble ("seer"), the default non-player bubble ("narrator") and a stage-direction bubble;
-// the in-level speech canvas prefab, and the in-game menu's level rating panel.
+// with a player bubble ("seer"), the default non-player bubble ("narrator"), a stage-direction bubble and the
+// choice button prefab; the in-level speech canvas prefab, and the in-game menu's level rating panel.
 using UnityEngine;
 using UnityEngine.UI;
 using Wizards.Dialog;
@@ -56,12 +56,25 @@ public static class ExampleStoryJobs
         canvas.conversationPanel = Child(go.transform, "ConversationPanel", true).GetComponent<RectTransform>();
         canvas.conversationPanel.gameObject.AddComponent<VerticalLayoutGroup>();
         // ConversationCanvas.Awake takes the first bubble for the player and the next for everyone else.
-        Bubble(canvas, "seer");
+        Bubble(canvas, "seer").optionalClassSO = ExampleAssets.Seer; // the player's colour for the choices
         Bubble(canvas, "narrator");
         canvas.stageDirectionBubble = Bubble(canvas, "stage");
+        canvas.choicesPanel = Child(go.transform, "ChoicesPanel", true).GetComponent<RectTransform>();
+        canvas.choiceBubblePrefab = ChoiceButton();
         Fill(canvas, go.transform, go.transform);
         go.SetActive(true);
         return canvas;
+    }
+
+    /// <summary>The choice button prefab ConversationCanvas.AddChoice puts under the choices panel for each ink choice.</summary>
+    static GameObject ChoiceButton()
+    {
+        var go = new GameObject("DialogChoiceButton", typeof(RectTransform), typeof(CanvasGroup));
+        Host.MakePrefab(go);
+        var button = go.AddComponent<DialogChoiceButton>();
+        button.myText = Add<TMPro.TextMeshProUGUI>(go.transform, "Text");
+        Fill(button, go.transform, go.transform, 1);
+        return go;
     }
 
     static ConversationSpeechBubble Bubble(ConversationCanvas canvas, string speakerTag)

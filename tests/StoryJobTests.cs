@@ -137,14 +137,17 @@ public class StoryJobTests
     }
 
     [Fact]
-    public void J26_TheDialogStageShowsItsLinesCompletesAndRecordsTheDialog()
+    public void J26_TheDialogStagePlaysItsLinesAndTheChosenBranchAndSavesItsFlag()
     {
         Game.Boot();
         Managers.Stage.LoadStage(ExampleGame.StageList.GetStageByID("Dialog_Example"));
-        Game.Run(() => Managers.Conversation?.canvas != null && Managers.Conversation.canvas.SpeechBubbleCount > 0, 300);
+        Game.Run(() => { Click(); return Object.FindObjectOfType<DialogChoiceButton>() != null; }, 600);
         Assert.Equal("Example Dialog", Managers.Conversation.lastDialogFile);
-        Game.Run(() => { Click(); return Managers.Stage.IsStageCompleted("Dialog_Example"); }, 300);
-        Assert.Contains("lastDialogFile = Example Dialog", Saved("Progress.txt"));
+        var choice = Object.FindObjectsOfType<DialogChoiceButton>().Single(b => b.myText.text == "Let him go");
+        Game.Run(() => choice.IsAvailable());
+        Assert.True(choice.SimulateClick());
+        Game.Run(() => { Click(); return Managers.Stage.IsStageCompleted("Dialog_Example"); }, 600);
+        Assert.Contains("savedFlag[] = sparedliv", Saved("Progress.txt")); // the chosen branch's #livlives tag
         Assert.DoesNotContain(Game.Errors, e => e.Contains("Conversation"));
     }
 
