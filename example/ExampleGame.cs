@@ -39,6 +39,7 @@ public static class ExampleGame
         ExampleCombatJobs.Build();
         ExampleToolsJobs.Build(PermanentEssentials);
         ExampleStoryJobs.Build(Essentials);
+        ExampleMapJobs.Build(Essentials);
         RegisterScenes();
         // The pointer rests mid-screen, as a desktop cursor would, not on the menus' corner.
         UnityEngine.InputSystem.Mouse.current?.MoveTo(new Vector2(Screen.width / 2, Screen.height / 2));

@@ -53,10 +53,10 @@ public static class ExampleMenuJobs
             = ExampleAssets.Asset<UnlockableMissionList>("Missions").Set("list", new List<UnlockableMission> { dream });
     }
 
-    /// <summary>The hub scene's MetaMenu: its canvas, camera and tab buttons; the sub-scenes it loads additively.</summary>
+    /// <summary>The hub scene's MetaMenu: its canvas, camera and tab buttons; the sub-scenes it loads additively (the map's is ExampleMapJobs').</summary>
     public static MetaMenu BuildMetaMenu()
     {
-        foreach (var name in new[] { PerksScene, OutfitScene, MapScene }) SceneManager.RegisterScene(name, () => new GameObject(name + " Root"));
+        foreach (var name in new[] { PerksScene, OutfitScene }) SceneManager.RegisterScene(name, () => new GameObject(name + " Root"));
         var camera = new GameObject("Main Camera").AddComponent<Camera>();
         camera.gameObject.tag = "MainCamera";
         var go = new GameObject("MetaMenu", typeof(RectTransform));

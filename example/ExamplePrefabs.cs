@@ -40,7 +40,7 @@ public static class ExamplePrefabs
     {
         typeof(TurnManager), typeof(UIManager), typeof(InGameMenuManager), typeof(TileSpriteManager), typeof(LevelManager),
         typeof(LevelEditor), typeof(PrefabManager), typeof(EffectsManager), typeof(ControlManager), typeof(ArtManager),
-        typeof(EventManager), typeof(InstructionManager), typeof(ClickPriorityManager), typeof(MapManager),
+        typeof(EventManager), typeof(InstructionManager), typeof(ClickPriorityManager),
         typeof(GameSpeechManager), typeof(CasualSpeechManager), typeof(MissionGenManager), typeof(TurnPhaseGuideManager),
         typeof(TipsManager),
         // Awake finds the scene's ConversationCanvas; OnEnable listens on the scene's MessageManager.

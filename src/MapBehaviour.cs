@@ -225,7 +225,7 @@ public class MapBehaviour : MonoBehaviour
         float halfBoundingBoxWidth = boundingBox.RealWidth() / 2.0f;
         float leftBoxEdge = boundingBox.position.x - halfBoundingBoxWidth;
         float rightBoxEdge = boundingBox.position.x + halfBoundingBoxWidth;
-        float inwardsLeftBuffer = 0 - leftBoxEdge;
+        float inwardsLeftBuffer = leftBoxEdge - 0;
         float inwardsRightBuffer = screenSize.x - rightBoxEdge;
 
         // If the box is narrower than the screen it is centred; otherwise a gap on the left or
@@ -248,7 +248,7 @@ public class MapBehaviour : MonoBehaviour
         float halfBoundingBoxHeight = boundingBox.RealHeight() / 2.0f;
         float bottomBoxEdge = boundingBox.position.y - halfBoundingBoxHeight;
         float topBoxEdge = boundingBox.position.y + halfBoundingBoxHeight;
-        float inwardsBottomBuffer = 0 - bottomBoxEdge;
+        float inwardsBottomBuffer = bottomBoxEdge - 0;
         float inwardsTopBuffer = screenSize.y - topBoxEdge;
 
 

@@ -19,7 +19,7 @@ public class MapConnection : MonoBehaviour
     public MapConnectionLabel label { get; private set; }
     public float thickness = 4f;
     /// <summary>
-    /// Gap between waiting labels below the source pin, in map units.
+    /// Gap between waiting labels below the source pin, in the label's own units.
     /// </summary>
     public float restSpacing = 40f;
 
@@ -82,13 +82,18 @@ public class MapConnection : MonoBehaviour
     }
 
     /// <summary>
-    /// A connection that ends up correct tells the map, which may finish the stage's objective.
+    /// A connection that ends up correct tells the map, which may finish the stage's objective. A
+    /// MustSet one made right is confirmed: it no longer counts as one to make (nor takes a hint).
     /// </summary>
     public void ConnectTo(MapItem _destination)
     {
         destinationMapItem = _destination;
         if (IsSetCorrectly(true))
         {
+            if (myType == ConnectionType.MustSet)
+            {
+                SetType(ConnectionType.Confirmed);
+            }
             Managers.Map.OnConnectionValidate();
         }
     }
@@ -120,7 +125,7 @@ public class MapConnection : MonoBehaviour
             {
                 // Waiting labels stack up below the pin in the order of the source's connections.
                 int index = sourceMapItem.currentConnections.IndexOf(this) + 1;
-                label.transform.position = start + Vector3.down * restSpacing * index * Managers.Map.GetScale();
+                label.transform.position = start + Vector3.down * restSpacing * index * label.transform.lossyScale.y;
             }
         }
         Vector3 end = connected ? destinationMapItem.pin.position : label.transform.position;
@@ -141,7 +146,7 @@ public class MapConnection : MonoBehaviour
         _writer.WriteData(_key + "Type", Managers.Map.StringFromConnectionType(myType));
         _writer.WriteData(_key + "Correct", correctDestinationName);
         _writer.WriteData(_key + "Hint", hint);
-        _writer.WriteData(_key + "Destination", IsConnected() ? destinationMapItem.itemName : "");
+        _writer.WriteData(_key + "destinationMapItem", IsConnected() ? destinationMapItem.itemName : "");
         _writer.WriteData(_key + "Hideable", label.hideable);
         _writer.WriteData(_key + "Hidden", label.hidden);
     }
@@ -157,7 +162,7 @@ public class MapConnection : MonoBehaviour
         SetType(Managers.Map.ConnectionTypeFromString(_data.GetValueOrDefault(_key + "Type", "")));
         correctDestinationName = _data.GetValueOrDefault(_key + "Correct", "");
         hint = _data.GetValueOrDefault(_key + "Hint", "");
-        string destination = _data.GetValueOrDefault(_key + "Destination", "");
+        string destination = _data.GetValueOrDefault(_key + "destinationMapItem", "");
         destinationMapItem = destination == "" ? null : Managers.Map.FindMapItemByName(destination);
         label.hideable = _data.GetBoolValueOrDefault(_key + "Hideable", false);
         label.hidden = _data.GetBoolValueOrDefault(_key + "Hidden", false);

@@ -1,0 +1,75 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Wizards.SaveSystem;
+using Xunit;
+
+// J32 the clue map: the example's map stage in the hub's Map scene, with the strings' labels dragged by the
+// mouse and the map's own buttons.
+public class MapJobTests
+{
+    static string Saved(string file) => File.ReadAllText(Path.Combine(SaveManager.saveDirectory, file));
+    static MapItem Card(string name) => Managers.Map.FindMapItemByName(name);
+    static bool Shown(params string[] cards) => !Managers.Map.zoomRunning && cards.All(c => Card(c).gameObject.activeInHierarchy);
+
+    /// <summary>The map stage loaded in the hub, once the script's first two cards have appeared.</summary>
+    static void OpenMap()
+    {
+        Game.Boot();
+        Managers.Stage.LoadStage(ExampleMapJobs.AddMapAct());
+        Game.Run(() => Managers.Map?.stageScript != null && Shown("Witch", "Seer"));
+    }
+
+    /// <summary>Drags the label of from's string meant for to with the mouse, and drops it on a card (to's by default).</summary>
+    static MapConnection Connect(string from, string to, string onto = null)
+    {
+        var connection = Card(from).currentConnections.First(c => c.correctDestinationName == to);
+        Vector3 start = connection.label.transform.position, end = Card(onto ?? to).transform.position;
+        Mouse.current.MoveTo(start);
+        Game.Frames(2);
+        Mouse.current.Press("leftButton");
+        for (int i = 1; i <= 4; i++) { Game.Frames(1); Mouse.current.MoveTo(Vector3.Lerp(start, end, i / 4f)); }
+        Game.Frames(2);
+        Mouse.current.Release("leftButton");
+        Game.Frames(2);
+        return connection;
+    }
+
+    // J32: each string dragged onto its card; the last one right completes the stage and saves the map.
+    [Fact]
+    public void J32_ConnectingEveryClueRightCompletesTheMapStage()
+    {
+        OpenMap();
+        Assert.Equal(1, Managers.Map.GetConnectionsToSetCount());
+        Connect("Witch", "Seer");
+        Game.Run(() => Shown("Liv", "Rushwater"));
+        Connect("Seer", "Liv");
+        Connect("Liv", "Rushwater");
+        Game.Run(() => Shown("Necro", "Reactor"));
+        Connect("Liv", "Necro");
+        Connect("Reactor", "Liv");
+        Game.Run(() => Managers.Stage.IsStageCompleted(ExampleMapJobs.StageID));
+        Assert.False(Managers.MetaMenu.mapLock);
+        Assert.Equal("no connections left to make", Managers.Map.GetMetaMenuObjective());
+        Assert.Contains("LivConnection1destinationMapItem = Necro", Saved("MapData.txt"));
+        Assert.Contains("completedStage[] = " + ExampleMapJobs.StageID, Saved("Progress.txt"));
+    }
+
+    [Fact]
+    public void AWrongConnectionStaysToMakeUntilTheButtonDisconnectsIt()
+    {
+        OpenMap();
+        Connect("Witch", "Seer");
+        Game.Run(() => Shown("Liv", "Rushwater"));
+        var wrong = Connect("Seer", "Liv", onto: "Rushwater");
+        Assert.Same(Card("Rushwater"), wrong.destinationMapItem);
+        Assert.Equal(2, Managers.Map.GetConnectionsToSetCount());
+
+        var button = Object.FindObjectOfType<DisconnectWrongConnectionsButton>();
+        Game.Run(() => button.IsAvailable());
+        Assert.True(button.SimulateClick());
+        Assert.False(wrong.IsConnected());
+        Assert.Same(Card("Seer"), Card("Witch").currentConnections[0].destinationMapItem);
+    }
+}
