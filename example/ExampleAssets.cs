@@ -43,6 +43,8 @@ public static class ExampleAssets
                 Stage("Dialog_Example", StageType.Dialog).Set("stageDialogFile", dialog).Set("scene", ExamplePrefabs.Scene(ExampleGame.DialogScene)),
                 // The campaign's end stage, which StageManager looks for by this ID.
                 Stage("SdMsn_3ProvingGroundsUnlock", StageType.MissionUnlock).Set("stageMissionUnlock", Asset<UnlockableMission>("Proving Grounds")),
+                // J39: past the campaign's end, a mission generated from a recipe (ExampleToolsJobs.BuildGenerator fills it in).
+                Stage(ExampleToolsJobs.GeneratedStage, StageType.Generated).Set("stageRecipe", Asset<Wizards.LevelBuilding.MissionRecipe>(ExampleToolsJobs.Recipe)),
             } },
         };
     }

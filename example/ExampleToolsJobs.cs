@@ -1,13 +1,21 @@
 // What the editor tools, Steam, feedback, logging and music jobs (J37-J47) need from the scene: the feedback
-// board's name, the crash logger, and the music manager's sources and commentary tapes.
+// board's name, the crash logger, the music manager's sources and commentary tapes, and the mission generator's
+// recipe, level prefabs and progress panel.
 using System.Collections.Generic;
 using UnityEngine;
+using Wizards.Interactive;
+using Wizards.LevelBuilding;
 using Wizards.Music;
+using Wizards.People;
+using Wizards.SaveSystem;
+using Wizards.UI;
 using static Placeholders;
 
 public static class ExampleToolsJobs
 {
     public const string Commentary = "Lobby Commentary";
+    /// <summary>J39: the recipe, its stage and the template rooms (StreamingAssets/Templates, out of the editor's template list).</summary>
+    public const string Recipe = "Example Recipe", GeneratedStage = "Gen_ExampleRecipe", GeneratorTemplate = "Example Template/Rooms";
 
     public static void Build(GameObject permanentEssentials)
     {
@@ -17,7 +25,66 @@ public static class ExampleToolsJobs
         var music = t.GetComponentInChildren<MusicManager>(true);
         music.musicSourcePrefab = ExamplePrefabs.UIPrefab<MusicAudioSource>(typeof(AudioSource)).gameObject;
         music.musicData.commentaryTracks = new List<AudioClip> { AudioClip.Create(Commentary, 44100 * 60, 1, 44100, false) };
+        BuildGenerator(permanentEssentials.GetComponentInChildren<SaveManager>(true).saveablesList);
     }
+
+    /// <summary>
+    /// J39: the level prefabs of the generator's template rooms (walls on a floor tile's edge, the door the wizards
+    /// breach) and those it places (the security door to the next level, the laptop that opens it, cover, space fill,
+    /// corners), the recipe of the generated stage and the in-game menu's progress panel.
+    /// </summary>
+    static void BuildGenerator(List<PrefabSaveBehaviour> saveables)
+    {
+        // The first wall tile of the list, so that LevelManager.AddMissingWalls closes the rooms with it.
+        saveables.Insert(0, Edge("Edge Wall", TileType.Wall, "Walls"));
+        // People walk through a closed door to breach it: its collider stops sight, not paths.
+        var breach = Edge("Door", TileType.Door, "Doors");
+        breach.GetComponent<BoxCollider>().isTrigger = true;
+        Fill(breach.gameObject.AddComponent<Door>(), breach.transform, breach.transform, 1);
+        var door = Edge("Security Door", TileType.SecurityDoor, "Doors");
+        var security = door.gameObject.AddComponent<SecurityDoor>();
+        security.myCollider = door.GetComponent<BoxCollider>();
+        Fill(security, door.transform, door.transform, 1);
+        var laptop = Low("Laptop", TileType.Objective, 0.8f);
+        var terminal = laptop.gameObject.AddComponent<DoorControlsTerminal>();
+        terminal.abilityMaster = ExampleAssets.Asset<UseObjective>("Use Laptop", a => { a.displayName = "Use Laptop"; a.isContextAbility = true; a.range = 1; });
+        terminal.displayName = "Laptop";
+        terminal.saveName = "laptop";
+        Fill(terminal, laptop.transform, laptop.transform, 1);
+        var fill = new GameObject("Space Fill"); // no floor, nothing standing
+        Host.MakePrefab(fill);
+        var space = fill.AddComponent<PlaceholderTile>();
+        space.type = TileType.SpaceFill;
+        space.prefabName = fill.name;
+        space.isStatic = true;
+        // The posts the art finisher stands where walls meet: a low one where no full wall does.
+        var editor = ExampleGame.Essentials.GetComponentInChildren<LevelEditor>(true);
+        editor.cornerSaveable = ExampleLevelPrefabs.Tile("Corner", TileType.Corner, "Walls", new Vector3(0, 1, 0), new Vector3(0.1f, 2, 0.1f));
+        editor.lowCornerSaveable = Low("Low Corner", TileType.LowCorner, 0.1f);
+        saveables.AddRange(new[] { breach, door, laptop, Low("Cover", TileType.Cover, 0.8f), space, editor.cornerSaveable, editor.lowCornerSaveable });
+
+        var recipe = ExampleAssets.StageList.GetStageByID(GeneratedStage).StageRecipe;
+        recipe.levelCount = 2;
+        recipe.templateName = GeneratorTemplate;
+        recipe.background = ExamplePrefabs.Scene(ExampleGame.OfficeScene);
+        recipe.tilesets = new List<Tileset>(ExampleGame.Essentials.GetComponentInChildren<ArtManager>(true).levelTilesets);
+        recipe.singleCover = 0.1f;
+        recipe.doubleCover = 0.05f;
+        recipe.enemyPrefabsAllowed = new List<Enemy> { saveables.Find(s => s.prefabName == "Enemy Cop").GetComponent<Enemy>() };
+        recipe.enemyBudgetPerFloorTile = 0.1f;
+
+        var panel = Child(ExampleGame.Essentials.GetComponentInChildren<InGameMenuManager>(true).transform, "GeneratorProgressPanel", true);
+        panel.SetActive(false);
+        Fill(panel.AddComponent<GeneratorProgressPanel>(), panel.transform, null);
+    }
+
+    /// <summary>A wall-like tile on the edge between its floor tile and the one it faces (forward).</summary>
+    static PrefabSaveBehaviour Edge(string name, TileType type, string layer)
+        => ExampleLevelPrefabs.Tile(name, type, layer, new Vector3(0, 1, 0.5f), new Vector3(1, 2, 0.1f));
+
+    /// <summary>A low tile standing on its floor tile, width wide, that people take cover behind.</summary>
+    static PrefabSaveBehaviour Low(string name, TileType type, float width)
+        => ExampleLevelPrefabs.Tile(name, type, "Low Cover", new Vector3(0, 0.4f, 0), new Vector3(width, 0.8f, width));
 
     /// <summary>J41: the title menu's Workshop Levels panel, with the entry it lists each subscribed item by.</summary>
     public static Wizards.UI.MainMenuScene BuildTitlePanels(Wizards.UI.MainMenuScene scene)

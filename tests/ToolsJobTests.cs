@@ -105,6 +105,25 @@ public class ToolsJobTests
         Press("Save");
     }
 
+    // J39: the generated stage builds its mission from the recipe, writes its levels and plays the first.
+    [Fact]
+    public void GeneratedStageWritesItsMissionAndPlaysTheFirstLevel()
+    {
+        Boot();
+        foreach (var name in new[] { "NavySeer", "WitchCop" }) Managers.Progress.GetUnlockableByName(name).unlocked = true; // as the campaign would have
+        Managers.Stage.LoadStage(ExampleGame.StageList.GetStageByID(ExampleToolsJobs.GeneratedStage));
+        Game.Run(() => Managers.Level?.currentFile.levelType == LevelFile.LevelType.Generated && Lists.RealWizards.Count > 0 && Managers.Turn.IsWizardTurn(), 1500);
+
+        var level = Managers.Level.currentFile;
+        Assert.Equal("1", level.filename);
+        Assert.Equal(new[] { "1.lvl", "2.lvl" }, Directory.GetFiles(level.FullFolderName, "*.lvl").Select(Path.GetFileName).OrderBy(f => f));
+        Assert.Contains("generatedStageID = " + ExampleToolsJobs.GeneratedStage, File.ReadAllText(Path.Combine(level.FullFolderName, LevelFile.missionFileName)));
+        Assert.All(Lists.RealWizards, w => Assert.Equal(0, w.gridPosition.x)); // in the corridor, at the door they breach
+        Assert.Equal(2, Lists.RealWizards.Count);
+        Assert.NotEmpty(Lists.Enemies);
+        Assert.Single(Lists.SecurityDoors);
+    }
+
     // J40: a player-made mission with a title and description is uploaded; its new workshop ID goes into mission.txt.
     [Fact]
     public void WorkshopUploadCreatesTheItemAndStoresItsIdInTheMission()
