@@ -55,8 +55,9 @@ namespace UnityEngine
         /// <summary>Destroys every object (also DontDestroyOnLoad ones and prefabs) without messages, and resets Time and scenes.</summary>
         public static void Reset()
         {
-            // As when Unity destroys a scene's objects: enabled behaviours get OnDisable first.
+            // As when Unity destroys a scene's objects: enabled behaviours get OnDisable first, then awoken ones OnDestroy.
             foreach (var mb in Lifecycle.behaviours.ToArray()) if (mb.enabledCalled && !mb.destroyed) { mb.enabledCalled = false; Messages.Call(mb, "OnDisable"); }
+            foreach (var mb in Lifecycle.behaviours.ToArray()) if (mb.awoken && !mb.destroyed) Messages.Call(mb, "OnDestroy");
             foreach (var go in Lifecycle.objects) { go.destroyed = true; foreach (var c in go.components) c.destroyed = true; }
             foreach (var o in Lifecycle.loose) o.destroyed = true;
             Lifecycle.objects.Clear(); Lifecycle.behaviours.Clear(); Lifecycle.loose.Clear();
