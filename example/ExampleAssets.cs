@@ -25,6 +25,7 @@ public static class ExampleAssets
         Seer = Character("Seer", CharacterNames.NavySeer, 6, 2, Asset<WitchPunch>("Punch", a => a.standardDamage = 2));
         Witch = Character("Witch", CharacterNames.WitchCop, 6, 2, Asset<WitchPunch>("Punch", a => a.standardDamage = 2));
         Cop = Character("Cop", CharacterNames.None, 3, 1, Asset<ShootWizard>("Shoot", a => { a.standardDamage = 1; a.range = 6; }));
+        ExampleTacticsJobs.AddPoisonDart(Seer);
 
         GameplayScenes = ScriptableObject.CreateInstance<SceneListSO>();
         GameplayScenes.name = "GameplayScenes";
@@ -79,6 +80,7 @@ public static class ExampleAssets
             "Gasmask", "Globbed", "Health", "Knockback", "Mana", "Neutralised", "None", "Perk", "Shaken", "Spiky", "Stability", "Stunned",
             "UsesPerLevel", "UsesPerTurn" })
             list.Add(Asset<StatusData>(name, d => { d.displayName = name; d.colour = Color.white; }).Set("saveName", name));
+        list.Add(ExampleTacticsJobs.Poisoned);
         return Asset<StatusDataListSO>("Status Items").Set("list", list);
     }
 

@@ -109,6 +109,7 @@ public static class ExamplePrefabs
         var ui = Get<UIManager>(root);
         Live(ui.infoPanel);
         Live(ui.enemyAbilityPanel);
+        ExampleTacticsJobs.BuildInfoPanels(ui);
         Live(ui.turnNumberPanel, typeof(CanvasGroup));
         Add<TMPro.TextMeshProUGUI>(ui.turnNumberPanel.transform, "Text");
         var buttonObject = Child(ui.abilityButtonPrefab.transform, "AbilityButton", true);

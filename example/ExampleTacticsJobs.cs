@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Wizards.Interactive;
 using Wizards.LevelBuilding;
+using Wizards.People;
 using Wizards.SaveSystem;
 
 public static class ExampleTacticsJobs
@@ -36,12 +37,37 @@ public static class ExampleTacticsJobs
         yield return tile;
     }
 
+    /// <summary>The Poisoned condition of the status list (made with the assets at each boot).</summary>
+    public static PoisonedCondition Poisoned { get; private set; }
+
+    /// <summary>The Seer's Poison Dart: a beam that leaves its target Poisoned, 1 damage in each foresee phase.</summary>
+    public static void AddPoisonDart(ClassData seer)
+    {
+        Poisoned = ExampleAssets.Asset<PoisonedCondition>("Poisoned", c => { c.displayName = "Poisoned"; c.colour = Color.green; }).Set("saveName", "Poisoned");
+        Poisoned.personPFXPrefab = null; // no particles on the poisoned
+        var dart = ExampleAssets.Asset<BeamAttack>("Poison Dart", a => { a.displayName = "Poison Dart"; a.conditionToApply = Poisoned; });
+        dart.beamObject = null; // a shot without a drawn beam
+        seer.abilityList.Add(dart);
+    }
+
     /// <summary>The intel art tiles' model, which Intel hides once used.</summary>
     public static void AddIntelModels(ArtManager art)
     {
         foreach (var set in new List<Tileset>(art.levelTilesets) { art.buildingTileset })
             foreach (var tile in set.tiles)
                 if (tile.type == TileType.Intel) Placeholders.Child(tile.transform, "IntelPlaceholder");
+    }
+
+    /// <summary>
+    /// The enemy ability panel beside the info panel (hovering an enemy shows its conditions in one, its attack in
+    /// the other), and each panel's secondary text in a panel of its own, which InfoPanel hides when there is none.
+    /// </summary>
+    public static void BuildInfoPanels(UIManager ui)
+    {
+        ui.enemyAbilityPanel = Placeholders.Child(ui.infoPanel.transform.parent, "enemyAbilityPanel", true).AddComponent<InfoPanel>();
+        Placeholders.Fill(ui.enemyAbilityPanel, ui.enemyAbilityPanel.transform, ui.enemyAbilityPanel.transform, 1);
+        foreach (var panel in new[] { ui.infoPanel, ui.enemyAbilityPanel })
+            panel.secondaryContent.transform.SetParent(Placeholders.Child(panel.transform, "Secondary Panel", true).transform, false);
     }
 
     /// <summary>The class panel's mana pips: one a mana point the wizard holds.</summary>
@@ -56,10 +82,10 @@ public static class ExampleTacticsJobs
     }
 
     /// <summary>
-    /// '#' wall, '.' floor, ',' corridor floor, 'P' starting position (on corridor floor), 'S'/'W' wizards in the
-    /// corridor, 'I' intel, 'E' enemy; the first row is the highest z.
+    /// '#' wall, '.' floor, ',' corridor floor, 'P' starting position (on corridor floor), 'S' the Seer in the
+    /// corridor, 'W' the Witch in the room, 'I' intel, 'E' enemy (beside the Witch); the first row is the highest z.
     /// </summary>
-    static readonly string[] corridor = { "#########", "#...E...#", "#.......#", "#..I....#", "#P,S,W,P#", "#########" };
+    static readonly string[] corridor = { "#########", "#.......#", "#....E..#", "#..I.W..#", "#P,S,,,P#", "#########" };
 
     /// <summary>After ExampleLevels.Write: lays the mission's level out from the prefabs and saves it.</summary>
     public static void WriteLevels()
@@ -73,7 +99,10 @@ public static class ExampleTacticsJobs
             {
                 var at = new Vector3(x, 0, corridor.Length - 1 - row);
                 char c = corridor[row][x];
-                Place(c == '#' ? "Wall" : "PSW,".IndexOf(c) >= 0 ? "Dark Floor" : "Floor", at);
+                // Walls face out of the room: ArtFinisher moves a wall that faces a floor onto that floor, turned
+                // round, where this whole-cell wall would stand in the room.
+                float facing = row == corridor.Length - 1 ? 180 : x == 0 ? 270 : x == corridor[row].Length - 1 ? 90 : 0;
+                Place(c == '#' ? "Wall" : "PS,".IndexOf(c) >= 0 ? "Dark Floor" : "Floor", at, facing);
                 if (c == 'P') Place("Starting Position", at);
                 if (c == 'S') Place("Wizard Seer", at);
                 if (c == 'W') Place("Wizard Witch", at);
@@ -84,6 +113,6 @@ public static class ExampleTacticsJobs
         Managers.Save.SaveLevelFromEditor(new LevelFile(Mission, "01 Corridor"), "Corridor", "Deploy from the corridor and collect the intel.", true);
     }
 
-    static void Place(string prefab, Vector3 at)
-        => Managers.Level.SetObjectsContainer(Object.Instantiate(Managers.Save.saveablesMap[prefab], at, Quaternion.identity).gameObject);
+    static void Place(string prefab, Vector3 at, float facing = 0)
+        => Managers.Level.SetObjectsContainer(Object.Instantiate(Managers.Save.saveablesMap[prefab], at, Quaternion.Euler(0, facing, 0)).gameObject);
 }

@@ -175,4 +175,45 @@ public class TacticsJobTests
         Assert.DoesNotContain(seer.abilityInstanceList, a => a is UseIntel);
         Assert.Empty(Game.Errors);
     }
+
+    // J17
+    [Fact]
+    public void ReleasingTheOrderButtonWithThePunchOnTheEnemyBesideTheWitchPaysAndDamagesIt()
+    {
+        FirstTurn();
+        Wizard witch = WizardNamed("Witch");
+        var cop = Assert.Single(Lists.Enemies);
+        Key(UnityEngine.InputSystem.Key.Tab);
+        ChooseAbility<WitchPunch>();
+        int actionPoints = witch.actionPointsRemaining, health = cop.currentHealth;
+
+        Click("rightButton", cop.gridPosition);
+        Game.Run(() => !Managers.Turn.GetUnitIsActing(), 600);
+        Assert.Equal(actionPoints - 1, witch.actionPointsRemaining);
+        Assert.Equal(health - 2, cop.currentHealth);
+        Assert.Empty(Game.Errors);
+    }
+
+    // J15
+    [Fact]
+    public void ThePoisonDartLeavesTheEnemyPoisonedWhichCostsItHealthWhenForeseenAndShowsWhenHovered()
+    {
+        FirstTurn();
+        var cop = Assert.Single(Lists.Enemies);
+        int health = cop.currentHealth;
+        ChooseAbility<BeamAttack>(); // the Seer's Poison Dart
+        Click("rightButton", cop.gridPosition);
+        Game.Run(() => !Managers.Turn.GetUnitIsActing(), 600);
+        var poisoned = cop.conditions.GetCondition("Poisoned");
+        Assert.NotNull(poisoned);
+        Assert.Equal(health, cop.currentHealth);
+
+        Key(UnityEngine.InputSystem.Key.Enter); // Foresee
+        Game.Run(() => Managers.Turn.ActionsForeseen(), 600);
+        Assert.Equal(health - 1, cop.currentHealth);
+        Point(cop.gridPosition);
+        Assert.Contains(Managers.UI.infoPanel.GetComponentsInChildren<StatusItem>(),
+            item => item.GetComponentInChildren<TMPro.TextMeshProUGUI>().text.Contains(poisoned.GetHeader())); // its icon and name
+        Assert.Empty(Game.Errors);
+    }
 }
