@@ -1,15 +1,19 @@
 // What the fights of the "Combat Drills" mission need: a gunman who plans a tracking shot and fires it when the
-// wizards foresee, and the turn buttons (Foresee, End Turn) the player presses. Its level is in
-// StreamingAssets/Levels/Combat Drills.
+// wizards foresee, the turn buttons (Foresee, End Turn) the player presses, the objectives and confidence goal
+// panels, and a reinforcement door (its level in a mission of its own, "Reinforcement Drills"). The levels are in
+// StreamingAssets/Levels, written with the game's own writer: `dotnet run --project example -- --write-levels`.
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using Wizards.Interactive;
+using Wizards.LevelBuilding;
 using Wizards.People;
 using Wizards.SaveSystem;
 using static Placeholders;
 
 public static class ExampleCombatJobs
 {
-    public const string Mission = "Combat Drills";
+    public const string Mission = "Combat Drills", DoorMission = "Reinforcement Drills";
     public static ClassData Gunman;
 
     /// <summary>After the assets and both Essentials prefabs are built, before any scene loads.</summary>
@@ -18,10 +22,8 @@ public static class ExampleCombatJobs
         Gunman = Character("Gunman", 3, 1, ExampleAssets.Asset<PredictedShootWizard>("Tracking Shot",
             a => { a.displayName = "Tracking Shot"; a.standardDamage = 1; a.range = 6; a.adaptive = true; }), ExampleAssets.Cop.abilityList[0]);
         ((PredictedShootWizard)Gunman.abilityList[0]).beamObject = null; // a shot without a drawn beam
-        ExampleGame.PermanentEssentials.GetComponentInChildren<SaveManager>(true).saveablesList.AddRange(new[]
-        {
-            ExampleLevelPrefabs.Person<Enemy>("Enemy Gunman", Gunman, "Enemies"),
-        });
+        var saveables = ExampleGame.PermanentEssentials.GetComponentInChildren<SaveManager>(true).saveablesList;
+        saveables.AddRange(new[] { ExampleLevelPrefabs.Person<Enemy>("Enemy Gunman", Gunman, "Enemies"), EnemyDoor(saveables.Find(p => p.prefabName == "Enemy Cop")) });
 
         // The turn buttons sit in the sliding turn button area.
         var ui = ExampleGame.Essentials.GetComponentInChildren<UIManager>(true);
@@ -30,11 +32,20 @@ public static class ExampleCombatJobs
         area.curve = AnimationCurve.Linear(0, 0, 1, 1);
         area.actionsWarningText = Add<TMPro.TextMeshProUGUI>(area.actionsWarning.transform, "Text");
         area.wizardsOutsideRoomNoticeText = Add<TMPro.TextMeshProUGUI>(area.wizardsOutsideRoomNotice.transform, "Text");
-        // The objectives panel's entries show an icon beside their text.
+        // The confidence goals have a panel of their own beside the objectives panel (which the placeholders shared).
+        var goals = Child(ui.instructionPanel.transform.parent, "confidenceGoalPanel", true);
+        goals.SetActive(false);
+        goals.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
+        goals.AddComponent<UnityEngine.UI.LayoutElement>();
+        ui.confidenceGoalPanel = goals.AddComponent<InstructionPanel>();
+        Fill(ui.confidenceGoalPanel, goals.transform, goals.transform, 2);
+        // Each panel's entries show an icon beside their text.
         foreach (var panel in ExampleGame.Essentials.GetComponentsInChildren<InstructionPanel>(true))
         {
             Add<UnityEngine.UI.Image>(panel.entryPrefab.transform, "Icon");
             panel.entryPrefab.text ??= Add<TMPro.TextMeshProUGUI>(panel.entryPrefab.transform, "Text");
+            panel.entryPrefab.backgroundPanel ??= Add<RoundedPanel>(panel.entryPrefab.transform, "Background");
+            if (panel.entryPrefab.GetComponent<CanvasGroup>() == null) panel.entryPrefab.gameObject.AddComponent<CanvasGroup>();
         }
         var foresee = TurnButton<PreviewButton>(area.transform);
         foresee.buttonArea = area;
@@ -43,6 +54,60 @@ public static class ExampleCombatJobs
         ui.commitButton.gameObject.AddComponent<RoundedPanel>();
         ui.commitButton.buttonArea = area;
     }
+
+    /// <summary>A reinforcement door whose queue sends a cop through it at the end of each wizard turn.</summary>
+    static PrefabSaveBehaviour EnemyDoor(PrefabSaveBehaviour cop)
+    {
+        var go = new GameObject("Enemy Door");
+        Host.MakePrefab(go);
+        var tile = go.AddComponent<PlaceholderTile>();
+        tile.type = TileType.ReinforcementDoor;
+        tile.prefabName = go.name;
+        var door = go.AddComponent<EnemyDoor>();
+        door.displayName = "Reinforcement Door";
+        door.saveName = "enemyDoor";
+        door.spawnQueue = new List<PrefabSaveBehaviour> { cop };
+        return tile;
+    }
+
+    /// <summary>
+    /// Each level: its mission, file, name, description and map ('#' wall, '.' floor, 'S'/'W' wizards, 'G' gunman, 'E'
+    /// cop, 'D' enemy door on floor in the top wall, facing out; the first row is the highest z). The door's level is a
+    /// mission of its own: a mission's other levels stand around a level as its building, and their door would be live.
+    /// </summary>
+    static readonly (string mission, string file, string name, string description, string[] map)[] levels =
+    {
+        (Mission, "01 Standoff", "Standoff", "A gunman faces the witch across one tile.", new[] { "#######", "#..G..#", "#..W..#", "#S....#", "#######" }),
+        (DoorMission, "01 Reinforcements", "Reinforcements", "A cop watches the wizards while a door behind them lets more in.", new[] { "###D###", "#.....#", "#E....#", "#...SW#", "#######" }),
+    };
+
+    /// <summary>After ExampleLevels.Write: lays the missions' levels out from the prefabs and saves them.</summary>
+    public static void WriteLevels()
+    {
+        SceneManager.LoadScene(ExampleGame.OfficeScene);
+        ExampleGame.RunFrames(2);
+        Managers.Save.SaveMissionData(new LevelFile(DoorMission, ""), new MissionData { backgroundScene = "Office", title = DoorMission, description = "A reinforcement door for the enemy turn." });
+        foreach (var (mission, file, name, description, map) in levels)
+        {
+            Managers.Level.DestroyLevelContents(false);
+            Managers.Instructions.LoadTutorialsByName("None");
+            ExampleGame.RunFrames(1);
+            for (int row = 0; row < map.Length; row++)
+                for (int x = 0; x < map[row].Length; x++)
+                {
+                    var at = new Vector3(x, 0, map.Length - 1 - row);
+                    char c = map[row][x];
+                    Place(c == '#' ? "Wall" : "Floor", at);
+                    var placed = c switch { 'S' => "Wizard Seer", 'W' => "Wizard Witch", 'G' => "Enemy Gunman", 'E' => "Enemy Cop", 'D' => "Enemy Door", _ => null };
+                    if (placed != null) Place(placed, at);
+                }
+            ExampleGame.RunFrames(1);
+            Managers.Save.SaveLevelFromEditor(new LevelFile(mission, file), name, description, true);
+        }
+    }
+
+    static void Place(string prefab, Vector3 at)
+        => Managers.Level.SetObjectsContainer(Object.Instantiate(Managers.Save.saveablesMap[prefab], at, Quaternion.identity).gameObject);
 
     static ClassData Character(string name, int health, int actionPoints, params AbilitySO[] abilities)
     {

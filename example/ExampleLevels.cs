@@ -22,6 +22,7 @@ public static class ExampleLevels
         foreach (var (file, name, map) in levels)
         {
             Managers.Level.DestroyLevelContents(false);
+            Managers.Instructions.LoadTutorialsByName("None"); // as the level editor starts a new level
             ExampleGame.RunFrames(1);
             for (int row = 0; row < map.Length; row++)
                 for (int x = 0; x < map[row].Length; x++)
@@ -39,6 +40,7 @@ public static class ExampleLevels
             Debug.Log("Wrote " + level.FullName);
         }
         ExampleTacticsJobs.WriteLevels();
+        ExampleCombatJobs.WriteLevels();
     }
 
     static void Place(string prefab, Vector3 at)
