@@ -6,19 +6,20 @@ using Wizards.People;
 using Wizards.SaveSystem;
 using Xunit;
 
-// J12 foresee and end turn (through the enemy turn, J19), J18 enemy plans, J20 rewind: in the "Combat Drills"
-// level, driven by the stand-in keyboard and mouse.
+// J12 foresee and end turn, J16 finish a level (won in the campaign's first level, lost in the Standoff), J18 enemy
+// plans, J19 enemy turn with reinforcements, J20 rewind: in the "Combat Drills" levels, driven by the stand-in
+// keyboard and mouse.
 public class CombatJobTests
 {
     static Wizard witch, seer;
     static Enemy gunman;
 
     /// <summary>Plays a Combat Drills level from the title menu, as a flashback, up to its first wizard turn.</summary>
-    static void Play(string level)
+    static void Play(string level, string mission = ExampleCombatJobs.Mission)
     {
         foreach (var button in new[] { "leftButton", "rightButton" }) Mouse.current.Release(button);
         Game.Boot();
-        Managers.Stage.LoadFlashbackLevel(new LevelFile(ExampleCombatJobs.Mission, level));
+        Managers.Stage.LoadFlashbackLevel(new LevelFile(mission, level));
         Game.Run(() => Managers.Turn != null && Lists.RealWizards.Count > 0 && WizardsReady(), 1200);
         witch = Lists.RealWizards.FirstOrDefault(w => w.classSO.className == "Witch");
         seer = Lists.RealWizards.FirstOrDefault(w => w.classSO.className == "Seer");
@@ -92,5 +93,53 @@ public class CombatJobTests
         Assert.Equal(from, seer.gridPosition);
         Assert.Equal(0, Managers.Save.RewindCount);
         Assert.False(File.Exists(SaveManager.saveDirectory + "Move state 0.gsf"));
+    }
+
+    [Fact]
+    public void J16_CommittingWithTheObjectivesCompleteShowsTheLevelEndAndTheNextLevelLoads()
+    {
+        Game.Boot();
+        ExampleGame.NewGame();
+        Game.Run(ExampleGame.InFirstTurn, 1200);
+        Assert.False(Managers.Turn.LevelIsComplete()); // its objective: knock out all enemies
+        foreach (var enemy in Lists.Enemies.ToList()) enemy.TakeDamage(99, enemy.transform.position, Lists.RealWizards[0]);
+        Game.Run(() => Managers.Turn.LevelIsComplete() && Managers.UI.commitButton.IsAvailable());
+
+        Key(UnityEngine.InputSystem.Key.Enter); // Done: no confirmation on a completed level
+        var advance = Managers.InGameMenu.levelEndPanel.advanceButton;
+        Game.Run(() => advance.IsAvailable());
+        Assert.True(File.Exists(SaveManager.saveDirectory + "EventLog.txt"));
+        Assert.True(advance.SimulateClick());
+        Game.Run(() => Managers.Level.currentFile.FileName.StartsWith("02 Office") && ExampleGame.InFirstTurn(), 1200);
+        Assert.Contains("currentLevel = Example Mission|02 Office", File.ReadAllText(SaveManager.progressFile));
+    }
+
+    [Fact]
+    public void J16_AllWizardsDownInTheEnemyTurnIsGameOverAndRewindGoesBackToTheTurnStart()
+    {
+        Play("01 Standoff");
+        Key(UnityEngine.InputSystem.Key.Enter);
+        Game.Run(() => Managers.Turn.ActionsForeseen());
+        EndTurn();
+        foreach (var wizard in Lists.RealWizards) wizard.TakeDamage(99, gunman.transform.position, gunman); // downed in the enemy turn
+        Game.Run(() => Managers.Turn.gameOver);
+        Assert.Equal(0, Managers.Turn.turnsCompleted);
+
+        Key(UnityEngine.InputSystem.Key.Backspace);
+        Game.Run(() => !Managers.Turn.gameOver && WizardsReady());
+        Assert.Equal(new[] { 6, 6 }, Lists.RealWizards.Select(w => w.currentHealth)); // the turn's start, before the shot
+    }
+
+    [Fact]
+    public void J19_AfterCommitTheDoorSendsAReinforcementAndTheEnemiesTakeTheirTurn()
+    {
+        Play("01 Reinforcements", ExampleCombatJobs.DoorMission);
+        var cop = gunman; // the level's one enemy
+        EndTurn();
+        Game.Run(() => Managers.Turn.turnsCompleted == 1 && WizardsReady());
+        Assert.Equal(2, Lists.Enemies.Count);
+        var reinforcement = Lists.Enemies.Single(e => e != cop);
+        Assert.True(reinforcement.isReinforcement);
+        Assert.True(reinforcement.gridPosition.z < 4); // through the door into the room
     }
 }

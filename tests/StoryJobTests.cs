@@ -74,9 +74,10 @@ public class StoryJobTests
         Assert.False(Managers.Instructions.LevelComplete());
 
         foreach (var enemy in Lists.Enemies.ToList()) Defeat(enemy);
-        // The tutorial step is done; the level's objectives (all enemies dealt with) follow, complete.
-        Game.Run(() => Managers.Instructions.CurrentInstruction is Wizards.Instructions.LevelObjectiveInstruction && Managers.Instructions.CurrentInstruction.completed, 600);
+        // The tutorial step is done; the level's objectives (all enemies dealt with) follow, complete: the level is.
+        Game.Run(() => Managers.Instructions.CurrentInstruction is Wizards.Instructions.LevelObjectiveInstruction && Managers.Instructions.LevelComplete(), 600);
         Assert.True(Managers.Instructions.AllowCommit());
+        Assert.True(Managers.Turn.LevelIsComplete()); // End Turn now completes the level
     }
 
     [Fact]
