@@ -29,7 +29,9 @@ public static class ExampleLevels
                 {
                     var at = new Vector3(x, 0, map.Length - 1 - row);
                     char c = map[row][x];
-                    Place(c == '#' ? "Wall" : "Floor", at);
+                    // Walls face out of the room, as in ExampleTacticsJobs: ArtFinisher moves a wall that faces a floor onto it.
+                    float facing = row == map.Length - 1 ? 180 : x == 0 ? 270 : x == map[row].Length - 1 ? 90 : 0;
+                    Place(c == '#' ? "Wall" : "Floor", at, facing);
                     if (c == 'S') Place("Wizard Seer", at);
                     if (c == 'W') Place("Wizard Witch", at);
                     if (c == 'E') Place("Enemy Cop", at);
@@ -43,9 +45,9 @@ public static class ExampleLevels
         ExampleCombatJobs.WriteLevels();
     }
 
-    static void Place(string prefab, Vector3 at)
+    static void Place(string prefab, Vector3 at, float facing = 0)
     {
-        var saveable = Object.Instantiate(Managers.Save.saveablesMap[prefab], at, Quaternion.identity);
+        var saveable = Object.Instantiate(Managers.Save.saveablesMap[prefab], at, Quaternion.Euler(0, facing, 0));
         Managers.Level.SetObjectsContainer(saveable.gameObject);
     }
 }

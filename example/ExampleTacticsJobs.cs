@@ -93,6 +93,7 @@ public static class ExampleTacticsJobs
         SceneManager.LoadScene(ExampleGame.OfficeScene);
         ExampleGame.RunFrames(2);
         Managers.Level.DestroyLevelContents(false);
+        Managers.Instructions.LoadTutorialsByName("None"); // as the level editor starts a new level
         ExampleGame.RunFrames(1);
         for (int row = 0; row < corridor.Length; row++)
             for (int x = 0; x < corridor[row].Length; x++)
