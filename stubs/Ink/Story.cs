@@ -389,7 +389,6 @@ namespace Ink.Runtime
             get => values.TryGetValue(_name, out var v) ? (v is StringValue s ? s.value : v) : null;
             set => values[_name] = value is string s ? new StringValue(s) : value is double d ? (float)d : value;
         }
-        internal void Set(string _name, object _value) => values[_name] = _value;
         public bool Contains(string _name) => values.ContainsKey(_name);
         public IEnumerator<string> GetEnumerator() => values.Keys.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();

@@ -32,7 +32,5 @@ namespace MiniJSON
                 default: return null;
             }
         }
-
-        public static string Serialize(object _obj) => JsonSerializer.Serialize(_obj);
     }
 }

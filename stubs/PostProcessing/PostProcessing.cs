@@ -38,28 +38,18 @@ namespace UnityEngine.Rendering.PostProcessing
 
     public class PostProcessEffectSettings : ScriptableObject
     {
-        public bool active = true;
         public BoolParameter enabled = new BoolParameter { value = false, overrideState = true };
-        public virtual bool IsEnabledAndSupported(PostProcessRenderContext context) => enabled.value;
     }
 
     public class PostProcessProfile : ScriptableObject
     {
         public List<PostProcessEffectSettings> settings = new List<PostProcessEffectSettings>();
-        public T AddSettings<T>() where T : PostProcessEffectSettings
-        {
-            var s = CreateInstance<T>();
-            settings.Add(s);
-            return s;
-        }
-        public bool HasSettings<T>() where T : PostProcessEffectSettings => settings.Exists(s => s is T);
         public T GetSetting<T>() where T : PostProcessEffectSettings => (T)settings.Find(s => s is T);
         public bool TryGetSettings<T>(out T outSetting) where T : PostProcessEffectSettings
         {
             outSetting = GetSetting<T>();
             return outSetting != null;
         }
-        public void RemoveSettings<T>() where T : PostProcessEffectSettings => settings.RemoveAll(s => s is T);
     }
 
     /// <summary>profile gives this volume its own copy of the shared profile on first read, as in the package.</summary>
@@ -67,8 +57,6 @@ namespace UnityEngine.Rendering.PostProcessing
     {
         PostProcessProfile instance;
         public PostProcessProfile sharedProfile;
-        public bool isGlobal;
-        public float weight = 1, priority, blendDistance;
         public PostProcessProfile profile
         {
             get
@@ -103,24 +91,19 @@ namespace UnityEngine.Rendering.PostProcessing
 
     public sealed class PostProcessRenderContext
     {
-        public Camera camera;
         public CommandBuffer command;
         public RenderTargetIdentifier source, destination;
-        public int width, height;
         public PropertySheetFactory propertySheets = new PropertySheetFactory();
     }
 
     public abstract class PostProcessEffectRenderer
     {
-        public virtual void Init() { }
-        public virtual void Release() { }
         public abstract void Render(PostProcessRenderContext context);
     }
 
     public abstract class PostProcessEffectRenderer<T> : PostProcessEffectRenderer where T : PostProcessEffectSettings
     {
         public T settings { get; internal set; }
-        public void SetSettings(T settings) => this.settings = settings;
     }
 
     public static class RuntimeUtilities

@@ -43,9 +43,7 @@ namespace Unity.Services.Analytics
 
         public static AnalyticsService Instance { get; } = new AnalyticsService();
         static readonly JsonSerializerOptions jsonOptions = new JsonSerializerOptions { NumberHandling = System.Text.Json.Serialization.JsonNumberHandling.AllowNamedFloatingPointLiterals };
-        readonly List<RecordedEvent> recorded = new List<RecordedEvent>();
         public bool collecting { get; private set; }
-        public IReadOnlyList<RecordedEvent> RecordedEvents => recorded;
         public string PrivacyUrl => "https://unity.com/legal/game-player-and-app-user-privacy-policy";
         public static string EventsFile => Path.Combine(UnityEngine.Application.persistentDataPath, "analytics-events.jsonl");
 
@@ -65,7 +63,6 @@ namespace Unity.Services.Analytics
             RequireInitialized();
             if (!collecting) return;
             var e = new RecordedEvent { name = _eventName, parameters = new Dictionary<string, object>(_parameters), time = DateTime.UtcNow };
-            recorded.Add(e);
             Directory.CreateDirectory(Path.GetDirectoryName(EventsFile));
             File.AppendAllText(EventsFile, JsonSerializer.Serialize(e, jsonOptions) + "\n");
         }

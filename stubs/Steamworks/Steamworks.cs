@@ -19,8 +19,6 @@ namespace Steamworks
         public bool Equals(AppId_t _other) => m_AppId == _other.m_AppId;
         public override bool Equals(object _other) => _other is AppId_t o && Equals(o);
         public override int GetHashCode() => m_AppId.GetHashCode();
-        public static bool operator ==(AppId_t a, AppId_t b) => a.m_AppId == b.m_AppId;
-        public static bool operator !=(AppId_t a, AppId_t b) => a.m_AppId != b.m_AppId;
         public override string ToString() => m_AppId.ToString();
     }
 
@@ -48,18 +46,18 @@ namespace Steamworks
     public enum EWorkshopFileType { k_EWorkshopFileTypeCommunity = 0, k_EWorkshopFileTypeMicrotransaction = 1, k_EWorkshopFileTypeCollection = 2 }
     public enum ERemoteStoragePublishedFileVisibility { k_ERemoteStoragePublishedFileVisibilityPublic = 0, k_ERemoteStoragePublishedFileVisibilityFriendsOnly = 1, k_ERemoteStoragePublishedFileVisibilityPrivate = 2 }
 
-    public struct CreateItemResult_t { public EResult m_eResult; public PublishedFileId_t m_nPublishedFileId; public bool m_bUserNeedsToAcceptWorkshopLegalAgreement; }
-    public struct SubmitItemUpdateResult_t { public EResult m_eResult; public bool m_bUserNeedsToAcceptWorkshopLegalAgreement; public PublishedFileId_t m_nPublishedFileId; }
-    public struct SteamUGCQueryCompleted_t { public UGCQueryHandle_t m_handle; public EResult m_eResult; public uint m_unNumResultsReturned; public uint m_unTotalMatchingResults; public bool m_bCachedData; }
+    public struct CreateItemResult_t { public EResult m_eResult; public PublishedFileId_t m_nPublishedFileId; }
+    public struct SubmitItemUpdateResult_t { public EResult m_eResult; public PublishedFileId_t m_nPublishedFileId; }
+    public struct SteamUGCQueryCompleted_t { public UGCQueryHandle_t m_handle; public EResult m_eResult; public uint m_unNumResultsReturned; public uint m_unTotalMatchingResults; }
     public struct DownloadItemResult_t { public AppId_t m_unAppID; public PublishedFileId_t m_nPublishedFileId; public EResult m_eResult; }
     public struct GameOverlayActivated_t { public byte m_bActive; }
     public struct GamepadTextInputDismissed_t { public bool m_bSubmitted; public uint m_unSubmittedText; }
-    public struct UserStatsReceived_t { public ulong m_nGameID; public EResult m_eResult; }
-    public struct UserStatsStored_t { public ulong m_nGameID; public EResult m_eResult; }
-    public struct UserAchievementStored_t { public ulong m_nGameID; public bool m_bGroupAchievement; public string m_rgchAchievementName; public uint m_nCurProgress; public uint m_nMaxProgress; }
+    public struct UserStatsReceived_t { public EResult m_eResult; }
+    public struct UserStatsStored_t { public EResult m_eResult; }
+    public struct UserAchievementStored_t { public string m_rgchAchievementName; }
     public struct SteamUGCDetails_t
     {
-        public PublishedFileId_t m_nPublishedFileId; public EResult m_eResult; public EWorkshopFileType m_eFileType; public AppId_t m_nConsumerAppID;
+        public PublishedFileId_t m_nPublishedFileId; public EResult m_eResult; public AppId_t m_nConsumerAppID;
         public string m_rgchTitle; public string m_rgchDescription; public uint m_rtimeCreated; public uint m_rtimeUpdated;
         public ERemoteStoragePublishedFileVisibility m_eVisibility; public string m_rgchTags;
     }
@@ -192,7 +190,6 @@ namespace Steamworks
         /// <summary>For tests only: DLC the user owns (all else answers "not owned").</summary>
         public static readonly HashSet<AppId_t> TestOwnedDlc = new HashSet<AppId_t>();
         public static bool BIsDlcInstalled(AppId_t _appID) => TestOwnedDlc.Contains(_appID);
-        public static bool BIsSubscribedApp(AppId_t _appID) => TestOwnedDlc.Contains(_appID);
         public static int GetDLCCount() => TestOwnedDlc.Count;
         public static bool BGetDLCDataByIndex(int _index, out AppId_t _appID, out bool _available, out string _name, int _nameBufferSize)
         {
@@ -217,12 +214,6 @@ namespace Steamworks
             enteredText = _existingText;
             return true;
         }
-        /// <summary>Host-facing: the player submits (or, with null, dismisses) the gamepad text input.</summary>
-        public static void SubmitGamepadTextInput(string _text)
-        {
-            if (_text != null) enteredText = _text;
-            Dispatch.Post(new GamepadTextInputDismissed_t { m_bSubmitted = _text != null, m_unSubmittedText = (uint)(enteredText ?? "").Length }, false);
-        }
         public static bool GetEnteredGamepadTextInput(out string _text, uint _length)
         {
             _text = enteredText ?? "";
@@ -240,7 +231,5 @@ namespace Steamworks
             OpenedWebPages.Add(_url);
             Dispatch.Post(new GameOverlayActivated_t { m_bActive = 1 }, false);
         }
-        /// <summary>Host-facing: the player closes the overlay.</summary>
-        public static void CloseOverlay() => Dispatch.Post(new GameOverlayActivated_t { m_bActive = 0 }, false);
     }
 }
