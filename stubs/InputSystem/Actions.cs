@@ -19,7 +19,6 @@ namespace UnityEngine.InputSystem
         readonly List<InputAction> actionList = new List<InputAction>();
         public string name { get; }
         public IReadOnlyList<InputAction> actions => actionList;
-        public bool enabled => actionList.Count > 0 && actionList.All(a => a.enabled);
         public InputActionMap(string _name = null) { name = _name; }
 
         public InputAction AddAction(string name, InputActionType type = InputActionType.Value, string binding = null,

@@ -74,7 +74,6 @@ namespace UnityEngine.InputSystem
         public void Press(string _control) => SetValue(_control, 1);
         public void Release(string _control) => SetValue(_control, 0);
         public void SetValue(string _control, float _value) => InputSystem.Queue(() => ((AxisControl)this[_control]).Set(_value));
-        public void SetValue(string _control, Vector2 _value) => InputSystem.Queue(() => ((Vector2Control)this[_control]).Set(_value));
         internal virtual void BeginUpdate() { }
         internal virtual void EndUpdate() { }
     }
@@ -99,7 +98,6 @@ namespace UnityEngine.InputSystem
         public ButtonControl ctrlKey { get; private set; }
         public ButtonControl shiftKey { get; private set; }
         public ButtonControl altKey { get; private set; }
-        public KeyControl this[Key _key] => keys[_key];
         public KeyControl escapeKey => keys[Key.Escape];
         public KeyControl spaceKey => keys[Key.Space];
 
@@ -169,7 +167,6 @@ namespace UnityEngine.InputSystem
 
     public class Gamepad : InputDevice
     {
-        public static Gamepad current => InputSystem.Current<Gamepad>();
         public ButtonControl buttonSouth { get; private set; }
         public ButtonControl buttonEast { get; private set; }
         public ButtonControl buttonWest { get; private set; }

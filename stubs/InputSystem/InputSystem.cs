@@ -107,7 +107,6 @@ namespace UnityEngine.InputSystem
         public string name { get; set; }
         public string path { get; set; }
         public string overridePath { get; set; }
-        public string groups { get; set; }
         public string action { get; set; }
         public bool isComposite { get; set; }
         public bool isPartOfComposite { get; set; }
