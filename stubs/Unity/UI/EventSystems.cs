@@ -14,44 +14,28 @@ namespace UnityEngine.EventSystems
         protected virtual void OnDisable() { }
         protected virtual void OnDestroy() { }
         protected virtual void OnRectTransformDimensionsChange() { }
-        public virtual bool IsActive() => isActiveAndEnabled;
     }
 
     public class BaseEventData
     {
         public BaseEventData(EventSystem eventSystem) { currentInputModule = eventSystem; }
         public EventSystem currentInputModule { get; }
-        public GameObject selectedObject { get => currentInputModule?.currentSelectedGameObject; set => currentInputModule?.SetSelectedGameObject(value); }
         public bool used { get; private set; }
-        public void Use() => used = true;
         public void Reset() => used = false;
     }
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left, Right, Middle }
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-        public int pointerId, clickCount;
-        public Vector2 position, delta, pressPosition, scrollDelta;
-        public InputButton button;
-        public float clickTime;
-        public bool dragging, eligibleForClick, useDragThreshold = true;
-        public GameObject pointerEnter, pointerPress, pointerDrag, rawPointerPress;
     }
 
     public interface IEventSystemHandler { }
-    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
-    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
-    public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
-    public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
-    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
     public interface IInitializePotentialDragHandler : IEventSystemHandler { void OnInitializePotentialDrag(PointerEventData eventData); }
     public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
     public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
     public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
     public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
     public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
-    public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
 
     public static class ExecuteEvents
     {
@@ -65,24 +49,8 @@ namespace UnityEngine.EventSystems
                 if (c is T h && (!(c is Behaviour b) || b.enabled)) { functor(h, eventData); any = true; }
             return any;
         }
-        public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
-        {
-            for (var t = root != null ? root.transform : null; t != null; t = t.parent)
-                if (Execute(t.gameObject, eventData, functor)) return t.gameObject;
-            return null;
-        }
-        public static EventFunction<IPointerClickHandler> pointerClickHandler => (h, d) => h.OnPointerClick((PointerEventData)d);
-        public static EventFunction<IPointerEnterHandler> pointerEnterHandler => (h, d) => h.OnPointerEnter((PointerEventData)d);
-        public static EventFunction<IPointerExitHandler> pointerExitHandler => (h, d) => h.OnPointerExit((PointerEventData)d);
-        public static EventFunction<IPointerDownHandler> pointerDownHandler => (h, d) => h.OnPointerDown((PointerEventData)d);
-        public static EventFunction<IPointerUpHandler> pointerUpHandler => (h, d) => h.OnPointerUp((PointerEventData)d);
-        public static EventFunction<IInitializePotentialDragHandler> initializePotentialDrag => (h, d) => h.OnInitializePotentialDrag((PointerEventData)d);
-        public static EventFunction<IBeginDragHandler> beginDragHandler => (h, d) => h.OnBeginDrag((PointerEventData)d);
-        public static EventFunction<IDragHandler> dragHandler => (h, d) => h.OnDrag((PointerEventData)d);
-        public static EventFunction<IEndDragHandler> endDragHandler => (h, d) => h.OnEndDrag((PointerEventData)d);
         public static EventFunction<ISelectHandler> selectHandler => (h, d) => h.OnSelect(d);
         public static EventFunction<IDeselectHandler> deselectHandler => (h, d) => h.OnDeselect(d);
-        public static EventFunction<ISubmitHandler> submitHandler => (h, d) => h.OnSubmit(d);
     }
 
     /// <summary>The current event system keeps the selected GameObject and sends it select/deselect.</summary>
@@ -92,11 +60,8 @@ namespace UnityEngine.EventSystems
         GameObject selected;
         bool selecting;
         public GameObject firstSelectedGameObject;
-        public bool sendNavigationEvents = true;
-        public int pixelDragThreshold = 10;
         public static EventSystem current { get { systems.RemoveAll(s => s == null); return systems.Count > 0 ? systems[0] : null; } set { systems.Remove(value); systems.Insert(0, value); } }
         public GameObject currentSelectedGameObject => selected;
-        public bool alreadySelecting => selecting;
         protected override void OnEnable() { if (!systems.Contains(this)) systems.Add(this); }
         protected override void OnDisable() => systems.Remove(this);
         protected override void Start() { if (firstSelectedGameObject != null && selected == null) SetSelectedGameObject(firstSelectedGameObject); }

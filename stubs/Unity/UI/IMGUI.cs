@@ -13,7 +13,6 @@ namespace UnityEngine
 
     public class Font : Object
     {
-        public int fontSize = 16;
     }
 
     public class RectOffset
@@ -91,7 +90,6 @@ namespace UnityEngine
         }
         public EventType type = EventType.Repaint;
         public Vector2 mousePosition;
-        public void Use() => type = EventType.Used;
     }
 
     public class GUILayoutOption
@@ -108,9 +106,8 @@ namespace UnityEngine
         static string nextControlName, focused = "";
         static GUISkin _skin;
         public static GUISkin skin { get => _skin ?? (_skin = ScriptableObject.CreateInstance<GUISkin>()); set => _skin = value; }
-        public static Color color = Color.white, backgroundColor = Color.white, contentColor = Color.white;
+        public static Color color = Color.white;
         public static bool enabled = true, changed;
-        public static int depth;
         public static Matrix4x4 matrix = Matrix4x4.identity;
 
         /// <summary>Host: the button or toggle with this label is clicked the next time it is drawn.</summary>
@@ -136,13 +133,10 @@ namespace UnityEngine
 
         public static void SetNextControlName(string name) => nextControlName = name;
         public static string GetNameOfFocusedControl() => focused;
-        public static void FocusControl(string name) => focused = name ?? "";
         public static void Label(Rect position, string text) { }
         public static void Label(Rect position, string text, GUIStyle style) { }
         public static void Box(Rect position, string text) { }
-        public static void Box(Rect position, string text, GUIStyle style) { }
         public static bool Button(Rect position, string text) => TakePress(text);
-        public static bool Button(Rect position, string text, GUIStyle style) => TakePress(text);
     }
 
     /// <summary>Stacks the rects of laid-out controls: areas set an origin, horizontal and vertical groups advance a
@@ -225,13 +219,11 @@ namespace UnityEngine
         }
         public static string TextField(string text, params GUILayoutOption[] options) => TextField(text, 0, GUI.skin.textField, options);
         public static string TextField(string text, int maxLength, params GUILayoutOption[] options) => TextField(text, maxLength, GUI.skin.textField, options);
-        public static string TextField(string text, GUIStyle style, params GUILayoutOption[] options) => TextField(text, 0, style, options);
         public static string TextField(string text, int maxLength, GUIStyle style, params GUILayoutOption[] options)
         {
             GUILayoutUtility.Place(new GUIContent(text), style, options);
             return GUI.TakeText(text, maxLength);
         }
-        public static string TextArea(string text, params GUILayoutOption[] options) => TextField(text, 0, GUI.skin.textArea, options);
         public static string TextArea(string text, int maxLength, params GUILayoutOption[] options) => TextField(text, maxLength, GUI.skin.textArea, options);
 
         public static void Space(float pixels) => GUILayoutUtility.Space(pixels);
@@ -243,21 +235,18 @@ namespace UnityEngine
         public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options) => GUILayoutUtility.BeginGroup(false, options);
         public static void EndVertical() => GUILayoutUtility.EndGroup();
         public static void BeginArea(Rect screenRect) => GUILayoutUtility.BeginArea(screenRect);
-        public static void BeginArea(Rect screenRect, GUIStyle style) => GUILayoutUtility.BeginArea(screenRect);
         public static void EndArea() => GUILayoutUtility.EndArea();
         public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options)
         {
             GUILayoutUtility.BeginGroup(false, options);
             return scrollPosition;
         }
-        public static Vector2 BeginScrollView(Vector2 scrollPosition, GUIStyle style, params GUILayoutOption[] options) => BeginScrollView(scrollPosition, options);
         public static Vector2 BeginScrollView(Vector2 scrollPosition, bool alwaysShowHorizontal, bool alwaysShowVertical, params GUILayoutOption[] options) => BeginScrollView(scrollPosition, options);
         public static void EndScrollView() => GUILayoutUtility.EndGroup();
 
         public class HorizontalScope : IDisposable
         {
             public HorizontalScope(params GUILayoutOption[] options) => BeginHorizontal(options);
-            public HorizontalScope(GUIStyle style, params GUILayoutOption[] options) => BeginHorizontal(style, options);
             public void Dispose() => EndHorizontal();
         }
         public class VerticalScope : IDisposable

@@ -19,18 +19,13 @@ namespace UnityEngine
     public class CanvasGroup : Behaviour
     {
         public float alpha = 1;
-        public bool interactable = true, blocksRaycasts = true, ignoreParentGroups;
+        public bool interactable = true, ignoreParentGroups;
     }
 
     public class CanvasRenderer : Component
     {
         float alpha = 1;
-        Color color = Color.white;
-        public bool cull;
-        public float GetAlpha() => alpha;
         public void SetAlpha(float a) => alpha = a;
-        public Color GetColor() => color;
-        public void SetColor(Color c) => color = c;
     }
 }
 
@@ -40,12 +35,8 @@ namespace UnityEngine.UI
     public class Graphic : UIBehaviour
     {
         [SerializeField] protected Color m_Color = Color.white;
-        protected Material m_Material;
         public virtual Color color { get => m_Color; set => m_Color = value; }
-        public bool raycastTarget = true;
-        public virtual Material material { get => m_Material; set => m_Material = value; }
         public RectTransform rectTransform => transform as RectTransform;
-        public Canvas canvas => GetComponentInParent<Canvas>();
         public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>();
     }
 
@@ -60,12 +51,9 @@ namespace UnityEngine.UI
 
     public class Text : MaskableGraphic
     {
-        public string text = "";
-        public Font font;
-        public int fontSize = 14;
     }
 
-    public class Selectable : UIBehaviour, IPointerDownHandler, ISelectHandler, IDeselectHandler
+    public class Selectable : UIBehaviour, ISelectHandler, IDeselectHandler
     {
         public bool interactable = true;
         public bool IsInteractable()
@@ -79,21 +67,17 @@ namespace UnityEngine.UI
             return true;
         }
         public virtual void Select() { if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject); }
-        public virtual void OnPointerDown(PointerEventData eventData) { if (IsInteractable()) Select(); }
         public virtual void OnSelect(BaseEventData eventData) { }
         public virtual void OnDeselect(BaseEventData eventData) { }
     }
 
-    public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Toggle : Selectable
     {
         public class ToggleEvent : UnityEvent<bool> { }
         public ToggleEvent onValueChanged = new ToggleEvent();
         public Graphic graphic;
         bool _on;
         public bool isOn { get => _on; set { if (_on == value) return; _on = value; if (graphic != null) graphic.canvasRenderer.SetAlpha(value ? 1 : 0); onValueChanged.Invoke(value); } }
-        public void SetIsOnWithoutNotify(bool value) => _on = value;
-        public virtual void OnPointerClick(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable()) isOn = !isOn; }
-        public virtual void OnSubmit(BaseEventData eventData) { if (IsActive() && IsInteractable()) isOn = !isOn; }
     }
 
     public class Scrollbar : Selectable
@@ -112,7 +96,7 @@ namespace UnityEngine.UI
     {
         public class ScrollRectEvent : UnityEvent<Vector2> { }
         public RectTransform content, viewport;
-        public bool horizontal = true, vertical = true;
+        public bool vertical = true;
         public Scrollbar horizontalScrollbar, verticalScrollbar;
         public ScrollRectEvent onValueChanged = new ScrollRectEvent();
         Vector2 stored = new Vector2(0, 1);
@@ -139,7 +123,6 @@ namespace UnityEngine.UI
             onValueChanged.Invoke(normalizedPosition);
         }
         public float verticalNormalizedPosition { get => Get(1); set => Set(1, value); }
-        public float horizontalNormalizedPosition { get => Get(0); set => Set(0, value); }
         public Vector2 normalizedPosition { get => new Vector2(Get(0), Get(1)); set { Set(0, value.x); Set(1, value.y); } }
     }
 
@@ -153,9 +136,7 @@ namespace UnityEngine.UI
 
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
-        public float spacing;
-        public bool childForceExpandWidth = true, childForceExpandHeight = true, childControlWidth = true, childControlHeight = true,
-            childScaleWidth, childScaleHeight, reverseArrangement;
+        public bool childScaleHeight;
     }
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
@@ -164,15 +145,12 @@ namespace UnityEngine.UI
     public class LayoutElement : UIBehaviour
     {
         public bool ignoreLayout;
-        public float minWidth = -1, minHeight = -1, preferredWidth = -1, preferredHeight = -1, flexibleWidth = -1, flexibleHeight = -1;
-        public int layoutPriority = 1;
+        public float preferredWidth = -1, preferredHeight = -1;
     }
 
     [RequireComponent(typeof(RectTransform))]
     public class ContentSizeFitter : UIBehaviour
     {
-        public enum FitMode { Unconstrained, MinSize, PreferredSize }
-        public FitMode horizontalFit, verticalFit;
     }
 
     public static class LayoutRebuilder
