@@ -39,12 +39,11 @@ namespace UnityEngine
         public void Play() { started = true; paused = false; startedAt = Time.unscaledTime - startTime / Rate; startTime = 0; }
         public void Stop() { started = paused = false; }
         public void Pause() { if (started && !paused) { paused = true; pausedAt = Time.unscaledTime; } }
-        public void UnPause() { if (paused) { startedAt += Time.unscaledTime - pausedAt; paused = false; } }
     }
 
     public class AudioLowPassFilter : Behaviour
     {
-        public float cutoffFrequency = 5000, lowpassResonanceQ = 1;
+        public float cutoffFrequency = 5000;
     }
 
     // ---- Animation ----
@@ -56,8 +55,6 @@ namespace UnityEngine
     {
         public string name;
         public AnimatorControllerParameterType type;
-        public float defaultFloat;
-        public int defaultInt;
         public bool defaultBool;
         public int nameHash => Animator.StringToHash(name);
     }
@@ -79,12 +76,9 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         internal string stateName;
-        public int fullPathHash => Animator.StringToHash(stateName ?? "");
-        public int shortNameHash => fullPathHash;
         public float normalizedTime { get; internal set; }
         public float length { get; internal set; }
         public float speed { get; internal set; }
-        public bool IsName(string name) => stateName == name || (stateName != null && stateName.EndsWith("." + name));
     }
 
     public abstract class StateMachineBehaviour : ScriptableObject
@@ -128,7 +122,6 @@ namespace UnityEngine
             unchecked { int h = (int)2166136261; foreach (char c in name) h = (h ^ c) * 16777619; return h; }
         }
         public AnimatorControllerParameter[] parameters => runtimeAnimatorController == null ? new AnimatorControllerParameter[0] : runtimeAnimatorController.parameters.ToArray();
-        public int parameterCount => parameters.Length;
 
         List<(string state, StateMachineBehaviour behaviour)> Behaviours()
         {
@@ -142,7 +135,6 @@ namespace UnityEngine
             return behaviours;
         }
         public T GetBehaviour<T>() where T : StateMachineBehaviour => Behaviours().Select(x => x.behaviour).OfType<T>().FirstOrDefault();
-        public T[] GetBehaviours<T>() where T : StateMachineBehaviour => Behaviours().Select(x => x.behaviour).OfType<T>().ToArray();
 
         T Get<T>(int id, Func<AnimatorControllerParameter, T> fallback)
         {
@@ -155,9 +147,7 @@ namespace UnityEngine
         public void SetTrigger(string name) => values[StringToHash(name)] = true;
         public void ResetTrigger(string name) => values[StringToHash(name)] = false;
         public void SetFloat(string name, float v) => values[StringToHash(name)] = v;
-        public float GetFloat(string name) => Get(StringToHash(name), p => p.defaultFloat);
         public void SetInteger(string name, int v) => values[StringToHash(name)] = v;
-        public int GetInteger(string name) => Get(StringToHash(name), p => p.defaultInt);
 
         AnimatorStateInfo Info => new AnimatorStateInfo { stateName = stateName, normalizedTime = stateTime, speed = speed, length = state?.length ?? 1 };
         void Each(Action<StateMachineBehaviour, AnimatorStateInfo> call)
@@ -173,8 +163,6 @@ namespace UnityEngine
             stateTime = normalizedTime;
             Each((b, info) => b.OnStateEnter(this, info, 0));
         }
-        public void CrossFade(string stateName, float transitionDuration, int layer = -1, float normalizedTime = 0) => Play(stateName, layer, normalizedTime);
-        public void CrossFadeInFixedTime(string stateName, float transitionDuration, int layer = -1, float fixedTime = 0) => Play(stateName, layer, 0);
         /// <summary>Back to the parameters' defaults; the default state is entered on the next update.</summary>
         public void Rebind() { values.Clear(); stateName = null; state = null; stateTime = 0; }
         public void Update(float deltaTime)
@@ -184,8 +172,6 @@ namespace UnityEngine
             stateTime += deltaTime * speed / Mathf.Max(state?.length ?? 1, 1e-6f);
             Each((b, info) => b.OnStateUpdate(this, info, 0));
         }
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => Info;
-        public bool IsInTransition(int layerIndex) => false;
     }
 
     // ---- Particles ----
@@ -208,10 +194,6 @@ namespace UnityEngine
         public float time => playing ? (paused ? pausedAt : Now) - playStart - pausedFor : 0;
         bool Finished => !main.loop && time >= main.duration + main.startLifetime.constantMax;
         public bool isPlaying => playing && !paused && !Finished;
-        public bool isPaused => paused;
-        public bool isEmitting => isPlaying && (main.loop || time < main.duration);
-        public bool isStopped => !IsAlive(false) && !paused;
-        public int particleCount => IsAlive(false) ? Math.Max(emitted, 1) : 0;
 
         IEnumerable<ParticleSystem> Systems(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>() : new[] { this };
         public void Play(bool withChildren = true)
@@ -222,7 +204,6 @@ namespace UnityEngine
                 if (!s.playing || s.Finished) { s.playing = true; s.playStart = s.Now; s.pausedFor = 0; }
             }
         }
-        public void Pause(bool withChildren = true) { foreach (var s in Systems(withChildren)) if (s.playing && !s.paused) { s.paused = true; s.pausedAt = s.Now; } }
         public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
         {
             foreach (var s in Systems(withChildren))
@@ -233,7 +214,6 @@ namespace UnityEngine
             }
         }
         public void Clear(bool withChildren = true) { foreach (var s in Systems(withChildren)) { s.stopTime = float.NegativeInfinity; s.emitted = 0; } }
-        public void Emit(int count) { emitted += count; if (!isEmitting) stopTime = Now; }
         public bool IsAlive(bool withChildren = true)
         {
             foreach (var s in Systems(withChildren))
@@ -244,11 +224,9 @@ namespace UnityEngine
         public struct MinMaxCurve
         {
             public ParticleSystemCurveMode mode;
-            public float constant { get => constantMax; set => constantMin = constantMax = value; }
             public float constantMin, constantMax, curveMultiplier;
             public AnimationCurve curve;
             public MinMaxCurve(float constant) { mode = ParticleSystemCurveMode.Constant; constantMin = constantMax = constant; curveMultiplier = 1; curve = null; }
-            public MinMaxCurve(float min, float max) { mode = ParticleSystemCurveMode.TwoConstants; constantMin = min; constantMax = max; curveMultiplier = 1; curve = null; }
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
 
@@ -264,21 +242,16 @@ namespace UnityEngine
         public class MainModule
         {
             public bool loop = true, playOnAwake = true, prewarm, useUnscaledTime;
-            public float duration = 5, simulationSpeed = 1;
-            public MinMaxCurve startLifetime = 5, startSpeed = 5, startSize = 1, startDelay = 0, startRotation = 0;
-            public int maxParticles = 1000;
+            public float duration = 5;
+            public MinMaxCurve startLifetime = 5;
         }
 
         public class EmissionModule
         {
             readonly List<Burst> bursts = new List<Burst>();
-            public bool enabled = true;
-            public MinMaxCurve rateOverTime = 10, rateOverDistance = 0;
-            public float rateOverTimeMultiplier { get => rateOverTime.constant; set => rateOverTime.constant = value; }
             public int burstCount { get => bursts.Count; set { while (bursts.Count < value) bursts.Add(new Burst(0, 30)); if (bursts.Count > value) bursts.RemoveRange(value, bursts.Count - value); } }
             public Burst GetBurst(int index) => bursts[index];
             public void SetBurst(int index, Burst burst) { if (index >= bursts.Count) burstCount = index + 1; bursts[index] = burst; }
-            public void SetBursts(Burst[] b) { bursts.Clear(); bursts.AddRange(b); }
         }
     }
 }

@@ -29,14 +29,9 @@ namespace UnityEngine
         internal readonly Dictionary<int, object> values = new Dictionary<int, object>();
         T Get<T>(int id) => values.TryGetValue(id, out object v) && v is T t ? t : default;
         public void SetColor(string name, Color v) => values[Shader.PropertyToID(name)] = v;
-        public void SetColor(int id, Color v) => values[id] = v;
         public void SetFloat(string name, float v) => values[Shader.PropertyToID(name)] = v;
-        public void SetFloat(int id, float v) => values[id] = v;
         public void SetTexture(string name, Texture v) => values[Shader.PropertyToID(name)] = v;
-        public void SetTexture(int id, Texture v) => values[id] = v;
         public Color GetColor(string name) => Get<Color>(Shader.PropertyToID(name));
-        public float GetFloat(string name) => Get<float>(Shader.PropertyToID(name));
-        public Texture GetTexture(string name) => Get<Texture>(Shader.PropertyToID(name));
     }
 
     public class Material : Object
@@ -51,13 +46,7 @@ namespace UnityEngine
         }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public void SetColor(string name, Color v) => props.SetColor(name, v);
-        public void SetColor(int id, Color v) => props.SetColor(id, v);
         public Color GetColor(string name) => HasProperty(name) ? props.GetColor(name) : Color.white;
-        public void SetFloat(string name, float v) => props.SetFloat(name, v);
-        public void SetFloat(int id, float v) => props.SetFloat(id, v);
-        public float GetFloat(string name) => props.GetFloat(name);
-        public void SetTexture(string name, Texture v) => props.SetTexture(name, v);
-        public Texture GetTexture(string name) => props.GetTexture(name);
         public bool HasProperty(string name) => props.values.ContainsKey(Shader.PropertyToID(name));
     }
 
@@ -68,14 +57,12 @@ namespace UnityEngine
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
-        public FilterMode filterMode = FilterMode.Bilinear;
     }
 
     public class Texture2D : Texture
     {
         Color[] pixels;
         public TextureFormat format;
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat format, bool mipChain, bool linear = false)
         {
             this.width = width; this.height = height; this.format = format;
@@ -83,8 +70,6 @@ namespace UnityEngine
         }
         public Color GetPixel(int x, int y) => pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = c; }
-        public Color[] GetPixels() => (Color[])pixels.Clone();
-        public void SetPixels(Color[] c) => pixels = (Color[])c.Clone();
         /// <summary>Bilinear sample at normalized (u, v), clamped at the edges.</summary>
         public Color GetPixelBilinear(float u, float v)
         {
@@ -110,7 +95,6 @@ namespace UnityEngine
         bool created;
         public bool autoGenerateMips = true;
         public int depth;
-        public static RenderTexture active;
         public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; this.depth = depth; }
         public bool Create() => created = true;
         public bool IsCreated() => created;
@@ -123,7 +107,6 @@ namespace UnityEngine
         public Rect rect { get; private set; }
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; }
-        public Bounds bounds => new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0));
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
             => new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, name = texture != null ? texture.name : "" };
     }
@@ -153,16 +136,10 @@ namespace UnityEngine
             }
             set { shared = (Material[])value.Clone(); instances = (Material[])value.Clone(); }
         }
-        public Material material { get { var m = materials; return m.Length > 0 ? m[0] : null; } set => materials = new[] { value }; }
         public void SetPropertyBlock(MaterialPropertyBlock properties)
         {
             block = properties == null ? null : new MaterialPropertyBlock();
             if (block != null) foreach (var kv in properties.values) block.values[kv.Key] = kv.Value;
-        }
-        public void GetPropertyBlock(MaterialPropertyBlock dest)
-        {
-            dest.values.Clear();
-            if (block != null) foreach (var kv in block.values) dest.values[kv.Key] = kv.Value;
         }
     }
 
@@ -171,7 +148,6 @@ namespace UnityEngine
 
     public class SpriteRenderer : Renderer
     {
-        public Sprite sprite;
         public Color color = Color.white;
     }
 
@@ -194,7 +170,7 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         [NonSerialized] readonly Dictionary<CameraEvent, List<CommandBuffer>> buffers = new Dictionary<CameraEvent, List<CommandBuffer>>();
-        public float fieldOfView = 60, nearClipPlane = 0.3f, farClipPlane = 1000, orthographicSize = 5;
+        public float fieldOfView = 60, nearClipPlane = 0.3f, orthographicSize = 5;
         public bool orthographic;
 
         public static Camera main
@@ -222,7 +198,6 @@ namespace UnityEngine
             list.Add(buffer);
         }
         public void RemoveCommandBuffer(CameraEvent evt, CommandBuffer buffer) { if (buffers.TryGetValue(evt, out var list)) list.Remove(buffer); }
-        public CommandBuffer[] GetCommandBuffers(CameraEvent evt) => buffers.TryGetValue(evt, out var list) ? list.ToArray() : new CommandBuffer[0];
 
         // Half height of the view at distance z in front of the camera.
         float HalfHeight(float z) => orthographic ? orthographicSize : Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad) * z;
@@ -245,7 +220,6 @@ namespace UnityEngine
             var v = WorldToViewportPoint(world);
             return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z);
         }
-        public Vector3 ScreenToWorldPoint(Vector3 screen) => ViewportToWorldPoint(ScreenToViewportPoint(screen));
         public Vector3 ScreenToViewportPoint(Vector3 screen) => new Vector3(screen.x / pixelWidth, screen.y / pixelHeight, screen.z);
         public Ray ViewportPointToRay(Vector3 viewport)
         {
@@ -281,7 +255,6 @@ namespace UnityEngine.Rendering
         public string name = "";
         public readonly List<string> commands = new List<string>();
         readonly Dictionary<int, object> globals = new Dictionary<int, object>();
-        public int sizeInBytes => commands.Count;
         public void Clear() { commands.Clear(); globals.Clear(); }
         public void GetTemporaryRT(int nameID, int width, int height, int depthBuffer = 0, FilterMode filter = FilterMode.Point) => commands.Add($"GetTemporaryRT {nameID} {width}x{height}");
         public void ReleaseTemporaryRT(int nameID) => commands.Add($"ReleaseTemporaryRT {nameID}");
@@ -289,12 +262,7 @@ namespace UnityEngine.Rendering
         public void Blit(RenderTargetIdentifier source, RenderTargetIdentifier dest, Material mat) => commands.Add("Blit " + mat?.name);
         public void Blit(RenderTargetIdentifier source, RenderTargetIdentifier dest, Material mat, int pass) => commands.Add("Blit " + mat?.name + " " + pass);
         public void SetGlobalFloat(string name, float value) { globals[Shader.PropertyToID(name)] = value; commands.Add("SetGlobalFloat " + name); }
-        public void SetGlobalFloat(int id, float value) { globals[id] = value; commands.Add("SetGlobalFloat " + id); }
         public void SetGlobalVector(string name, Vector4 value) { globals[Shader.PropertyToID(name)] = value; commands.Add("SetGlobalVector " + name); }
-        public void SetGlobalVector(int id, Vector4 value) { globals[id] = value; commands.Add("SetGlobalVector " + id); }
         public void SetGlobalTexture(string name, RenderTargetIdentifier value) { globals[Shader.PropertyToID(name)] = value; commands.Add("SetGlobalTexture " + name); }
-        public void SetGlobalTexture(int id, RenderTargetIdentifier value) { globals[id] = value; commands.Add("SetGlobalTexture " + id); }
-        public void SetRenderTarget(RenderTargetIdentifier rt) => commands.Add("SetRenderTarget");
-        public void ClearRenderTarget(bool clearDepth, bool clearColor, Color backgroundColor) => commands.Add("ClearRenderTarget");
     }
 }
