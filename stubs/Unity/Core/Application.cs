@@ -63,17 +63,13 @@ namespace UnityEngine
     {
         static string Trace() => new System.Diagnostics.StackTrace(2, true).ToString();
         public static void Log(object message) => Application.Log(LogType.Log, message?.ToString() ?? "Null", "");
-        public static void Log(object message, Object context) => Log(message);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => Application.Log(LogType.Warning, message?.ToString() ?? "Null", Trace());
-        public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
         public static void LogError(object message) => Application.Log(LogType.Error, message?.ToString() ?? "Null", Trace());
         public static void LogError(object message, Object context) => LogError(message);
         public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
         public static void LogErrorFormat(Object context, string format, params object[] args) => LogError(string.Format(format, args), context);
         public static void LogException(Exception exception) => Application.Log(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "");
-        public static void LogException(Exception exception, Object context) => LogException(exception);
         /// <summary>Pauses the editor; a player has none, so nothing happens.</summary>
         public static void Break() { }
     }
@@ -120,7 +116,7 @@ namespace UnityEngine
         public ColorUsageAttribute(bool showAlpha, bool hdr) { this.showAlpha = showAlpha; this.hdr = hdr; }
     }
     [AttributeUsage(AttributeTargets.Class)]
-    public sealed class CreateAssetMenuAttribute : Attribute { public string menuName { get; set; } public string fileName { get; set; } public int order { get; set; } }
+    public sealed class CreateAssetMenuAttribute : Attribute { public string menuName { get; set; } }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {

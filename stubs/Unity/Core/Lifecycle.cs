@@ -356,7 +356,6 @@ namespace UnityEngine
         }
 
         internal static void Stop(Coroutine c) { if (c != null) c.done = true; }
-        internal static void Stop(MonoBehaviour owner, IEnumerator routine) { foreach (var c in running) if (c.owner == (object)owner && c.root == routine) c.done = true; }
         internal static void StopAll(MonoBehaviour owner) { foreach (var c in running) if (c.owner == (object)owner) c.done = true; }
     }
 

@@ -8,7 +8,6 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; private set; }
-        public float progress => isDone ? 1f : 0f;
         public event Action<AsyncOperation> completed;
         internal void Complete() { isDone = true; completed?.Invoke(this); }
     }
@@ -31,10 +30,8 @@ namespace UnityEngine.SceneManagement
         SceneManager.Data Data => SceneManager.scenes.TryGetValue(handle, out var d) ? d : null;
         public string name => Data?.name;
         public string path => Data == null || Data.buildIndex < 0 ? "" : "Assets/Scenes/" + Data.name + ".unity";
-        public int buildIndex => Data?.buildIndex ?? -1;
         public bool isLoaded => Data?.loaded ?? false;
         public bool IsValid() => Data != null;
-        public int rootCount => Lifecycle.SceneRoots(handle).Count;
         public GameObject[] GetRootGameObjects() => Lifecycle.SceneRoots(handle).ToArray();
         public bool Equals(Scene other) => handle == other.handle;
         public override bool Equals(object other) => other is Scene s && Equals(s);
@@ -67,8 +64,6 @@ namespace UnityEngine.SceneManagement
             if (!buildOrder.Contains(name)) buildOrder.Add(name);
         }
 
-        public static int sceneCount => loaded.Count;
-        public static Scene GetSceneAt(int index) => new Scene(loaded[index]);
         public static Scene GetActiveScene() => new Scene(active);
         public static Scene GetSceneByName(string name) { foreach (var h in loaded) if (scenes[h].name == name) return new Scene(h); return default; }
 
@@ -105,7 +100,6 @@ namespace UnityEngine.SceneManagement
             return new Scene(h);
         }
 
-        public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
         public static AsyncOperation UnloadSceneAsync(Scene scene)
         {
             if (!scene.isLoaded || loaded.Count <= 1)
@@ -156,7 +150,6 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
     /// <summary>Listeners are kept as delegates; Instantiate re-points those whose target lies in the copied hierarchy.</summary>
     [Serializable]
@@ -164,17 +157,12 @@ namespace UnityEngine.Events
     {
         internal List<Delegate> calls = new List<Delegate>();
         protected void Add(Delegate d) => calls.Add(d);
-        protected void Remove(Delegate d) => calls.Remove(d);
         protected Delegate[] Calls => calls.ToArray();
-        public void RemoveAllListeners() => calls.Clear();
-        public int GetPersistentEventCount() => 0;
     }
 
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
-        public void AddListener(UnityAction call) => Add(call);
-        public void RemoveListener(UnityAction call) => Remove(call);
         public void Invoke() { foreach (UnityAction d in Calls) d(); }
     }
 
@@ -182,15 +170,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => Add(call);
-        public void RemoveListener(UnityAction<T0> call) => Remove(call);
         public void Invoke(T0 arg0) { foreach (UnityAction<T0> d in Calls) d(arg0); }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1> call) => Add(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => Remove(call);
-        public void Invoke(T0 arg0, T1 arg1) { foreach (UnityAction<T0, T1> d in Calls) d(arg0, arg1); }
     }
 }
