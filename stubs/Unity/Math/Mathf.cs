@@ -63,7 +63,6 @@ namespace UnityEngine
     public static class Random
     {
         static System.Random rng = new System.Random();
-        public static void InitState(int seed) { rng = new System.Random(seed); }
         public static float value => (float)rng.NextDouble();
         /// <summary>Both ends inclusive, as Unity's float Range.</summary>
         public static float Range(float min, float max) => min + (max - min) * (float)rng.NextDouble();
