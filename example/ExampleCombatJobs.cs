@@ -97,7 +97,9 @@ public static class ExampleCombatJobs
                 {
                     var at = new Vector3(x, 0, map.Length - 1 - row);
                     char c = map[row][x];
-                    Place(c == '#' ? "Wall" : "Floor", at);
+                    // Walls face out of the room, or ArtFinisher would move this whole-cell wall onto the floor it faces.
+                    float facing = row == map.Length - 1 ? 180 : x == 0 ? 270 : x == map[row].Length - 1 ? 90 : 0;
+                    Place(c == '#' ? "Wall" : "Floor", at, facing);
                     var placed = c switch { 'S' => "Wizard Seer", 'W' => "Wizard Witch", 'G' => "Enemy Gunman", 'E' => "Enemy Cop", 'D' => "Enemy Door", _ => null };
                     if (placed != null) Place(placed, at);
                 }
@@ -106,8 +108,8 @@ public static class ExampleCombatJobs
         }
     }
 
-    static void Place(string prefab, Vector3 at)
-        => Managers.Level.SetObjectsContainer(Object.Instantiate(Managers.Save.saveablesMap[prefab], at, Quaternion.identity).gameObject);
+    static void Place(string prefab, Vector3 at, float facing = 0)
+        => Managers.Level.SetObjectsContainer(Object.Instantiate(Managers.Save.saveablesMap[prefab], at, Quaternion.Euler(0, facing, 0)).gameObject);
 
     static ClassData Character(string name, int health, int actionPoints, params AbilitySO[] abilities)
     {

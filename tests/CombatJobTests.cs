@@ -131,7 +131,7 @@ public class CombatJobTests
     }
 
     [Fact]
-    public void J19_AfterCommitTheDoorSendsAReinforcementAndTheEnemiesTakeTheirTurn()
+    public void J19_AfterCommitTheDoorSendsAReinforcementAndTheCopsShootInTheirTurn()
     {
         Play("01 Reinforcements", ExampleCombatJobs.DoorMission);
         var cop = gunman; // the level's one enemy
@@ -140,6 +140,7 @@ public class CombatJobTests
         Assert.Equal(2, Lists.Enemies.Count);
         var reinforcement = Lists.Enemies.Single(e => e != cop);
         Assert.True(reinforcement.isReinforcement);
-        Assert.True(reinforcement.gridPosition.z < 4); // through the door into the room
+        Assert.True(Managers.Level.PositionIsInLevelBounds(reinforcement.gridPosition)); // in through the door
+        Assert.Equal(10, seer.currentHealth + witch.currentHealth); // each cop shot a wizard in its sight
     }
 }
