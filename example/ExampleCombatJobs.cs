@@ -1,10 +1,13 @@
 // What the fights of the "Combat Drills" mission need: a gunman who plans a tracking shot and fires it when the
 // wizards foresee, the turn buttons (Foresee, End Turn) the player presses, the objectives and confidence goal
-// panels, and a reinforcement door (its level in a mission of its own, "Reinforcement Drills"). The levels are in
-// StreamingAssets/Levels, written with the game's own writer: `dotnet run --project example -- --write-levels`.
+// panels, a reinforcement door (its level in a mission of its own, "Reinforcement Drills") and the main camera's
+// rewind smear. The levels are in StreamingAssets/Levels, written with the game's own writer:
+// `dotnet run --project example -- --write-levels`.
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Rendering.PostProcessing;
 using UnityEngine.SceneManagement;
+using Wizards.Effects;
 using Wizards.Interactive;
 using Wizards.LevelBuilding;
 using Wizards.People;
@@ -24,6 +27,15 @@ public static class ExampleCombatJobs
         ((PredictedShootWizard)Gunman.abilityList[0]).beamObject = null; // a shot without a drawn beam
         var saveables = ExampleGame.PermanentEssentials.GetComponentInChildren<SaveManager>(true).saveablesList;
         saveables.AddRange(new[] { ExampleLevelPrefabs.Person<Enemy>("Enemy Gunman", Gunman, "Enemies"), EnemyDoor(saveables.Find(p => p.prefabName == "Enemy Cop")) });
+
+        // The main camera's post-processing volume holds the smear EffectsManager.PlayRewindEffect plays on a rewind.
+        var volume = ExampleGame.PermanentEssentials.GetComponentInChildren<CameraManager>(true).gameObject.AddComponent<PostProcessVolume>();
+        volume.isGlobal = true;
+        volume.sharedProfile = ExampleAssets.Asset<PostProcessProfile>("Post Processing");
+        volume.sharedProfile.settings.Add(ExampleAssets.Asset<RewindSmear>("Rewind Smear"));
+        var effects = ExampleGame.Essentials.GetComponentInChildren<EffectsManager>(true);
+        effects.rewindTime = 0.5f;
+        effects.rewindCurve = AnimationCurve.Linear(0, 1, 1, 0);
 
         // The turn buttons sit in the sliding turn button area.
         var ui = ExampleGame.Essentials.GetComponentInChildren<UIManager>(true);

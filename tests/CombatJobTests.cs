@@ -93,6 +93,7 @@ public class CombatJobTests
         Assert.Equal(from, seer.gridPosition);
         Assert.Equal(0, Managers.Save.RewindCount);
         Assert.False(File.Exists(SaveManager.saveDirectory + "Move state 0.gsf"));
+        Assert.Empty(Game.Errors); // the rewind played its smear effect, which the game reports missing
     }
 
     [Fact]
