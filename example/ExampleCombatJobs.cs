@@ -1,8 +1,8 @@
 // What the fights of the "Combat Drills" mission need: a gunman who plans a tracking shot and fires it when the
 // wizards foresee, the turn buttons (Foresee, End Turn) the player presses, the objectives and confidence goal
-// panels, a reinforcement door (its level in a mission of its own, "Reinforcement Drills") and the main camera's
-// rewind smear. The levels are in StreamingAssets/Levels, written with the game's own writer:
-// `dotnet run --project example -- --write-levels`.
+// panels, a watcher on overwatch, a reinforcement door (its level in a mission of its own, "Reinforcement Drills"),
+// the scene's nav mesh surface and the main camera's rewind smear. The levels are in StreamingAssets/Levels, written
+// with the game's own writer: `dotnet run --project example -- --write-levels`.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
@@ -17,7 +17,7 @@ using static Placeholders;
 public static class ExampleCombatJobs
 {
     public const string Mission = "Combat Drills", DoorMission = "Reinforcement Drills";
-    public static ClassData Gunman;
+    public static ClassData Gunman, Watcher;
 
     /// <summary>After the assets and both Essentials prefabs are built, before any scene loads.</summary>
     public static void Build()
@@ -25,9 +25,16 @@ public static class ExampleCombatJobs
         Gunman = Character("Gunman", 3, 1, ExampleAssets.Asset<PredictedShootWizard>("Tracking Shot",
             a => { a.displayName = "Tracking Shot"; a.standardDamage = 1; a.range = 6; a.adaptive = true; }), ExampleAssets.Cop.abilityList[0]);
         ((PredictedShootWizard)Gunman.abilityList[0]).beamObject = null; // a shot without a drawn beam
+        // A watcher keeps overwatch on the line it faces and shoots the first wizard to step onto it.
+        Watcher = Character("Watcher", 3, 1, ExampleAssets.Asset<Overwatch>("Overwatch", a => { a.displayName = "Overwatch"; a.standardDamage = 1; }));
+        ((Overwatch)Watcher.abilityList[0]).beamObject = null;
         var saveables = ExampleGame.PermanentEssentials.GetComponentInChildren<SaveManager>(true).saveablesList;
-        saveables.AddRange(new[] { ExampleLevelPrefabs.Person<Enemy>("Enemy Gunman", Gunman, "Enemies"), EnemyDoor(saveables.Find(p => p.prefabName == "Enemy Cop")) });
+        saveables.AddRange(new[] { ExampleLevelPrefabs.Person<Enemy>("Enemy Gunman", Gunman, "Enemies"), ExampleLevelPrefabs.Person<Enemy>("Enemy Watcher", Watcher, "Enemies"),
+            EnemyDoor(saveables.Find(p => p.prefabName == "Enemy Cop")) });
 
+        // The scene's nav mesh is baked from the level's tiles, not from the people standing on them.
+        var navMesh = Child(ExampleGame.Essentials.transform, "NavMesh").AddComponent<UnityEngine.AI.NavMeshSurface>();
+        navMesh.layerMask = ~Layers.Targets;
         // The main camera's post-processing volume holds the smear EffectsManager.PlayRewindEffect plays on a rewind.
         var volume = ExampleGame.PermanentEssentials.GetComponentInChildren<CameraManager>(true).gameObject.AddComponent<PostProcessVolume>();
         volume.isGlobal = true;
@@ -83,14 +90,16 @@ public static class ExampleCombatJobs
     }
 
     /// <summary>
-    /// Each level: its mission, file, name, description and map ('#' wall, '.' floor, 'S'/'W' wizards, 'G' gunman, 'E'
-    /// cop, 'D' enemy door on floor in the top wall, facing out; the first row is the highest z). The door's level is a
-    /// mission of its own: a mission's other levels stand around a level as its building, and their door would be live.
+    /// Each level: its mission, file, name, description, map ('#' wall, '.' floor, 'S'/'W' wizards, 'G' gunman, 'E'
+    /// cop, 'O' watcher facing up, 'D' enemy door on floor in the top wall, facing out; the first row is the highest z)
+    /// and x of its left edge. A mission's other levels stand around a level as its building, so they stand side by
+    /// side; the door's level is a mission of its own, as a door in the building would be live.
     /// </summary>
-    static readonly (string mission, string file, string name, string description, string[] map)[] levels =
+    static readonly (string mission, string file, string name, string description, string[] map, int x0)[] levels =
     {
-        (Mission, "01 Standoff", "Standoff", "A gunman faces the witch across one tile.", new[] { "#######", "#..G..#", "#..W..#", "#S....#", "#######" }),
-        (DoorMission, "01 Reinforcements", "Reinforcements", "A cop watches the wizards while a door behind them lets more in.", new[] { "###D###", "#.....#", "#E....#", "#...SW#", "#######" }),
+        (Mission, "01 Standoff", "Standoff", "A gunman faces the witch across one tile.", new[] { "#######", "#..G..#", "#..W..#", "#S....#", "#######" }, 0),
+        (Mission, "02 Overwatch", "Overwatch", "A watcher guards the line ahead of it.", new[] { "#######", "#.....#", "#.S...#", "#...O.#", "#######" }, 10),
+        (DoorMission, "01 Reinforcements", "Reinforcements", "A cop watches the wizards while a door behind them lets more in.", new[] { "###D###", "#.....#", "#E....#", "#...SW#", "#######" }, 0),
     };
 
     /// <summary>After ExampleLevels.Write: lays the missions' levels out from the prefabs and saves them.</summary>
@@ -99,7 +108,7 @@ public static class ExampleCombatJobs
         SceneManager.LoadScene(ExampleGame.OfficeScene);
         ExampleGame.RunFrames(2);
         Managers.Save.SaveMissionData(new LevelFile(DoorMission, ""), new MissionData { backgroundScene = "Office", title = DoorMission, description = "A reinforcement door for the enemy turn." });
-        foreach (var (mission, file, name, description, map) in levels)
+        foreach (var (mission, file, name, description, map, x0) in levels)
         {
             Managers.Level.DestroyLevelContents(false);
             Managers.Instructions.LoadTutorialsByName("None");
@@ -107,12 +116,12 @@ public static class ExampleCombatJobs
             for (int row = 0; row < map.Length; row++)
                 for (int x = 0; x < map[row].Length; x++)
                 {
-                    var at = new Vector3(x, 0, map.Length - 1 - row);
+                    var at = new Vector3(x0 + x, 0, map.Length - 1 - row);
                     char c = map[row][x];
                     // Walls face out of the room, or ArtFinisher would move this whole-cell wall onto the floor it faces.
                     float facing = row == map.Length - 1 ? 180 : x == 0 ? 270 : x == map[row].Length - 1 ? 90 : 0;
                     Place(c == '#' ? "Wall" : "Floor", at, facing);
-                    var placed = c switch { 'S' => "Wizard Seer", 'W' => "Wizard Witch", 'G' => "Enemy Gunman", 'E' => "Enemy Cop", 'D' => "Enemy Door", _ => null };
+                    var placed = c switch { 'S' => "Wizard Seer", 'W' => "Wizard Witch", 'G' => "Enemy Gunman", 'E' => "Enemy Cop", 'O' => "Enemy Watcher", 'D' => "Enemy Door", _ => null };
                     if (placed != null) Place(placed, at);
                 }
             ExampleGame.RunFrames(1);

@@ -7,8 +7,8 @@ using Wizards.SaveSystem;
 using Xunit;
 
 // J12 foresee and end turn, J16 finish a level (won in the campaign's first level, lost in the Standoff), J18 enemy
-// plans, J19 enemy turn with reinforcements, J20 rewind: in the "Combat Drills" levels, driven by the stand-in
-// keyboard and mouse.
+// plans, J19 enemy turn with reinforcements and an overwatch shot in the wizard turn, J20 rewind: in the "Combat
+// Drills" levels, driven by the stand-in keyboard and mouse.
 public class CombatJobTests
 {
     static Wizard witch, seer;
@@ -42,6 +42,17 @@ public class CombatJobTests
         Game.Run(() => Managers.UI.commitButton.IsAvailable());
         Key(UnityEngine.InputSystem.Key.Enter);
         Key(UnityEngine.InputSystem.Key.Enter);
+    }
+
+    /// <summary>Right-click on a tile: the selected seer moves there.</summary>
+    static void MoveSeer(GridPosition to)
+    {
+        Mouse.current.MoveTo(Managers.Camera.camera.WorldToScreenPoint(to.AsVector3()));
+        Game.Frames(2);
+        Mouse.current.Press("rightButton");
+        Game.Frames(1);
+        Mouse.current.Release("rightButton");
+        Game.Run(() => seer.gridPosition == to && WizardsReady());
     }
 
     [Fact]
@@ -78,13 +89,7 @@ public class CombatJobTests
     {
         Play("01 Standoff");
         var from = seer.gridPosition;
-        var to = new GridPosition(1, 3);
-        Mouse.current.MoveTo(Managers.Camera.camera.WorldToScreenPoint(to.AsVector3()));
-        Game.Frames(2);
-        Mouse.current.Press("rightButton");
-        Game.Frames(1);
-        Mouse.current.Release("rightButton");
-        Game.Run(() => seer.gridPosition == to && WizardsReady());
+        MoveSeer(new GridPosition(1, 3));
         Assert.Equal(1, Managers.Save.RewindCount);
 
         Key(UnityEngine.InputSystem.Key.Backspace);
@@ -143,5 +148,14 @@ public class CombatJobTests
         Assert.True(reinforcement.isReinforcement);
         Assert.True(Managers.Level.PositionIsInLevelBounds(reinforcement.gridPosition)); // in through the door
         Assert.Equal(10, seer.currentHealth + witch.currentHealth); // each cop shot a wizard in its sight
+    }
+
+    [Fact]
+    public void J19_TheWatcherShootsTheWizardWhoCrossesItsLineInTheWizardTurn()
+    {
+        Play("02 Overwatch");
+        MoveSeer(new GridPosition(15, 2)); // through (14,2), ahead of the watcher at (14,1)
+        Assert.Equal(5, seer.currentHealth);
+        Assert.Equal(TurnManager.States.wizardTurn, Managers.Turn.state);
     }
 }
