@@ -37,7 +37,6 @@ public static class ExampleCombatJobs
         navMesh.layerMask = ~Layers.Targets;
         // The main camera's post-processing volume holds the smear EffectsManager.PlayRewindEffect plays on a rewind.
         var volume = ExampleGame.PermanentEssentials.GetComponentInChildren<CameraManager>(true).gameObject.AddComponent<PostProcessVolume>();
-        volume.isGlobal = true;
         volume.sharedProfile = ExampleAssets.Asset<PostProcessProfile>("Post Processing");
         volume.sharedProfile.settings.Add(ExampleAssets.Asset<RewindSmear>("Rewind Smear"));
         var effects = ExampleGame.Essentials.GetComponentInChildren<EffectsManager>(true);
