@@ -1,8 +1,9 @@
 // What the fights of the "Combat Drills" mission need: a gunman who plans a tracking shot and fires it when the
 // wizards foresee, the turn buttons (Foresee, End Turn) the player presses, the objectives and confidence goal
-// panels, a watcher on overwatch, a reinforcement door (its level in a mission of its own, "Reinforcement Drills"),
-// the scene's nav mesh surface and the main camera's rewind smear. The levels are in StreamingAssets/Levels, written
-// with the game's own writer: `dotnet run --project example -- --write-levels`.
+// panels, a watcher on overwatch, a twitcher whose planned shot goes off as soon as its target acts, a reinforcement
+// door (its level in a mission of its own, "Reinforcement Drills"), the scene's nav mesh surface and the main
+// camera's rewind smear. The levels are in StreamingAssets/Levels, written with the game's own writer:
+// `dotnet run --project example -- --write-levels`.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
@@ -17,7 +18,7 @@ using static Placeholders;
 public static class ExampleCombatJobs
 {
     public const string Mission = "Combat Drills", DoorMission = "Reinforcement Drills";
-    public static ClassData Gunman, Watcher;
+    public static ClassData Gunman, Watcher, Twitcher;
 
     /// <summary>After the assets and both Essentials prefabs are built, before any scene loads.</summary>
     public static void Build()
@@ -28,8 +29,12 @@ public static class ExampleCombatJobs
         // A watcher keeps overwatch on the line it faces and shoots the first wizard to step onto it.
         Watcher = Character("Watcher", 3, 1, ExampleAssets.Asset<Overwatch>("Overwatch", a => { a.displayName = "Overwatch"; a.standardDamage = 1; }));
         ((Overwatch)Watcher.abilityList[0]).beamObject = null;
+        // A twitcher plans a tracking shot too, but fires it in the wizard turn as soon as its target uses an ability.
+        Twitcher = Character("Twitcher", 3, 1, ExampleAssets.Asset<TwitchShootWizard>("Twitch Tracking Shot",
+            a => { a.displayName = "Twitch Tracking Shot"; a.standardDamage = 1; a.range = 6; a.adaptive = true; }));
         var saveables = ExampleGame.PermanentEssentials.GetComponentInChildren<SaveManager>(true).saveablesList;
         saveables.AddRange(new[] { ExampleLevelPrefabs.Person<Enemy>("Enemy Gunman", Gunman, "Enemies"), ExampleLevelPrefabs.Person<Enemy>("Enemy Watcher", Watcher, "Enemies"),
+            ExampleLevelPrefabs.Person<Enemy>("Enemy Twitcher", Twitcher, "Enemies"),
             EnemyDoor(saveables.Find(p => p.prefabName == "Enemy Cop")) });
 
         // The scene's nav mesh is baked from the level's tiles, not from the people standing on them.
@@ -90,14 +95,15 @@ public static class ExampleCombatJobs
 
     /// <summary>
     /// Each level: its mission, file, name, description, map ('#' wall, '.' floor, 'S'/'W' wizards, 'G' gunman, 'E'
-    /// cop, 'O' watcher facing up, 'D' enemy door on floor in the top wall, facing out; the first row is the highest z)
-    /// and x of its left edge. A mission's other levels stand around a level as its building, so they stand side by
+    /// cop, 'O' watcher facing up, 'T' twitcher, 'D' enemy door on floor in the top wall, facing out; the first row is
+    /// the highest z) and x of its left edge. A mission's other levels stand around a level as its building, so they stand side by
     /// side; the door's level is a mission of its own, as a door in the building would be live.
     /// </summary>
     static readonly (string mission, string file, string name, string description, string[] map, int x0)[] levels =
     {
         (Mission, "01 Standoff", "Standoff", "A gunman faces the witch across one tile.", new[] { "#######", "#..G..#", "#..W..#", "#S....#", "#######" }, 0),
         (Mission, "02 Overwatch", "Overwatch", "A watcher guards the line ahead of it.", new[] { "#######", "#.....#", "#.S...#", "#...O.#", "#######" }, 10),
+        (Mission, "03 Twitch", "Twitch", "A twitcher aims at the seer beside it and shoots when she acts.", new[] { "#######", "#.....#", "#..T..#", "#..S..#", "#######" }, 20),
         (DoorMission, "01 Reinforcements", "Reinforcements", "A cop watches the wizards while a door behind them lets more in.", new[] { "###D###", "#.....#", "#E....#", "#...SW#", "#######" }, 0),
     };
 
@@ -120,7 +126,7 @@ public static class ExampleCombatJobs
                     // Walls face out of the room, or ArtFinisher would move this whole-cell wall onto the floor it faces.
                     float facing = row == map.Length - 1 ? 180 : x == 0 ? 270 : x == map[row].Length - 1 ? 90 : 0;
                     Place(c == '#' ? "Wall" : "Floor", at, facing);
-                    var placed = c switch { 'S' => "Wizard Seer", 'W' => "Wizard Witch", 'G' => "Enemy Gunman", 'E' => "Enemy Cop", 'O' => "Enemy Watcher", 'D' => "Enemy Door", _ => null };
+                    var placed = c switch { 'S' => "Wizard Seer", 'W' => "Wizard Witch", 'G' => "Enemy Gunman", 'E' => "Enemy Cop", 'O' => "Enemy Watcher", 'T' => "Enemy Twitcher", 'D' => "Enemy Door", _ => null };
                     if (placed != null) Place(placed, at);
                 }
             ExampleGame.RunFrames(1);

@@ -7,8 +7,8 @@ using Wizards.SaveSystem;
 using Xunit;
 
 // J12 foresee and end turn, J16 finish a level (won in the campaign's first level, lost in the Standoff), J18 enemy
-// plans, J19 enemy turn with reinforcements and an overwatch shot in the wizard turn, J20 rewind: in the "Combat
-// Drills" levels, driven by the stand-in keyboard and mouse.
+// plans, J19 enemy turn with reinforcements, and an overwatch shot and a reaction shot in the wizard turn, J20 rewind:
+// in the "Combat Drills" levels, driven by the stand-in keyboard and mouse.
 public class CombatJobTests
 {
     static Wizard witch, seer;
@@ -19,6 +19,7 @@ public class CombatJobTests
     {
         foreach (var button in new[] { "leftButton", "rightButton" }) Mouse.current.Release(button);
         Game.Boot();
+        Mouse.current.MoveTo(Vector2.zero); // off the level: the camera glides in under no move preview
         Managers.Stage.LoadFlashbackLevel(new LevelFile(mission, level));
         Game.Run(() => Managers.Turn != null && Lists.RealWizards.Count > 0 && WizardsReady(), 1200);
         witch = Lists.RealWizards.FirstOrDefault(w => w.classSO.className == "Witch");
@@ -44,14 +45,19 @@ public class CombatJobTests
         Key(UnityEngine.InputSystem.Key.Enter);
     }
 
-    /// <summary>Right-click on a tile: the selected seer moves there.</summary>
-    static void MoveSeer(GridPosition to)
+    /// <summary>Right-click on a tile: the selected wizard uses its chosen ability (Move at first) there.</summary>
+    static void RightClick(GridPosition at)
     {
-        Mouse.current.MoveTo(Managers.Camera.camera.WorldToScreenPoint(to.AsVector3()));
+        Mouse.current.MoveTo(Managers.Camera.camera.WorldToScreenPoint(at.AsVector3()));
         Game.Frames(2);
         Mouse.current.Press("rightButton");
         Game.Frames(1);
         Mouse.current.Release("rightButton");
+    }
+
+    static void MoveSeer(GridPosition to)
+    {
+        RightClick(to);
         Game.Run(() => seer.gridPosition == to && WizardsReady());
     }
 
@@ -156,6 +162,19 @@ public class CombatJobTests
         Play("02 Overwatch");
         MoveSeer(new GridPosition(15, 2)); // through (14,2), ahead of the watcher at (14,1)
         Assert.Equal(5, seer.currentHealth);
+        Assert.Equal(TurnManager.States.wizardTurn, Managers.Turn.state);
+    }
+
+    [Fact]
+    public void J19_TheTwitcherShootsBackInTheWizardTurnWhenTheSeerItAimsAtPunchesIt()
+    {
+        Play("03 Twitch");
+        var twitcher = gunman;
+        Managers.UI.abilityButtons.ActiveItems.First(c => c.button.Ability is WitchPunch).button.ActivateAbilityButton();
+        RightClick(twitcher.gridPosition);
+        Game.Run(() => seer.currentHealth < 6 && WizardsReady());
+        Assert.Equal(1, twitcher.currentHealth); // punched
+        Assert.Equal(5, seer.currentHealth); // its reaction shot
         Assert.Equal(TurnManager.States.wizardTurn, Managers.Turn.state);
     }
 }
