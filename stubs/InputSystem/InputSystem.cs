@@ -53,6 +53,13 @@ namespace UnityEngine.InputSystem
             onAfterUpdate?.Invoke();
         }
 
+        /// <summary>A new session (Host.Reset): the old session's actions and rebinds are gone.</summary>
+        internal static void ResetState()
+        {
+            foreach (var a in enabledActions.ToList()) a.Disable();
+            rebinds.Clear();
+        }
+
         /// <summary>Every control on the current devices that the path names.</summary>
         internal static IEnumerable<InputControl> FindControls(string _path) =>
             string.IsNullOrEmpty(_path) ? Enumerable.Empty<InputControl>()
