@@ -115,27 +115,10 @@ public static class ExampleCombatJobs
         Managers.Save.SaveMissionData(new LevelFile(DoorMission, ""), new MissionData { backgroundScene = "Office", title = DoorMission, description = "A reinforcement door for the enemy turn." });
         foreach (var (mission, file, name, description, map, x0) in levels)
         {
-            Managers.Level.DestroyLevelContents(false);
-            Managers.Instructions.LoadTutorialsByName("None");
-            ExampleGame.RunFrames(1);
-            for (int row = 0; row < map.Length; row++)
-                for (int x = 0; x < map[row].Length; x++)
-                {
-                    var at = new Vector3(x0 + x, 0, map.Length - 1 - row);
-                    char c = map[row][x];
-                    // Walls face out of the room, or ArtFinisher would move this whole-cell wall onto the floor it faces.
-                    float facing = row == map.Length - 1 ? 180 : x == 0 ? 270 : x == map[row].Length - 1 ? 90 : 0;
-                    Place(c == '#' ? "Wall" : "Floor", at, facing);
-                    var placed = c switch { 'S' => "Wizard Seer", 'W' => "Wizard Witch", 'G' => "Enemy Gunman", 'E' => "Enemy Cop", 'O' => "Enemy Watcher", 'T' => "Enemy Twitcher", 'D' => "Enemy Door", _ => null };
-                    if (placed != null) Place(placed, at);
-                }
-            ExampleGame.RunFrames(1);
+            ExampleLevels.Lay(map, x0);
             Managers.Save.SaveLevelFromEditor(new LevelFile(mission, file), name, description, true);
         }
     }
-
-    static void Place(string prefab, Vector3 at, float facing = 0)
-        => Managers.Level.SetObjectsContainer(Object.Instantiate(Managers.Save.saveablesMap[prefab], at, Quaternion.Euler(0, facing, 0)).gameObject);
 
     static ClassData Character(string name, int health, int actionPoints, params AbilitySO[] abilities)
     {

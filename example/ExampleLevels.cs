@@ -21,22 +21,7 @@ public static class ExampleLevels
         ExampleGame.RunFrames(2);
         foreach (var (file, name, map) in levels)
         {
-            Managers.Level.DestroyLevelContents(false);
-            Managers.Instructions.LoadTutorialsByName("None"); // as the level editor starts a new level
-            ExampleGame.RunFrames(1);
-            for (int row = 0; row < map.Length; row++)
-                for (int x = 0; x < map[row].Length; x++)
-                {
-                    var at = new Vector3(x, 0, map.Length - 1 - row);
-                    char c = map[row][x];
-                    // Walls face out of the room, as in ExampleTacticsJobs: ArtFinisher moves a wall that faces a floor onto it.
-                    float facing = row == map.Length - 1 ? 180 : x == 0 ? 270 : x == map[row].Length - 1 ? 90 : 0;
-                    Place(c == '#' ? "Wall" : "Floor", at, facing);
-                    if (c == 'S') Place("Wizard Seer", at);
-                    if (c == 'W') Place("Wizard Witch", at);
-                    if (c == 'E') Place("Enemy Cop", at);
-                }
-            ExampleGame.RunFrames(1);
+            Lay(map);
             var level = new LevelFile(ExampleGame.Mission, file);
             Managers.Save.SaveLevelFromEditor(level, name, "An example level.", true);
             Debug.Log("Wrote " + level.FullName);
@@ -45,9 +30,36 @@ public static class ExampleLevels
         ExampleCombatJobs.WriteLevels();
     }
 
-    static void Place(string prefab, Vector3 at, float facing = 0)
+    /// <summary>
+    /// Clears the level, as the level editor starts a new one (with the "None" tutorial), and lays a map out from the
+    /// prefabs. '#' is a wall, facing out of the room (ArtFinisher moves a wall that faces a floor onto that floor,
+    /// where this whole-cell wall would stand in the room); any other cell is floor (corridor floor for the cells in
+    /// darkFloor) with what its letter names on it: 'S'/'W' the wizards, 'E' a cop, 'G' a gunman, 'O' a watcher,
+    /// 'T' a twitcher, 'D' an enemy door, 'P' a starting position, 'I' intel. The first row is the highest z; x0 is
+    /// the map's left edge.
+    /// </summary>
+    public static void Lay(string[] map, int x0 = 0, string darkFloor = "")
     {
-        var saveable = Object.Instantiate(Managers.Save.saveablesMap[prefab], at, Quaternion.Euler(0, facing, 0));
-        Managers.Level.SetObjectsContainer(saveable.gameObject);
+        Managers.Level.DestroyLevelContents(false);
+        Managers.Instructions.LoadTutorialsByName("None");
+        ExampleGame.RunFrames(1);
+        for (int row = 0; row < map.Length; row++)
+            for (int x = 0; x < map[row].Length; x++)
+            {
+                var at = new Vector3(x0 + x, 0, map.Length - 1 - row);
+                char c = map[row][x];
+                float facing = row == map.Length - 1 ? 180 : x == 0 ? 270 : x == map[row].Length - 1 ? 90 : 0;
+                Place(c == '#' ? "Wall" : darkFloor.IndexOf(c) >= 0 ? "Dark Floor" : "Floor", at, facing);
+                var placed = c switch
+                {
+                    'S' => "Wizard Seer", 'W' => "Wizard Witch", 'E' => "Enemy Cop", 'G' => "Enemy Gunman", 'O' => "Enemy Watcher",
+                    'T' => "Enemy Twitcher", 'D' => "Enemy Door", 'P' => "Starting Position", 'I' => "Intel", _ => null,
+                };
+                if (placed != null) Place(placed, at);
+            }
+        ExampleGame.RunFrames(1);
     }
+
+    static void Place(string prefab, Vector3 at, float facing = 0)
+        => Managers.Level.SetObjectsContainer(Object.Instantiate(Managers.Save.saveablesMap[prefab], at, Quaternion.Euler(0, facing, 0)).gameObject);
 }

@@ -92,28 +92,7 @@ public static class ExampleTacticsJobs
     {
         SceneManager.LoadScene(ExampleGame.OfficeScene);
         ExampleGame.RunFrames(2);
-        Managers.Level.DestroyLevelContents(false);
-        Managers.Instructions.LoadTutorialsByName("None"); // as the level editor starts a new level
-        ExampleGame.RunFrames(1);
-        for (int row = 0; row < corridor.Length; row++)
-            for (int x = 0; x < corridor[row].Length; x++)
-            {
-                var at = new Vector3(x, 0, corridor.Length - 1 - row);
-                char c = corridor[row][x];
-                // Walls face out of the room: ArtFinisher moves a wall that faces a floor onto that floor, turned
-                // round, where this whole-cell wall would stand in the room.
-                float facing = row == corridor.Length - 1 ? 180 : x == 0 ? 270 : x == corridor[row].Length - 1 ? 90 : 0;
-                Place(c == '#' ? "Wall" : "PS,".IndexOf(c) >= 0 ? "Dark Floor" : "Floor", at, facing);
-                if (c == 'P') Place("Starting Position", at);
-                if (c == 'S') Place("Wizard Seer", at);
-                if (c == 'W') Place("Wizard Witch", at);
-                if (c == 'E') Place("Enemy Cop", at);
-                if (c == 'I') Place("Intel", at);
-            }
-        ExampleGame.RunFrames(1);
+        ExampleLevels.Lay(corridor, darkFloor: "PS,");
         Managers.Save.SaveLevelFromEditor(new LevelFile(Mission, "01 Corridor"), "Corridor", "Deploy from the corridor and collect the intel.", true);
     }
-
-    static void Place(string prefab, Vector3 at, float facing = 0)
-        => Managers.Level.SetObjectsContainer(Object.Instantiate(Managers.Save.saveablesMap[prefab], at, Quaternion.Euler(0, facing, 0)).gameObject);
 }

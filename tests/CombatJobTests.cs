@@ -29,20 +29,12 @@ public class CombatJobTests
 
     static bool WizardsReady() => Managers.Turn.IsWizardTurn() && Managers.Turn.ReadyToReceiveWizardOrders() && !Managers.UI.turnButtonArea.Transitioning;
 
-    static void Key(Key key)
-    {
-        Keyboard.current.Press(key);
-        Game.Frames(1);
-        Keyboard.current.Release(key);
-        Game.Frames(1);
-    }
-
     /// <summary>Enter twice: End Turn, then its confirmation.</summary>
     static void EndTurn()
     {
         Game.Run(() => Managers.UI.commitButton.IsAvailable());
-        Key(UnityEngine.InputSystem.Key.Enter);
-        Key(UnityEngine.InputSystem.Key.Enter);
+        Game.Keys(UnityEngine.InputSystem.Key.Enter);
+        Game.Keys(UnityEngine.InputSystem.Key.Enter);
     }
 
     /// <summary>Right-click on a tile: the selected wizard uses its chosen ability (Move at first) there.</summary>
@@ -67,7 +59,7 @@ public class CombatJobTests
         Play("01 Standoff");
         Assert.True(Managers.Turn.CanForesee());
 
-        Key(UnityEngine.InputSystem.Key.Enter);
+        Game.Keys(UnityEngine.InputSystem.Key.Enter);
         Assert.Equal(TurnManager.States.predictedActions, Managers.Turn.state);
         Game.Run(() => Managers.Turn.ActionsForeseen());
         Assert.Equal(5, witch.currentHealth); // the gunman's tracking shot
@@ -98,7 +90,7 @@ public class CombatJobTests
         MoveSeer(new GridPosition(1, 3));
         Assert.Equal(1, Managers.Save.RewindCount);
 
-        Key(UnityEngine.InputSystem.Key.Backspace);
+        Game.Keys(UnityEngine.InputSystem.Key.Backspace);
         Game.Run(() => WizardsReady());
         seer = Lists.RealWizards.First(w => w.classSO.className == "Seer");
         Assert.Equal(from, seer.gridPosition);
@@ -117,7 +109,7 @@ public class CombatJobTests
         foreach (var enemy in Lists.Enemies.ToList()) enemy.TakeDamage(99, enemy.transform.position, Lists.RealWizards[0]);
         Game.Run(() => Managers.Turn.LevelIsComplete() && Managers.UI.commitButton.IsAvailable());
 
-        Key(UnityEngine.InputSystem.Key.Enter); // Done: no confirmation on a completed level
+        Game.Keys(UnityEngine.InputSystem.Key.Enter); // Done: no confirmation on a completed level
         var advance = Managers.InGameMenu.levelEndPanel.advanceButton;
         Game.Run(() => advance.IsAvailable());
         Assert.True(File.Exists(SaveManager.saveDirectory + "EventLog.txt"));
@@ -130,14 +122,14 @@ public class CombatJobTests
     public void J16_AllWizardsDownInTheEnemyTurnIsGameOverAndRewindGoesBackToTheTurnStart()
     {
         Play("01 Standoff");
-        Key(UnityEngine.InputSystem.Key.Enter);
+        Game.Keys(UnityEngine.InputSystem.Key.Enter);
         Game.Run(() => Managers.Turn.ActionsForeseen());
         EndTurn();
         foreach (var wizard in Lists.RealWizards) wizard.TakeDamage(99, gunman.transform.position, gunman); // downed in the enemy turn
         Game.Run(() => Managers.Turn.gameOver);
         Assert.Equal(0, Managers.Turn.turnsCompleted);
 
-        Key(UnityEngine.InputSystem.Key.Backspace);
+        Game.Keys(UnityEngine.InputSystem.Key.Backspace);
         Game.Run(() => !Managers.Turn.gameOver && WizardsReady());
         Assert.Equal(new[] { 6, 6 }, Lists.RealWizards.Select(w => w.currentHealth)); // the turn's start, before the shot
     }

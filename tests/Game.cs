@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
+using UnityEngine.InputSystem;
 
 /// <summary>
 /// Boots the example scene (the same code the start runs) in a fresh save folder, and records
@@ -35,4 +36,13 @@ public static class Game
     }
 
     public static void Frames(int n) => ExampleGame.RunFrames(n);
+
+    /// <summary>Presses the keys together for a frame, then releases them.</summary>
+    public static void Keys(params Key[] keys)
+    {
+        foreach (var k in keys) Keyboard.current.Press(k);
+        Frames(1);
+        foreach (var k in keys) Keyboard.current.Release(k);
+        Frames(1);
+    }
 }

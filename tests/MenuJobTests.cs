@@ -24,14 +24,6 @@ public class MenuJobTests
         Game.Run(ExampleGame.InFirstTurn, 1200);
     }
 
-    static void Press(Key key)
-    {
-        Keyboard.current.Press(key);
-        Game.Frames(1);
-        Keyboard.current.Release(key);
-        Game.Frames(1);
-    }
-
     /// <summary>Clicks a button once the game has shown it.</summary>
     static void Click(Button button)
     {
@@ -42,7 +34,7 @@ public class MenuJobTests
     /// <summary>Esc during play: the in-game menu's main panel.</summary>
     static MainMenuPanel PauseMenu()
     {
-        Press(Key.Escape);
+        Game.Keys(Key.Escape);
         Game.Run(() => Managers.InGameMenu.mainPanel.IsActive);
         return Managers.InGameMenu.mainPanel;
     }
@@ -93,7 +85,7 @@ public class MenuJobTests
         var menu = PauseMenu();
         Assert.True(Mode.InGameMenu());
         Assert.Equal(0f, Time.timeScale);
-        Press(Key.Escape);
+        Game.Keys(Key.Escape);
         Assert.True(Mode.Game());
 
         var wizard = Lists.RealWizards[0];
@@ -212,7 +204,7 @@ public class MenuJobTests
         Assert.True(menu.restartButton.gameObject.activeSelf);
         Assert.Equal("Skip Level", menu.skipLevelButton.myText.text);
         Assert.False(menu.missionSelectButton.gameObject.activeSelf);
-        Press(Key.Escape);
+        Game.Keys(Key.Escape);
 
         SkipMission();
         menu = PauseMenu();

@@ -33,14 +33,6 @@ public class StoryJobTests
         Game.Frames(1);
     }
 
-    static void Key(Key key)
-    {
-        Keyboard.current.Press(key);
-        Game.Frames(1);
-        Keyboard.current.Release(key);
-        Game.Frames(1);
-    }
-
     static void Defeat(Person enemy) => enemy.TakeDamage(99, enemy.transform.position, Lists.RealWizards[0]);
 
     static string Saved(string file) => File.ReadAllText(Path.Combine(SaveManager.saveDirectory, file));

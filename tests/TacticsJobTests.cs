@@ -22,14 +22,6 @@ public class TacticsJobTests
 
     static Wizard WizardNamed(string name) => Lists.RealWizards.First(w => w.classSO.className == name);
 
-    static void Key(Key key)
-    {
-        Keyboard.current.Press(key);
-        Game.Frames(1);
-        Keyboard.current.Release(key);
-        Game.Frames(1);
-    }
-
     /// <summary>Points the mouse at the middle of a tile, through the game camera.</summary>
     static void Point(GridPosition at)
     {
@@ -58,11 +50,11 @@ public class TacticsJobTests
         Wizard seer = WizardNamed("Seer"), witch = WizardNamed("Witch");
         Assert.Same(seer, Managers.Control.GetSelectedWizard());
 
-        Key(UnityEngine.InputSystem.Key.Tab);
+        Game.Keys(UnityEngine.InputSystem.Key.Tab);
         Assert.Same(witch, Managers.Control.GetSelectedWizard());
-        Key(UnityEngine.InputSystem.Key.Digit2);
+        Game.Keys(UnityEngine.InputSystem.Key.Digit2);
         Assert.IsType<WitchPunch>(witch.SelectedAbility);
-        Key(UnityEngine.InputSystem.Key.Digit1);
+        Game.Keys(UnityEngine.InputSystem.Key.Digit1);
         var move = Assert.IsType<Move>(witch.SelectedAbility);
         Game.Frames(1);
         Assert.Contains(Managers.TileSprite.GetSpritesAtPosition(new GridPosition(3, 2)), s => s.config.type == move.tileSprite);
@@ -119,7 +111,7 @@ public class TacticsJobTests
         Assert.True(Time.timeScale < 1f);
         Mouse.current.Release("rightButton");
 
-        Key(UnityEngine.InputSystem.Key.C);
+        Game.Keys(UnityEngine.InputSystem.Key.C);
         Game.Frames(120);
         Assert.Equal(distance, Distance(), 1);
         Assert.True(Vector3.Distance(look, Managers.Camera.lookPosition) < 0.1f);
@@ -183,7 +175,7 @@ public class TacticsJobTests
         FirstTurn();
         Wizard witch = WizardNamed("Witch");
         var cop = Assert.Single(Lists.Enemies);
-        Key(UnityEngine.InputSystem.Key.Tab);
+        Game.Keys(UnityEngine.InputSystem.Key.Tab);
         ChooseAbility<WitchPunch>();
         int actionPoints = witch.actionPointsRemaining, health = cop.currentHealth;
 
@@ -208,7 +200,7 @@ public class TacticsJobTests
         Assert.NotNull(poisoned);
         Assert.Equal(health, cop.currentHealth);
 
-        Key(UnityEngine.InputSystem.Key.Enter); // Foresee
+        Game.Keys(UnityEngine.InputSystem.Key.Enter); // Foresee
         Game.Run(() => Managers.Turn.ActionsForeseen(), 600);
         Assert.Equal(health - 1, cop.currentHealth);
         Point(cop.gridPosition);

@@ -25,14 +25,6 @@ public class ToolsJobTests
 
     static void Type(string control, string text) { GUI.TypeText(control, text); Game.Frames(2); }
 
-    static void Keys(params Key[] keys)
-    {
-        foreach (var k in keys) Keyboard.current.Press(k);
-        Game.Frames(1);
-        foreach (var k in keys) Keyboard.current.Release(k);
-        Game.Frames(1);
-    }
-
     static void FirstTurn()
     {
         ExampleGame.NewGame();
@@ -78,8 +70,8 @@ public class ToolsJobTests
         Assert.Equal(LevelManager.ReturnMode.LevelEditor, Managers.Level.returnMode);
         Assert.Null(Managers.Stage.currentStage);
 
-        Keys(Key.LeftCtrl, Key.G);
-        Keys(Key.N);
+        Game.Keys(Key.LeftCtrl, Key.G);
+        Game.Keys(Key.N);
         Game.Run(() => Mode.LevelEditor() && Managers.LevelEditor.on && Managers.Level.currentFile == level);
     }
 
@@ -200,7 +192,7 @@ public class ToolsJobTests
         Assert.Contains("dataCollectionStatus = enabled", File.ReadAllText(SaveFile("Options.txt")));
         UnityEngine.Object.FindObjectOfType<FirstLaunchMenuPanel>(true).OnResumeClick();
         FirstTurn();
-        Keys(Key.Escape);
+        Game.Keys(Key.Escape);
         Game.Run(() => Managers.InGameMenu.restoreMode == Mode.Modes.game);
         UnityEngine.Object.FindObjectOfType<MainMenuPanel>(true).OnMenuClick();
         Game.Frames(2);
@@ -215,7 +207,7 @@ public class ToolsJobTests
     {
         Boot();
         FirstTurn();
-        Keys(Key.T);
+        Game.Keys(Key.T);
         Game.Frames(2);
         Assert.NotEmpty(Directory.GetFiles(Managers.Save.screenshotDirectory, "*.png"));
 
@@ -242,8 +234,8 @@ public class ToolsJobTests
     {
         Boot();
         FirstTurn();
-        Keys(Key.LeftCtrl, Key.G);
-        Keys(Key.N);
+        Game.Keys(Key.LeftCtrl, Key.G);
+        Game.Keys(Key.N);
         Game.Run(() => Managers.Level.currentFile.filename == "02 Office" && ExampleGame.InFirstTurn());
         Assert.StartsWith("01_examplemission01lobby", File.ReadAllText(SaveFile("*Event Log.txt")));
         Assert.NotNull(SaveFile("EventLog.txt"));
@@ -258,10 +250,10 @@ public class ToolsJobTests
     {
         Boot();
         FirstTurn();
-        Keys(Key.N);
+        Game.Keys(Key.N);
         Assert.Equal("01 Lobby", Managers.Level.currentFile.filename);
 
-        Keys(Key.LeftCtrl, Key.G);
+        Game.Keys(Key.LeftCtrl, Key.G);
         Assert.True(Managers.Debug.DeveloperMode());
         Managers.Stage.OverwriteProgressAndJumpToStage("Dialog_Example");
         Game.Run(() => Managers.Stage.currentStage?.stageID == "Dialog_Example");
@@ -278,8 +270,8 @@ public class ToolsJobTests
         Managers.Level.PlayDeveloperCommentary();
         Game.Frames(2);
         Assert.True(Managers.Music.CommentaryIsPlaying());
-        Keys(Key.LeftCtrl, Key.G);
-        Keys(Key.N);
+        Game.Keys(Key.LeftCtrl, Key.G);
+        Game.Keys(Key.N);
         Assert.False(Managers.Music.CommentaryIsPlaying());
     }
 
@@ -310,7 +302,7 @@ public class ToolsJobTests
         FirstTurn();
         var campaignLevel = Managers.Level.currentFile;
         Assert.Equal(LevelManager.defaultLevel, Managers.LevelEditor.SelectLevelToLoad());
-        Keys(Key.LeftCtrl, Key.G);
+        Game.Keys(Key.LeftCtrl, Key.G);
         Assert.Equal(campaignLevel, Managers.LevelEditor.SelectLevelToLoad());
     }
 
@@ -319,7 +311,7 @@ public class ToolsJobTests
     public void DevModeTestOfAnOfficialLevelContinuesTheCampaignFromItsStage()
     {
         Boot();
-        Keys(Key.LeftCtrl, Key.G);
+        Game.Keys(Key.LeftCtrl, Key.G);
         var level = new LevelFile(ExampleGame.Mission, "02 Office");
         Managers.Stage.EnterPlayModeFromLevelEditor(level);
         Game.Run(() => Mode.Game() && Lists.RealWizards.Count > 0 && Managers.Turn.IsWizardTurn());
@@ -359,7 +351,7 @@ public class ToolsJobTests
         Assert.Contains("dataCollectionStatus = disabled", File.ReadAllText(SaveFile("Options.txt")));
         UnityEngine.Object.FindObjectOfType<FirstLaunchMenuPanel>(true).OnResumeClick();
         FirstTurn();
-        Keys(Key.Escape);
+        Game.Keys(Key.Escape);
         Game.Run(() => Managers.InGameMenu.restoreMode == Mode.Modes.game);
         UnityEngine.Object.FindObjectOfType<MainMenuPanel>(true).OnMenuClick();
         Game.Frames(2);
