@@ -1,4 +1,6 @@
-// Starts the example: `dotnet run --project example -- [frames] [--new-game] [--trace] [--data <folder>] [--write-levels]`.
+// Starts the example: `dotnet run --project example -- [frames] [--trace] [--data <folder>] [--write-levels]`.
+// Outside Steam (the Steam stand-in refuses the launch and licence checks unless a test says otherwise) the game
+// itself asks to be restarted through Steam and quits, as a copy started outside the Steam client does.
 using System;
 using System.IO;
 using UnityEngine;
@@ -8,16 +10,15 @@ public static class Program
     public static int Main(string[] args)
     {
         int frames = 600;
-        bool newGame = false, trace = false, writeLevels = false;
+        bool trace = false, writeLevels = false;
         string data = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".wizards-example");
         for (int i = 0; i < args.Length; i++)
         {
-            if (args[i] == "--new-game") newGame = true;
-            else if (args[i] == "--trace") trace = true;
+            if (args[i] == "--trace") trace = true;
             else if (args[i] == "--write-levels") writeLevels = true;
             else if (args[i] == "--data" && i + 1 < args.Length) data = args[++i];
             else if (int.TryParse(args[i], out var n)) frames = n;
-            else { Console.Error.WriteLine("usage: Example [frames] [--new-game] [--trace] [--data <folder>] [--write-levels]"); return 2; }
+            else { Console.Error.WriteLine("usage: Example [frames] [--trace] [--data <folder>] [--write-levels]"); return 2; }
         }
         // The shipped data is copied next to the program; --write-levels writes into the project's own copy.
         string streaming = writeLevels ? Path.Combine(FindProject(), "StreamingAssets") : Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
@@ -29,16 +30,8 @@ public static class Program
         if (trace) Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Exception) Console.Error.WriteLine(stack); };
         ExampleGame.Boot(streaming, data);
         if (writeLevels) { ExampleLevels.Write(); return 0; }
-        int run = ExampleGame.RunFrames(newGame ? Math.Min(frames, 60) : frames);
+        int run = ExampleGame.RunFrames(frames);
         Console.WriteLine("Example: " + ExampleGame.Status());
-        if (newGame && !Host.QuitRequested)
-        {
-            Console.WriteLine("Example: new game (normal difficulty)");
-            ExampleGame.NewGame();
-            run += ExampleGame.RunFrames(frames - run);
-            Console.WriteLine("Example: " + ExampleGame.Status());
-            Console.WriteLine(ExampleGame.InFirstTurn() ? "Example: the wizards have their first turn" : "Example: the level has not reached its first turn");
-        }
         Console.WriteLine("Example: ran " + run + " frames" + (Host.QuitRequested ? ", quit requested" : ""));
         return Host.ExitCode;
     }

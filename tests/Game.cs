@@ -11,21 +11,25 @@ using UnityEngine.InputSystem;
 public static class Game
 {
     public static string SaveFolder { get; private set; }
-    public static readonly List<string> Errors = new List<string>();
+    public static readonly List<string> Errors = new List<string>(), Warnings = new List<string>();
 
-    public static void Boot()
+    /// <summary>Boots as a copy launched through Steam by its owner (the stand-in's test switch), unless told otherwise.</summary>
+    public static void Boot(bool launchedThroughSteamByOwner = true)
     {
         // Each boot is a new session of the game, which may initialise Steam once.
         typeof(Wizards.Steam.SteamManager).GetField("everInitialized", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
         Host.Reset();
+        Steamworks.SteamApps.TestLaunchedByOwner = launchedThroughSteamByOwner;
         Errors.Clear();
+        Warnings.Clear();
         Application.logMessageReceived += (message, stack, type) =>
         {
+            if (type == LogType.Warning) Warnings.Add(message);
             if (type == LogType.Exception || type == LogType.Error) Errors.Add(type + ": " + message + "\n" + stack);
         };
         SaveFolder = Path.Combine(Path.GetTempPath(), "wizards-test-" + Guid.NewGuid().ToString("N"));
         ExampleGame.Boot(Path.Combine(AppContext.BaseDirectory, "StreamingAssets"), SaveFolder);
-        Run(() => Managers.MainMenu != null && Managers.MainMenu.mainMenuLoaded);
+        if (launchedThroughSteamByOwner) Run(() => Managers.MainMenu != null && Managers.MainMenu.mainMenuLoaded);
     }
 
     /// <summary>Steps frames until the condition holds; fails the test if it never does.</summary>

@@ -21,6 +21,16 @@ public class StartJobTests
     }
 
     [Fact]
+    public void OutsideSteamTheGameAsksToRestartThroughSteamAndQuits()
+    {
+        Game.Boot(launchedThroughSteamByOwner: false);
+        ExampleGame.RunFrames(120);
+        Assert.True(UnityEngine.Host.QuitRequested);
+        Assert.Contains(Game.Warnings, w => w.Contains("Not started through Steam, needs to restart"));
+        Assert.False(Managers.Steam.initialized);
+    }
+
+    [Fact]
     public void NewGameWipesProgressAndPlaysTheFirstStageUntilTheWizardsTurn()
     {
         Game.Boot();

@@ -1,5 +1,6 @@
 // Stand-in for Steamworks.NET (namespace Steamworks): a plain local Steam client, no network.
-// SteamAPI.Init succeeds; calls queue their results, and SteamAPI.RunCallbacks delivers them to the registered
+// Launch and licence answer as Steam does for a copy not launched through Steam by an owner (RestartAppIfNecessary
+// true, Init false) unless a test sets SteamApps.TestLaunchedByOwner; calls queue their results, and SteamAPI.RunCallbacks delivers them to the registered
 // Callback<T>/CallResult<T> handlers. Achievements are kept locally and stored (StoreStats) in a file under
 // Application.persistentDataPath/SteamStandIn; workshop items (SteamUGC) are kept in folders there too.
 // DLC is not owned unless a test adds it to SteamApps.TestOwnedDlc.
@@ -123,8 +124,8 @@ namespace Steamworks
     public static class SteamAPI
     {
         public static bool IsRunning { get; private set; }
-        public static bool RestartAppIfNecessary(AppId_t _ownAppID) => false;
-        public static bool Init() { IsRunning = true; return true; }
+        public static bool RestartAppIfNecessary(AppId_t _ownAppID) => !SteamApps.TestLaunchedByOwner;
+        public static bool Init() { IsRunning = SteamApps.TestLaunchedByOwner; return IsRunning; }
         public static void Shutdown() { IsRunning = false; Dispatch.queue.Clear(); }
 
         /// <summary>Delivers every result queued before this call to the handlers registered for its type.</summary>
@@ -189,6 +190,8 @@ namespace Steamworks
     {
         /// <summary>For tests only: DLC the user owns (all else answers "not owned").</summary>
         public static readonly HashSet<AppId_t> TestOwnedDlc = new HashSet<AppId_t>();
+        /// <summary>For tests only: the game was launched through Steam by a user who owns it (else the launch and licence checks refuse).</summary>
+        public static bool TestLaunchedByOwner;
         public static bool BIsDlcInstalled(AppId_t _appID) => TestOwnedDlc.Contains(_appID);
         public static int GetDLCCount() => TestOwnedDlc.Count;
         public static bool BGetDLCDataByIndex(int _index, out AppId_t _appID, out bool _available, out string _name, int _nameBufferSize)
