@@ -25,7 +25,10 @@ public static class ExampleToolsJobs
         var music = t.GetComponentInChildren<MusicManager>(true);
         music.musicSourcePrefab = ExamplePrefabs.UIPrefab<MusicAudioSource>(typeof(AudioSource)).gameObject;
         music.musicData.commentaryTracks = new List<AudioClip> { AudioClip.Create(Commentary, 44100 * 60, 1, 44100, false) };
-        BuildGenerator(permanentEssentials.GetComponentInChildren<SaveManager>(true).saveablesList);
+        var saveables = permanentEssentials.GetComponentInChildren<SaveManager>(true).saveablesList;
+        // J37: the editor paints the floor and the wall while its button is held.
+        ExampleGame.Essentials.GetComponentInChildren<LevelEditor>(true).prefabsThatUsePaintMode.AddRange(saveables.FindAll(s => s.prefabName == "Floor" || s.prefabName == "Wall"));
+        BuildGenerator(saveables);
     }
 
     /// <summary>

@@ -33,7 +33,8 @@ public class ToolsJobTests
 
     static string SaveFile(string pattern) => Directory.GetFiles(Game.SaveFolder, pattern, SearchOption.AllDirectories).SingleOrDefault();
 
-    // J37: from a new level, paint a wall, name the level and save: the file is renamed "N name" and reloaded.
+    // J37: from a new level, paint a row of walls (the button held while the pointer moves), name the level and save:
+    // the file is renamed "N name" and reloaded.
     [Fact]
     public void EditorSavesAPaintedLevelUnderItsNumberAndName()
     {
@@ -44,7 +45,12 @@ public class ToolsJobTests
         Type("TextLevelName", "Roof Fight");
         Press("Level");
         Press("Wall");
-        Mouse.current.Press("rightButton"); Game.Frames(1); Mouse.current.Release("rightButton"); Game.Frames(1);
+        Mouse.current.MoveTo(new Vector2(Screen.width / 2, Screen.height / 2));
+        Game.Frames(1);
+        Mouse.current.Press("rightButton");
+        for (int i = 1; i <= 20; i++) { Mouse.current.MoveTo(new Vector2(Screen.width / 2 + 10 * i, Screen.height / 2)); Game.Frames(1); }
+        Mouse.current.Release("rightButton"); Game.Frames(1);
+        Assert.True(Managers.LevelEditor.anythingChanged);
         Press("Save");
 
         var saved = Managers.Level.currentFile;
@@ -52,9 +58,10 @@ public class ToolsJobTests
         Assert.Equal("2 Roof Fight", saved.filename);
         var text = File.ReadAllText(saved.FullName);
         Assert.Contains("name = Roof Fight", text);
-        Assert.Contains("<prefab:Wall>", text);
+        Assert.True(text.Split("<prefab:Wall>").Length > 3, text); // a wall on each tile the pointer crossed
         Assert.Single(Directory.GetFiles(saved.FullFolderName, "*.lvl"));
         Assert.False(Managers.LevelEditor.anythingChanged);
+        Assert.Empty(Game.Errors);
     }
 
     // J38: the editor's Play button plays the level; when it ends the editor comes back.
