@@ -22,9 +22,9 @@ public static class ExampleAssets
         var store = new GameObject("Assets");
         Host.MakePrefab(store);
         Store = store.transform;
-        Seer = Character("Seer", CharacterNames.NavySeer, 6, 2, Asset<WitchPunch>("Punch", a => a.standardDamage = 2));
-        Witch = Character("Witch", CharacterNames.WitchCop, 6, 2, Asset<WitchPunch>("Punch", a => a.standardDamage = 2));
-        Cop = Character("Cop", CharacterNames.None, 3, 1, Asset<ShootWizard>("Shoot", a => { a.standardDamage = 1; a.range = 6; }));
+        Seer = Character("Seer", CharacterNames.NavySeer, 6, 2, Asset<WitchPunch>("Punch", a => { a.displayName = "Punch"; a.standardDamage = 2; }));
+        Witch = Character("Witch", CharacterNames.WitchCop, 6, 2, Asset<WitchPunch>("Punch", a => { a.displayName = "Punch"; a.standardDamage = 2; }));
+        Cop = Character("Cop", CharacterNames.None, 3, 1, Asset<ShootWizard>("Shoot", a => { a.displayName = "Shoot"; a.standardDamage = 1; a.range = 6; }));
         ExampleTacticsJobs.AddPoisonDart(Seer);
 
         GameplayScenes = ScriptableObject.CreateInstance<SceneListSO>();

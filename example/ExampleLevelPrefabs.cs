@@ -67,6 +67,7 @@ public static class ExampleLevelPrefabs
         var person = go.AddComponent<T>();
         person.classSO = classData;
         if (person is Enemy) person.allegiance = Allegiance.Enemies; // set on the prefab, as the inspector would
+        else person.displayName = classData.personalName; // a wizard's name is the prefab's (an enemy's comes from its class)
         var art = Child(go.transform, "Art");
         person.myArtPrefab = art.AddComponent<PersonArtPrefab>();
         person.myArtPrefab.muzzle = Child(art.transform, "Muzzle");

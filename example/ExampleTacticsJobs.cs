@@ -31,6 +31,7 @@ public static class ExampleTacticsJobs
         tile.prefabName = intel.name;
         var item = intel.AddComponent<Intel>();
         item.abilityMaster = ExampleAssets.Asset<UseIntel>("Use Intel", a => { a.displayName = "Use Intel"; a.isContextAbility = true; a.range = 1; });
+        item.abilityMaster.myInteractible = null; // the master asset has none: each use gets its interactible (Interactible)
         item.displayName = "Intel";
         item.saveName = "intel";
         item.alwaysGrantsMana = true;

@@ -29,6 +29,11 @@ public static class ExampleToolsJobs
         // J37: the editor paints the floor and the wall while its button is held.
         ExampleGame.Essentials.GetComponentInChildren<LevelEditor>(true).prefabsThatUsePaintMode.AddRange(saveables.FindAll(s => s.prefabName == "Floor" || s.prefabName == "Wall"));
         BuildGenerator(saveables);
+        // The analytics encoders hold a code for each of the example's abilities and goals, as the editor's refresh
+        // (Dev.IAutoRefresh) stores them in their assets once every ability is built.
+        var analytics = t.GetComponentInChildren<Wizards.Analytics.AnalyticsManager>(true);
+        analytics.abilityEncoder.AutoRefresh();
+        analytics.goalEncoder.AutoRefresh();
     }
 
     /// <summary>
@@ -51,6 +56,7 @@ public static class ExampleToolsJobs
         var laptop = Low("Laptop", TileType.Objective, 0.8f);
         var terminal = laptop.gameObject.AddComponent<DoorControlsTerminal>();
         terminal.abilityMaster = ExampleAssets.Asset<UseObjective>("Use Laptop", a => { a.displayName = "Use Laptop"; a.isContextAbility = true; a.range = 1; });
+        terminal.abilityMaster.myInteractible = null; // the master asset has none: each use gets its interactible (Interactible)
         terminal.displayName = "Laptop";
         terminal.saveName = "laptop";
         Fill(terminal, laptop.transform, laptop.transform, 1);

@@ -206,6 +206,8 @@ public class ToolsJobTests
         var events = File.ReadAllText(Unity.Services.Analytics.AnalyticsService.EventsFile);
         Assert.Contains("level_complete", events);
         Assert.Contains("quit", events);
+        Assert.Contains("ability_data", events); // coded by the ability encoder
+        Assert.Empty(Game.Errors);
     }
 
     // J44: a bug report with a screenshot becomes a card on the board; the Screenshot key saves a PNG.
