@@ -28,6 +28,7 @@ public static class ExampleLevels
         }
         ExampleTacticsJobs.WriteLevels();
         ExampleCombatJobs.WriteLevels();
+        ExampleStoryJobs.WriteLevels();
     }
 
     /// <summary>

@@ -1,7 +1,9 @@
 // The Dialog scene's own objects: the ConversationCanvas the Dialog stage's ink lines and choices appear on,
 // with a player bubble ("seer"), the default non-player bubble ("narrator"), a stage-direction bubble and the
-// choice button prefab; the in-level speech canvas prefab, and the in-game menu's level rating panel.
+// choice button prefab; the in-level speech canvas prefab, and the in-game menu's level rating panel; the
+// "Example Story" mission's Briefing level (`dotnet run --project example -- --write-levels`).
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Wizards.Dialog;
 using Wizards.Dialog.Speech;
@@ -75,6 +77,22 @@ public static class ExampleStoryJobs
         button.myText = Add<TMPro.TextMeshProUGUI>(go.transform, "Text");
         Fill(button, go.transform, go.transform, 1);
         return go;
+    }
+
+    /// <summary>
+    /// After ExampleCombatJobs.WriteLevels: the Briefing, laid out from the prefabs and saved with its tutorial
+    /// (SaveSeer: the cop down this turn), tips and speech script. The wizards stand beside the cop, so with one action
+    /// each their two punches (2 + 2) fell its 3 health.
+    /// </summary>
+    public static void WriteLevels()
+    {
+        SceneManager.LoadScene(ExampleGame.OfficeScene);
+        ExampleGame.RunFrames(2);
+        ExampleLevels.Lay(new[] { "#######", "#.....#", "#..SE.#", "#...W.#", "#######" });
+        Managers.Instructions.LoadTutorialsByName("SaveSeer");
+        Managers.Tips.LoadTips(new[] { "Punch the cop before he shoots.", "The Seer foresees the enemy turn." });
+        Managers.Speech.LoadScript(new TrainDoorSpeech());
+        Managers.Save.SaveLevelFromEditor(new Wizards.SaveSystem.LevelFile("Example Story", "01 Briefing"), "Briefing", "An example level.", true);
     }
 
     static ConversationSpeechBubble Bubble(ConversationCanvas canvas, string speakerTag)

@@ -65,12 +65,33 @@ public class StoryJobTests
         Assert.False(Managers.Instructions.AllowCommit());
         Assert.False(Managers.Instructions.LevelComplete());
 
-        foreach (var enemy in Lists.Enemies.ToList()) Defeat(enemy);
+        // One action each: the seer and then the witch punch the cop beside them (2 + 2 of its 3 health).
+        var cop = Lists.Enemies.Single();
+        foreach (var wizard in new[] { "Seer", "Witch" })
+        {
+            Game.Run(() => Managers.Control.GetSelectedWizard().classSO.className == wizard || Tab());
+            Game.Keys(Key.Digit2);
+            Assert.IsType<WitchPunch>(Managers.Control.GetSelectedWizard().SelectedAbility);
+            Mouse.current.MoveTo(Managers.Camera.camera.WorldToScreenPoint(cop.gridPosition.AsVector3()));
+            Game.Frames(2);
+            Mouse.current.Press("rightButton");
+            Game.Frames(1);
+            Mouse.current.Release("rightButton");
+            Game.Frames(2);
+            Game.Run(() => !Managers.Turn.GetUnitIsActing() && Managers.Turn.ReadyToReceiveWizardOrders(), 600);
+        }
+        Assert.Contains(Object.FindObjectsOfType<LogItem>(), item => item.textComponent.text == "Seer used Punch on Cop");
         // The tutorial step is done; the level's objectives (all enemies dealt with) follow, complete: the level is.
         Game.Run(() => Managers.Instructions.CurrentInstruction is Wizards.Instructions.LevelObjectiveInstruction && Managers.Instructions.LevelComplete(), 600);
         Assert.True(Managers.Instructions.AllowCommit());
         Assert.True(Managers.Turn.LevelIsComplete()); // End Turn now completes the level
+        Game.Run(() => Managers.UI.commitButton.IsAvailable());
+        Game.Keys(Key.Enter); // Done
+        Game.Run(() => Managers.InGameMenu.levelEndPanel.advanceButton.IsAvailable(), 600);
+        Assert.Empty(Game.Errors);
     }
+
+    static bool Tab() { Game.Keys(Key.Tab); return false; }
 
     [Fact]
     public void J23_LevelTipsShowAndADismissedPopupIsRememberedInUnlockProgress()
