@@ -26,6 +26,38 @@ public static class ExampleToolsJobs
         music.musicSourcePrefab = ExamplePrefabs.UIPrefab<MusicAudioSource>(typeof(AudioSource)).gameObject;
         music.musicData.commentaryTracks = new List<AudioClip> { AudioClip.Create(Commentary, 44100 * 60, 1, 44100, false) };
         BuildGenerator(permanentEssentials.GetComponentInChildren<SaveManager>(true).saveablesList);
+        BuildMenuPanels(ExampleGame.Essentials.GetComponentInChildren<InGameMenuManager>(true).transform);
+    }
+
+    /// <summary>
+    /// J44, J46: the in-game menu's feedback / bug report form and its developer panel (the pause menu's developer
+    /// button opens it in developer mode), with the list prefabs the panel fills with stages and perks.
+    /// </summary>
+    static void BuildMenuPanels(Transform host)
+    {
+        var developerButton = host.GetComponentInChildren<MainMenuPanel>(true).developerOptionsButton;
+        developerButton.actionType = MainMenuButton.ButtonAction.MenuMode;
+        developerButton.menuMode = MenuMode.developer;
+        var developer = MenuPanel<DeveloperPanel>(host, p =>
+        {
+            p.listSectionHeaderPrefab = ExamplePrefabs.UIPrefab<TMPro.TextMeshProUGUI>().gameObject;
+            p.stageButtonPrefab = ExamplePrefabs.UIPrefab<DeveloperStageButton>().gameObject;
+            p.perkButtonPrefab = ExamplePrefabs.UIPrefab<DeveloperPerkButton>().gameObject;
+        });
+        developer.buttonList.SetParent(developer.listPanel, false);
+        MenuPanel<FeedbackPanel>(host, null);
+    }
+
+    /// <summary>A panel of the in-game menu with its buttons shown (the panel's code hides the ones it does not offer).</summary>
+    static T MenuPanel<T>(Transform host, System.Action<T> set) where T : AbstractMenuPanel
+    {
+        var go = Child(host, typeof(T).Name, true);
+        go.SetActive(false);
+        var panel = go.AddComponent<T>();
+        set?.Invoke(panel);
+        Fill(panel, go.transform, null);
+        foreach (var button in go.GetComponentsInChildren<Button>(true)) button.gameObject.SetActive(true);
+        return panel;
     }
 
     /// <summary>

@@ -31,6 +31,21 @@ public class ToolsJobTests
         Game.Run(ExampleGame.InFirstTurn, 1500);
     }
 
+    /// <summary>Clicks a button once the game has shown it.</summary>
+    static void Click(Button button)
+    {
+        Game.Run(() => button.IsAvailable());
+        Assert.True(button.SimulateClick(), button.name);
+    }
+
+    /// <summary>Esc during play: the in-game menu's main panel.</summary>
+    static MainMenuPanel PauseMenu()
+    {
+        Game.Keys(Key.Escape);
+        Game.Run(() => Managers.InGameMenu.mainPanel.IsActive);
+        return Managers.InGameMenu.mainPanel;
+    }
+
     static string SaveFile(string pattern) => Directory.GetFiles(Game.SaveFolder, pattern, SearchOption.AllDirectories).SingleOrDefault();
 
     // J37: from a new level, paint a wall, name the level and save: the file is renamed "N name" and reloaded.
@@ -201,7 +216,7 @@ public class ToolsJobTests
         Assert.Contains("quit", events);
     }
 
-    // J44: a bug report with a screenshot becomes a card on the board; the Screenshot key saves a PNG.
+    // J44: the pause menu's Bug Report form posts a card with the screenshot and logs (not without a title); the Screenshot key saves a PNG.
     [Fact]
     public void BugReportPostsACardAndTheScreenshotKeySavesAPng()
     {
@@ -211,12 +226,16 @@ public class ToolsJobTests
         Game.Frames(2);
         Assert.NotEmpty(Directory.GetFiles(Managers.Save.screenshotDirectory, "*.png"));
 
-        Managers.Feedback.InitializeTrello();
-        Game.Run(() => Managers.Feedback.Ready && !Managers.Feedback.Busy);
-        Managers.Screenshot.TakeScreenshot();
-        Game.Run(() => !Managers.Screenshot.ScreenshotPending);
-        Assert.True(Managers.Feedback.SendBugReport("Door stuck", "The door does not open.", true, true, TrelloService.BugSeverity.Serious, true));
-        Game.Run(() => !Managers.Feedback.Busy);
+        Click(PauseMenu().bugReportButton);
+        var form = UnityEngine.Object.FindObjectOfType<FeedbackPanel>(true);
+        Game.Run(() => form.IsActive && Managers.Feedback.Ready && !Managers.Screenshot.ScreenshotPending && form.typeButton.IsAvailable());
+        Assert.False(form.sendButton.SimulateClick()); // no title yet
+        form.titleField.text = "Door stuck";
+        form.descriptionField.text = "The door does not open.";
+        Click(form.typeButton);
+        Click(form.typeButton);
+        Click(form.sendButton);
+        Game.Run(() => !Managers.Feedback.Busy && Managers.InGameMenu.mainPanel.IsActive);
         var board = System.Text.Json.JsonDocument.Parse(File.ReadAllText(SaveFile("board.json"))).RootElement;
         string Id(string part, string name) => board.GetProperty(part).EnumerateArray().Single(e => e.GetProperty("name").GetString() == name).GetProperty("id").GetString();
         var card = board.GetProperty("cards").EnumerateArray().Single();
@@ -226,6 +245,7 @@ public class ToolsJobTests
         var attached = card.GetProperty("attachments").EnumerateArray().Select(e => e.GetString()).ToList();
         Assert.Contains("screenshot.jpg", attached);
         Assert.Contains("Progress.txt", attached);
+        Assert.Empty(Game.Errors);
     }
 
     // J45: the level's event log is written when it ends; an uncaught exception goes to crash.log.
@@ -244,7 +264,7 @@ public class ToolsJobTests
         Assert.Contains("door jammed", File.ReadAllText(Path.Combine(Game.SaveFolder, "crash.log")));
     }
 
-    // J46: the developer key unlocks the cheats: jumping to a stage rewrites progress and loads it.
+    // J46: the developer key unlocks the pause menu's developer panel: a perk toggled on, and a stage jumped to rewrites progress and loads it.
     [Fact]
     public void DevModeKeyUnlocksCheatsThatJumpToAStage()
     {
@@ -255,9 +275,17 @@ public class ToolsJobTests
 
         Game.Keys(Key.LeftCtrl, Key.G);
         Assert.True(Managers.Debug.DeveloperMode());
-        Managers.Stage.OverwriteProgressAndJumpToStage("Dialog_Example");
+        Click(PauseMenu().developerOptionsButton);
+        var panel = UnityEngine.Object.FindObjectOfType<DeveloperPanel>(true);
+        Game.Run(() => panel.IsActive);
+        Click(panel.togglePerksButton);
+        Click(UnityEngine.Object.FindObjectsOfType<DeveloperPerkButton>().Single(b => b.myText.text == "Sturdy"));
+        Assert.True(Managers.Perks.IsAcquired(ExampleMetaJobs.SeerHealth));
+        Click(panel.loadStageButton);
+        Click(UnityEngine.Object.FindObjectsOfType<DeveloperStageButton>().Single(b => b.myText.text == "Dialog_Example"));
         Game.Run(() => Managers.Stage.currentStage?.stageID == "Dialog_Example");
         Assert.Contains("Game_Example", File.ReadAllText(SaveFile("Progress.txt")));
+        Assert.Empty(Game.Errors);
     }
 
     // J47: a commentary tape plays the level's commentary over the music; it stops when the level ends.
