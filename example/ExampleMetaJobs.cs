@@ -1,6 +1,7 @@
 // The hub's content for perks, outfits and options: the Seer's perks, the Seer's costumes (one of them
-// in the costume DLC), the outfits panel's costume rows and the title menu's sound and rebind panels.
+// in the costume DLC), the outfits panel's costume rows and the title menu's options panels.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Wizards.People;
 using Wizards.Perks;
@@ -26,6 +27,9 @@ public static class ExampleMetaJobs
         Costume(seer, "Captain", 3, false, false);
         Costume(seer, "Gala", 0, true, false);
 
+        // The window, quality and frame settings the video panel applies, saved with the local options.
+        Child(permanentEssentials.transform, "VideoSaveSettings").AddComponent<VideoSaveSettings>();
+
         // The outfits panel's costume rows: a select and an unlock button.
         essentials.GetComponentInChildren<OutfitsPanel>(true).outfitButtonPrefab = ExamplePrefabs.UIPrefab<OutfitCostumeEntry>().gameObject;
     }
@@ -42,6 +46,77 @@ public static class ExampleMetaJobs
         entry.GamepadBinding = BindingButton(go.transform, "Gamepad");
         Panel<RebindControlsPanel>(scene.transform).entryPrefab = entry;
         Panel<SoundPanel>(scene.transform);
+        BuildOptionsMenu(scene);
+    }
+
+    /// <summary>
+    /// J35, J43: the main panel's Options button and the options menu it opens, with the video, gameplay (font),
+    /// difficulty, controls and privacy panels; the first-launch privacy panel's data collection toggle.
+    /// </summary>
+    static void BuildOptionsMenu(MainMenuScene scene)
+    {
+        var t = scene.transform;
+        var main = scene.GetComponentsInChildren<BasicMenuPanel>(true).Single(p => p.menuMode == MenuMode.main);
+        MenuButton(main.transform, "Options", MenuMode.options);
+        var options = Shown(Panel<OptionsPanel>(t));
+        foreach (var (label, mode) in new[] { ("Video", MenuMode.videoSettings), ("Gameplay", MenuMode.gameplayOptions),
+            ("Sound", MenuMode.soundOptions), ("Controls", MenuMode.controlOptions), ("Difficulty", MenuMode.difficultyOptions) })
+            MenuButton(options.transform, label, mode);
+        Opens(options.privacyOptionsButton, MenuMode.privacy);
+        MenuButton(options.transform, "Back", MenuMode.main, true);
+
+        var video = Shown(Panel<VideoPanel>(t));
+        foreach (var list in new[] { video.resolutionList, video.qualityList }) list.gameObject.SetActive(true);
+        MenuButton(video.transform, "Back", MenuMode.main, true);
+
+        var gameplay = Shown(Panel<GameplayOptionsPanel>(t));
+        Opens(gameplay.backButton, MenuMode.main, true);
+        gameplay.popupOkButton.transform.SetParent(gameplay.commentaryPopup.transform, false);
+
+        var difficulty = Shown(Panel<DifficultyOptionsPanel>(t));
+        Opens(difficulty.backButton.AddComponent<MainMenuButton>(), MenuMode.main, true);
+        foreach (var mode in new[] { Difficulty.Mode.easy, Difficulty.Mode.normal, Difficulty.Mode.hard })
+            DifficultyButton<DifficultyModeButton>(difficulty.transform, mode.ToString()).difficultyMode = mode;
+        foreach (var damage in new[] { Difficulty.EnemyDamage.normal, Difficulty.EnemyDamage.increased })
+            DifficultyButton<EnemyDamageButton>(difficulty.transform, "Enemy damage " + damage).settingValue = damage;
+        foreach (var button in new[] { difficulty.cancelButton, difficulty.acceptButton }) button.transform.SetParent(difficulty.changedButtons.transform, false);
+        foreach (var button in new[] { difficulty.confirmCancelButton, difficulty.confirmAcceptButton }) button.transform.SetParent(difficulty.confirmPopup.transform, false);
+
+        var controls = Shown(Panel<ControlOptionsPanel>(t));
+        MenuButton(controls.transform, "Rebind", MenuMode.controlRebind);
+        MenuButton(controls.transform, "Back", MenuMode.main, true);
+
+        MenuButton(Shown(Panel<PrivacyMenuPanel>(t)).transform, "Back", MenuMode.main, true);
+        Shown(scene.GetComponentInChildren<FirstLaunchMenuPanel>(true));
+    }
+
+    /// <summary>The panel with the buttons its placeholders hold shown; the panel's code hides the ones it does not offer.</summary>
+    static T Shown<T>(T panel) where T : Component
+    {
+        foreach (var button in panel.GetComponentsInChildren<Button>(true)) button.gameObject.SetActive(true);
+        return panel;
+    }
+
+    static MainMenuButton MenuButton(Transform parent, string label, MenuMode mode, bool back = false)
+        => Opens(Child(parent, label, true).AddComponent<MainMenuButton>(), mode, back);
+
+    /// <summary>A button set up in the inspector to open a menu mode, or to go back.</summary>
+    static MainMenuButton Opens(MainMenuButton button, MenuMode mode, bool back = false)
+    {
+        button.actionType = back ? MainMenuButton.ButtonAction.Back : MainMenuButton.ButtonAction.MenuMode;
+        button.menuMode = mode;
+        return button;
+    }
+
+    /// <summary>A difficulty mode or setting button with the rounded background it fades.</summary>
+    static T DifficultyButton<T>(Transform parent, string label) where T : Button
+    {
+        var go = Child(parent, label, true);
+        go.AddComponent<RoundedPanel>();
+        var button = go.AddComponent<T>();
+        button.myText = Add<TMPro.TextMeshProUGUI>(go.transform, "Text");
+        button.myText.text = label;
+        return button;
     }
 
     static T Panel<T>(Transform parent) where T : AbstractMenuPanel

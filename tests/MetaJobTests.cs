@@ -27,6 +27,31 @@ public class MetaJobTests
 
     static string Text(string file) => File.ReadAllText(file);
 
+    /// <summary>Clicks a button once the game has shown it.</summary>
+    static void Click(Button button)
+    {
+        Game.Run(() => button.IsAvailable());
+        Assert.True(button.SimulateClick(), button.name);
+    }
+
+    /// <summary>The shown menu button of that name.</summary>
+    static MainMenuButton Named(string name)
+    {
+        MainMenuButton button = null;
+        Game.Run(() => (button = Object.FindObjectsOfType<MainMenuButton>().FirstOrDefault(b => b.name == name && b.IsAvailable())) != null);
+        return button;
+    }
+
+    /// <summary>Past the first launch's consent, the title menu's Options, then one of its panels.</summary>
+    static void TitleOptions(string panel)
+    {
+        var firstLaunch = Object.FindObjectOfType<FirstLaunchMenuPanel>(true);
+        Game.Run(() => firstLaunch.IsActive);
+        Click(firstLaunch.playButton);
+        Click(Named("Options"));
+        Click(Named(panel));
+    }
+
     /// <summary>The live Seers in the loaded level.</summary>
     static Wizard[] Seers() => Lists.RealWizards.Where(w => w != null && w.classSO.character == Seer).Distinct().ToArray();
 
@@ -258,6 +283,40 @@ public class MetaJobTests
         Managers.Sound.masterVolumeSetting = 1;
         Assert.True(Managers.Save.LoadOptionsData());
         Assert.Equal(0.9f, Managers.Sound.masterVolumeSetting, 3);
+    }
+
+    // J35: the title menu's Options: the video panel applies a window mode, the difficulty panel keeps Hard by Accept and
+    // drops a changed setting by Cancel; each is saved in the local options.
+    [Fact]
+    public void TitleOptionsApplyTheVideoModeAndTheAcceptedDifficulty()
+    {
+        Game.Boot();
+        var screenMode = Screen.fullScreenMode;
+        try
+        {
+            TitleOptions("Video");
+            var video = Object.FindObjectOfType<VideoPanel>(true);
+            Click(video.fullscreenButton);
+            Click(video.applyButton);
+            Assert.Equal(FullScreenMode.Windowed, Screen.fullScreenMode);
+            Game.Run(() => Text(SaveManager.localOptionsFile).Contains("fullscreen = Windowed"));
+            Click(Named("Back"));
+
+            Click(Named("Difficulty"));
+            var difficulty = Object.FindObjectOfType<DifficultyOptionsPanel>(true);
+            Click(Object.FindObjectsOfType<DifficultyModeButton>(true).Single(b => b.difficultyMode == Difficulty.Mode.hard));
+            Click(difficulty.acceptButton);
+            Assert.Equal(Difficulty.Mode.hard, Managers.Options.difficultyMode);
+            Assert.Contains("difficultyMode = hard", Text(SaveManager.localOptionsFile));
+            Click(Named("Difficulty"));
+            Click(Object.FindObjectsOfType<EnemyDamageButton>(true).Single(b => b.settingValue == Difficulty.EnemyDamage.normal));
+            Assert.Equal(Difficulty.Mode.custom, Managers.Options.difficultyMode);
+            Click(difficulty.cancelButton);
+            Assert.Equal(Difficulty.Mode.hard, Managers.Options.difficultyMode);
+            Assert.Equal(Difficulty.EnemyDamage.increased, Managers.Options.enemyDamage);
+            Assert.Empty(Game.Errors);
+        }
+        finally { Screen.fullScreenMode = screenMode; }
     }
 
     // Preset difficulties rebuild their settings on load; only a custom mode keeps its own.
