@@ -12,6 +12,8 @@ using static Placeholders;
 public static class ExampleMetaJobs
 {
     public static HealthBoostPerk SeerHealth, SeerToughness;
+    /// <summary>The dialog's typewriter font, which the readable-font option replaces.</summary>
+    public static TMPro.TMP_FontAsset DialogFont;
 
     /// <summary>Perks and costumes on the permanent managers and level prefabs; the costume rows of the in-game menu's outfits panel.</summary>
     public static void Build(GameObject permanentEssentials, GameObject essentials)
@@ -29,6 +31,12 @@ public static class ExampleMetaJobs
 
         // The window, quality and frame settings the video panel applies, saved with the local options.
         Child(permanentEssentials.transform, "VideoSaveSettings").AddComponent<VideoSaveSettings>();
+        DialogFont = ExampleAssets.Asset<TMPro.TMP_FontAsset>("Typewriter");
+        permanentEssentials.GetComponentInChildren<FontManager>(true).fontReplacements = new List<FontManager.FontReplacement>
+            { new FontManager.FontReplacement { toReplace = DialogFont, replaceWith = ExampleAssets.Asset<TMPro.TMP_FontAsset>("Plain") } };
+        var speeds = permanentEssentials.GetComponentInChildren<Wizards.Dialog.Speed.DialogSpeedSettings>(true);
+        speeds.speedConfigs = new List<Wizards.Dialog.Speed.SpeedConfig> { new(1.5f, 1.5f), new(1, 1), new(0.5f, 0.5f) };
+        speeds.defaultSpeedIndex = 1;
 
         // The outfits panel's costume rows: a select and an unlock button.
         essentials.GetComponentInChildren<OutfitsPanel>(true).outfitButtonPrefab = ExamplePrefabs.UIPrefab<OutfitCostumeEntry>().gameObject;
@@ -88,6 +96,16 @@ public static class ExampleMetaJobs
 
         MenuButton(Shown(Panel<PrivacyMenuPanel>(t)).transform, "Back", MenuMode.main, true);
         Shown(scene.GetComponentInChildren<FirstLaunchMenuPanel>(true));
+    }
+
+    /// <summary>J35: the dialog scene's speed and auto-advance panel, which fades in when the pointer comes near.</summary>
+    public static void BuildDialogSettings(Transform canvas)
+    {
+        var go = Child(canvas, "DialogSettingsPanel", true);
+        go.AddComponent<RectDistanceFadeSource>();
+        var panel = go.AddComponent<DialogSettingsPanel>();
+        Fill(panel, go.transform, null);
+        Shown(panel);
     }
 
     /// <summary>The panel with the buttons its placeholders hold shown; the panel's code hides the ones it does not offer.</summary>

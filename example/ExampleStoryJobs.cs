@@ -61,6 +61,7 @@ public static class ExampleStoryJobs
         canvas.stageDirectionBubble = Bubble(canvas, "stage");
         canvas.choicesPanel = Child(go.transform, "ChoicesPanel", true).GetComponent<RectTransform>();
         canvas.choiceBubblePrefab = ChoiceButton();
+        ExampleMetaJobs.BuildDialogSettings(go.transform);
         Fill(canvas, go.transform, go.transform);
         go.SetActive(true);
         return canvas;
@@ -81,6 +82,8 @@ public static class ExampleStoryJobs
     {
         var bubble = Bubble<ConversationSpeechBubble>(canvas.conversationPanel);
         bubble.speakerTag = speakerTag;
+        bubble.text.font = ExampleMetaJobs.DialogFont;
+        bubble.text.gameObject.AddComponent<TextMeshFontAssigner>();
         return bubble;
     }
 }

@@ -319,6 +319,31 @@ public class MetaJobTests
         finally { Screen.fullScreenMode = screenMode; }
     }
 
+    // J35: the gameplay panel's plain dialog font replaces the dialog's typewriter font; the dialog's own panel steps
+    // the speed and turns auto-advance on; both are saved in the local options.
+    [Fact]
+    public void DialogFontAndSpeedAreSetByTheirButtons()
+    {
+        Game.Boot();
+        TitleOptions("Gameplay");
+        Click(Object.FindObjectOfType<GameplayOptionsPanel>(true).readableFontButton);
+        Assert.True(Managers.Font.useReadableFont);
+        Managers.Stage.LoadStage(ExampleGame.StageList.GetStageByID("Dialog_Example"));
+        DialogSettingsPanel panel = null;
+        Game.Run(() => (panel = Object.FindObjectOfType<DialogSettingsPanel>()) != null && Object.FindObjectsOfType<ConversationSpeechBubble>().Length > 0);
+        Game.Frames(1);
+        Assert.All(Object.FindObjectsOfType<ConversationSpeechBubble>(), b => Assert.Equal("Plain", b.text.font.name));
+        Click(panel.speedUp);
+        Assert.Equal(3, Managers.DialogSpeed.SelectedSpeed);
+        Click(panel.toggleAutoAdvance);
+        Assert.True(Managers.DialogSpeed.AutoAdvance);
+        var saved = Text(SaveManager.localOptionsFile);
+        Assert.Contains("useReadableFont = True", saved);
+        Assert.Contains("Speed = 2", saved);
+        Assert.Contains("AutoAdvance = True", saved);
+        Assert.Empty(Game.Errors);
+    }
+
     // Preset difficulties rebuild their settings on load; only a custom mode keeps its own.
     [Fact]
     public void OnlyCustomDifficultyKeepsItsOwnSettingsAcrossASave()
