@@ -46,6 +46,14 @@ public class ToolsJobTests
         return Managers.InGameMenu.mainPanel;
     }
 
+    /// <summary>The shown menu button of that name.</summary>
+    static MainMenuButton Named(string name)
+    {
+        MainMenuButton button = null;
+        Game.Run(() => (button = UnityEngine.Object.FindObjectsOfType<MainMenuButton>().FirstOrDefault(b => b.name == name && b.IsAvailable())) != null);
+        return button;
+    }
+
     static string SaveFile(string pattern) => Directory.GetFiles(Game.SaveFolder, pattern, SearchOption.AllDirectories).SingleOrDefault();
 
     // J37: from a new level, paint a wall, name the level and save: the file is renamed "N name" and reloaded.
@@ -205,11 +213,9 @@ public class ToolsJobTests
         Boot();
         Game.Run(() => Managers.MainMenu.MenuMode == MenuMode.privacyFirstLaunch && Managers.Analytics.DataCollectionEnabled);
         Assert.Contains("dataCollectionStatus = enabled", File.ReadAllText(SaveFile("Options.txt")));
-        UnityEngine.Object.FindObjectOfType<FirstLaunchMenuPanel>(true).OnResumeClick();
+        Click(UnityEngine.Object.FindObjectOfType<FirstLaunchMenuPanel>(true).playButton);
         FirstTurn();
-        Game.Keys(Key.Escape);
-        Game.Run(() => Managers.InGameMenu.restoreMode == Mode.Modes.game);
-        UnityEngine.Object.FindObjectOfType<MainMenuPanel>(true).OnMenuClick();
+        Click(PauseMenu().menuButton);
         Game.Frames(2);
         var events = File.ReadAllText(Unity.Services.Analytics.AnalyticsService.EventsFile);
         Assert.Contains("level_complete", events);
@@ -369,20 +375,25 @@ public class ToolsJobTests
         Assert.False((bool)typeof(MainMenuButton).GetField("buttonEnabled", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(entry.playButton));
     }
 
-    // J43: withdrawing consent in the privacy panel is saved and stops the events.
+    // J43: after the first launch, withdrawing consent in the options' privacy panel is saved and stops the events.
     [Fact]
     public void WithdrawnConsentIsSavedAndNoEventIsSent()
     {
         Boot();
         Game.Run(() => Managers.MainMenu.MenuMode == MenuMode.privacyFirstLaunch && Managers.Analytics.DataCollectionEnabled);
-        UnityEngine.Object.FindObjectOfType<FirstLaunchMenuPanel>(true).OnDataCollectionToggleClicked();
+        Click(UnityEngine.Object.FindObjectOfType<FirstLaunchMenuPanel>(true).playButton);
+        Click(Named("Options"));
+        Click(UnityEngine.Object.FindObjectOfType<OptionsPanel>(true).privacyOptionsButton);
+        var privacy = UnityEngine.Object.FindObjectsOfType<PrivacyMenuPanel>(true).Single(p => !(p is FirstLaunchMenuPanel));
+        Click(privacy.dataCollectionToggle);
+        Assert.False(Managers.Analytics.DataCollectionEnabled);
         Assert.Contains("dataCollectionStatus = disabled", File.ReadAllText(SaveFile("Options.txt")));
-        UnityEngine.Object.FindObjectOfType<FirstLaunchMenuPanel>(true).OnResumeClick();
+        Click(privacy.dataPrivacyLinkButton);
+        Assert.Contains(Unity.Services.Analytics.AnalyticsService.Instance.PrivacyUrl, Application.OpenedURLs);
         FirstTurn();
-        Game.Keys(Key.Escape);
-        Game.Run(() => Managers.InGameMenu.restoreMode == Mode.Modes.game);
-        UnityEngine.Object.FindObjectOfType<MainMenuPanel>(true).OnMenuClick();
+        Click(PauseMenu().menuButton);
         Game.Frames(2);
         Assert.False(File.Exists(Unity.Services.Analytics.AnalyticsService.EventsFile));
+        Assert.Empty(Game.Errors);
     }
 }
