@@ -90,6 +90,15 @@ public static class ExampleMetaJobs
         foreach (var button in new[] { difficulty.cancelButton, difficulty.acceptButton }) button.transform.SetParent(difficulty.changedButtons.transform, false);
         foreach (var button in new[] { difficulty.confirmCancelButton, difficulty.confirmAcceptButton }) button.transform.SetParent(difficulty.confirmPopup.transform, false);
 
+        // The sound panel's sliders, sized so the pointer can rest on one and show its arrows.
+        var sound = scene.GetComponentInChildren<SoundPanel>(true);
+        foreach (var slider in sound.GetComponentsInChildren<SliderButton>(true))
+        {
+            slider.gameObject.SetActive(true);
+            ((RectTransform)slider.transform).sizeDelta = new Vector2(400, 40);
+        }
+        MenuButton(Shown(sound).transform, "Back", MenuMode.main, true);
+
         var controls = Shown(Panel<ControlOptionsPanel>(t));
         MenuButton(controls.transform, "Rebind", MenuMode.controlRebind);
         MenuButton(controls.transform, "Back", MenuMode.main, true);

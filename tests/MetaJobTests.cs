@@ -268,16 +268,15 @@ public class MetaJobTests
         Assert.False(Managers.Progress.IsCharacterUnlocked(Seer));
     }
 
-    // J35: the sound panel's arrow changes the live volume and the local options file.
+    // J35: from the title menu's Options, the sound panel's arrow (shown with the pointer on its slider) changes the live volume and the local options file.
     [Fact]
     public void SoundOptionsChangeTheVolumeAndAreSaved()
     {
         Game.Boot();
-        Managers.MainMenu.SetMenuMode(MenuMode.soundOptions);
-        Game.Frames(2);
-        var panel = Object.FindObjectOfType<SoundPanel>();
-        Assert.NotNull(panel);
-        panel.master.OnLeft();
+        TitleOptions("Sound");
+        var panel = Object.FindObjectOfType<SoundPanel>(true);
+        Mouse.current.MoveTo(panel.master.transform.position);
+        Click(panel.master.leftButton);
         Assert.Equal(0.9f, Managers.Sound.masterVolumeSetting, 3);
         Assert.Contains("masterVolume = 0.9", Text(SaveManager.localOptionsFile));
         Managers.Sound.masterVolumeSetting = 1;
@@ -372,7 +371,8 @@ public class MetaJobTests
     public void RebindingTakesTheNextKeyAndSavesIt()
     {
         Game.Boot();
-        Managers.MainMenu.SetMenuMode(MenuMode.controlRebind);
+        TitleOptions("Controls");
+        Click(Named("Rebind"));
         Game.Frames(2);
         var entry = Object.FindObjectsOfType<ControlBindingEntry>().Single(e => e.controlName == "Screenshot");
         Assert.True(entry.keyboardBinding.SimulateClick());
