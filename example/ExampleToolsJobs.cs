@@ -57,6 +57,7 @@ public static class ExampleToolsJobs
         set?.Invoke(panel);
         Fill(panel, go.transform, null);
         foreach (var button in go.GetComponentsInChildren<Button>(true)) button.gameObject.SetActive(true);
+        Child(go.transform, "Back", true).AddComponent<MainMenuButton>().actionType = MainMenuButton.ButtonAction.Back;
         return panel;
     }
 

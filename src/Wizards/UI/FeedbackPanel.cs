@@ -17,14 +17,12 @@ namespace Wizards.UI
 			TrelloService.FeedbackType.Like, TrelloService.FeedbackType.Dislike,
 			TrelloService.FeedbackType.Confused, TrelloService.FeedbackType.Other };
 
-		public TextMeshProUGUI heading;
 		public TMP_InputField titleField;
 		public TMP_InputField descriptionField;
 		public MainMenuButton typeButton;
 		public CheckboxButton screenshotCheckbox;
 		public CheckboxButton logsCheckbox;
 		public MainMenuButton sendButton;
-		public TextMeshProUGUI statusLabel;
 
 		private bool bugReport;
 		private int feedbackType;
@@ -60,9 +58,7 @@ namespace Wizards.UI
 
 		protected override void UpdatePanel()
 		{
-			heading.text = bugReport ? "Report a Bug" : "Send Feedback";
 			typeButton.SetLabel(bugReport ? "Severity: " + severity : Managers.Feedback.FeedbackTypeString(feedbackTypes[feedbackType]));
-			statusLabel.text = Managers.Feedback.ErrorMessage ?? (Managers.Feedback.Busy ? "Connecting..." : "");
 
 			// A report needs a title, the card's name on the board.
 			sendButton.SetButtonEnabled(!Managers.Feedback.Busy && !string.IsNullOrWhiteSpace(titleField.text));
