@@ -29,11 +29,44 @@ public static class ExampleToolsJobs
         // J37: the editor paints the floor and the wall while its button is held.
         ExampleGame.Essentials.GetComponentInChildren<LevelEditor>(true).prefabsThatUsePaintMode.AddRange(saveables.FindAll(s => s.prefabName == "Floor" || s.prefabName == "Wall"));
         BuildGenerator(saveables);
+        BuildMenuPanels(ExampleGame.Essentials.GetComponentInChildren<InGameMenuManager>(true).transform);
         // The analytics encoders hold a code for each of the example's abilities and goals, as the editor's refresh
         // (Dev.IAutoRefresh) stores them in their assets once every ability is built.
         var analytics = t.GetComponentInChildren<Wizards.Analytics.AnalyticsManager>(true);
         analytics.abilityEncoder.AutoRefresh();
         analytics.goalEncoder.AutoRefresh();
+    }
+
+    /// <summary>
+    /// J44, J46: the in-game menu's feedback / bug report form and its developer panel (the pause menu's developer
+    /// button opens it in developer mode), with the list prefabs the panel fills with stages and perks.
+    /// </summary>
+    static void BuildMenuPanels(Transform host)
+    {
+        var developerButton = host.GetComponentInChildren<MainMenuPanel>(true).developerOptionsButton;
+        developerButton.actionType = MainMenuButton.ButtonAction.MenuMode;
+        developerButton.menuMode = MenuMode.developer;
+        var developer = MenuPanel<DeveloperPanel>(host, p =>
+        {
+            p.listSectionHeaderPrefab = ExamplePrefabs.UIPrefab<TMPro.TextMeshProUGUI>().gameObject;
+            p.stageButtonPrefab = ExamplePrefabs.UIPrefab<DeveloperStageButton>().gameObject;
+            p.perkButtonPrefab = ExamplePrefabs.UIPrefab<DeveloperPerkButton>().gameObject;
+        });
+        developer.buttonList.SetParent(developer.listPanel, false);
+        MenuPanel<FeedbackPanel>(host, null);
+    }
+
+    /// <summary>A panel of the in-game menu with its buttons shown (the panel's code hides the ones it does not offer).</summary>
+    static T MenuPanel<T>(Transform host, System.Action<T> set) where T : AbstractMenuPanel
+    {
+        var go = Child(host, typeof(T).Name, true);
+        go.SetActive(false);
+        var panel = go.AddComponent<T>();
+        set?.Invoke(panel);
+        Fill(panel, go.transform, null);
+        foreach (var button in go.GetComponentsInChildren<Button>(true)) button.gameObject.SetActive(true);
+        Child(go.transform, "Back", true).AddComponent<MainMenuButton>().actionType = MainMenuButton.ButtonAction.Back;
+        return panel;
     }
 
     /// <summary>

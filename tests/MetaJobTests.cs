@@ -27,6 +27,31 @@ public class MetaJobTests
 
     static string Text(string file) => File.ReadAllText(file);
 
+    /// <summary>Clicks a button once the game has shown it.</summary>
+    static void Click(Button button)
+    {
+        Game.Run(() => button.IsAvailable());
+        Assert.True(button.SimulateClick(), button.name);
+    }
+
+    /// <summary>The shown menu button of that name.</summary>
+    static MainMenuButton Named(string name)
+    {
+        MainMenuButton button = null;
+        Game.Run(() => (button = Object.FindObjectsOfType<MainMenuButton>().FirstOrDefault(b => b.name == name && b.IsAvailable())) != null);
+        return button;
+    }
+
+    /// <summary>Past the first launch's consent, the title menu's Options, then one of its panels.</summary>
+    static void TitleOptions(string panel)
+    {
+        var firstLaunch = Object.FindObjectOfType<FirstLaunchMenuPanel>(true);
+        Game.Run(() => firstLaunch.IsActive);
+        Click(firstLaunch.playButton);
+        Click(Named("Options"));
+        Click(Named(panel));
+    }
+
     /// <summary>The live Seers in the loaded level.</summary>
     static Wizard[] Seers() => Lists.RealWizards.Where(w => w != null && w.classSO.character == Seer).Distinct().ToArray();
 
@@ -243,21 +268,79 @@ public class MetaJobTests
         Assert.False(Managers.Progress.IsCharacterUnlocked(Seer));
     }
 
-    // J35: the sound panel's arrow changes the live volume and the local options file.
+    // J35: from the title menu's Options, the sound panel's arrow (shown with the pointer on its slider) changes the live volume and the local options file.
     [Fact]
     public void SoundOptionsChangeTheVolumeAndAreSaved()
     {
         Game.Boot();
-        Managers.MainMenu.SetMenuMode(MenuMode.soundOptions);
-        Game.Frames(2);
-        var panel = Object.FindObjectOfType<SoundPanel>();
-        Assert.NotNull(panel);
-        panel.master.OnLeft();
+        TitleOptions("Sound");
+        var panel = Object.FindObjectOfType<SoundPanel>(true);
+        Mouse.current.MoveTo(panel.master.transform.position);
+        Click(panel.master.leftButton);
         Assert.Equal(0.9f, Managers.Sound.masterVolumeSetting, 3);
         Assert.Contains("masterVolume = 0.9", Text(SaveManager.localOptionsFile));
         Managers.Sound.masterVolumeSetting = 1;
         Assert.True(Managers.Save.LoadOptionsData());
         Assert.Equal(0.9f, Managers.Sound.masterVolumeSetting, 3);
+    }
+
+    // J35: the title menu's Options: the video panel applies a window mode, the difficulty panel keeps Hard by Accept and
+    // drops a changed setting by Cancel; each is saved in the local options.
+    [Fact]
+    public void TitleOptionsApplyTheVideoModeAndTheAcceptedDifficulty()
+    {
+        Game.Boot();
+        var screenMode = Screen.fullScreenMode;
+        try
+        {
+            TitleOptions("Video");
+            var video = Object.FindObjectOfType<VideoPanel>(true);
+            Click(video.fullscreenButton);
+            Click(video.applyButton);
+            Assert.Equal(FullScreenMode.Windowed, Screen.fullScreenMode);
+            Game.Run(() => Text(SaveManager.localOptionsFile).Contains("fullscreen = Windowed"));
+            Click(Named("Back"));
+
+            Click(Named("Difficulty"));
+            var difficulty = Object.FindObjectOfType<DifficultyOptionsPanel>(true);
+            Click(Object.FindObjectsOfType<DifficultyModeButton>(true).Single(b => b.difficultyMode == Difficulty.Mode.hard));
+            Click(difficulty.acceptButton);
+            Assert.Equal(Difficulty.Mode.hard, Managers.Options.difficultyMode);
+            Assert.Contains("difficultyMode = hard", Text(SaveManager.localOptionsFile));
+            Click(Named("Difficulty"));
+            Click(Object.FindObjectsOfType<EnemyDamageButton>(true).Single(b => b.settingValue == Difficulty.EnemyDamage.normal));
+            Assert.Equal(Difficulty.Mode.custom, Managers.Options.difficultyMode);
+            Click(difficulty.cancelButton);
+            Assert.Equal(Difficulty.Mode.hard, Managers.Options.difficultyMode);
+            Assert.Equal(Difficulty.EnemyDamage.increased, Managers.Options.enemyDamage);
+            Assert.Empty(Game.Errors);
+        }
+        finally { Screen.fullScreenMode = screenMode; }
+    }
+
+    // J35: the gameplay panel's plain dialog font replaces the dialog's typewriter font; the dialog's own panel steps
+    // the speed and turns auto-advance on; both are saved in the local options.
+    [Fact]
+    public void DialogFontAndSpeedAreSetByTheirButtons()
+    {
+        Game.Boot();
+        TitleOptions("Gameplay");
+        Click(Object.FindObjectOfType<GameplayOptionsPanel>(true).readableFontButton);
+        Assert.True(Managers.Font.useReadableFont);
+        Managers.Stage.LoadStage(ExampleGame.StageList.GetStageByID("Dialog_Example"));
+        DialogSettingsPanel panel = null;
+        Game.Run(() => (panel = Object.FindObjectOfType<DialogSettingsPanel>()) != null && Object.FindObjectsOfType<ConversationSpeechBubble>().Length > 0);
+        Game.Frames(1);
+        Assert.All(Object.FindObjectsOfType<ConversationSpeechBubble>(), b => Assert.Equal("Plain", b.text.font.name));
+        Click(panel.speedUp);
+        Assert.Equal(3, Managers.DialogSpeed.SelectedSpeed);
+        Click(panel.toggleAutoAdvance);
+        Assert.True(Managers.DialogSpeed.AutoAdvance);
+        var saved = Text(SaveManager.localOptionsFile);
+        Assert.Contains("useReadableFont = True", saved);
+        Assert.Contains("Speed = 2", saved);
+        Assert.Contains("AutoAdvance = True", saved);
+        Assert.Empty(Game.Errors);
     }
 
     // Preset difficulties rebuild their settings on load; only a custom mode keeps its own.
@@ -288,7 +371,8 @@ public class MetaJobTests
     public void RebindingTakesTheNextKeyAndSavesIt()
     {
         Game.Boot();
-        Managers.MainMenu.SetMenuMode(MenuMode.controlRebind);
+        TitleOptions("Controls");
+        Click(Named("Rebind"));
         Game.Frames(2);
         var entry = Object.FindObjectsOfType<ControlBindingEntry>().Single(e => e.controlName == "Screenshot");
         Assert.True(entry.keyboardBinding.SimulateClick());
