@@ -167,6 +167,15 @@ public static class ExtensionMethods
         return _timer >= _time && _timer - Time.deltaTime < _time;
     }
 
+    /// <summary>
+    /// The enum's next value in declaration order, wrapping round to the first.
+    /// </summary>
+    public static T Next<T>(this T _value) where T : struct, Enum
+    {
+        T[] _values = (T[])Enum.GetValues(typeof(T));
+        return _values[(Array.IndexOf(_values, _value) + 1) % _values.Length];
+    }
+
     public static GridPosition Swapped(this GridPosition _position) => new GridPosition(_position.z, _position.x);
 
     /// <summary>

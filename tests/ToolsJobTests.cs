@@ -260,6 +260,36 @@ public class ToolsJobTests
         Assert.Contains("Game_Example", File.ReadAllText(SaveFile("Progress.txt")));
     }
 
+    // J46: the pause menu's developer options; Toggle UI steps the UI's visibility through each state and round.
+    [Fact]
+    public void DeveloperPanelToggleUIStepsThroughEachVisibility()
+    {
+        Boot();
+        FirstTurn();
+        Game.Keys(Key.LeftCtrl, Key.G);
+        Game.Keys(Key.Escape);
+        Game.Run(() => Managers.InGameMenu.mainPanel.IsActive);
+        Click(Managers.InGameMenu.mainPanel.developerOptionsButton);
+        var panel = UnityEngine.Object.FindObjectOfType<DeveloperPanel>(true);
+        Game.Run(() => panel.IsActive);
+        var toggle = panel.toggleUIButton;
+        foreach (var label in new[] { "Hide Objectives", "Hide HUD", "Hide Everything", "Show Everything" })
+        {
+            Click(toggle);
+            Game.Frames(1);
+            Assert.Equal("Toggle UI: " + label, toggle.myText.text);
+        }
+        Assert.Equal(UIManager.Visibility.allOn, Managers.UI.visibility);
+        Assert.Empty(Game.Errors);
+    }
+
+    /// <summary>Clicks a button once the game has shown it.</summary>
+    static void Click(Button button)
+    {
+        Game.Run(() => button.IsAvailable());
+        Assert.True(button.SimulateClick(), button.name);
+    }
+
     // J47: a commentary tape plays the level's commentary over the music; it stops when the level ends.
     [Fact]
     public void CommentaryPlaysInTheLevelAndStopsAtLevelComplete()

@@ -114,7 +114,7 @@ namespace Wizards.UI {
 		}
 
 		private void OnToggleUIClick() {
-			Managers.UI.TogglePhotoMode();
+			Managers.UI.visibility = Managers.UI.visibility.Next();
 		}
 
 		public void OnLoadStageClick() {
