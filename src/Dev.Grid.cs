@@ -177,16 +177,17 @@ public static partial class Dev
     }
 
     /// <summary>
-    /// A living target on the tile: where it is previewed to be, or where it stands.
+    /// A living target standing on the tile; with the flag, one previewed to be there (a hovered
+    /// move), so only the callers that plan on previews see them.
     /// </summary>
-    public static TargetableObject SolidTargetAtPosition(this GridPosition _position, bool findDashWalked = true)
+    public static TargetableObject SolidTargetAtPosition(this GridPosition _position, bool findDashWalked = false)
     {
         return SolidTargetsAtPosition(_position, findDashWalked).FirstOrDefault();
     }
 
-    public static TargetableObject SolidTargetAtPosition(Vector3 _position, bool findDashWalked = true) => SolidTargetAtPosition(_position.AsGridPosition(), findDashWalked);
+    public static TargetableObject SolidTargetAtPosition(Vector3 _position, bool findDashWalked = false) => SolidTargetAtPosition(_position.AsGridPosition(), findDashWalked);
 
-    public static List<TargetableObject> SolidTargetsAtPosition(GridPosition _position, bool _usePreviewOfTargetPosition = true)
+    public static List<TargetableObject> SolidTargetsAtPosition(GridPosition _position, bool _usePreviewOfTargetPosition = false)
     {
         return Lists.Targets.Where(_target => _target != null && _target.Alive() && PositionOf(_target, _usePreviewOfTargetPosition) == _position).ToList();
     }

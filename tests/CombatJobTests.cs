@@ -53,6 +53,15 @@ public class CombatJobTests
         Game.Run(() => seer.gridPosition == to && WizardsReady());
     }
 
+    /// <summary>Holds the cursor over a tile (the selected wizard's Move previews there), then takes it off the level.</summary>
+    static void Hover(GridPosition at)
+    {
+        Mouse.current.MoveTo(Managers.Camera.camera.WorldToScreenPoint(at.AsVector3()));
+        Game.Frames(30);
+        Mouse.current.MoveTo(Vector2.zero);
+        Game.Frames(30);
+    }
+
     [Fact]
     public void J12_ForeseeFiresThePlannedShotAndConfirmingEndsTheTurnThroughTheEnemyTurn()
     {
@@ -80,6 +89,26 @@ public class CombatJobTests
         Assert.True(gunman.WillDoSomethingOnPredictedTurn());
         Assert.Contains(gunman, Managers.Turn.predictedActorsList);
         Assert.Equal(1, Managers.Turn.GetPredictedActionCount());
+    }
+
+    [Fact]
+    public void J18_AfterAMoveHoverTheGunmansPlanIsBackAndForeseeFiresIt()
+    {
+        Play("01 Standoff");
+        Mouse.current.MoveTo(Managers.Camera.camera.WorldToScreenPoint(witch.gridPosition.AsVector3()));
+        Game.Frames(2);
+        Mouse.current.Press("leftButton"); // selects the witch the gunman aims at
+        Game.Frames(1);
+        Mouse.current.Release("leftButton");
+        Game.Frames(2);
+        Hover(new GridPosition(5, 1)); // her Move previewed out of its line, without moving
+        var shot = Assert.IsType<PredictedShootWizard>(gunman.predictedAbility);
+        Assert.Same(witch, shot.plannedTarget);
+        Assert.True(Managers.Turn.CanForesee());
+        Game.Keys(UnityEngine.InputSystem.Key.Enter);
+        Game.Run(() => Managers.Turn.ActionsForeseen());
+        Assert.Equal(5, witch.currentHealth);
+        Assert.Empty(Game.Errors);
     }
 
     [Fact]
@@ -158,6 +187,16 @@ public class CombatJobTests
     }
 
     [Fact]
+    public void J19_HoveringAMoveOnTheWatchersLineShootsNobody()
+    {
+        Play("02 Overwatch");
+        Hover(new GridPosition(14, 2));
+        Assert.Equal(6, seer.currentHealth);
+        Assert.True(WizardsReady());
+        Assert.Empty(Game.Errors);
+    }
+
+    [Fact]
     public void J19_TheTwitcherShootsBackInTheWizardTurnWhenTheSeerItAimsAtPunchesIt()
     {
         Play("03 Twitch");
@@ -168,5 +207,16 @@ public class CombatJobTests
         Assert.Equal(1, twitcher.currentHealth); // punched
         Assert.Equal(5, seer.currentHealth); // its reaction shot
         Assert.Equal(TurnManager.States.wizardTurn, Managers.Turn.state);
+    }
+
+    [Fact]
+    public void J19_TheTwitcherShootsTheSeerItAimsAtWhenSheMovesInItsAim()
+    {
+        Play("03 Twitch");
+        MoveSeer(new GridPosition(21, 2));
+        Game.Run(() => seer.currentHealth < 6 && WizardsReady());
+        Assert.Equal(5, seer.currentHealth);
+        Assert.Equal(TurnManager.States.wizardTurn, Managers.Turn.state);
+        Assert.Empty(Game.Errors);
     }
 }
