@@ -17,10 +17,7 @@ public static class ExampleMenuJobs
     {
         BuildDream(ExampleGame.PermanentEssentials);
         var host = essentials.GetComponentInChildren<InGameMenuManager>(true).transform;
-        var developer = Panel<MainMenuPanel>(host).developerOptionsButton;
-        developer.actionType = MainMenuButton.ButtonAction.MenuMode;
-        developer.menuMode = MenuMode.developer;
-        Panel<DeveloperPanel>(host);
+        Panel<MainMenuPanel>(host);
         var end = Panel<LevelEndPanel>(host);
         end.portraitPrefab = ExamplePrefabs.UIPrefab<LevelEndCharacterPortrait>().gameObject;
         end.objectivePrefab = ExamplePrefabs.UIPrefab<LevelEndObjectiveResult>().gameObject;

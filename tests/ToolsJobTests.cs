@@ -279,7 +279,8 @@ public class ToolsJobTests
         Assert.Contains("door jammed", File.ReadAllText(Path.Combine(Game.SaveFolder, "crash.log")));
     }
 
-    // J46: the developer key unlocks the pause menu's developer panel: a perk toggled on, and a stage jumped to rewrites progress and loads it.
+    // J46: the developer key unlocks the pause menu's developer panel: Toggle UI steps the UI's visibility through each
+    // state and round, a perk is toggled on, and a stage jumped to rewrites progress and loads it.
     [Fact]
     public void DevModeKeyUnlocksCheatsThatJumpToAStage()
     {
@@ -293,6 +294,13 @@ public class ToolsJobTests
         Click(PauseMenu().developerOptionsButton);
         var panel = UnityEngine.Object.FindObjectOfType<DeveloperPanel>(true);
         Game.Run(() => panel.IsActive);
+        foreach (var label in new[] { "Hide Objectives", "Hide HUD", "Hide Everything", "Show Everything" })
+        {
+            Click(panel.toggleUIButton);
+            Game.Frames(1);
+            Assert.Equal("Toggle UI: " + label, panel.toggleUIButton.myText.text);
+        }
+        Assert.Equal(UIManager.Visibility.allOn, Managers.UI.visibility);
         Click(panel.togglePerksButton);
         Click(UnityEngine.Object.FindObjectsOfType<DeveloperPerkButton>().Single(b => b.myText.text == "Sturdy"));
         Assert.True(Managers.Perks.IsAcquired(ExampleMetaJobs.SeerHealth));
@@ -301,36 +309,6 @@ public class ToolsJobTests
         Game.Run(() => Managers.Stage.currentStage?.stageID == "Dialog_Example");
         Assert.Contains("Game_Example", File.ReadAllText(SaveFile("Progress.txt")));
         Assert.Empty(Game.Errors);
-    }
-
-    // J46: the pause menu's developer options; Toggle UI steps the UI's visibility through each state and round.
-    [Fact]
-    public void DeveloperPanelToggleUIStepsThroughEachVisibility()
-    {
-        Boot();
-        FirstTurn();
-        Game.Keys(Key.LeftCtrl, Key.G);
-        Game.Keys(Key.Escape);
-        Game.Run(() => Managers.InGameMenu.mainPanel.IsActive);
-        Click(Managers.InGameMenu.mainPanel.developerOptionsButton);
-        var panel = UnityEngine.Object.FindObjectOfType<DeveloperPanel>(true);
-        Game.Run(() => panel.IsActive);
-        var toggle = panel.toggleUIButton;
-        foreach (var label in new[] { "Hide Objectives", "Hide HUD", "Hide Everything", "Show Everything" })
-        {
-            Click(toggle);
-            Game.Frames(1);
-            Assert.Equal("Toggle UI: " + label, toggle.myText.text);
-        }
-        Assert.Equal(UIManager.Visibility.allOn, Managers.UI.visibility);
-        Assert.Empty(Game.Errors);
-    }
-
-    /// <summary>Clicks a button once the game has shown it.</summary>
-    static void Click(Button button)
-    {
-        Game.Run(() => button.IsAvailable());
-        Assert.True(button.SimulateClick(), button.name);
     }
 
     // J47: a commentary tape plays the level's commentary over the music; it stops when the level ends.
