@@ -1,6 +1,7 @@
 // The Dialog scene's own objects: the ConversationCanvas the Dialog stage's ink lines and choices appear on,
 // with a player bubble ("seer"), the default non-player bubble ("narrator"), a stage-direction bubble and the
-// choice button prefab; the in-level speech canvas prefab, and the in-game menu's level rating panel.
+// choice button prefab; the in-level speech canvas prefab, and the in-game menu's level rating panel with the
+// analytics encoders its events use.
 using UnityEngine;
 using UnityEngine.UI;
 using Wizards.Dialog;
@@ -31,7 +32,39 @@ public static class ExampleStoryJobs
         var menu = essentials.GetComponentInChildren<InGameMenuManager>(true);
         var rating = Child(menu.transform, "LevelRatingPanel", true);
         rating.SetActive(false);
-        Fill(rating.AddComponent<LevelRatingPanel>(), rating.transform, null);
+        BuildRatingPanel(rating.AddComponent<LevelRatingPanel>());
+        // The level end's events encode the abilities, goals and perks by the codes the editor's refresh gives the encoders.
+        // (An ability asset is bound to no interactible: Fill gave the masters a blank one, which has no instance id.)
+        foreach (var master in Dev.FindAssets<UseInteractibleSO>()) master.myInteractible = null;
+        var analytics = ExampleGame.PermanentEssentials.GetComponentInChildren<Wizards.Analytics.AnalyticsManager>(true);
+        foreach (Dev.IAutoRefresh encoder in new Wizards.Analytics.StringEncoder[] { analytics.abilityEncoder, analytics.goalEncoder, analytics.perksEncoder })
+            encoder.AutoRefresh();
+    }
+
+    /// <summary>The level rating panel: the three ratings and Skip, and the problem checklist (the problems analytics takes) with its text, Cancel and Submit.</summary>
+    static void BuildRatingPanel(LevelRatingPanel panel)
+    {
+        var ratings = panel.ratingButtonsPanel = Child(panel.transform, "Ratings", true);
+        panel.ratingPositiveButton = RatingButton(ratings.transform, "Good");
+        panel.ratingNeutralButton = RatingButton(ratings.transform, "Okay");
+        panel.ratingNegativeButton = RatingButton(ratings.transform, "Bad");
+        panel.skipRatingButton = Add<MainMenuButton>(ratings.transform, "Skip");
+        var problems = panel.problemCheckboxesPanel = Child(panel.transform, "Problems", true);
+        foreach (var problem in new[] { "hard", "easy", "grindy", "long", "exhausting", "restrictive", "confused", "other" })
+            Add<NamedCheckboxButton>(problems.transform, problem).fieldName = problem;
+        panel.problemTextField = Add<TMPro.TMP_InputField>(problems.transform, "Problem");
+        panel.problemCancelButton = Add<MainMenuButton>(problems.transform, "Cancel");
+        panel.problemSubmitButton = Add<MainMenuButton>(problems.transform, "Submit");
+        foreach (var button in panel.GetComponentsInChildren<Button>(true)) Fill(button, button.transform, null, 1);
+        Fill(panel, panel.transform, null);
+    }
+
+    /// <summary>A rating button with the image its colour shows on.</summary>
+    static LevelRatingButton RatingButton(Transform parent, string label)
+    {
+        var button = Add<LevelRatingButton>(parent, label);
+        button.imagesToColour.Add(Add<Image>(button.transform, "Icon"));
+        return button;
     }
 
     /// <summary>A speech bubble template with the text and stalk its Awake and SetText use.</summary>

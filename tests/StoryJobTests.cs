@@ -108,25 +108,52 @@ public class StoryJobTests
         Assert.DoesNotContain("AllWizardsFullHealthGoal", saved);
     }
 
+    /// <summary>Clicks a button once the game has shown it.</summary>
+    static void Click(Button button)
+    {
+        Game.Run(() => button.IsAvailable());
+        Assert.True(button.SimulateClick(), button.name);
+    }
+
+    /// <summary>Wins the loaded level and advances from its level end: with consent given, the rating panel opens.</summary>
+    static LevelRatingPanel RateLevel()
+    {
+        Managers.Turn.CompleteLevel();
+        Click(Managers.InGameMenu.levelEndPanel.advanceButton);
+        Game.Run(() => Object.FindObjectOfType<LevelRatingPanel>() != null);
+        return Object.FindObjectOfType<LevelRatingPanel>();
+    }
+
     [Fact]
     public void J25_ALevelRatingIsStoredInRatingsAndShownNextTime()
     {
         Game.Boot();
+        Click(Object.FindObjectOfType<FirstLaunchMenuPanel>(true).playButton); // consent, on the first launch
         ExampleGame.NewGame();
         Game.Run(ExampleGame.InFirstTurn, 1500);
-        Managers.InGameMenu.LaunchInMode(MenuMode.levelRating);
-        Game.Frames(2);
-        var panel = Object.FindObjectOfType<LevelRatingPanel>();
-        panel.OnRatingNegativeClicked();
-        panel.problemTextField.text = "";
-        panel.OnProblemSubmitClicked();
-        Assert.Contains(Managers.Level.currentFile.MetricName + " = -1|", Saved("Ratings.txt"));
+        var level = Managers.Level.currentFile.MetricName;
+        var panel = RateLevel();
+        Assert.False(panel.ratingNegativeButton.isSelected);
+        Click(panel.ratingNegativeButton);
+        Click(panel.GetComponentsInChildren<NamedCheckboxButton>().Single(c => c.fieldName == "long"));
+        Click(panel.problemSubmitButton);
+        Assert.Contains(level + " = -1|long", Saved("Ratings.txt"));
+        Game.Run(() => Managers.Level.currentFile.filename == "02 Office" && ExampleGame.InFirstTurn(), 1500);
 
-        Managers.InGameMenu.LaunchInMode(MenuMode.levelRating);
-        Game.Frames(2);
+        Game.Keys(Key.Escape); // to the title menu, and a new game: the same level again shows the stored rating
+        Click(Managers.InGameMenu.mainPanel.menuButton);
+        Game.Run(() => Managers.MainMenu != null && Managers.MainMenu.mainMenuLoaded);
+        ExampleGame.NewGame();
+        Game.Run(ExampleGame.InFirstTurn, 1500);
+        panel = RateLevel();
         Assert.True(panel.ratingNegativeButton.isSelected);
-        panel.OnRatingPositiveClicked();
-        Assert.Equal(1, Managers.Ratings.GetRatingForLevel(Managers.Level.currentFile.MetricName).rating);
+        Click(panel.ratingNegativeButton);
+        Assert.True(panel.GetComponentsInChildren<NamedCheckboxButton>().Single(c => c.fieldName == "long").isChecked);
+        Click(panel.problemCancelButton);
+        Click(panel.skipRatingButton);
+        Game.Run(() => Managers.Level.currentFile.filename == "02 Office" && ExampleGame.InFirstTurn(), 1500);
+        Assert.Contains(level + " = -1|long", Saved("Ratings.txt"));
+        Assert.Empty(Game.Errors);
     }
 
     [Fact]
