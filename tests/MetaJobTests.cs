@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using Wizards.Controls;
 using Wizards.People;
+using Wizards.Perks;
 using Wizards.SaveSystem;
 using Wizards.Stages;
 using Wizards.Steam;
@@ -32,26 +33,73 @@ public class MetaJobTests
 
     static bool InFlashbackTurn() => Managers.Level.InFlashback && Managers.Turn.IsWizardTurn() && Seers().Length > 0;
 
-    // J28: points are spent on a perk, saved, and the perk raises the Seer's health in the next level.
+    /// <summary>Clicks a button once the game has shown it.</summary>
+    static void Click(Button button)
+    {
+        Game.Run(() => button.IsAvailable());
+        Assert.True(button.SimulateClick(), button.name);
+    }
+
+    /// <summary>Points the mouse at a button, clicks it with the mouse button given, and moves the pointer off the menus.</summary>
+    static void PointAndClick(Component button, string mouseButton = "leftButton")
+    {
+        Game.Frames(1); // laid out
+        Mouse.current.MoveTo(button.transform.position);
+        Game.Frames(2);
+        Mouse.current.Press(mouseButton);
+        Game.Frames(1);
+        Mouse.current.Release(mouseButton);
+        Mouse.current.MoveTo(new Vector2(Screen.width / 2, Screen.height / 2));
+        Game.Frames(2);
+    }
+
+    /// <summary>The hub, by the title menu's Play and Chapter Select (past the first-launch screen).</summary>
+    static MetaMenu Hub()
+    {
+        Click(Object.FindObjectOfType<FirstLaunchMenuPanel>(true).playButton);
+        Game.Run(() => Managers.MainMenu.MenuMode == MenuMode.main);
+        Click(Object.FindObjectsOfType<MainMenuButton>(true).First(b => b.name == "Play"));
+        Click(Object.FindObjectOfType<PlayPanel>(true).missionSelectButton);
+        Game.Run(() => Managers.MetaMenu != null && Managers.MetaMenu.currentScene == MetaMenu.MetaMenuScene.Chapter);
+        return Managers.MetaMenu;
+    }
+
+    /// <summary>The button of a perk in an open perks panel.</summary>
+    static PerkPurchaseButton PerkButton(AbstractPerksPanel panel, CharacterPerk perk)
+        => panel.perksByAbilityList.GetComponentsInChildren<PerkPurchaseButton>().Single(b => b.perk == perk);
+
+    static int PunchDamage(Wizard seer) => seer.abilityInstanceList.Single(a => a is WitchPunch).damage;
+
+    // J28: in the hub's perks tab, a perk is bought by click (not before its prerequisite), refunded, bought again and
+    // committed; it is saved and raises the Seer's punch in the next level.
     [Fact]
     public void SpentPerkPointsBuyAPerkThatIsSavedAndAppliedInTheLevel()
     {
         BootWithSeer();
         var perks = Managers.Perks;
         perks.AddPerkPoints(Seer, 1);
+        var hub = Hub();
+        Click(hub.perkButton);
+        var panel = Managers.InGameMenu.perksPanel;
+        Game.Run(() => panel.IsActive && panel.selectedCharacter == Seer);
+        PointAndClick(PerkButton(panel, ExampleMetaJobs.IronFists)); // its prerequisite first
+        Assert.False(perks.IsAcquired(ExampleMetaJobs.IronFists));
         Assert.Equal(1, perks.GetPerkPoints(Seer));
-        // What PerkPurchaseButton.OnClicked and the commit button do.
-        perks.AddPerkPoints(Seer, -ExampleMetaJobs.SeerHealth.PurchaseCost);
-        perks.AcquirePerk(ExampleMetaJobs.SeerHealth);
-        Managers.Save.SavePerksData();
-        Assert.Contains("acquiredPerk[] = SeerHealth", Text(SaveManager.progressFile));
+        PointAndClick(PerkButton(panel, ExampleMetaJobs.HeavyHands));
+        Assert.True(perks.IsAcquired(ExampleMetaJobs.HeavyHands));
         Assert.Equal(0, perks.GetPerkPoints(Seer));
+        PointAndClick(PerkButton(panel, ExampleMetaJobs.HeavyHands), "rightButton"); // refunded: the pick undone
+        Assert.False(perks.IsAcquired(ExampleMetaJobs.HeavyHands));
+        Assert.Equal(1, perks.GetPerkPoints(Seer));
+        PointAndClick(PerkButton(panel, ExampleMetaJobs.HeavyHands));
+        Click(panel.perkCommitButton);
+        Assert.Contains("acquiredPerk[] = SeerHeavyHands", Text(SaveManager.progressFile));
 
-        Managers.Save.SaveProgressData();
-        Managers.MainMenu.GetComponentInChildren<PlayPanel>(true).OnPlayClick();
+        Click(hub.nextStageButton);
         Game.Run(ExampleGame.InFirstTurn, 1500);
         Assert.NotEmpty(Seers());
-        Assert.All(Seers(), seer => Assert.Equal(ExampleAssets.Seer.health + 1, seer.maxHealth));
+        Assert.All(Seers(), seer => Assert.Equal(3, PunchDamage(seer)));
+        Assert.Empty(Game.Errors);
     }
 
     // Unspent points are capped by what is left to buy; a lost spend is restored from the lifetime total.
@@ -61,19 +109,20 @@ public class MetaJobTests
         BootWithSeer();
         var perks = Managers.Perks;
         perks.AddPerkPoints(Seer, 5);
-        // Only "Sturdy" is open: "Tough" needs it first.
+        // Only "Heavy Hands" is open: "Iron Fists" needs it first.
         Assert.Equal(1, perks.GetPerkPoints(Seer));
         perks.AddPerkPoints(Seer, -5);
-        perks.AcquirePerk(ExampleMetaJobs.SeerHealth);
+        perks.AcquirePerk(ExampleMetaJobs.HeavyHands);
         // Lifetime 5, one perk bought: 4 are owed, not the 0 stored.
         perks.ValidatePerkCounts();
         Assert.Equal(1, perks.GetPerkPoints(Seer));
-        perks.AcquirePerk(ExampleMetaJobs.SeerToughness);
+        perks.AcquirePerk(ExampleMetaJobs.IronFists);
         Assert.Equal(0, perks.GetPerkPoints(Seer));
         Assert.Equal(5, perks.GetTotalPerkPoints(Seer));
     }
 
-    // J29: temporary perks set in a flashback apply to that level and leave the player's perks alone.
+    // J29: in a flashback, the level's Quick Perks button opens the panel; a perk taken by click and confirmed applies
+    // to that level and leaves the player's perks alone.
     [Fact]
     public void TemporaryPerksApplyInTheFlashbackLevelOnly()
     {
@@ -82,20 +131,23 @@ public class MetaJobTests
         perks.AddPerkPoints(Seer, 1);
         Managers.Stage.LoadFlashbackLevel(LevelFile.GetLevelFiles("Meta Unlocks", LevelFile.LevelType.Official)[0]);
         Game.Run(InFlashbackTurn, 1500);
-        Assert.All(Seers(), seer => Assert.Equal(ExampleAssets.Seer.health, seer.maxHealth));
+        Assert.All(Seers(), seer => Assert.Equal(2, PunchDamage(seer)));
 
-        // QuickPerksButton, then a perk button in temporary mode and the confirm button.
-        Managers.InGameMenu.LaunchInMode(MenuMode.quickPerks, true);
+        Click(Object.FindObjectOfType<QuickPerksButton>());
+        var panel = Managers.InGameMenu.quickPerksPanel;
+        Game.Run(() => panel.IsActive && panel.GetComponentsInChildren<PerkCharacterButton>().Any(b => b.character == Seer));
+        PointAndClick(panel.GetComponentsInChildren<PerkCharacterButton>().Single(b => b.character == Seer)); // the Witch is shown first
+        Assert.Equal(Seer, panel.selectedCharacter);
         Assert.True(perks.UseTemporaryPerks);
         Assert.Equal(1, perks.GetTempPerkPoints(Seer));
-        perks.AcquirePerk(ExampleMetaJobs.SeerHealth, true);
+        PointAndClick(PerkButton(panel, ExampleMetaJobs.HeavyHands));
         Assert.Equal(0, perks.GetTempPerkPoints(Seer));
-        Managers.Save.SaveProgressData();
-        Managers.Level.RestartCurrentLevel();
-        Managers.InGameMenu.MenuBack();
-        Game.Run(() => InFlashbackTurn() && Seers().All(seer => seer.maxHealth == ExampleAssets.Seer.health + 1), 1500);
-        Assert.False(perks.IsAcquired(ExampleMetaJobs.SeerHealth));
+        Click(panel.perkCommitButton);
+        Click(panel.confirmAcceptButton);
+        Game.Run(() => InFlashbackTurn() && Seers().All(seer => PunchDamage(seer) == 3), 1500);
+        Assert.False(perks.IsAcquired(ExampleMetaJobs.HeavyHands));
         Assert.Equal(1, perks.GetPerkPoints(Seer));
+        Assert.Empty(Game.Errors);
     }
 
     // J30: confidence points unlock a costume; it is saved, and the Seer wears it in the next level.
