@@ -1,5 +1,5 @@
 // The hub's content for perks, outfits and options: the Seer's perks, the perks panels' prefabs, the Seer's costumes
-// (one of them in the costume DLC), the outfits panel's costume rows and the title menu's sound and rebind panels.
+// (one of them in the costume DLC), the outfits panel's prefabs and the title menu's sound and rebind panels.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -30,8 +30,24 @@ public static class ExampleMetaJobs
         Costume(seer, "Captain", 3, false, false);
         Costume(seer, "Gala", 0, true, false);
 
-        // The outfits panel's costume rows: a select and an unlock button.
-        essentials.GetComponentInChildren<OutfitsPanel>(true).outfitButtonPrefab = ExamplePrefabs.UIPrefab<OutfitCostumeEntry>().gameObject;
+        BuildOutfitsPanel(essentials.GetComponentInChildren<OutfitsPanel>(true));
+    }
+
+    /// <summary>
+    /// The outfits panel's prefabs: a character button (showing the character's points on its picture) and a costume row,
+    /// whose select button shows on its background whether the costume is owned and whose unlock button, below it, shows
+    /// while the costume can be bought. Each list is a row apart from the other.
+    /// </summary>
+    static void BuildOutfitsPanel(OutfitsPanel panel)
+    {
+        panel.outfitCharacterButtonPrefab = ExamplePrefabs.UIPrefab<OutfitCharacterButton>(typeof(Image)).gameObject;
+        var row = ExamplePrefabs.UIPrefab<OutfitCostumeEntry>();
+        row.costumeButton.gameObject.AddComponent<RoundedPanel>();
+        row.costumeButton.gameObject.SetActive(true);
+        ((RectTransform)row.unlockButton.transform).anchoredPosition = new Vector2(0, -120);
+        panel.outfitButtonPrefab = row.gameObject;
+        Row(panel.characterButtonPanel.transform, 150).Set("position", new Vector2(300, 900));
+        Row(panel.outfitButtonPanel.transform, 150).Set("position", new Vector2(300, 600));
     }
 
     /// <summary>The title menu's sound and control-rebind panels, as its options menu holds them.</summary>

@@ -150,32 +150,53 @@ public class MetaJobTests
         Assert.Empty(Game.Errors);
     }
 
-    // J30: confidence points unlock a costume; it is saved, and the Seer wears it in the next level.
+    /// <summary>The hub's outfits tab, open once its character buttons are listed.</summary>
+    static OutfitsPanel Outfits()
+    {
+        Click(Hub().outfitButton);
+        var panel = Managers.InGameMenu.outfitsPanel;
+        Game.Run(() => panel.IsActive && panel.selectedCharacter != CharacterNames.None);
+        return panel;
+    }
+
+    static OutfitCostumeEntry[] Costumes(OutfitsPanel panel) => panel.GetComponentsInChildren<OutfitCostumeEntry>();
+
+    // J30: in the hub's outfits tab, the Seer picked by click: a costume short of points is only previewed, then
+    // unlocked with the points and worn; another is re-selected and the unlocked one again. It is saved and worn in
+    // the next level.
     [Fact]
     public void ConfidencePointsUnlockACostumeThatIsSavedAndWornInTheLevel()
     {
         BootWithSeer();
+        Managers.Progress.GetUnlockableByName("WitchCop").unlocked = true;
         StartSteam();
         Managers.ConfidencePoints.AddPoints(Seer, 3);
-        var panel = Managers.InGameMenu.outfitsPanel;
-        panel.SelectCharacter(Seer);
-        var rows = panel.GetComponentsInChildren<OutfitCostumeEntry>(true);
+        var panel = Outfits();
+        Assert.Equal(CharacterNames.WitchCop, panel.selectedCharacter);
+        PointAndClick(panel.GetButtonForChar(Seer));
+        Assert.Equal(Seer, panel.selectedCharacter);
         // The DLC costume is not listed: the costume DLC is not owned.
-        Assert.Equal(new[] { "Navy", "Captain" }, rows.Select(r => r.costume.saveName));
-        var captain = rows.Single(r => r.costume.saveName == "Captain");
+        Assert.Equal(new[] { "Navy", "Captain" }, Costumes(panel).Select(r => r.costume.saveName));
+        var captain = Costumes(panel).Single(r => r.costume.saveName == "Captain");
         Assert.False(captain.Unlocked);
-        captain.OnUnlockClick();
+        Click(captain.costumeButton); // not owned: only previewed
+        Assert.Equal("Navy", Managers.Characters.GetAssignedCostume(Seer));
+        Click(captain.unlockButton);
         Assert.Equal(0, Managers.ConfidencePoints.GetPoints(Seer));
         Assert.Equal("Captain", Managers.Characters.GetAssignedCostume(Seer));
+        Click(Costumes(panel).Single(r => r.costume.saveName == "Navy").costumeButton);
+        Assert.Equal("Navy", Managers.Characters.GetAssignedCostume(Seer));
+        Click(captain.costumeButton);
+        Assert.Equal("Captain", Managers.Characters.GetAssignedCostume(Seer));
 
-        Managers.Save.SaveProgressData();
+        Click(Managers.MetaMenu.nextStageButton);
+        Game.Run(ExampleGame.InFirstTurn, 1500);
         string unlocks = Text(SaveManager.permanentProgressFile);
         Assert.Contains("NavySeerCostume[] = Captain", unlocks);
         Assert.Contains("costumeNavySeer = Captain", unlocks);
-        Managers.MainMenu.GetComponentInChildren<PlayPanel>(true).OnPlayClick();
-        Game.Run(ExampleGame.InFirstTurn, 1500);
         Assert.NotEmpty(Seers());
         Assert.All(Seers(), seer => Assert.Equal(new[] { "Captain" }, seer.myArtPrefab.costumeList.Where(c => c.gameObject.activeSelf).Select(c => c.saveName)));
+        Assert.Empty(Game.Errors);
     }
 
     // The DLC costume is listed once the DLC is owned; a costume is never bought twice or on credit.
@@ -194,10 +215,9 @@ public class MetaJobTests
         Steamworks.SteamApps.TestOwnedDlc.Add(new Steamworks.AppId_t(5));
         try
         {
-            Game.Boot();
+            BootWithSeer();
             StartSteam();
-            Managers.InGameMenu.outfitsPanel.SelectCharacter(Seer);
-            Assert.Contains("Gala", Managers.InGameMenu.outfitsPanel.GetComponentsInChildren<OutfitCostumeEntry>(true).Select(r => r.costume.saveName));
+            Assert.Contains("Gala", Costumes(Outfits()).Select(r => r.costume.saveName));
         }
         finally { Steamworks.SteamApps.TestOwnedDlc.Clear(); }
     }
