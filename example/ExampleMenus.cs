@@ -23,6 +23,7 @@ public static class ExampleMenus
         play.newGameButton = Button(play.transform, "New Game");
         play.missionSelectButton = Button(play.transform, "Chapter Select");
         play.levelEditorButton = Button(play.transform, "Level Editor");
+        Button(play.transform, "Workshop Levels", MenuMode.workshopLevels);
         Button(play.transform, "Back", MenuMode.main, MainMenuButton.ButtonAction.Back);
 
         var newGame = Panel<NewGamePanel>(t, "NewGamePanel");

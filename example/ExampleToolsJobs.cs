@@ -86,13 +86,15 @@ public static class ExampleToolsJobs
     static PrefabSaveBehaviour Low(string name, TileType type, float width)
         => ExampleLevelPrefabs.Tile(name, type, "Low Cover", new Vector3(0, 0.4f, 0), new Vector3(width, 0.8f, width));
 
-    /// <summary>J41: the title menu's Workshop Levels panel, with the entry it lists each subscribed item by.</summary>
+    /// <summary>J41: the title menu's Workshop Levels panel, with the entry it lists each subscribed item by (its Play/Download and Open buttons).</summary>
     public static Wizards.UI.MainMenuScene BuildTitlePanels(Wizards.UI.MainMenuScene scene)
     {
         var go = Child(scene.transform, "WorkshopPanel", true);
         go.SetActive(false);
         var panel = go.AddComponent<Wizards.UI.WorkshopPanel>();
-        panel.customLevelEntryPrefab = ExamplePrefabs.UIPrefab<WorkshopPanelEntry>().gameObject;
+        var entry = ExamplePrefabs.UIPrefab<WorkshopPanelEntry>();
+        foreach (var button in new[] { entry.playButton, entry.openWorkshopButton }) button.gameObject.SetActive(true);
+        panel.customLevelEntryPrefab = entry.gameObject;
         Fill(panel, panel.transform, null);
         return scene;
     }

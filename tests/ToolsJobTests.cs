@@ -138,13 +138,24 @@ public class ToolsJobTests
         Managers.Steam.UploadNewWorkshopItem(new WorkshopUploadData("Shared Mission", "Two rooms.", mine.FullFolderName, new byte[] { 1 }));
         Game.Run(() => !Managers.Steam.WorkshopBusy);
 
-        Managers.MainMenu.SetMenuMode(MenuMode.workshopLevels, true);
+        Click(UnityEngine.Object.FindObjectOfType<FirstLaunchMenuPanel>(true).playButton);
+        Game.Run(() => Managers.MainMenu.MenuMode == MenuMode.main);
+        Click(UnityEngine.Object.FindObjectsOfType<MainMenuButton>(true).First(b => b.name == "Play"));
+        Click(UnityEngine.Object.FindObjectsOfType<MainMenuButton>(true).First(b => b.name == "Workshop Levels"));
         Game.Run(() => UnityEngine.Object.FindObjectOfType<WorkshopPanelEntry>() != null);
         var entry = UnityEngine.Object.FindObjectOfType<WorkshopPanelEntry>();
-        entry.OnDownloadClicked();
+        Game.Run(() => entry.playButton.myText.text == "Download");
+        Click(entry.playButton);
         Game.Run(() => Managers.Steam.subscribedItems.Single().state == SubscribedItem.State.Ready);
         Game.Frames(1);
         return entry;
+    }
+
+    /// <summary>Clicks a button once the game has shown it.</summary>
+    static void Click(Button button)
+    {
+        Game.Run(() => button.IsAvailable());
+        Assert.True(button.SimulateClick(), button.name);
     }
 
     // J41: a subscribed workshop mission is listed, downloaded and played, set to return to the workshop list.
@@ -153,11 +164,15 @@ public class ToolsJobTests
     {
         var entry = DownloadSharedMission(SteamManager.workshopFileVersion);
         Assert.Equal("Shared Mission", entry.title.text);
-        entry.OnPlayClicked();
+        Click(entry.openWorkshopButton);
+        Assert.Contains("CommunityFilePage/" + Managers.Steam.subscribedItems.Single().fileId, Steamworks.SteamFriends.OpenedWebPages.Last());
+        Game.Run(() => entry.playButton.myText.text == "Play");
+        Click(entry.playButton);
         Game.Run(() => Mode.Game() && Lists.RealWizards.Count > 0 && Managers.Turn.IsWizardTurn());
         Assert.Equal(LevelFile.LevelType.Workshop, Managers.Level.currentFile.levelType);
         Assert.Equal("01 Lobby", Managers.Level.currentFile.filename);
         Assert.Equal(LevelManager.ReturnMode.Workshop, Managers.Level.returnMode);
+        Assert.Empty(Game.Errors);
     }
 
     // J42: DLC stays unowned until bought; achievements set while playing are stored with Steam.
