@@ -140,8 +140,13 @@ public class MetaJobTests
         Assert.Equal(Seer, panel.selectedCharacter);
         Assert.True(perks.UseTemporaryPerks);
         Assert.Equal(1, perks.GetTempPerkPoints(Seer));
+        Game.Frames(1); // the row shown before goes at the frame's end
         PointAndClick(PerkButton(panel, ExampleMetaJobs.HeavyHands));
         Assert.Equal(0, perks.GetTempPerkPoints(Seer));
+        Click(PerkButton(panel, ExampleMetaJobs.HeavyHands)); // taken off again
+        Assert.Equal(1, perks.GetTempPerkPoints(Seer));
+        Game.Frames(1); // the row shown before goes at the frame's end
+        PointAndClick(PerkButton(panel, ExampleMetaJobs.HeavyHands));
         Click(panel.perkCommitButton);
         Click(panel.confirmAcceptButton);
         Game.Run(() => InFlashbackTurn() && Seers().All(seer => PunchDamage(seer) == 3), 1500);
