@@ -66,6 +66,7 @@ namespace UnityEngine
             SceneManager.ResetState();
             Time.ResetState();
             Application.ResetState();
+            GUI.ResetState();
             UnityEngine.InputSystem.InputSystem.ResetState();
             QuitRequested = quitPending = false;
             ExitCode = 0;

@@ -1,7 +1,9 @@
 // Stand-in for Unity's immediate-mode GUI (Unity engine: GUI, GUILayout, GUILayoutUtility, GUIStyle, GUISkin, GUIContent,
 // RectOffset, Event): nothing is drawn. Controls return their current values; layout stacks rects from the styles'
-// computed sizes; a button (or toggle) returns true (flips) on the next frame it is drawn after the host's GUI.PressButton(label);
-// a text field named by GUI.SetNextControlName returns the text the host gave with GUI.TypeText(name, text).
+// computed sizes; a button (or toggle) returns true (flips) when it is drawn, enabled, on the frame after the host's
+// GUI.PressButton(label) (a press no such button takes that frame is lost, as a click on nothing); a text field named by
+// GUI.SetNextControlName returns the text the host gave with GUI.TypeText(name, text) and keeps the focus until a
+// button or toggle is clicked.
 using System;
 using System.Collections.Generic;
 
@@ -101,7 +103,7 @@ namespace UnityEngine
 
     public static class GUI
     {
-        static readonly List<string> pressed = new List<string>();
+        static readonly List<(string label, int frame)> pressed = new List<(string, int)>();
         static readonly Dictionary<string, string> typed = new Dictionary<string, string>();
         static string nextControlName, focused = "";
         static GUISkin _skin;
@@ -110,17 +112,21 @@ namespace UnityEngine
         public static bool enabled = true, changed;
         public static Matrix4x4 matrix = Matrix4x4.identity;
 
-        /// <summary>Host: the button or toggle with this label is clicked the next time it is drawn.</summary>
-        public static void PressButton(string label) => pressed.Add(label);
+        /// <summary>Host: the button or toggle with this label is clicked on the next frame, if it is drawn and enabled then.</summary>
+        public static void PressButton(string label) => pressed.Add((label, Time.frameCount + 1));
         /// <summary>Host: the text field named (SetNextControlName) controlName takes this text the next time it is drawn, and gets focus.</summary>
         public static void TypeText(string controlName, string text) { typed[controlName] = text; focused = controlName; }
 
         internal static bool TakePress(string label)
         {
             string name = TakeName();
-            if (!enabled || label == null || !pressed.Remove(label)) return false;
+            pressed.RemoveAll(p => p.frame < Time.frameCount);
+            int i = pressed.FindIndex(p => p.label == label && p.frame == Time.frameCount);
+            if (i < 0) return false;
+            pressed.RemoveAt(i);
+            if (!enabled) return false;
             changed = true;
-            if (name != null) focused = name;
+            focused = name ?? "";
             return true;
         }
         internal static string TakeName() { var n = nextControlName; nextControlName = null; return n; }
@@ -130,6 +136,9 @@ namespace UnityEngine
             if (enabled && name != null && typed.TryGetValue(name, out string t)) { typed.Remove(name); text = t; changed = true; }
             return maxLength > 0 && text != null && text.Length > maxLength ? text.Substring(0, maxLength) : text;
         }
+
+        /// <summary>A new session (Host.Reset): no press, text or focus is left from the last one.</summary>
+        internal static void ResetState() { pressed.Clear(); typed.Clear(); nextControlName = null; focused = ""; }
 
         public static void SetNextControlName(string name) => nextControlName = name;
         public static string GetNameOfFocusedControl() => focused;
