@@ -42,10 +42,13 @@ public class LevelManager : SingletonSaveBehaviour
 	}
 
 	/// <summary>
-	/// The level the editor opens when it has nothing else: the first level of the first
-	/// template folder.
+	/// The level the editor opens when it has nothing else: the first level of the first official
+	/// mission outside the campaign and the dreams, which a player may open and whose Save Custom
+	/// Copy goes to the player's own folder.
 	/// </summary>
-	public static LevelFile defaultLevel => LevelFile.GetFolders(LevelFile.LevelType.Template).Select(_folder => _folder.GetFirstLevelInFolder()).DefaultIfEmpty(LevelFile.none).First();
+	public static LevelFile defaultLevel => LevelFile.GetFolders(LevelFile.LevelType.Official).OrderBy(_folder => _folder.folder)
+		.Where(_folder => !Managers.Stage.AllStageBuildings.Contains(_folder.folder) && !Managers.Stage.AllStageDreamsBuildings.Contains(_folder.folder))
+		.Select(_folder => _folder.GetFirstLevelInFolder()).DefaultIfEmpty(LevelFile.none).First();
 
 	public override string SaveName => "LevelManager";
 	public override SaveModes SaveMode => SaveModes.LevelAndTurnState;

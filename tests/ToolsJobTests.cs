@@ -49,7 +49,7 @@ public class ToolsJobTests
 
         var saved = Managers.Level.currentFile;
         Assert.Equal(LevelFile.LevelType.PlayerMade, saved.levelType);
-        Assert.Equal("2 Roof Fight", saved.filename);
+        Assert.Equal(LevelFile.GetLevelFiles(LevelManager.defaultLevel).Length + 1 + " Roof Fight", saved.filename);
         var text = File.ReadAllText(saved.FullName);
         Assert.Contains("name = Roof Fight", text);
         Assert.Contains("<prefab:Wall>", text);
@@ -57,13 +57,26 @@ public class ToolsJobTests
         Assert.False(Managers.LevelEditor.anythingChanged);
     }
 
-    // J38: the editor's Play button plays the level; when it ends the editor comes back.
+    /// <summary>Every file under the shipped StreamingAssets with its text, to show that the editor wrote none of them.</summary>
+    static string Shipped() => string.Join("\n", Directory.GetFiles(Application.streamingAssetsPath, "*", SearchOption.AllDirectories).OrderBy(f => f).Select(f => f + File.ReadAllText(f)));
+
+    // J37, J38: the editor opens a shipped level; renamed, its Save Custom Copy goes to the player's folder and leaves
+    // StreamingAssets as it was; Play plays that copy, and when it ends the editor comes back to it.
     [Fact]
     public void EditorPlayButtonPlaysTheLevelAndReturnsToTheEditor()
     {
         Boot();
+        var shipped = Shipped();
         OpenEditor();
+        Assert.Equal(LevelManager.defaultLevel, Managers.Level.currentFile);
+        Press("Level Settings");
+        Type("TextLevelName", "Copy");
+        Press("Save Custom Copy");
         var level = Managers.Level.currentFile;
+        Assert.Equal(LevelFile.LevelType.PlayerMade, level.levelType);
+        Assert.StartsWith(Game.SaveFolder, level.FullName);
+        Assert.EndsWith(" Copy", level.filename);
+        Assert.Equal(shipped, Shipped());
         Press("Play");
         Game.Run(() => Mode.Game() && Lists.RealWizards.Count > 0 && Managers.Turn.IsWizardTurn());
         Assert.Equal(level, Managers.Level.currentFile);
@@ -287,11 +300,12 @@ public class ToolsJobTests
         Press("Level Settings");
         Type("TextLevelName", "Roof");
         Press("Save");
-        var original = File.ReadAllText(Managers.Level.currentFile.FullName);
+        var roof = Managers.Level.currentFile;
+        var original = File.ReadAllText(roof.FullName);
         Type("TextLevelName", "Cellar");
         Press("Save as new");
-        Assert.Equal("3 Cellar", Managers.Level.currentFile.filename);
-        Assert.Equal(original, File.ReadAllText(Path.Combine(Managers.Level.currentFile.FullFolderName, "2 Roof.lvl")));
+        Assert.Equal(roof.LevelNumber + 1 + " Cellar", Managers.Level.currentFile.filename);
+        Assert.Equal(original, File.ReadAllText(roof.FullName));
     }
 
     // J37: outside developer mode the editor never opens an unfinished campaign level; it opens a template instead.
@@ -304,6 +318,28 @@ public class ToolsJobTests
         Assert.Equal(LevelManager.defaultLevel, Managers.LevelEditor.SelectLevelToLoad());
         Game.Keys(Key.LeftCtrl, Key.G);
         Assert.Equal(campaignLevel, Managers.LevelEditor.SelectLevelToLoad());
+    }
+
+    // J37: outside the Unity editor a developer's Save Custom Copy of a generator template goes to the player's folder too
+    // (the developer key works once a click has left the level name field).
+    [Fact]
+    public void TemplateCustomCopyGoesToThePlayersFolder()
+    {
+        Boot();
+        var shipped = Shipped();
+        OpenEditor();
+        Press("Level Settings");
+        Type("TextLevelName", "Lobby");
+        Press("Revert"); // the click takes the keyboard from the name field
+        Game.Keys(Key.LeftCtrl, Key.G);
+        Press($"{Managers.Level.currentFile.folder} (Official)");
+        Press("Template");
+        Press("Example Template");
+        Assert.Equal(LevelFile.LevelType.Template, Managers.Level.currentFile.levelType);
+        Press("Save Custom Copy");
+        Assert.Equal(new LevelFile("Example Template", "1 Room", LevelFile.LevelType.PlayerMade), Managers.Level.currentFile);
+        Assert.True(Managers.Level.currentFile.Exists());
+        Assert.Equal(shipped, Shipped());
     }
 
     // J38: in developer mode, testing an official level continues the campaign from that level's stage.

@@ -2784,18 +2784,18 @@ namespace Wizards.LevelBuilding {
         }
 
         public void SetCurrentFilenameIfNotSet() {
-            // An invalid file, or an official level that cannot be written to StreamingAssets,
-            // gets a fresh player-made or numbered filename before saving.
-            if (!Managers.Level.currentFile.IsValid() || (Managers.Level.currentFile.levelType == LevelFile.LevelType.Official && !this.SaveToStreamingAssets)) {
+            // An invalid file, or an official or template level that cannot be written to
+            // StreamingAssets, gets a fresh player-made or numbered filename before saving.
+            if (!Managers.Level.currentFile.IsValid() || ((Managers.Level.currentFile.levelType == LevelFile.LevelType.Official || Managers.Level.currentFile.levelType == LevelFile.LevelType.Template) && !this.SaveToStreamingAssets)) {
                 this.SetNewFilename();
                 Dev.LogSingle($"Current filename set by GetNewFilename to {Managers.Level.currentFile}", "CurrentFilename");
             }
         }
 
         public void SetNewFilename() {
-            // Outside the editor, an official level is redirected to a player-made file with the
-            // same folder and filename, and the mission selector follows it.
-            if (Managers.Level.currentFile.levelType == LevelFile.LevelType.Official && !this.InUnityEditor) {
+            // Outside the editor, an official or template level is redirected to a player-made
+            // file with the same folder and filename, and the mission selector follows it.
+            if ((Managers.Level.currentFile.levelType == LevelFile.LevelType.Official || Managers.Level.currentFile.levelType == LevelFile.LevelType.Template) && !this.InUnityEditor) {
                 Managers.Level.currentFile = new LevelFile(Managers.Level.currentFile.folder, Managers.Level.currentFile.filename, LevelFile.LevelType.PlayerMade);
                 this.directory = Managers.Level.currentFile.GetDirectory();
             } else {
