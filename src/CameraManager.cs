@@ -13,6 +13,7 @@ public class CameraManager : SaveOptionsBehaviour, ISaveableComponent
 	public float defaultPitch = 55f;
 	public float minDistance = 5f;
 	public float maxDistance = 25f;
+	public float editorMinDistance = 2f;
 	public float editorMaxDistance = 60f;
 	public float zoomStep = 1.5f;
 	public float zoomSpeed = 10f;
@@ -216,14 +217,15 @@ public class CameraManager : SaveOptionsBehaviour, ISaveableComponent
 
 	/// <summary>
 	/// Drags the view with the cursor from the anchor: the screen distance moved is turned into
-	/// ground distance at the current zoom.
+	/// ground distance at the current zoom. Once the drag is claimed as a pan, the pan distance
+	/// keeps its furthest value, so a drag brought back to its start stays a pan.
 	/// </summary>
 	public void PanCamera(Vector3 _cursorPosition, bool _clickMustBeCounted)
 	{
 		Vector3 screenDelta = _cursorPosition - panAnchorCursor;
 		float scale = distance * panScale / Mathf.Max(1, Screen.height);
 		Vector3 worldDelta = -(Right * screenDelta.x + ForwardFlat * screenDelta.y) * scale;
-		currentPanDistance = worldDelta.magnitude;
+		currentPanDistance = _clickMustBeCounted ? Mathf.Max(currentPanDistance, worldDelta.magnitude) : worldDelta.magnitude;
 		SetCameraLookPosition(panAnchorLook + worldDelta, true);
 	}
 
@@ -250,7 +252,7 @@ public class CameraManager : SaveOptionsBehaviour, ISaveableComponent
 
 	public void DecreaseZoomDistance(bool levelEditor = false)
 	{
-		distance = Mathf.Max(distance - zoomStep, minDistance);
+		distance = Mathf.Max(distance - zoomStep, levelEditor ? editorMinDistance : minDistance);
 	}
 
 	public void IncreaseZoomContinuous()

@@ -127,6 +127,44 @@ public class TacticsJobTests
         Assert.Empty(Game.Errors);
     }
 
+    // J14: with Ctrl the scroll wheel zooms over the editor's wider range, out and in.
+    [Fact]
+    public void CtrlScrollZoomsOverTheEditorsRange()
+    {
+        FirstTurn();
+        float Distance() => Vector3.Distance(Managers.Camera.camera.transform.position, Managers.Camera.lookPosition);
+        void Scroll(float y, bool ctrl, int times)
+        {
+            if (ctrl) Keyboard.current.Press(UnityEngine.InputSystem.Key.LeftCtrl);
+            for (int i = 0; i < times; i++) { Mouse.current.Scroll(new Vector2(0, y)); Game.Frames(1); }
+            Keyboard.current.Release(UnityEngine.InputSystem.Key.LeftCtrl);
+            Game.Frames(1);
+        }
+        Scroll(1, true, 40);
+        Assert.Equal(Managers.Camera.editorMaxDistance, Distance(), 1);
+        Scroll(-1, false, 40);
+        Assert.Equal(Managers.Camera.minDistance, Distance(), 1);
+        Scroll(-1, true, 40);
+        Assert.Equal(Managers.Camera.editorMinDistance, Distance(), 1);
+    }
+
+    // J14: a mouse drag that pans the view stays a pan when it comes back to its start: the view follows it on.
+    [Fact]
+    public void AMouseDragBroughtBackToItsStartKeepsPanning()
+    {
+        FirstTurn();
+        Mouse.current.MoveTo(new Vector2(900, 500));
+        Game.Frames(1);
+        Mouse.current.Press("leftButton");
+        foreach (int x in new[] { 900, 800, 700, 800, 900, 900, 1000, 1100 }) { Mouse.current.MoveTo(new Vector2(x, 500)); Game.Frames(2); }
+        Vector3 dragged = Managers.Camera.lookPosition;
+        Mouse.current.MoveTo(new Vector2(900, 500));
+        Game.Frames(2);
+        Mouse.current.Release("leftButton");
+        Game.Frames(2);
+        Assert.True(Vector3.Distance(dragged, Managers.Camera.lookPosition) > 1f);
+    }
+
     // J11
     [Fact]
     public void OnTheDeployTurnAWizardInTheCorridorRepositionsToAStartingPositionOnlyAndForFree()
