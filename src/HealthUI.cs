@@ -52,10 +52,15 @@ public class HealthUI : MonoBehaviour
     }
 
     /// <summary>
-    /// Previews from several attackers in one frame add up.
+    /// Previews from several attackers in one frame add up. Damage the enemies' plans will deal in
+    /// the foresee phase is previewed only before it: in that phase it has been dealt.
     /// </summary>
     public void PreviewDamage(int _damage, int _knockbackDamage, bool _forseePhase)
     {
+        if (_forseePhase && Managers.Turn.IsForeseePhase())
+        {
+            return;
+        }
         previewedDamage += _damage + _knockbackDamage;
     }
 

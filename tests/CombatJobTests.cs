@@ -63,6 +63,7 @@ public class CombatJobTests
         Assert.Equal(TurnManager.States.predictedActions, Managers.Turn.state);
         Game.Run(() => Managers.Turn.ActionsForeseen());
         Assert.Equal(5, witch.currentHealth); // the gunman's tracking shot
+        Assert.Equal(5f / 6, witch.myHealthUI.healthFill.fillAmount, 3); // its bar shows the shot dealt, not once more to come
         Assert.True(File.Exists(SaveManager.saveDirectory + "Move state 0.gsf"));
 
         EndTurn();
@@ -77,6 +78,7 @@ public class CombatJobTests
         Play("01 Standoff");
         var shot = Assert.IsType<PredictedShootWizard>(gunman.predictedAbility);
         Assert.Same(witch, shot.plannedTarget);
+        Assert.Equal(5f / 6, witch.myHealthUI.healthFill.fillAmount, 3); // the witch's bar shows the planned shot's damage
         Assert.True(gunman.WillDoSomethingOnPredictedTurn());
         Assert.Contains(gunman, Managers.Turn.predictedActorsList);
         Assert.Equal(1, Managers.Turn.GetPredictedActionCount());
