@@ -203,14 +203,11 @@ namespace Steamworks
 
     public static class SteamUtils
     {
-        /// <summary>The stand-in runs on a desktop; a test may set this.</summary>
-        public static bool TestRunningOnSteamDeck;
         static string enteredText;
-        public static string GamepadTextInputDescription { get; private set; }
-        public static bool IsSteamRunningOnSteamDeck() => TestRunningOnSteamDeck;
+        /// <summary>The stand-in runs on a desktop.</summary>
+        public static bool IsSteamRunningOnSteamDeck() => false;
         public static bool ShowGamepadTextInput(EGamepadTextInputMode _inputMode, EGamepadTextInputLineMode _lineMode, string _description, uint _maxChars, string _existingText)
         {
-            GamepadTextInputDescription = _description;
             enteredText = _existingText;
             return true;
         }
@@ -224,11 +221,8 @@ namespace Steamworks
 
     public static class SteamFriends
     {
-        /// <summary>Every page the overlay was asked to show, in order.</summary>
-        public static readonly List<string> OpenedWebPages = new List<string>();
         public static void ActivateGameOverlayToWebPage(string _url)
         {
-            OpenedWebPages.Add(_url);
             Dispatch.Post(new GameOverlayActivated_t { m_bActive = 1 }, false);
         }
     }
