@@ -16,10 +16,9 @@ namespace TMPro
     public abstract class TMP_Text : MaskableGraphic
     {
         [SerializeField] protected string m_text = "";
-        public virtual string text { get => m_text; set { if (m_text == value) return; m_text = value ?? ""; havePropertiesChanged = true; } }
+        public virtual string text { get => m_text; set { if (m_text == value) return; m_text = value ?? ""; } }
         public TMP_FontAsset font;
         public float fontSize = 36;
-        public bool havePropertiesChanged;
         public Vector4 margin;
 
         public void SetText(string text) => this.text = text;
@@ -35,33 +34,24 @@ namespace TMPro
     public class TMP_InputField : Selectable
     {
         public class SelectionEvent : UnityEvent<string> { }
-        public class SubmitEvent : UnityEvent<string> { }
         public class OnChangeEvent : UnityEvent<string> { }
         public SelectionEvent onSelect = new SelectionEvent(), onDeselect = new SelectionEvent();
-        public SubmitEvent onEndEdit = new SubmitEvent();
         public OnChangeEvent onValueChanged = new OnChangeEvent();
         public TMP_Text textComponent;
         public Graphic placeholder;
-        public int characterLimit;
         string m_Text = "";
-        public int caretPosition { get; set; }
-        public bool isFocused { get; private set; }
 
         public string text { get => m_Text; set => SetText(value, true); }
         void SetText(string value, bool notify)
         {
             value = value ?? "";
-            if (characterLimit > 0 && value.Length > characterLimit) value = value.Substring(0, characterLimit);
             if (value == m_Text) return;
             m_Text = value;
-            caretPosition = Mathf.Min(caretPosition, value.Length);
             if (textComponent != null) textComponent.text = value;
             if (placeholder != null) placeholder.enabled = value.Length == 0;
             if (notify) onValueChanged.Invoke(value);
         }
-        public void ActivateInputField() { if (IsInteractable()) { isFocused = true; caretPosition = m_Text.Length; } }
-        public void DeactivateInputField(bool clearSelection = false) { if (isFocused) { isFocused = false; onEndEdit.Invoke(m_Text); } }
-        public override void OnSelect(BaseEventData eventData) { base.OnSelect(eventData); onSelect.Invoke(m_Text); ActivateInputField(); }
-        public override void OnDeselect(BaseEventData eventData) { DeactivateInputField(); base.OnDeselect(eventData); onDeselect.Invoke(m_Text); }
+        public override void OnSelect(BaseEventData eventData) { base.OnSelect(eventData); onSelect.Invoke(m_Text); }
+        public override void OnDeselect(BaseEventData eventData) { base.OnDeselect(eventData); onDeselect.Invoke(m_Text); }
     }
 }

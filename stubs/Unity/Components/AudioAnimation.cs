@@ -224,19 +224,19 @@ namespace UnityEngine
         public struct MinMaxCurve
         {
             public ParticleSystemCurveMode mode;
-            public float constantMin, constantMax, curveMultiplier;
+            public float constantMin, constantMax;
             public AnimationCurve curve;
-            public MinMaxCurve(float constant) { mode = ParticleSystemCurveMode.Constant; constantMin = constantMax = constant; curveMultiplier = 1; curve = null; }
+            public MinMaxCurve(float constant) { mode = ParticleSystemCurveMode.Constant; constantMin = constantMax = constant; curve = null; }
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
 
         public struct Burst
         {
-            public float time, repeatInterval, probability;
+            public float time, repeatInterval;
             public MinMaxCurve count;
             public int cycleCount;
             public Burst(float time, short count) : this(time, (float)count) { }
-            public Burst(float time, float count) { this.time = time; this.count = count; cycleCount = 1; repeatInterval = 0.01f; probability = 1; }
+            public Burst(float time, float count) { this.time = time; this.count = count; cycleCount = 1; repeatInterval = 0.01f; }
         }
 
         public class MainModule

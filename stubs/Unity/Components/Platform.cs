@@ -73,8 +73,7 @@ namespace UnityEngine
     {
         public static bool visible { get; set; } = true;
         public static Texture2D texture { get; private set; }
-        public static Vector2 hotspot { get; private set; }
-        public static void SetCursor(Texture2D tex, Vector2 hotspot, CursorMode mode) { texture = tex; Cursor.hotspot = hotspot; }
+        public static void SetCursor(Texture2D tex, Vector2 hotspot, CursorMode mode) { texture = tex; }
     }
 
     public static class ScreenCapture

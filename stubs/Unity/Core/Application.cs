@@ -12,7 +12,6 @@ namespace UnityEngine
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         public static event LogCallback logMessageReceived;
-        public static readonly List<string> OpenedURLs = new List<string>();
         public static string streamingAssetsPath { get; private set; } = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
         static string persistent = Path.Combine(Path.GetTempPath(), "UnityPersistentData");
         public static string persistentDataPath { get { Directory.CreateDirectory(persistent); return persistent; } }
@@ -29,7 +28,7 @@ namespace UnityEngine
             Application.persistent = persistent;
         }
 
-        public static void OpenURL(string url) => OpenedURLs.Add(url);
+        public static void OpenURL(string url) { }
 
         public static void Quit(int exitCode)
         {
@@ -54,7 +53,6 @@ namespace UnityEngine
         internal static void ResetState()
         {
             logMessageReceived = null;
-            OpenedURLs.Clear();
             targetFrameRate = -1;
         }
     }

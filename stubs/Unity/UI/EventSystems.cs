@@ -18,8 +18,7 @@ namespace UnityEngine.EventSystems
 
     public class BaseEventData
     {
-        public BaseEventData(EventSystem eventSystem) { currentInputModule = eventSystem; }
-        public EventSystem currentInputModule { get; }
+        public BaseEventData(EventSystem eventSystem) { }
         public bool used { get; private set; }
         public void Reset() => used = false;
     }
@@ -59,12 +58,10 @@ namespace UnityEngine.EventSystems
         static readonly List<EventSystem> systems = new List<EventSystem>();
         GameObject selected;
         bool selecting;
-        public GameObject firstSelectedGameObject;
         public static EventSystem current { get { systems.RemoveAll(s => s == null); return systems.Count > 0 ? systems[0] : null; } set { systems.Remove(value); systems.Insert(0, value); } }
         public GameObject currentSelectedGameObject => selected;
         protected override void OnEnable() { if (!systems.Contains(this)) systems.Add(this); }
         protected override void OnDisable() => systems.Remove(this);
-        protected override void Start() { if (firstSelectedGameObject != null && selected == null) SetSelectedGameObject(firstSelectedGameObject); }
         public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, new BaseEventData(this));
         public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
         {

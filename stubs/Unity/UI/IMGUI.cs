@@ -45,7 +45,7 @@ namespace UnityEngine
         public Font font;
         public FontStyle fontStyle;
         public TextAnchor alignment;
-        public bool wordWrap, richText = true;
+        public bool wordWrap;
         public float fixedWidth, fixedHeight;
         public RectOffset padding = new RectOffset(), margin = new RectOffset();
         public GUIStyleState normal = new GUIStyleState();
@@ -53,7 +53,7 @@ namespace UnityEngine
         public GUIStyle(GUIStyle other)
         {
             name = other.name; fontSize = other.fontSize; font = other.font; fontStyle = other.fontStyle; alignment = other.alignment;
-            wordWrap = other.wordWrap; richText = other.richText; fixedWidth = other.fixedWidth; fixedHeight = other.fixedHeight;
+            wordWrap = other.wordWrap; fixedWidth = other.fixedWidth; fixedHeight = other.fixedHeight;
             padding = new RectOffset(other.padding.left, other.padding.right, other.padding.top, other.padding.bottom);
             margin = new RectOffset(other.margin.left, other.margin.right, other.margin.top, other.margin.bottom);
             normal = new GUIStyleState { textColor = other.normal.textColor, background = other.normal.background };
