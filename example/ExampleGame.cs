@@ -54,13 +54,6 @@ public static class ExampleGame
         return i;
     }
 
-    /// <summary>Steps frames until the condition holds or max frames pass; true if it holds.</summary>
-    public static bool RunUntil(Func<bool> done, int max = 600)
-    {
-        for (int i = 0; i < max && !Host.QuitRequested; i++) { if (done()) return true; Host.Frame(); }
-        return done();
-    }
-
     /// <summary>One line on where the game is: scene, stage, menu mode or turn state.</summary>
     public static string Status()
     {

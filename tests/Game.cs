@@ -31,8 +31,15 @@ public static class Game
     /// <summary>Steps frames until the condition holds; fails the test if it never does.</summary>
     public static void Run(Func<bool> done, int maxFrames = 900)
     {
-        if (!ExampleGame.RunUntil(done, maxFrames))
+        if (!RunUntil(done, maxFrames))
             throw new Xunit.Sdk.XunitException("Not reached within " + maxFrames + " frames: " + ExampleGame.Status() + "\n" + string.Join("\n", Errors));
+    }
+
+    /// <summary>Steps frames until the condition holds or max frames pass; true if it holds.</summary>
+    static bool RunUntil(Func<bool> done, int max)
+    {
+        for (int i = 0; i < max && !Host.QuitRequested; i++) { if (done()) return true; Host.Frame(); }
+        return done();
     }
 
     public static void Frames(int n) => ExampleGame.RunFrames(n);

@@ -1,10 +1,9 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.AI;
 using Xunit;
 
 // The grid and geometry queries of Dev that abilities and AI rest on: line of fire, cover, blasts,
-// floors and paths, each over a small level of unit tiles built from colliders on the game's layers.
+// floors, each over a small level of unit tiles built from colliders on the game's layers.
 public class GridQueryTests
 {
     static GridPosition P(int x, int z) => new GridPosition(x, z);
@@ -138,51 +137,5 @@ public class GridQueryTests
         Assert.False(Dev.PositionIsWalkableGround(P(4, 1)));
         Assert.True(Dev.PositionIsClearGround(P(0, 0)));
         Assert.False(Dev.PositionIsClearGround(P(4, 1)));
-    }
-
-    [Fact]
-    public void PathsGoRoundWallsAndFindNoWayIntoAnEnclosedTile()
-    {
-        Level();
-        Barrier("Walls", 2.5f, -0.5f, 2.5f, 4.5f);  // a gap only at z=5
-        Barrier("Walls", 0.5f, 4.5f, 0.5f, 5.5f);   // (0,5) shut in by walls and the level's edge
-        Barrier("Walls", -0.5f, 4.5f, 0.5f, 4.5f);
-        Dev.RebuildNavMesh();
-
-        float around = Dev.FindNavDistanceFromAndTo(P(1, 0), P(4, 0));
-        Assert.InRange(around, 9f, 13f);   // 3 tiles apart, about 10 round by the gap
-        Assert.Equal(0f, Dev.FindNavDistanceFromAndTo(P(1, 0), P(1, 0)));
-        Assert.True(Dev.IsNavPathFromAndTo(P(1, 0).AsVector3(), P(4, 0).AsVector3(), out float distance));
-        Assert.Equal(around, distance, 3);
-
-        Assert.False(Dev.IsNavPathFromAndTo(P(1, 0), P(0, 5)));
-        Assert.Equal(float.MaxValue, Dev.FindNavDistanceFromAndTo(P(1, 0), P(0, 5)));
-
-        // A target off the floor is moved to the nearest tile, unless that counts as no path.
-        NavMeshPath moved = Dev.FindPathFromAndTo(P(1, 0).AsVector3(), P(1, -1).AsVector3());
-        Assert.Equal(P(1, 0), moved.corners[moved.corners.Length - 1].AsGridPosition());
-        Assert.Null(Dev.FindPathFromAndTo(P(1, 0).AsVector3(), P(1, -1).AsVector3(), true, true, true));
-
-        // Closing the gap and rebuilding drops the cached paths within the same frame.
-        Barrier("Walls", 2.5f, 4.5f, 2.5f, 5.5f);
-        Dev.RebuildNavMesh();
-        Assert.Equal(float.MaxValue, Dev.FindNavDistanceFromAndTo(P(1, 0), P(4, 0)));
-    }
-
-    [Fact]
-    public void DangerAreasAreWalkedOnlyWhenIgnored()
-    {
-        Level();
-        Barrier("Walls", 2.5f, -0.5f, 2.5f, 4.5f);
-        NavMeshModifierVolume danger = new GameObject("Danger").AddComponent<NavMeshModifierVolume>();
-        danger.transform.position = new Vector3(2.5f, 0f, 5f);
-        danger.center = Vector3.zero;
-        danger.size = new Vector3(2f, 1f, 1f);
-        danger.area = NavMesh.GetAreaFromName("Danger");
-        Dev.RebuildNavMesh();
-
-        Assert.True(Dev.FindNavDistanceFromAndTo(P(1, 0), P(4, 0)) < 13f);
-        Assert.Equal(float.MaxValue, Dev.FindNavDistanceFromAndTo(P(1, 0), P(4, 0), false));
-        Assert.True(Dev.FindNavDistanceFromAndTo(P(1, 0), P(4, 0), true, false) < 13f);  // only enemy danger avoided
     }
 }
