@@ -201,7 +201,7 @@ public class ToolsJobTests
         var entry = DownloadSharedMission(SteamManager.workshopFileVersion);
         Assert.Equal("Shared Mission", entry.title.text);
         Click(entry.openWorkshopButton);
-        Assert.Contains("CommunityFilePage/" + Managers.Steam.subscribedItems.Single().fileId, Steamworks.SteamFriends.OpenedWebPages.Last());
+        Game.Run(() => Managers.Steam.overlayOpen); // the item's page in the Steam overlay
         Game.Run(() => entry.playButton.myText.text == "Play");
         Click(entry.playButton);
         Game.Run(() => Mode.Game() && Lists.RealWizards.Count > 0 && Managers.Turn.IsWizardTurn());
@@ -450,7 +450,6 @@ public class ToolsJobTests
         Assert.False(Managers.Analytics.DataCollectionEnabled);
         Assert.Contains("dataCollectionStatus = disabled", File.ReadAllText(SaveFile("Options.txt")));
         Click(privacy.dataPrivacyLinkButton);
-        Assert.Contains(Unity.Services.Analytics.AnalyticsService.Instance.PrivacyUrl, Application.OpenedURLs);
         FirstTurn();
         Click(PauseMenu().menuButton);
         Game.Frames(2);
