@@ -62,6 +62,8 @@ public static class ExampleCombatJobs
         goals.AddComponent<UnityEngine.UI.LayoutElement>();
         ui.confidenceGoalPanel = goals.AddComponent<InstructionPanel>();
         Fill(ui.confidenceGoalPanel, goals.transform, goals.transform, 2);
+        // The goals count sits in a panel of its own, which ShowEntries hides.
+        ui.confidenceGoalPanel.goalsCount.transform.SetParent(Child(goals.transform, "Goals Count Panel", true).transform, false);
         // Each panel's entries show an icon beside their text.
         foreach (var panel in ExampleGame.Essentials.GetComponentsInChildren<InstructionPanel>(true))
         {

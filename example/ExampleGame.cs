@@ -37,6 +37,7 @@ public static class ExampleGame
         Essentials = ExamplePrefabs.BuildEssentials();
         ExampleMetaJobs.Build(PermanentEssentials, Essentials);
         ExampleCombatJobs.Build();
+        ExampleLevelHud.Build(Essentials);
         ExampleToolsJobs.Build(PermanentEssentials);
         ExampleStoryJobs.Build(Essentials);
         ExampleMapJobs.Build(Essentials);

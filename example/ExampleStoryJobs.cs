@@ -28,6 +28,12 @@ public static class ExampleStoryJobs
         foreach (var panel in new[] { ui.instructionPanel, ui.confidenceGoalPanel })
             Add<Image>(panel.entryPrefab.transform, "Icon");
 
+        // The tutorial boxes shrink into their minimized button (TutorialBox.ShrinkBox, MinimizedTutorialBox.SetAlpha).
+        var boxes = essentials.GetComponentInChildren<TutorialBoxManager>(true);
+        boxes.minimizedTutorialBoxPrefab.gameObject.AddComponent<CanvasGroup>();
+        foreach (var field in typeof(TutorialBoxManager).GetFields())
+            if (field.GetValue(boxes) is TutorialBox box) { box.gameObject.AddComponent<VerticalLayoutGroup>(); box.gameObject.AddComponent<ContentSizeFitter>(); }
+
         var menu = essentials.GetComponentInChildren<InGameMenuManager>(true);
         var rating = Child(menu.transform, "LevelRatingPanel", true);
         rating.SetActive(false);

@@ -33,6 +33,13 @@ public static class Placeholders
     public static T Add<T>(Transform parent, string name = null) where T : Component
         => Child(parent, name ?? typeof(T).Name, typeof(RectTransform).IsAssignableFrom(typeof(T)) || IsUI(typeof(T))).AddComponent<T>();
 
+    /// <summary>Fields the game assigns itself while it runs (the scene leaves them empty): no placeholder.</summary>
+    static readonly HashSet<string> setByGame = new HashSet<string>
+    {
+        "TurnManager.minesManaStash", "UIManager.currentTutorialPopup", "UIManager.selectedClassPanel", "ControlManager.activeTextInput",
+        "ScriptedActionList.currentAction", "UseInteractibleSO.myInteractible", "DoorControlsTerminal.myDoor", "MissionPolaroid.myChapter",
+    };
+
     static bool IsUI(Type t) => (t.Namespace ?? "").StartsWith("UnityEngine.UI") || (t.Namespace ?? "").StartsWith("TMPro") || (t.Namespace ?? "").StartsWith("Wizards.UI");
 
     static bool Serialized(FieldInfo f) =>
@@ -45,14 +52,14 @@ public static class Placeholders
     /// GameObject gets a blank child under owner (one already in root's hierarchy is used instead), a
     /// ScriptableObject a blank instance, a "...Prefab" field a prefab root of its own, other assets (clips, sprites, materials) a blank one. Placeholders
     /// are filled in turn, down to depth levels; placeholders of the game's own behaviours start inactive, and
-    /// level objects (people, saved prefabs) get none.
+    /// level objects (people, saved prefabs) and the fields the game sets itself get none.
     /// </summary>
     public static void Fill(object target, Transform owner, Transform root, int depth = 2)
     {
         for (var t = target.GetType(); t != null && t.Assembly != typeof(Object).Assembly && t != typeof(object); t = t.BaseType)
             foreach (var f in t.GetFields(Inst))
             {
-                if (!Serialized(f)) continue;
+                if (!Serialized(f) || setByGame.Contains(t.Name + "." + f.Name)) continue;
                 var v = f.GetValue(target);
                 if (v is Object o ? o != null : v != null)
                 {

@@ -175,6 +175,7 @@ public class LevelManager : SingletonSaveBehaviour
 		currentFile = _file;
 		returnMode = _returnMode;
 		missionData = Managers.Save.LoadMissionData(_file);
+		Managers.Events.ClearAllLogs();
 		LoadCurrentLevel(false);
 		if (_resume)
 		{
@@ -248,6 +249,7 @@ public class LevelManager : SingletonSaveBehaviour
 		blinkOutOrder.Clear();
 		finaleDialog = null;
 		advancePending = false;
+		Managers.Turn.gameOver = false; // an earlier attempt's game over (restart)
 		Managers.Save.DeleteAllTurnStates();
 
 		if (returnMode == ReturnMode.Campaign)

@@ -69,6 +69,14 @@ public class CombatJobTests
         Assert.Equal(TurnManager.States.unpredictedEnemyTurn, Managers.Turn.state);
         Game.Run(() => Managers.Turn.turnsCompleted == 1 && WizardsReady());
         Assert.True(File.Exists(SaveManager.saveDirectory + "Turn state 1.gsf"));
+
+        // The second turn: the same one action to foresee, then End Turn again.
+        Assert.Equal(1, Managers.Turn.GetPredictedActionCount());
+        Game.Keys(UnityEngine.InputSystem.Key.Enter);
+        Game.Run(() => Managers.Turn.ActionsForeseen());
+        EndTurn();
+        Game.Run(() => Managers.Turn.turnsCompleted == 2 && WizardsReady());
+        Assert.Empty(Game.Errors);
     }
 
     [Fact]
@@ -90,8 +98,10 @@ public class CombatJobTests
         MoveSeer(new GridPosition(1, 3));
         Assert.Equal(1, Managers.Save.RewindCount);
 
-        Game.Keys(UnityEngine.InputSystem.Key.Backspace);
-        Game.Run(() => WizardsReady());
+        var rewind = Object.FindObjectOfType<RewindButton>();
+        Game.Run(() => rewind.IsAvailable());
+        Assert.True(rewind.SimulateClick());
+        Game.Run(() => Managers.Save.RewindCount == 0 && WizardsReady());
         seer = Lists.RealWizards.First(w => w.classSO.className == "Seer");
         Assert.Equal(from, seer.gridPosition);
         Assert.Equal(0, Managers.Save.RewindCount);
@@ -132,6 +142,24 @@ public class CombatJobTests
         Game.Keys(UnityEngine.InputSystem.Key.Backspace);
         Game.Run(() => !Managers.Turn.gameOver && WizardsReady());
         Assert.Equal(new[] { 6, 6 }, Lists.RealWizards.Select(w => w.currentHealth)); // the turn's start, before the shot
+    }
+
+    [Fact]
+    public void J16_AfterAGameOverTheRestartButtonStartsTheLevelAgain()
+    {
+        Play("01 Standoff");
+        Game.Keys(UnityEngine.InputSystem.Key.Enter);
+        Game.Run(() => Managers.Turn.ActionsForeseen());
+        EndTurn();
+        foreach (var wizard in Lists.RealWizards) wizard.TakeDamage(99, gunman.transform.position, gunman);
+        var restart = Object.FindObjectOfType<RestartButton>();
+        Game.Run(() => Managers.Turn.gameOver && restart.IsAvailable());
+
+        Assert.True(restart.SimulateClick());
+        Game.Run(() => !Managers.Turn.gameOver && Lists.RealWizards.Count == 2 && WizardsReady(), 1200);
+        Assert.Equal(new[] { 6, 6 }, Lists.RealWizards.Select(w => w.currentHealth));
+        Assert.Equal(0, Managers.Turn.turnsCompleted);
+        Assert.Empty(Game.Errors);
     }
 
     [Fact]

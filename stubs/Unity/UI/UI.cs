@@ -1,6 +1,7 @@
 // Stand-in for Unity's uGUI package (UnityEngine.UI) and the canvas components of the engine (Canvas, CanvasGroup,
-// CanvasRenderer): components keep the values set on them; nothing is drawn and layout groups do no layout.
+// CanvasRenderer): components keep the values set on them; nothing is drawn; layout groups place their children in a row or column.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -137,6 +138,24 @@ namespace UnityEngine.UI
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
         public bool childScaleHeight;
+
+        /// <summary>Each frame: the active children that take part in layout, one after another from the top left corner
+        /// inside the padding (a column, or a row for a horizontal group), each keeping its size.</summary>
+        void LateUpdate()
+        {
+            bool column = this is VerticalLayoutGroup;
+            float at = column ? padding.top : padding.left;
+            foreach (var child in transform.children.ToArray())
+            {
+                if (!(child is RectTransform c) || !c.gameObject.activeSelf || (c.GetComponent<LayoutElement>()?.ignoreLayout ?? false)) continue;
+                var size = c.rect.size;
+                c.anchorMin = c.anchorMax = new Vector2(0, 1);
+                c.sizeDelta = size;
+                var corner = column ? new Vector2(padding.left, at) : new Vector2(at, padding.top);
+                c.anchoredPosition = new Vector2(corner.x + size.x * c.pivot.x, -corner.y - size.y * (1 - c.pivot.y));
+                at += column ? size.y : size.x;
+            }
+        }
     }
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }

@@ -1,0 +1,59 @@
+// The level screen's own controls: the class panels in a column and the ability buttons in a row, each in a place of
+// its own (so the pointer reaches what is under it), and a column of buttons at the right (and the Foresee button's badges): Rewind, Restart (after
+// a game over), Reset Camera, Event Log (with the scrolling log it opens) and Quick Perks (in a flashback).
+using UnityEngine;
+using UnityEngine.UI;
+using Wizards.UI;
+using static Placeholders;
+
+public static class ExampleLevelHud
+{
+    /// <summary>After the Essentials prefab is built.</summary>
+    public static void Build(GameObject essentials)
+    {
+        var ui = essentials.GetComponentInChildren<UIManager>(true);
+        Place(ui.classPanelArea, new Vector2(100, 400)).AddComponent<VerticalLayoutGroup>();
+        Place(ui.unitButtonArea, new Vector2(300, 100)).AddComponent<HorizontalLayoutGroup>();
+
+        var column = Place(Child(ui.transform, "Level Buttons", true), new Vector2(1820, 1000));
+        column.AddComponent<VerticalLayoutGroup>();
+        HudButton<RewindButton>(column.transform, "REWIND", essentials).buttonCountDots.maxDots = 3;
+        HudButton<RestartButton>(column.transform, "RESTART", essentials);
+        HudButton<ResetCameraPositionButton>(column.transform, "RESET CAMERA", essentials);
+        HudButton<LogButton>(column.transform, "Event Log", essentials);
+        HudButton<QuickPerksButton>(column.transform, "PERKS", essentials);
+
+        // The badges the hovered Foresee button numbers the foreseen actors with.
+        var badge = ExamplePrefabs.UIPrefab<ActionButtonBadge>();
+        badge.curve = AnimationCurve.Linear(0, 0, 1, 1);
+        ((PreviewButton)ui.forseeButton).actionOrderBadgePrefab = badge.gameObject;
+
+        // The event log: its entries stack in the log panel, inside the viewport of the scroll view the log button shows.
+        var events = essentials.GetComponentInChildren<EventManager>(true);
+        var scroll = events.scroll.GetComponent<ScrollRect>();
+        events.viewport.SetParent(scroll.transform, false);
+        events.logPanel.SetParent(events.viewport, false);
+        events.logPanel.gameObject.AddComponent<VerticalLayoutGroup>();
+        events.logPanel.gameObject.AddComponent<LayoutElement>();
+        scroll.viewport = events.viewport;
+        scroll.content = events.logPanel;
+    }
+
+    static GameObject Place(GameObject go, Vector2 at)
+    {
+        ((RectTransform)go.transform).anchoredPosition = at;
+        return go;
+    }
+
+    static T HudButton<T>(Transform column, string label, GameObject essentials) where T : Button
+    {
+        var go = Child(column, typeof(T).Name, true);
+        go.AddComponent<RoundedPanel>();
+        var button = go.AddComponent<T>();
+        button.myRectTra = (RectTransform)go.transform;
+        button.myText = Add<TMPro.TextMeshProUGUI>(go.transform, "Text");
+        button.myText.text = label;
+        Fill(button, go.transform, essentials.transform, 2);
+        return button;
+    }
+}
