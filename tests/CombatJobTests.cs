@@ -190,7 +190,8 @@ public class CombatJobTests
     {
         Play("03 Twitch");
         var twitcher = gunman;
-        Managers.UI.abilityButtons.ActiveItems.First(c => c.button.Ability is WitchPunch).button.ActivateAbilityButton();
+        Game.Keys(UnityEngine.InputSystem.Key.Digit2); // the punch
+        Assert.IsType<WitchPunch>(seer.SelectedAbility);
         RightClick(twitcher.gridPosition);
         Game.Run(() => seer.currentHealth < 6 && WizardsReady());
         Assert.Equal(1, twitcher.currentHealth); // punched

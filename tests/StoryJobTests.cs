@@ -85,8 +85,11 @@ public class StoryJobTests
         Assert.DoesNotContain(Game.Errors, e => e.Contains("TutorialBox"));
         var box = Object.FindObjectsOfType<TutorialBox>(true).Single();
         Assert.Equal("FreeMovement", box.tutorialID);
-        box.HideTutorialBox(); // its close button
+        Game.Run(() => box.IsAvailable());
+        Assert.True(box.SimulateClick()); // a click closes it into its minimized button
+        Game.Run(() => !box.gameObject.activeSelf && box.minimizedBox.gameObject.activeSelf);
         Assert.Contains("tutorialID[] = FreeMovement", Saved("UnlockProgress.txt"));
+        Assert.Empty(Game.Errors);
     }
 
     [Fact]
@@ -106,6 +109,11 @@ public class StoryJobTests
         var saved = Saved("UnlockProgress.txt");
         Assert.Contains("02 Goals|Official|ZanClearEnemiesByTurnGoal", saved);
         Assert.DoesNotContain("AllWizardsFullHealthGoal", saved);
+
+        // The goals panel shows, and with it the tip box on the goals (J23).
+        Game.Run(() => Managers.UI.confidenceGoalPanel.gameObject.activeInHierarchy
+            && Object.FindObjectsOfType<TutorialBox>().Any(b => b.tutorialID == "ConfidenceGoals"));
+        Assert.Empty(Game.Errors);
     }
 
     [Fact]

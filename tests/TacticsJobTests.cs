@@ -38,9 +38,20 @@ public class TacticsJobTests
         Game.Frames(1);
     }
 
-    /// <summary>Clicks the selected wizard's ability button for T, as the number keys do.</summary>
+    /// <summary>Left-clicks a point of the screen (the HUD's class panels and ability buttons).</summary>
+    static void ClickScreen(Vector3 at)
+    {
+        Mouse.current.MoveTo(at);
+        Game.Frames(2);
+        Mouse.current.Press("leftButton");
+        Game.Frames(1);
+        Mouse.current.Release("leftButton");
+        Game.Frames(1);
+    }
+
+    /// <summary>Clicks the selected wizard's ability button for T with the pointer.</summary>
     static void ChooseAbility<T>() where T : AbilitySO
-        => Managers.UI.abilityButtons.ActiveItems.First(c => c.button.Ability is T).button.ActivateAbilityButton();
+        => ClickScreen(Managers.UI.abilityButtons.ActiveItems.First(c => c.button.Ability is T).button.transform.position);
 
     // J9
     [Fact]
@@ -61,6 +72,12 @@ public class TacticsJobTests
 
         Click("leftButton", seer.gridPosition);
         Assert.Same(seer, Managers.Control.GetSelectedWizard());
+
+        // The class panels and the ability buttons each take the clicks in their own place.
+        ClickScreen(Object.FindObjectsOfType<ClassPanel>().First(p => p.myPerson == witch).transform.position);
+        Assert.Same(witch, Managers.Control.GetSelectedWizard());
+        ChooseAbility<WitchPunch>();
+        Assert.IsType<WitchPunch>(witch.SelectedAbility);
         Assert.Empty(Game.Errors);
     }
 
@@ -111,7 +128,9 @@ public class TacticsJobTests
         Assert.True(Time.timeScale < 1f);
         Mouse.current.Release("rightButton");
 
-        Game.Keys(UnityEngine.InputSystem.Key.C);
+        var reset = Object.FindObjectOfType<ResetCameraPositionButton>();
+        Game.Run(() => reset.IsAvailable()); // once the turn number has faded
+        Assert.True(reset.SimulateClick());
         Game.Frames(120);
         Assert.Equal(distance, Distance(), 1);
         Assert.True(Vector3.Distance(look, Managers.Camera.lookPosition) < 0.1f);
