@@ -85,7 +85,9 @@ public class MetaJobTests
         Assert.All(Seers(), seer => Assert.Equal(ExampleAssets.Seer.health, seer.maxHealth));
 
         // QuickPerksButton, then a perk button in temporary mode and the confirm button.
-        Managers.InGameMenu.LaunchInMode(MenuMode.quickPerks, true);
+        var quickPerks = Object.FindObjectOfType<QuickPerksButton>();
+        Game.Run(() => quickPerks.IsAvailable());
+        Assert.True(quickPerks.SimulateClick());
         Assert.True(perks.UseTemporaryPerks);
         Assert.Equal(1, perks.GetTempPerkPoints(Seer));
         perks.AcquirePerk(ExampleMetaJobs.SeerHealth, true);
@@ -96,6 +98,7 @@ public class MetaJobTests
         Game.Run(() => InFlashbackTurn() && Seers().All(seer => seer.maxHealth == ExampleAssets.Seer.health + 1), 1500);
         Assert.False(perks.IsAcquired(ExampleMetaJobs.SeerHealth));
         Assert.Equal(1, perks.GetPerkPoints(Seer));
+        Assert.Empty(Game.Errors);
     }
 
     // J30: confidence points unlock a costume; it is saved, and the Seer wears it in the next level.

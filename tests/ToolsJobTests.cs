@@ -234,11 +234,24 @@ public class ToolsJobTests
     {
         Boot();
         FirstTurn();
+        var log = UnityEngine.Object.FindObjectOfType<LogButton>();
+        Game.Run(() => log.IsAvailable());
+        Assert.True(log.SimulateClick()); // the log opens with its entries
+        Game.Frames(2);
+        Assert.True(Managers.Events.summoned);
+        var lobbyEntries = Managers.Events.logPanel.GetComponentsInChildren<LogItem>();
+        Assert.NotEmpty(lobbyEntries);
+        Assert.True(log.SimulateClick());
+        Game.Frames(2);
+        Assert.False(Managers.Events.summoned);
+
         Game.Keys(Key.LeftCtrl, Key.G);
         Game.Keys(Key.N);
         Game.Run(() => Managers.Level.currentFile.filename == "02 Office" && ExampleGame.InFirstTurn());
         Assert.StartsWith("01_examplemission01lobby", File.ReadAllText(SaveFile("*Event Log.txt")));
         Assert.NotNull(SaveFile("EventLog.txt"));
+        Assert.All(lobbyEntries, entry => Assert.True(entry == null)); // the next level's log starts empty
+        Assert.DoesNotContain(Game.Errors, e => !e.Contains("Encoder has no code")); // the encoders' codes: issue 13, point 8
 
         Debug.LogException(new InvalidOperationException("door jammed"));
         Assert.Contains("door jammed", File.ReadAllText(Path.Combine(Game.SaveFolder, "crash.log")));
