@@ -197,5 +197,6 @@ public class CombatJobTests
         Assert.Equal(1, twitcher.currentHealth); // punched
         Assert.Equal(5, seer.currentHealth); // its reaction shot
         Assert.Equal(TurnManager.States.wizardTurn, Managers.Turn.state);
+        Assert.Empty(Game.Errors);
     }
 }
