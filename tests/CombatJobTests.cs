@@ -100,7 +100,11 @@ public class CombatJobTests
 
         var rewind = Object.FindObjectOfType<RewindButton>();
         Game.Run(() => rewind.IsAvailable());
-        Assert.True(rewind.SimulateClick());
+        Mouse.current.MoveTo(rewind.transform.position); // a click on the button in its place at the right
+        Game.Frames(2);
+        Mouse.current.Press("leftButton");
+        Game.Frames(1);
+        Mouse.current.Release("leftButton");
         Game.Run(() => Managers.Save.RewindCount == 0 && WizardsReady());
         seer = Lists.RealWizards.First(w => w.classSO.className == "Seer");
         Assert.Equal(from, seer.gridPosition);
