@@ -229,10 +229,6 @@ public static class ExampleMetaJobs
         quick.perkAbilityPanelPrefab = panel.gameObject;
         Row(quick.characterButtonPanel.transform, 150).Set("position", new Vector2(300, 900));
         Row(quick.perksByAbilityList.transform, 150).Set("position", new Vector2(300, 600));
-        // The level's button to the quick perks panel, shown in a flashback.
-        var ui = essentials.GetComponentInChildren<UIManager>(true).transform;
-        var quickButton = Child(ui, "QuickPerksButton", true).AddComponent<QuickPerksButton>();
-        Fill(quickButton, quickButton.transform, null, 1);
     }
 
     /// <summary>A perk button (a prefab, or one of an ability row's) with its gamepad anchor, whose binding its Update sets.</summary>

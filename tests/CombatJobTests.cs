@@ -79,6 +79,14 @@ public class CombatJobTests
         Assert.Equal(TurnManager.States.unpredictedEnemyTurn, Managers.Turn.state);
         Game.Run(() => Managers.Turn.turnsCompleted == 1 && WizardsReady());
         Assert.True(File.Exists(SaveManager.saveDirectory + "Turn state 1.gsf"));
+
+        // The second turn: the same one action to foresee, then End Turn again.
+        Assert.Equal(1, Managers.Turn.GetPredictedActionCount());
+        Game.Keys(UnityEngine.InputSystem.Key.Enter);
+        Game.Run(() => Managers.Turn.ActionsForeseen());
+        EndTurn();
+        Game.Run(() => Managers.Turn.turnsCompleted == 2 && WizardsReady());
+        Assert.Empty(Game.Errors);
     }
 
     [Fact]
@@ -121,8 +129,14 @@ public class CombatJobTests
         MoveSeer(new GridPosition(1, 3));
         Assert.Equal(1, Managers.Save.RewindCount);
 
-        Game.Keys(UnityEngine.InputSystem.Key.Backspace);
-        Game.Run(() => WizardsReady());
+        var rewind = Object.FindObjectOfType<RewindButton>();
+        Game.Run(() => rewind.IsAvailable());
+        Mouse.current.MoveTo(rewind.transform.position); // a click on the button in its place at the right
+        Game.Frames(2);
+        Mouse.current.Press("leftButton");
+        Game.Frames(1);
+        Mouse.current.Release("leftButton");
+        Game.Run(() => Managers.Save.RewindCount == 0 && WizardsReady());
         seer = Lists.RealWizards.First(w => w.classSO.className == "Seer");
         Assert.Equal(from, seer.gridPosition);
         Assert.Equal(0, Managers.Save.RewindCount);
@@ -166,6 +180,24 @@ public class CombatJobTests
     }
 
     [Fact]
+    public void J16_AfterAGameOverTheRestartButtonStartsTheLevelAgain()
+    {
+        Play("01 Standoff");
+        Game.Keys(UnityEngine.InputSystem.Key.Enter);
+        Game.Run(() => Managers.Turn.ActionsForeseen());
+        EndTurn();
+        foreach (var wizard in Lists.RealWizards) wizard.TakeDamage(99, gunman.transform.position, gunman);
+        var restart = Object.FindObjectOfType<RestartButton>();
+        Game.Run(() => Managers.Turn.gameOver && restart.IsAvailable());
+
+        Assert.True(restart.SimulateClick());
+        Game.Run(() => !Managers.Turn.gameOver && Lists.RealWizards.Count == 2 && WizardsReady(), 1200);
+        Assert.Equal(new[] { 6, 6 }, Lists.RealWizards.Select(w => w.currentHealth));
+        Assert.Equal(0, Managers.Turn.turnsCompleted);
+        Assert.Empty(Game.Errors);
+    }
+
+    [Fact]
     public void J19_AfterCommitTheDoorSendsAReinforcementAndTheCopsShootInTheirTurn()
     {
         Play("01 Reinforcements", ExampleCombatJobs.DoorMission);
@@ -203,12 +235,14 @@ public class CombatJobTests
     {
         Play("03 Twitch");
         var twitcher = gunman;
-        Managers.UI.abilityButtons.ActiveItems.First(c => c.button.Ability is WitchPunch).button.ActivateAbilityButton();
+        Game.Keys(UnityEngine.InputSystem.Key.Digit2); // the punch
+        Assert.IsType<WitchPunch>(seer.SelectedAbility);
         RightClick(twitcher.gridPosition);
         Game.Run(() => seer.currentHealth < 6 && WizardsReady());
         Assert.Equal(1, twitcher.currentHealth); // punched
         Assert.Equal(5, seer.currentHealth); // its reaction shot
         Assert.Equal(TurnManager.States.wizardTurn, Managers.Turn.state);
+        Assert.Empty(Game.Errors);
     }
 
     [Fact]

@@ -80,7 +80,7 @@ public class StoryJobTests
             Game.Frames(2);
             Game.Run(() => !Managers.Turn.GetUnitIsActing() && Managers.Turn.ReadyToReceiveWizardOrders(), 600);
         }
-        Assert.Contains(Object.FindObjectsOfType<LogItem>(), item => item.textComponent.text == "Seer used Punch on Cop");
+        Assert.Contains(Object.FindObjectsOfType<LogItem>(true), item => item.textComponent.text == "Seer used Punch on Cop");
         // The tutorial step is done; the level's objectives (all enemies dealt with) follow, complete: the level is.
         Game.Run(() => Managers.Instructions.CurrentInstruction is Wizards.Instructions.LevelObjectiveInstruction && Managers.Instructions.LevelComplete(), 600);
         Assert.True(Managers.Instructions.AllowCommit());
@@ -106,8 +106,11 @@ public class StoryJobTests
         Assert.DoesNotContain(Game.Errors, e => e.Contains("TutorialBox"));
         var box = Object.FindObjectsOfType<TutorialBox>(true).Single();
         Assert.Equal("FreeMovement", box.tutorialID);
-        box.HideTutorialBox(); // its close button
+        Game.Run(() => box.IsAvailable());
+        Assert.True(box.SimulateClick()); // a click closes it into its minimized button
+        Game.Run(() => !box.gameObject.activeSelf && box.minimizedBox.gameObject.activeSelf);
         Assert.Contains("tutorialID[] = FreeMovement", Saved("UnlockProgress.txt"));
+        Assert.Empty(Game.Errors);
     }
 
     [Fact]
@@ -127,6 +130,11 @@ public class StoryJobTests
         var saved = Saved("UnlockProgress.txt");
         Assert.Contains("02 Goals|Official|ZanClearEnemiesByTurnGoal", saved);
         Assert.DoesNotContain("AllWizardsFullHealthGoal", saved);
+
+        // The goals panel shows, and with it the tip box on the goals (J23).
+        Game.Run(() => Managers.UI.confidenceGoalPanel.gameObject.activeInHierarchy
+            && Object.FindObjectsOfType<TutorialBox>().Any(b => b.tutorialID == "ConfidenceGoals"));
+        Assert.Empty(Game.Errors);
     }
 
     /// <summary>Clicks a button once the game has shown it.</summary>
