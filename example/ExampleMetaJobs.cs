@@ -58,8 +58,8 @@ public static class ExampleMetaJobs
         row.costumeButton.gameObject.SetActive(true);
         ((RectTransform)row.unlockButton.transform).anchoredPosition = new Vector2(0, -120);
         panel.outfitButtonPrefab = row.gameObject;
-        Row(panel.characterButtonPanel.transform, 150).Set("position", new Vector2(300, 900));
-        Row(panel.outfitButtonPanel.transform, 150).Set("position", new Vector2(300, 600));
+        Row(panel.characterButtonPanel.transform, new Vector2(300, 900));
+        Row(panel.outfitButtonPanel.transform, new Vector2(300, 600));
     }
 
     /// <summary>The title menu's sound and control-rebind panels, as its options menu holds them.</summary>
@@ -209,11 +209,11 @@ public static class ExampleMetaJobs
         var ability = ExamplePrefabs.UIPrefab<PerkAbilityButton>();
         var row = Child(ability.transform, "Perks", true).transform;
         for (int i = 0; i < 3; i++) ability.perkButtons.Add(PerkButton(false, row));
-        Row(row, 150).Set("position", new Vector2(150, 0));
+        Row(row, new Vector2(150, 0));
         perks.perkAbilityButtonPrefab = ability.gameObject;
-        Row(perks.characterButtonPanel.transform, 150).Set("position", new Vector2(300, 900));
-        Row(perks.perksByAbilityList.transform, 150).Set("position", new Vector2(300, 600));
-        Row(perks.perkList.transform, 150).Set("position", new Vector2(300, 300));
+        Row(perks.characterButtonPanel.transform, new Vector2(300, 900));
+        Row(perks.perksByAbilityList.transform, new Vector2(300, 600));
+        Row(perks.perkList.transform, new Vector2(300, 300));
 
         var quick = essentials.GetComponentInChildren<QuickPerksPanel>(true);
         var characterButton = ExamplePrefabs.UIPrefab<PerkCharacterButton>();
@@ -225,10 +225,10 @@ public static class ExampleMetaJobs
         // The suggested points stand on a line of their own in the points panel, which the panel hides when the stage suggests none.
         quick.suggestedLabel.transform.SetParent(Child(quick.pointsPanel.transform, "Suggested", true).transform, false);
         var panel = ExamplePrefabs.UIPrefab<PerkAbilityPanel>(typeof(Image));
-        Row(panel.buttonContainer, 150).Set("position", new Vector2(150, 0));
+        Row(panel.buttonContainer, new Vector2(150, 0));
         quick.perkAbilityPanelPrefab = panel.gameObject;
-        Row(quick.characterButtonPanel.transform, 150).Set("position", new Vector2(300, 900));
-        Row(quick.perksByAbilityList.transform, 150).Set("position", new Vector2(300, 600));
+        Row(quick.characterButtonPanel.transform, new Vector2(300, 900));
+        Row(quick.perksByAbilityList.transform, new Vector2(300, 600));
     }
 
     /// <summary>A perk button (a prefab, or one of an ability row's) with its gamepad anchor, whose binding its Update sets.</summary>
@@ -244,7 +244,12 @@ public static class ExampleMetaJobs
         return button;
     }
 
-    static ExampleRow Row(Transform list, float step) => (list.GetComponent<ExampleRow>() ?? list.gameObject.AddComponent<ExampleRow>()).Set("step", step);
+    /// <summary>A list at its place (relative to its parent), its active children in a row, as the scene's layout group lays them out.</summary>
+    static void Row(Transform list, Vector2 position)
+    {
+        ((RectTransform)list).anchoredPosition = position;
+        if (list.GetComponent<HorizontalLayoutGroup>() == null) list.gameObject.AddComponent<HorizontalLayoutGroup>();
+    }
 
     static void Costume(Transform art, string name, int cost, bool special, bool worn)
     {
@@ -253,23 +258,5 @@ public static class ExampleMetaJobs
         costume.unlockCost = cost;
         costume.special = special;
         costume.gameObject.SetActive(worn);
-    }
-}
-
-/// <summary>
-/// The layout the scene gives a list (Unity's layout groups, which the stand-in leaves unplaced): the list at its
-/// place (relative to its parent), its active children in a row, step apart.
-/// </summary>
-public class ExampleRow : MonoBehaviour
-{
-    [SerializeField] float step;
-    [SerializeField] Vector2 position;
-
-    void LateUpdate()
-    {
-        ((RectTransform)transform).anchoredPosition = position;
-        int i = 0;
-        foreach (Transform child in transform)
-            if (child.gameObject.activeSelf && child is RectTransform rect) rect.anchoredPosition = new Vector2(step * i++, 0);
     }
 }
