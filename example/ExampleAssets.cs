@@ -36,19 +36,37 @@ public static class ExampleAssets
         StageList.name = "StageList";
         var dialog = new TextAsset(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Assets", "Example Dialog.json")));
         dialog.name = "Example Dialog";
+        // The campaign as a player plays it from New Game: the example mission and its dialog, the missions the
+        // jobs play (the Example Mission's first level recruits the Seer and the Witch), a Perks stage, the map,
+        // the credits map and the credits, a generated mission, then the campaign's end, which unlocks the dream.
         StageList.actList = new List<StageListSO.Act>
         {
             new StageListSO.Act { stages = new List<LoadableStage>
             {
-                Stage("Game_Example", StageType.Gameplay).Set("stageData", ExampleGame.Mission).Set("missionBriefStart", true).Set("missionDebriefEnd", true),
+                Mission("Game_Example", ExampleGame.Mission),
                 Stage("Dialog_Example", StageType.Dialog).Set("stageDialogFile", dialog).Set("scene", ExamplePrefabs.Scene(ExampleGame.DialogScene)),
+                Mission("Game_MetaUnlocks", "Meta Unlocks"),
+                Mission("Game_TacticsExamples", ExampleTacticsJobs.Mission),
+                Mission("Game_CombatDrills", ExampleCombatJobs.Mission),
+                Mission("Game_ReinforcementDrills", ExampleCombatJobs.DoorMission),
+                Mission("Game_ExampleStory", "Example Story"),
+                // J28: points for the recruited characters (PerkManager.experienceData shares them out).
+                Stage("Perk_ExampleStory", StageType.Perks),
+                Stage(ExampleMapJobs.StageID, StageType.Map).Set("stageData", ExampleMapJobs.Script),
+                Stage(ExampleCampaign.CreditsMapStage, StageType.MapCredits).Set("stageData", ExampleCampaign.CreditsScript)
+                    .Set("scene", ExamplePrefabs.Scene(ExampleCampaign.CreditsMapScene)),
+                Stage(ExampleCampaign.CreditsStage, StageType.Scene).Set("scene", ExamplePrefabs.Scene(ExampleCampaign.CreditsScene)),
+                // J39: a mission generated from a recipe (ExampleToolsJobs.BuildGenerator fills it in).
+                Stage(ExampleToolsJobs.GeneratedStage, StageType.Generated).Set("stageRecipe", Asset<Wizards.LevelBuilding.MissionRecipe>(ExampleToolsJobs.Recipe)),
                 // The campaign's end stage, which StageManager looks for by this ID.
                 Stage("SdMsn_3ProvingGroundsUnlock", StageType.MissionUnlock).Set("stageMissionUnlock", Asset<UnlockableMission>("Proving Grounds")),
-                // J39: past the campaign's end, a mission generated from a recipe (ExampleToolsJobs.BuildGenerator fills it in).
-                Stage(ExampleToolsJobs.GeneratedStage, StageType.Generated).Set("stageRecipe", Asset<Wizards.LevelBuilding.MissionRecipe>(ExampleToolsJobs.Recipe)),
             } },
         };
     }
+
+    /// <summary>A gameplay stage on a shipped mission, a mission briefing of its own.</summary>
+    static LoadableStage Mission(string id, string folder)
+        => Stage(id, StageType.Gameplay).Set("stageData", folder).Set("missionBriefStart", true).Set("missionDebriefEnd", true);
 
     /// <summary>A character: one attack (every person also gets Move), with health, action points and mana.</summary>
     static ClassData Character(string name, CharacterNames character, int health, int actionPoints, AbilitySO attack)

@@ -40,6 +40,7 @@ public static class ExampleGame
         ExampleToolsJobs.Build(PermanentEssentials);
         ExampleStoryJobs.Build(Essentials);
         ExampleMapJobs.Build(Essentials);
+        ExampleCampaign.Build(PermanentEssentials);
         RegisterScenes();
         // The pointer rests mid-screen, as a desktop cursor would, not on the menus' corner.
         UnityEngine.InputSystem.Mouse.current?.MoveTo(new Vector2(Screen.width / 2, Screen.height / 2));
@@ -87,15 +88,15 @@ public static class ExampleGame
 
     static void RegisterScenes()
     {
-        SceneManager.RegisterScene(MainMenuScene, () => { Creator(StageType.MainMenu); ExampleMetaJobs.BuildTitleOptions(ExampleToolsJobs.BuildTitlePanels(ExampleMenus.BuildTitleMenu())); });
-        SceneManager.RegisterScene(MetaMenuScene, () => { Creator(StageType.MetaMenu); ExampleMenuJobs.BuildMetaMenu(); });
-        SceneManager.RegisterScene(TitleCardScene, () => Creator(StageType.TitleCard));
+        SceneManager.RegisterScene(MainMenuScene, () => { ExampleCampaign.Music("Title"); Creator(StageType.MainMenu); ExampleMetaJobs.BuildTitleOptions(ExampleToolsJobs.BuildTitlePanels(ExampleMenus.BuildTitleMenu())); });
+        SceneManager.RegisterScene(MetaMenuScene, () => { ExampleCampaign.Music("Hub"); Creator(StageType.MetaMenu); ExampleMenuJobs.BuildMetaMenu(); });
+        SceneManager.RegisterScene(TitleCardScene, () => { ExampleCampaign.Music("Title Card"); Creator(StageType.TitleCard); });
         SceneManager.RegisterScene(OfficeScene, () => Creator(StageType.Gameplay));
-        SceneManager.RegisterScene(DialogScene, () => { ExampleStoryJobs.BuildDialogScene(); Creator(StageType.Dialog); });
+        SceneManager.RegisterScene(DialogScene, () => { ExampleStoryJobs.BuildDialogScene(); ExampleCampaign.Music("Dialog"); Creator(StageType.Dialog); });
     }
 
     /// <summary>The EssentialsCreator every scene holds.</summary>
-    static void Creator(StageType type)
+    public static void Creator(StageType type)
     {
         var creator = new GameObject("EssentialsCreator").AddComponent<EssentialsCreator>();
         creator.essentialsPrefab = Essentials;

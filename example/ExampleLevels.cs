@@ -22,6 +22,9 @@ public static class ExampleLevels
         foreach (var (file, name, map) in levels)
         {
             Lay(map);
+            // The campaign's first level recruits the two wizards (their confidence goals, perk points and squad choices).
+            Managers.Level.unlockAtStart.Clear();
+            if (file == "01 Lobby") foreach (var wizard in new[] { "NavySeer", "WitchCop" }) Managers.Level.unlockAtStart.Add(Managers.Progress.GetUnlockableByName(wizard));
             var level = new LevelFile(ExampleGame.Mission, file);
             Managers.Save.SaveLevelFromEditor(level, name, "An example level.", true);
             Debug.Log("Wrote " + level.FullName);
@@ -42,6 +45,7 @@ public static class ExampleLevels
     {
         Managers.Level.DestroyLevelContents(false);
         Managers.Instructions.LoadTutorialsByName("None");
+        Managers.Level.musicTrackName = ExampleCampaign.LevelTrack;
         ExampleGame.RunFrames(1);
         for (int row = 0; row < map.Length; row++)
             for (int x = 0; x < map[row].Length; x++)

@@ -1,6 +1,6 @@
 // The hub's Map sub-scene (J32): the MapManager on the scene's root canvas with the board it pans and zooms,
 // the clue cards MapStageWitch1 names, the seer's, witch's and speaker's bubbles and the map's buttons; the
-// connection and label prefabs the cards' strings are made from; the map stage that runs the script.
+// connection and label prefabs the cards' strings are made from. The map stage (in the stage list) runs the script.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -24,23 +24,11 @@ public static class ExampleMapJobs
     public static void Build(GameObject essentials)
     {
         essentials.GetComponentInChildren<PrefabManager>(true).mapConnection = ConnectionPrefab();
-        SceneManager.RegisterScene(ExampleMenuJobs.MapScene, BuildMapScene);
+        SceneManager.RegisterScene(ExampleMenuJobs.MapScene, () => BuildMapScene(Cards));
     }
 
-    /// <summary>
-    /// The map stage as an act after the example campaign's end, added by what plays it: the campaign's own
-    /// flow ends on the dreams, and a map stage in it would open the hub on the map instead.
-    /// </summary>
-    public static LoadableStage AddMapAct()
-    {
-        var stage = new LoadableStage { stageID = StageID, displayName = StageID }.Set("stageType", StageType.Map).Set("stageData", Script)
-            .Set("scene", ExamplePrefabs.Scene("")).Set("stageChatUnlock", new List<Wizards.SaveSystem.UnlockableChat>())
-            .Set("requiresFlag", "").Set("completionAchievement", "");
-        ExampleAssets.StageList.actList.Add(new StageListSO.Act { stages = new List<LoadableStage> { stage } });
-        return stage;
-    }
-
-    static void BuildMapScene()
+    /// <summary>A map scene: the board with these cards, the bubbles and buttons (the hub's Map scene, the credits map).</summary>
+    public static void BuildMapScene((string name, Vector2 at)[] cards)
     {
         // The root is the screen-space canvas and holds the manager, so the hub's save can wake it alone.
         var root = new GameObject("Map", typeof(RectTransform));
@@ -56,7 +44,7 @@ public static class ExampleMapJobs
         board.maxManualZoomScale = 200;
         board.buttonPanSpeed = 500;
         var items = (RectTransform)Child(board.transform, "Items", true).transform;
-        foreach (var (name, at) in Cards) Card(items, name, at);
+        foreach (var (name, at) in cards) Card(items, name, at);
 
         var map = root.AddComponent<MapManager>();
         map.mapTransform = (RectTransform)board.transform;
@@ -120,6 +108,11 @@ public static class ExampleMapJobs
         bubble.textElement = Add<TMPro.TextMeshProUGUI>(go.transform, "Text");
         bubble.wordByWord = bubble.textElement.gameObject.AddComponent<WordByWordText>();
         Fill(bubble.wordByWord, bubble.textElement.transform, null, 1);
+        // Its OK button, shown once the text is out, dismisses it (a scripted step may wait for that).
+        var ok = MapButton<Button>(go.transform, "OK", new Vector2(0, -60));
+        ok.onClickEvent = new UnityEngine.Events.UnityEvent();
+        ok.onClickEvent.AddListener(bubble.Hide);
+        bubble.okButton = ok.gameObject;
         Fill(bubble, go.transform, go.transform, 1);
         return bubble;
     }

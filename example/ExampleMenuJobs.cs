@@ -68,7 +68,8 @@ public static class ExampleMenuJobs
         menu.buttonPanel = Child(go.transform, "Tabs", true);
         foreach (var field in new[] { "perkButton", "mapButton", "outfitButton", "chatButton", "chapterButton", "dreamsButton" })
             menu.Set(field, Tab<MetaMenuButton>(menu.buttonPanel.transform, field));
-        menu.nextStageButton = Tab<MetaMenuNextStageButton>(menu.buttonPanel.transform, "nextStageButton");
+        // Next stays shown beside the locked panel that replaces the tabs while perks or the map hold the player.
+        menu.nextStageButton = Tab<MetaMenuNextStageButton>(go.transform, "nextStageButton");
         Fill(menu, go.transform, null);
         return menu;
     }

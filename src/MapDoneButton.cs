@@ -26,6 +26,13 @@ public class MapDoneButton : Button {
 	{
 		base.OnClicked();
 
+		// On the credits map the choices are saved for the credits, which load next.
+		if(Managers.Map.stageScript.credits)
+		{
+			Managers.Map.FinishCreditsStage();
+			return;
+		}
+
 		if(!clicked)
 		{
 			// The map stage is completed without loading the next one, and the save follows so the

@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.SceneManagement;
+using Wizards.Stages;
 
 /// <summary>
 /// Boots the example scene (the same code the start runs) in a fresh save folder, and records
@@ -44,5 +47,172 @@ public static class Game
         Frames(1);
         foreach (var k in keys) Keyboard.current.Release(k);
         Frames(1);
+    }
+
+    /// <summary>Clicks a button once the game shows it (active and available).</summary>
+    public static void Click(Button button)
+    {
+        Run(() => button.IsAvailable());
+        if (!button.SimulateClick()) throw new Xunit.Sdk.XunitException("Not clickable: " + button.name);
+    }
+
+    /// <summary>
+    /// A new game played on as a player does, up to the stage with this ID (and this level of it) once it is ready to
+    /// play: each level and dialog scene skipped from the pause menu, the hub left by its Next tab, the map's clues
+    /// connected, the credits map's first choice made and the credits moved on from. Returns the stages met.
+    /// </summary>
+    public static List<string> PlayTo(string stageID, string level = null)
+    {
+        Boot();
+        ExampleGame.NewGame();
+        var met = new List<string>();
+        while (true)
+        {
+            Run(StageReady, 3000);
+            var stage = Managers.Stage.currentStage;
+            if (met.LastOrDefault() != stage.stageID) met.Add(stage.stageID);
+            if (stage.stageID == stageID && (level == null || Managers.Level.currentFile.filename == level)) return met;
+            PlayOn(stage);
+        }
+    }
+
+    /// <summary>The pause menu, then its Skip button (a level or a dialog scene).</summary>
+    public static void Skip()
+    {
+        Keys(Key.Escape);
+        Run(() => Managers.InGameMenu.mainPanel.IsActive);
+        Click(Managers.InGameMenu.mainPanel.skipLevelButton);
+    }
+
+    /// <summary>True once the current stage has loaded and waits for the player.</summary>
+    static bool StageReady()
+    {
+        var stage = Managers.Stage?.currentStage;
+        if (stage == null || Managers.Fade == null) return false;
+        switch (stage.Type)
+        {
+            case StageType.Gameplay:
+            case StageType.Generated:
+                return Managers.Turn != null && Managers.Level != null && Lists.RealWizards.Count > 0 && Managers.Turn.IsWizardTurn()
+                    && Managers.Stage.loadedStageType == StageType.Gameplay
+                    && (stage.Type == StageType.Generated || Managers.Level.currentFile.folder == stage.StageData);
+            case StageType.Dialog: return SceneManager.GetActiveScene().name == ExampleGame.DialogScene && Mode.Dialogue();
+            case StageType.MapCredits: return Managers.Map?.stageScript != null && SceneManager.GetActiveScene().name == ExampleCampaign.CreditsMapScene;
+            case StageType.Scene: return UnityEngine.Object.FindObjectOfType<CreditsScroller>() != null;
+            case StageType.Map: return Managers.MetaMenu != null && Managers.Map?.stageScript != null && Managers.Stage.loadedStageType == StageType.Map;
+            default: return Managers.MetaMenu != null && Managers.Stage.loadedStageType == stage.Type;
+        }
+    }
+
+    /// <summary>What a player does to finish the stage: skip it, leave the hub, play the map or the credits map, move on from the credits.</summary>
+    static void PlayOn(LoadableStage stage)
+    {
+        var level = Managers.Level?.currentFile;
+        switch (stage.Type)
+        {
+            case StageType.Gameplay:
+            case StageType.Generated:
+            case StageType.Dialog:
+                Skip();
+                Run(() => Managers.Stage.currentStage != stage || Managers.Level?.currentFile != level && Managers.Level?.currentFile.filename != null, 1500);
+                return;
+            case StageType.Perks:
+                SpendPerkPoints();
+                break;
+            case StageType.Map:
+                PlayMap();
+                break;
+            case StageType.MapCredits:
+                PlayCreditsMap("AdviseInKalan");
+                Run(() => Managers.Stage.currentStage != stage, 1500);
+                return;
+            case StageType.Scene:
+                Click(UnityEngine.Object.FindObjectOfType<CreditsScroller>().moveOnButton);
+                Run(() => Managers.Stage.currentStage != stage, 1500);
+                return;
+        }
+        Click(Managers.MetaMenu.nextStageButton);
+        Run(() => Managers.Stage.currentStage != stage, 1500);
+    }
+
+    /// <summary>
+    /// The Perks stage's points spent on the first open perk, as the perks panel's purchase and commit buttons do
+    /// (PerkManager.AddPerkPoints, AcquirePerk): the hub's Next unlocks once no point is left.
+    /// </summary>
+    public static void SpendPerkPoints()
+    {
+        var perks = Managers.Perks;
+        foreach (var perk in perks.AvailablePerks.ToList())
+            if (perks.GetPerkPoints(perk.ApplicableCharacter) > 0)
+            {
+                perks.AddPerkPoints(perk.ApplicableCharacter, -1);
+                perks.AcquirePerk(perk);
+            }
+        Managers.Save.SavePerksData();
+    }
+
+    static MapItem Card(string name) => Managers.Map.FindMapItemByName(name);
+    public static bool Shown(params string[] cards) => !Managers.Map.zoomRunning && cards.All(c => Card(c).gameObject.activeInHierarchy);
+
+    /// <summary>The example's map (MapStageWitch1): each card's string dragged onto its card, until the stage completes.</summary>
+    public static void PlayMap()
+    {
+        Run(() => Shown("Witch", "Seer"));
+        Connect("Witch", "Seer");
+        Run(() => Shown("Liv", "Rushwater"));
+        Connect("Seer", "Liv");
+        Connect("Liv", "Rushwater");
+        Run(() => Shown("Necro", "Reactor"));
+        Connect("Liv", "Necro");
+        Connect("Reactor", "Liv");
+        Run(() => Managers.Stage.IsStageCompleted(Managers.Stage.currentStage));
+    }
+
+    /// <summary>The credits map (MapCredits3): each new card read (clicked, then zoomed out), the Seer's string dragged to choice, then Done.</summary>
+    public static void PlayCreditsMap(string choice)
+    {
+        foreach (var card in new[] { "RetireToLiboli", "AdviseInKalan" })
+        {
+            Run(() => Shown(card), 900);
+            Mouse.current.MoveTo(Card(card).transform.position);
+            Frames(2);
+            Mouse.current.Press("leftButton");
+            Frames(2);
+            Mouse.current.Release("leftButton");
+            Run(() => Card(card).detailsRead && !Managers.Map.zoomRunning);
+            Click(Managers.Map.zoomOutButton.GetComponent<Button>());
+            Run(() => !Managers.Map.zoomRunning && !Managers.Map.detailsView);
+        }
+        Run(() => Card("Seer").currentConnections.Any(c => c.correctDestinationName == choice) && !Managers.Map.zoomRunning);
+        Connect("Seer", choice);
+        // The seer's answer and the closing words: each bubble's OK once it shows.
+        Run(() =>
+        {
+            foreach (var bubble in new[] { Managers.Map.seerBubble, Managers.Map.customBubble })
+                if (!bubble.IsHidden() && bubble.okButton.activeInHierarchy && !Managers.Map.doneButton.activeInHierarchy) bubble.okButton.GetComponent<Button>().SimulateClick();
+            return Managers.Map.doneButton.activeInHierarchy;
+        }, 1200);
+        // Done by the mouse: the click lands in a frame, as the game saves the choices before the next stage's scene comes.
+        Mouse.current.MoveTo(Managers.Map.doneButton.transform.position);
+        Frames(2);
+        Mouse.current.Press("leftButton");
+        Frames(1);
+        Mouse.current.Release("leftButton");
+        Frames(1);
+    }
+
+    /// <summary>Drags the label of from's string meant for to with the mouse, and drops it on a card (to's by default).</summary>
+    public static MapConnection Connect(string from, string to, string onto = null)
+    {
+        var connection = Card(from).currentConnections.First(c => c.correctDestinationName == to);
+        Vector3 start = connection.label.transform.position, end = Card(onto ?? to).transform.position;
+        Mouse.current.MoveTo(start);
+        Frames(2);
+        Mouse.current.Press("leftButton");
+        for (int i = 1; i <= 4; i++) { Frames(1); Mouse.current.MoveTo(Vector3.Lerp(start, end, i / 4f)); }
+        Frames(2);
+        Mouse.current.Release("leftButton");
+        Frames(2);
+        return connection;
     }
 }

@@ -11,30 +11,17 @@ public class MapJobTests
 {
     static string Saved(string file) => File.ReadAllText(Path.Combine(SaveManager.saveDirectory, file));
     static MapItem Card(string name) => Managers.Map.FindMapItemByName(name);
-    static bool Shown(params string[] cards) => !Managers.Map.zoomRunning && cards.All(c => Card(c).gameObject.activeInHierarchy);
+    static bool Shown(params string[] cards) => Game.Shown(cards);
 
     /// <summary>The map stage loaded in the hub, once the script's first two cards have appeared.</summary>
     static void OpenMap()
     {
-        Game.Boot();
-        Managers.Stage.LoadStage(ExampleMapJobs.AddMapAct());
+        Game.PlayTo(ExampleMapJobs.StageID);
         Game.Run(() => Managers.Map?.stageScript != null && Shown("Witch", "Seer"));
     }
 
     /// <summary>Drags the label of from's string meant for to with the mouse, and drops it on a card (to's by default).</summary>
-    static MapConnection Connect(string from, string to, string onto = null)
-    {
-        var connection = Card(from).currentConnections.First(c => c.correctDestinationName == to);
-        Vector3 start = connection.label.transform.position, end = Card(onto ?? to).transform.position;
-        Mouse.current.MoveTo(start);
-        Game.Frames(2);
-        Mouse.current.Press("leftButton");
-        for (int i = 1; i <= 4; i++) { Game.Frames(1); Mouse.current.MoveTo(Vector3.Lerp(start, end, i / 4f)); }
-        Game.Frames(2);
-        Mouse.current.Release("leftButton");
-        Game.Frames(2);
-        return connection;
-    }
+    static MapConnection Connect(string from, string to, string onto = null) => Game.Connect(from, to, onto);
 
     // J32: each string dragged onto its card; the last one right completes the stage and saves the map.
     [Fact]

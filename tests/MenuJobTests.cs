@@ -112,6 +112,18 @@ public class MenuJobTests
         Assert.Contains("currentStage = Dialog_Example", Progress);
     }
 
+    // J4: from New Game, skipping each level and scene from the pause menu, leaving the hub by Next, playing the map
+    // and the credits map and moving on from the credits, a player meets every stage of the list in its order.
+    [Fact]
+    public void J4_PlayingOnFromNewGameMeetsEveryStageOfTheList()
+    {
+        var met = Game.PlayTo("SdMsn_3ProvingGroundsUnlock");
+        Assert.Equal(ExampleGame.StageList.stageOrder.Select(s => s.stageID), met);
+        Assert.Equal(MenuMode.dreamSelect, Managers.InGameMenu.MenuMode);
+        // The perks panels' character buttons are blank prefabs until issue 14's perks point brings them.
+        Assert.Empty(Game.Errors.Where(e => !e.Contains("PerksPanel")));
+    }
+
     /// <summary>The title menu's Play panel (past the first-launch privacy screen).</summary>
     static PlayPanel PlayPanel()
     {

@@ -163,6 +163,7 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
+        public void AddListener(UnityAction call) => Add(call);
         public void Invoke() { foreach (UnityAction d in Calls) d(); }
     }
 
