@@ -2,6 +2,7 @@
 // level end, chapter select, dreams, perks, chats, outfits, squad select) and the meta-menu hub scene
 // with its three additive sub-scenes.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Wizards.SaveSystem;
@@ -22,14 +23,17 @@ public static class ExampleMenuJobs
         end.portraitPrefab = ExamplePrefabs.UIPrefab<LevelEndCharacterPortrait>().gameObject;
         end.objectivePrefab = ExamplePrefabs.UIPrefab<LevelEndObjectiveResult>().gameObject;
         end.statPrefab = ExamplePrefabs.UIPrefab<LevelEndStatItem>().gameObject;
-        // The level card lists a line per level of the chosen mission; no scripted intro plays.
+        // The level card lists a line per level of the chosen mission.
         var chapters = Panel<ChapterSelectPanel>(host);
         chapters.missionLevelsPopup.levelLinePrefab = ExamplePrefabs.UIPrefab<ChapterSelectLevelLine>(typeof(UnityEngine.UI.LayoutElement));
-        chapters.actions = null;
-        chapters.chapterLines.Add(ChapterLine(chapters.transform));
+        chapters.missionLevelsPopup.levelLinePrefab.playLevelButton.gameObject.SetActive(true); // a line's level, replayed alone
+        chapters.chapterLines.Add(ChapterLine(chapters.transform, ExampleAssets.StageList.GetStagesByType(Wizards.Stages.StageType.Gameplay).Count()));
+        chapters.actions = Reveal(chapters.transform, chapters.chapterLines[0]);
         var dreams = Panel<DreamsPanel>(host);
         dreams.missionLevelsPopup.levelLinePrefab = chapters.missionLevelsPopup.levelLinePrefab;
-        dreams.actions = null;
+        dreams.dreamsLine = ChapterLine(dreams.transform, 0);
+        dreams.provingGroundsLine = ChapterLine(dreams.transform, 1); // the example's dream is a proving ground
+        dreams.actions = Reveal(dreams.transform, dreams.dreamsLine, dreams.provingGroundsLine);
         Panel<MissionSelectPanel>(host);
         var squad = Panel<MissionCharacterSelectPanel>(host);
         var slot = ExamplePrefabs.UIPrefab<MissionCharacterSelectSlot>();
@@ -74,17 +78,32 @@ public static class ExampleMenuJobs
         return menu;
     }
 
-    /// <summary>A chapter's line of mission polaroids: one polaroid, which takes the first gameplay stage.</summary>
-    static ChapterLineBehaviour ChapterLine(Transform panel)
+    /// <summary>A chapter's line of mission polaroids, side by side: the gameplay stages in order (or the dreams).</summary>
+    static ChapterLineBehaviour ChapterLine(Transform panel, int polaroids)
     {
         var line = Child(panel, "Chapter", true).AddComponent<ChapterLineBehaviour>();
         line.polaroidParent = Child(line.transform, "Polaroids", true).transform;
         line.polaroidParent.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
-        var polaroid = Child(line.polaroidParent, "Polaroid", true).AddComponent<MissionPolaroid>();
-        Fill(polaroid, polaroid.transform, null);
+        for (int i = 0; i < polaroids; i++)
+        {
+            var polaroid = Child(line.polaroidParent, "Polaroid", true).AddComponent<MissionPolaroid>();
+            polaroid.transform.localPosition = new Vector3(200 + 120 * i, 400);
+            Fill(polaroid, polaroid.transform, null);
+            polaroid.flashFader.gameObject.AddComponent<CanvasGroup>(); // the flash as it is shown
+            polaroid.flashFader.gameObject.SetActive(true);
+        }
         Fill(line, line.transform, null);
         line.additionalPolaroidParent = null;
         return line;
+    }
+
+    /// <summary>The panel's reveal, which its activation starts: each chapter line appears, its polaroids shown.</summary>
+    static ScriptedActionList Reveal(Transform panel, params ChapterLineBehaviour[] lines)
+    {
+        var go = Child(panel, "Reveal");
+        var list = go.AddComponent<ScriptedActionList>();
+        foreach (var line in lines) go.AddComponent<ScriptedShowChapterLine>().chapter = line;
+        return list;
     }
 
     static T Tab<T>(Transform parent, string name) where T : Button

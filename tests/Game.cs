@@ -56,6 +56,24 @@ public static class Game
         if (!button.SimulateClick()) throw new Xunit.Sdk.XunitException("Not clickable: " + button.name);
     }
 
+    /// <summary>Moves the mouse onto a point of the screen and clicks there.</summary>
+    public static void ClickAt(Vector3 at)
+    {
+        Mouse.current.MoveTo(at);
+        Frames(2);
+        Mouse.current.Press("leftButton");
+        Frames(1);
+        Mouse.current.Release("leftButton");
+        Frames(1);
+    }
+
+    /// <summary>Clicks a mission polaroid of the chapter select or the dreams once it is shown and takes clicks.</summary>
+    public static void ClickPolaroid(MissionPolaroid polaroid)
+    {
+        Run(() => polaroid.Interactive && polaroid.myChapter.finishedDisplaying && !Managers.Fade.FadeIsInProgress());
+        ClickAt(polaroid.transform.position);
+    }
+
     /// <summary>
     /// A new game played on as a player does, up to the stage with this ID (and this level of it) once it is ready to
     /// play: each level and dialog scene skipped from the pause menu, the hub left by its Next tab, the map's clues
@@ -193,12 +211,7 @@ public static class Game
             return Managers.Map.doneButton.activeInHierarchy;
         }, 1200);
         // Done by the mouse: the click lands in a frame, as the game saves the choices before the next stage's scene comes.
-        Mouse.current.MoveTo(Managers.Map.doneButton.transform.position);
-        Frames(2);
-        Mouse.current.Press("leftButton");
-        Frames(1);
-        Mouse.current.Release("leftButton");
-        Frames(1);
+        ClickAt(Managers.Map.doneButton.transform.position);
     }
 
     /// <summary>Drags the label of from's string meant for to with the mouse, and drops it on a card (to's by default).</summary>

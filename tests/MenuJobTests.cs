@@ -51,9 +51,7 @@ public class MenuJobTests
     /// <summary>Plays the example campaign to its end, skipping from the pause menu: the hub opens on the dreams it unlocked.</summary>
     static void FinishCampaign()
     {
-        StartCampaign();
-        SkipMission();
-        Click(PauseMenu().skipLevelButton); // "Skip Scene": the dialog completes
+        Game.PlayTo("SdMsn_3ProvingGroundsUnlock");
         Game.Run(() => Managers.MetaMenu != null && Managers.InGameMenu.MenuMode == MenuMode.dreamSelect && Managers.DreamsPanel.IsActive);
     }
 
@@ -165,9 +163,9 @@ public class MenuJobTests
         Click(Managers.MetaMenu.chapterButton);
         Game.Run(() => Managers.InGameMenu.chapterSelectPanel.IsActive);
 
-        var card = Managers.InGameMenu.chapterSelectPanel.missionLevelsPopup;
-        card.SetStageID("Game_Example");
-        card.OnPlayAllClick();
+        var chapters = Managers.InGameMenu.chapterSelectPanel;
+        Game.ClickPolaroid(chapters.chapterLines[0].polaroids.Single(p => p.myStage?.stageID == "Game_Example"));
+        Click(chapters.missionLevelsPopup.playAllButton);
         Game.Run(() => Managers.InGameMenu.MenuMode == MenuMode.missionCharacterSelect && Level == "01 Lobby");
         Click(Managers.InGameMenu.GetComponentInChildren<MissionCharacterSelectPanel>(true).StartButton);
         Game.Run(ExampleGame.InFirstTurn);
@@ -180,11 +178,11 @@ public class MenuJobTests
     public void J8_AnUnlockedDreamPlaysWithTheChosenSquad()
     {
         FinishCampaign();
-        var folder = LevelFile.Directory(ExampleMenuJobs.Dream, LevelFile.LevelType.Official);
         Assert.Equal(1, Managers.Progress.GetNewMissionCount());
-        var card = Managers.DreamsPanel.missionLevelsPopup;
-        card.SetDirectory(folder);
-        card.OnPlayAllClick();
+        var polaroid = Managers.DreamsPanel.provingGroundsLine.polaroids.Single();
+        Assert.Equal(ExampleMenuJobs.Dream, polaroid.myDreamMission.folder);
+        Game.ClickPolaroid(polaroid);
+        Click(Managers.DreamsPanel.missionLevelsPopup.playAllButton);
         Game.Run(() => Managers.InGameMenu.MenuMode == MenuMode.missionCharacterSelect);
         Click(Managers.InGameMenu.GetComponentInChildren<MissionCharacterSelectPanel>(true).StartButton);
         Game.Run(() => Managers.Turn.IsWizardTurn() && Lists.RealWizards.Count > 0);
@@ -255,7 +253,7 @@ public class MenuJobTests
         var polaroid = chapters.chapterLines[0].polaroids[0];
         Assert.Equal("Game_Example", polaroid.myStage.stageID);
 
-        chapters.MissionPolaroidClicked(polaroid);
+        Game.ClickPolaroid(polaroid);
         Click(chapters.confirmOverwriteButton);
         Game.Run(ExampleGame.InFirstTurn);
         Assert.Equal("Game_Example", Managers.Stage.currentStage.stageID);
