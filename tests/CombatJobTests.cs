@@ -14,13 +14,12 @@ public class CombatJobTests
     static Wizard witch, seer;
     static Enemy gunman;
 
-    /// <summary>Plays a Combat Drills level from the title menu, as a flashback, up to its first wizard turn.</summary>
+    /// <summary>Plays a Combat Drills level, reached from New Game through the campaign, up to its first wizard turn.</summary>
     static void Play(string level, string mission = ExampleCombatJobs.Mission)
     {
         foreach (var button in new[] { "leftButton", "rightButton" }) Mouse.current.Release(button);
-        Game.Boot();
-        Mouse.current.MoveTo(Vector2.zero); // off the level: the camera glides in under no move preview
-        Managers.Stage.LoadFlashbackLevel(new LevelFile(mission, level));
+        Game.PlayTo(ExampleGame.StageList.FindStageByLevel(new LevelFile(mission, level)).stageID, level);
+        Mouse.current.MoveTo(Vector2.zero); // off the level: no move preview under the pointer
         Game.Run(() => Managers.Turn != null && Lists.RealWizards.Count > 0 && WizardsReady(), 1200);
         witch = Lists.RealWizards.FirstOrDefault(w => w.classSO.className == "Witch");
         seer = Lists.RealWizards.FirstOrDefault(w => w.classSO.className == "Seer");

@@ -102,6 +102,24 @@ public static class Game
         Click(Managers.InGameMenu.mainPanel.skipLevelButton);
     }
 
+    /// <summary>The pause menu's Menu button: back to the title menu.</summary>
+    public static void QuitToTitle()
+    {
+        Keys(Key.Escape);
+        Run(() => Managers.InGameMenu.mainPanel.IsActive);
+        Click(Managers.InGameMenu.mainPanel.menuButton);
+        Run(() => Managers.MainMenu != null && Managers.MainMenu.mainMenuLoaded);
+    }
+
+    /// <summary>The title menu's Continue (past the first-launch privacy screen, then Play).</summary>
+    public static void Continue()
+    {
+        if (Wizards.UI.MenuHelper.GetMode() == Wizards.UI.MenuMode.privacyFirstLaunch)
+            Click(UnityEngine.Object.FindObjectOfType<Wizards.UI.FirstLaunchMenuPanel>(true).playButton);
+        Click(UnityEngine.Object.FindObjectsOfType<Wizards.UI.MainMenuButton>().First(b => b.name == "Play"));
+        Click(Managers.MainMenu.GetComponentInChildren<Wizards.UI.PlayPanel>(true).playButton);
+    }
+
     /// <summary>True once the current stage has loaded and waits for the player.</summary>
     static bool StageReady()
     {

@@ -16,13 +16,13 @@ public class StoryJobTests
 {
     const string Story = "Example Story";
 
-    /// <summary>Boots and plays one level of the Example Story mission on its own, up to the wizards' first turn.</summary>
+    /// <summary>Plays one level of the Example Story mission, reached from New Game through the campaign, up to the wizards' first turn.</summary>
     static void PlayStoryLevel(string file)
     {
-        Game.Boot();
-        Managers.Stage.LoadFlashbackLevel(new LevelFile(Story, file));
+        Game.PlayTo("Game_ExampleStory", file);
         Game.Run(() => Managers.Level != null && Managers.Level.currentFile.folder == Story && Lists.RealWizards.Count > 0 && Managers.Turn.IsWizardTurn(), 1500);
         Game.Frames(5);
+        Game.Run(() => { if (Mode.GameSpeech()) Click(); return Mode.Game(); }, 900); // the level's opening speech, clicked through
     }
 
     static void Click()
@@ -40,19 +40,18 @@ public class StoryJobTests
     [Fact]
     public void J21_QuittingMidLevelAndContinuingResumesTheLatestTurnState()
     {
-        Game.Boot();
-        ExampleGame.NewGame();
-        Game.Run(ExampleGame.InFirstTurn, 1500);
+        // Continue is offered once a stage is done: the second mission.
+        Game.PlayTo("Game_MetaUnlocks");
+        bool inFirstTurn() => Managers.Level?.currentFile.folder == "Meta Unlocks" && Lists.RealWizards.Count > 0 && Managers.Turn.IsWizardTurn();
         var seer = Lists.RealWizards.First(w => w.classSO.className == "Seer");
         seer.TakeDamage(2, seer.transform.position + Vector3.forward, Lists.Enemies[0]);
         Game.Frames(30);
         Managers.Save.SaveTurnState(); // as the start of the next wizard turn does
         Assert.True(Managers.Save.ShouldLoadPreviousTurnState());
 
-        Managers.Stage.LoadMainMenuScene(); // quit to the title menu mid-level
-        Game.Run(() => Managers.MainMenu != null && Managers.MainMenu.mainMenuLoaded);
-        Managers.Stage.ContinueGame();
-        Game.Run(ExampleGame.InFirstTurn, 1500);
+        Game.QuitToTitle(); // mid-level
+        Game.Continue();
+        Game.Run(inFirstTurn, 1500);
         Assert.Equal(4, Lists.RealWizards.First(w => w.classSO.className == "Seer").currentHealth);
     }
 
@@ -132,23 +131,23 @@ public class StoryJobTests
     [Fact]
     public void J26_TheDialogStagePlaysItsLinesAndTheChosenBranchAndSavesItsFlag()
     {
-        Game.Boot();
-        Managers.Stage.LoadStage(ExampleGame.StageList.GetStageByID("Dialog_Example"));
+        Game.PlayTo("Dialog_Example");
         Game.Run(() => { Click(); return Object.FindObjectOfType<DialogChoiceButton>() != null; }, 600);
         Assert.Equal("Example Dialog", Managers.Conversation.lastDialogFile);
         var choice = Object.FindObjectsOfType<DialogChoiceButton>().Single(b => b.myText.text == "Let him go");
         Game.Run(() => choice.IsAvailable());
         Assert.True(choice.SimulateClick());
         Game.Run(() => { Click(); return Managers.Stage.IsStageCompleted("Dialog_Example"); }, 600);
-        Assert.Contains("savedFlag[] = sparedliv", Saved("Progress.txt")); // the chosen branch's #livlives tag
+        // The progress saved as the stage completes holds the chosen branch's #livlives tag; the next mission's
+        // checkpoint keeps that save (the next scene's own ConversationManager starts without the flag).
+        Assert.Contains("savedFlag[] = sparedliv", File.ReadAllText(Directory.GetFiles(Game.SaveFolder, "*Game_MetaUnlocks*", SearchOption.AllDirectories).Single()));
         Assert.DoesNotContain(Game.Errors, e => e.Contains("Conversation"));
     }
 
     [Fact]
     public void J27_TheLevelScriptMakesTheWizardsSpeakAndPlayResumesAfterTheLastLine()
     {
-        Game.Boot();
-        Managers.Stage.LoadMissionWithoutStage(new LevelFile(Story, ""));
+        Game.PlayTo("Game_ExampleStory");
         Game.Run(() => Mode.GameSpeech(), 900);
         Assert.Equal("TrainDoorSpeech", Managers.Speech.ScriptName);
         Game.Run(() => Managers.Speech.canvas != null && Managers.Speech.canvas.GetComponentsInChildren<GameSpeechBubble>().Any(b => b.HasText), 300);

@@ -6,15 +6,14 @@ using Xunit;
 
 // J9 select, J10 move, J11 deploy, J13 level objects, J14 camera and time: through the first turn of the
 // example's "Tactics Examples" level (wizards in a corridor with starting positions, intel, an enemy),
-// played as chapter select replays a level and driven by the stand-in keyboard and mouse as the player would.
+// reached from New Game through the campaign and driven by the stand-in keyboard and mouse as the player would.
 public class TacticsJobTests
 {
     static void FirstTurn()
     {
         foreach (var button in new[] { "leftButton", "rightButton" }) Mouse.current.Release(button);
         foreach (var key in new[] { UnityEngine.InputSystem.Key.Space, UnityEngine.InputSystem.Key.LeftCtrl }) Keyboard.current.Release(key);
-        Game.Boot();
-        Managers.Stage.LoadFlashbackLevel(new Wizards.SaveSystem.LevelFile(ExampleTacticsJobs.Mission, "01 Corridor"));
+        Game.PlayTo("Game_TacticsExamples", "01 Corridor");
         Game.Run(() => Managers.Turn != null && Lists.RealWizards.Count > 0 && Managers.Turn.IsWizardTurn(), 1200);
         Game.Frames(60); // the camera glides to the level's view
         Game.Errors.Clear();
