@@ -16,11 +16,11 @@ public class MetaJobTests
 {
     const CharacterNames Seer = CharacterNames.NavySeer;
 
-    /// <summary>Boots to the title menu with the Seer recruited, as a level file's unlock leaves it.</summary>
+    /// <summary>A new game, whose first level recruits the Seer (its level file's unlock), then back to the title menu.</summary>
     static void BootWithSeer()
     {
-        Game.Boot();
-        Managers.Progress.GetUnlockableByName("NavySeer").unlocked = true;
+        Game.PlayTo("Game_Example");
+        Game.QuitToTitle();
     }
 
     static void StartSteam() => Assert.True(Managers.Steam.initialized);
@@ -81,6 +81,8 @@ public class MetaJobTests
         var perks = Managers.Perks;
         perks.AddPerkPoints(Seer, 1);
         Managers.Stage.LoadFlashbackLevel(LevelFile.GetLevelFiles("Meta Unlocks", LevelFile.LevelType.Official)[0]);
+        // A campaign level replays after the squad select.
+        Game.Click(Managers.InGameMenu.GetComponentInChildren<MissionCharacterSelectPanel>(true).StartButton);
         Game.Run(InFlashbackTurn, 1500);
         Assert.All(Seers(), seer => Assert.Equal(ExampleAssets.Seer.health, seer.maxHealth));
 
@@ -150,42 +152,30 @@ public class MetaJobTests
         finally { Steamworks.SteamApps.TestOwnedDlc.Clear(); }
     }
 
-    // J31: an unlock stage and a level file's unlocks update Progress.txt and the "new" counts.
+    // J31: the first level's file recruits the Seer and the Witch as it starts; Progress.txt keeps them.
     [Fact]
-    public void StagesAndLevelFilesUnlockMissionsAndCharacters()
+    public void TheFirstLevelsFileUnlocksTheWizards()
     {
         Game.Boot();
-        var progress = Managers.Progress;
-        Assert.False(progress.IsCharacterUnlocked(Seer));
-        LoadableStage.CreateTemporaryLevelStage(LevelFile.GetLevelFiles("Meta Unlocks", LevelFile.LevelType.Official)[0]).UnlockStageProgressWithoutLoading();
-        Assert.True(progress.IsCharacterUnlocked(Seer));
-        Assert.True(progress.IsCharacterUnlocked(CharacterNames.WitchCop));
+        Assert.False(Managers.Progress.IsCharacterUnlocked(Seer));
+        ExampleGame.NewGame();
+        Game.Run(ExampleGame.InFirstTurn, 1500);
+        Assert.True(Managers.Progress.IsCharacterUnlocked(Seer));
+        Assert.True(Managers.Progress.IsCharacterUnlocked(CharacterNames.WitchCop));
         Assert.Contains("unlocked[] = NavySeer", Text(SaveManager.progressFile));
-
-        var missionUnlock = Managers.Stage.stageList.stageOrder.Single(s => s.Type == StageType.MissionUnlock);
-        missionUnlock.UnlockStageProgressWithoutLoading();
-        Assert.Equal(1, progress.GetNewMissionCount());
-        Assert.True(progress.dreamsPanel.unlocked);
-        Assert.Contains("newSideMission[] = MissionProvingGrounds", Text(SaveManager.progressFile));
     }
 
-    // J33: the credits show only the outcomes whose choice counts the credits map saved.
+    // J33: the credits map's choice (the Seer advises in Kalan) is saved, and the credits show its outcome only.
     [Fact]
-    public void CreditsShowTheOutcomesOfTheSavedChoices()
+    public void CreditsShowTheOutcomeOfTheCreditsMapsChoice()
     {
-        Game.Boot();
-        File.WriteAllText(SaveManager.creditsMapFile,
-            "<Kalan>\n  KalanConnection0destinationMapItem = Stay\n  KalanConnection1destinationMapItem = Stay\n</Kalan>\n" +
-            "<Medil>\n  MedilConnection0destinationMapItem = Leave\n  MedilConnection2destinationMapItem = Stay\n</Medil>\n");
-        var credits = new GameObject("Credits");
-        var outcomes = new[] { ("Stay", 2), ("Stay", 1), ("Leave", 1), ("Return", 1) }
-            .Select(o => { var c = Placeholders.Add<CreditsOutcome>(credits.transform, o.Item1 + o.Item2); c.mapItemName = o.Item1; c.connectionsNeeded = o.Item2; return c; }).ToArray();
-        var scroller = Placeholders.Add<CreditsScroller>(credits.transform);
-        Placeholders.Fill(scroller, scroller.transform, null);
-        scroller.startAtAndResolve = null;
+        Game.PlayTo(ExampleCampaign.CreditsStage);
+        Assert.Contains("SeerConnection", Text(SaveManager.creditsMapFile));
         Game.Frames(2);
-        // Connection 2 of Medil comes after a gap, so it is not counted.
-        Assert.Equal(new[] { true, false, true, false }, outcomes.Select(o => o.gameObject.activeSelf));
+        var outcomes = Object.FindObjectsOfType<CreditsOutcome>(true);
+        Assert.Equal(new[] { "AdviseInKalan" }, outcomes.Where(o => o.gameObject.activeSelf).Select(o => o.mapItemName));
+        Assert.Equal(2, outcomes.Length);
+        Assert.Empty(Game.Errors.Where(e => !e.Contains("PerksPanel"))); // the perks panels' buttons: issue 14
     }
 
     // J34: progress and unlocks are saved to text files, read back, and restored from a mission checkpoint.

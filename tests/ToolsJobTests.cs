@@ -101,9 +101,7 @@ public class ToolsJobTests
     [Fact]
     public void GeneratedStageWritesItsMissionAndPlaysTheFirstLevel()
     {
-        Boot();
-        foreach (var name in new[] { "NavySeer", "WitchCop" }) Managers.Progress.GetUnlockableByName(name).unlocked = true; // as the campaign would have
-        Managers.Stage.LoadStage(ExampleGame.StageList.GetStageByID(ExampleToolsJobs.GeneratedStage));
+        Game.PlayTo(ExampleToolsJobs.GeneratedStage);
         Game.Run(() => Managers.Level?.currentFile.levelType == LevelFile.LevelType.Generated && Lists.RealWizards.Count > 0 && Managers.Turn.IsWizardTurn(), 1500);
 
         var level = Managers.Level.currentFile;
