@@ -25,7 +25,9 @@ public static class ExampleToolsJobs
         var music = t.GetComponentInChildren<MusicManager>(true);
         music.musicSourcePrefab = ExamplePrefabs.UIPrefab<MusicAudioSource>(typeof(AudioSource)).gameObject;
         music.musicData.commentaryTracks = new List<AudioClip> { AudioClip.Create(Commentary, 44100 * 60, 1, 44100, false) };
-        BuildGenerator(permanentEssentials.GetComponentInChildren<SaveManager>(true).saveablesList);
+        var saveables = permanentEssentials.GetComponentInChildren<SaveManager>(true).saveablesList;
+        saveables.Add(CommentaryTape());
+        BuildGenerator(saveables);
     }
 
     /// <summary>
@@ -76,6 +78,21 @@ public static class ExampleToolsJobs
         var panel = Child(ExampleGame.Essentials.GetComponentInChildren<InGameMenuManager>(true).transform, "GeneratorProgressPanel", true);
         panel.SetActive(false);
         Fill(panel.AddComponent<GeneratorProgressPanel>(), panel.transform, null);
+    }
+
+    /// <summary>J47: the commentary tape a level holds (Meta Unlocks' first level): a wizard beside it picks it up and its commentary plays.</summary>
+    static PrefabSaveBehaviour CommentaryTape()
+    {
+        var go = new GameObject("Commentary Tape");
+        Host.MakePrefab(go);
+        var tile = go.AddComponent<PlaceholderTile>();
+        tile.type = TileType.Intel; // it lies where intel would, on the intel art's placeholder
+        tile.prefabName = go.name;
+        var tape = go.AddComponent<CommentaryTape>();
+        tape.abilityMaster = ExampleAssets.Asset<UseInteractibleSO>("Pick Up Tape", a => { a.displayName = "Pick Up Tape"; a.isContextAbility = true; a.range = 1; });
+        tape.displayName = "Commentary Tape";
+        tape.saveName = "tape";
+        return tile;
     }
 
     /// <summary>A wall-like tile on the edge between its floor tile and the one it faces (forward).</summary>

@@ -77,11 +77,13 @@ public static class Game
     /// <summary>
     /// A new game played on as a player does, up to the stage with this ID (and this level of it) once it is ready to
     /// play: each level and dialog scene skipped from the pause menu, the hub left by its Next tab, the map's clues
-    /// connected, the credits map's first choice made and the credits moved on from. Returns the stages met.
+    /// connected, the credits map's first choice made and the credits moved on from. atTitle runs on the title menu
+    /// first. Returns the stages met.
     /// </summary>
-    public static List<string> PlayTo(string stageID, string level = null)
+    public static List<string> PlayTo(string stageID, string level = null, Action atTitle = null)
     {
         Boot();
+        atTitle?.Invoke();
         ExampleGame.NewGame();
         var met = new List<string>();
         while (true)

@@ -258,19 +258,30 @@ public class ToolsJobTests
         Assert.Contains("Game_Example", File.ReadAllText(SaveFile("Progress.txt")));
     }
 
-    // J47: a commentary tape plays the level's commentary over the music; it stops when the level ends.
+    // J47: with the commentary DLC and its option on, the Seer picks up the level's commentary tape: the level's
+    // commentary plays over the music, and it stops when the level ends.
     [Fact]
-    public void CommentaryPlaysInTheLevelAndStopsAtLevelComplete()
+    public void CommentaryTapePlaysTheLevelsCommentaryUntilTheLevelEnds()
     {
-        Boot();
-        FirstTurn();
-        Managers.Level.commentaryName = ExampleToolsJobs.Commentary;
-        Managers.Level.PlayDeveloperCommentary();
-        Game.Frames(2);
-        Assert.True(Managers.Music.CommentaryIsPlaying());
-        Game.Keys(Key.LeftCtrl, Key.G);
-        Game.Keys(Key.N);
-        Assert.False(Managers.Music.CommentaryIsPlaying());
+        Steamworks.SteamApps.TestOwnedDlc.Add(new Steamworks.AppId_t(4));
+        try
+        {
+            Game.PlayTo("Game_Example", "02 Office", () => Managers.Options.developerCommentary = true);
+            Game.Run(() => Managers.Turn.ReadyToReceiveWizardOrders());
+            Assert.Equal(ExampleToolsJobs.Commentary, Managers.Level.commentaryName);
+            var tape = Assert.Single(Lists.Interactibles.OfType<CommentaryTape>());
+            Managers.UI.abilityButtons.ActiveItems.First(c => c.button.Ability is UseInteractibleSO).button.ActivateAbilityButton();
+            Mouse.current.MoveTo(Managers.Camera.camera.WorldToScreenPoint(tape.gridPosition.AsVector3()));
+            Game.Frames(2);
+            Mouse.current.Press("rightButton"); Game.Frames(1); Mouse.current.Release("rightButton"); Game.Frames(1);
+            Game.Run(() => Managers.Music.CommentaryIsPlaying());
+            Assert.True(tape == null); // picked up
+            Game.Skip();
+            Game.Run(() => Managers.Level.currentFile.filename != "02 Office");
+            Assert.False(Managers.Music.CommentaryIsPlaying());
+            Assert.Empty(Game.Errors);
+        }
+        finally { Steamworks.SteamApps.TestOwnedDlc.Clear(); }
     }
 
     // ---- The rules and branches the jobs rest on ----
