@@ -175,6 +175,24 @@ public class MenuJobTests
         Assert.Contains("completedStage[] = Dialog_Example", Progress);
     }
 
+    // J7: a single level, picked by its line on the chapter's card, replays alone.
+    [Fact]
+    public void ALevelLineOnTheChapterCardReplaysThatLevelAlone()
+    {
+        FinishCampaign();
+        Click(Managers.MetaMenu.chapterButton);
+        var chapters = Managers.InGameMenu.chapterSelectPanel;
+        Game.Run(() => chapters.IsActive);
+        Game.ClickPolaroid(chapters.chapterLines[0].polaroids.Single(p => p.myStage?.stageID == "Game_MetaUnlocks"));
+        var line = Assert.Single(chapters.missionLevelsPopup.GetComponentsInChildren<ChapterSelectLevelLine>());
+        Click(line.playLevelButton);
+        Game.Run(() => Managers.InGameMenu.MenuMode == MenuMode.missionCharacterSelect);
+        Click(Managers.InGameMenu.GetComponentInChildren<MissionCharacterSelectPanel>(true).StartButton);
+        Game.Run(() => Managers.Turn.IsWizardTurn() && Lists.RealWizards.Count > 0 && Level == "01 Recruits");
+        Assert.Equal(LevelManager.ReturnMode.FlashbackLevel, Managers.Level.returnMode);
+        Assert.Contains("completedStage[] = Game_ExampleStory", Progress); // the campaign stays done
+    }
+
     [Fact]
     public void J8_AnUnlockedDreamPlaysWithTheChosenSquad()
     {
