@@ -18,7 +18,7 @@ public class CombatJobTests
     static void Play(string level, string mission = ExampleCombatJobs.Mission)
     {
         foreach (var button in new[] { "leftButton", "rightButton" }) Mouse.current.Release(button);
-        Game.PlayTo(ExampleGame.StageList.FindStageByLevel(new LevelFile(mission, level)).stageID, level);
+        Game.PlayTo("Game_" + mission.Replace(" ", ""), level); // the mission's stage
         Mouse.current.MoveTo(Vector2.zero); // off the level: no move preview under the pointer
         Game.Run(() => Managers.Turn != null && Lists.RealWizards.Count > 0 && WizardsReady(), 1200);
         witch = Lists.RealWizards.FirstOrDefault(w => w.classSO.className == "Witch");
