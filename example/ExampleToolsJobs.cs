@@ -28,6 +28,7 @@ public static class ExampleToolsJobs
         var saveables = permanentEssentials.GetComponentInChildren<SaveManager>(true).saveablesList;
         // J37: the editor paints the floor and the wall while its button is held.
         ExampleGame.Essentials.GetComponentInChildren<LevelEditor>(true).prefabsThatUsePaintMode.AddRange(saveables.FindAll(s => s.prefabName == "Floor" || s.prefabName == "Wall"));
+        saveables.Add(CommentaryTape());
         BuildGenerator(saveables);
         BuildMenuPanels(ExampleGame.Essentials.GetComponentInChildren<InGameMenuManager>(true).transform);
     }
@@ -113,6 +114,21 @@ public static class ExampleToolsJobs
         var panel = Child(ExampleGame.Essentials.GetComponentInChildren<InGameMenuManager>(true).transform, "GeneratorProgressPanel", true);
         panel.SetActive(false);
         Fill(panel.AddComponent<GeneratorProgressPanel>(), panel.transform, null);
+    }
+
+    /// <summary>J47: the commentary tape a level holds (Meta Unlocks' first level): a wizard beside it picks it up and its commentary plays.</summary>
+    static PrefabSaveBehaviour CommentaryTape()
+    {
+        var go = new GameObject("Commentary Tape");
+        Host.MakePrefab(go);
+        var tile = go.AddComponent<PlaceholderTile>();
+        tile.type = TileType.Intel; // it lies where intel would, on the intel art's placeholder
+        tile.prefabName = go.name;
+        var tape = go.AddComponent<CommentaryTape>();
+        tape.abilityMaster = ExampleAssets.Asset<UseInteractibleSO>("Pick Up Tape", a => { a.displayName = "Pick Up Tape"; a.isContextAbility = true; a.range = 1; });
+        tape.displayName = "Commentary Tape";
+        tape.saveName = "tape";
+        return tile;
     }
 
     /// <summary>A wall-like tile on the edge between its floor tile and the one it faces (forward).</summary>

@@ -51,9 +51,7 @@ public class MenuJobTests
     /// <summary>Plays the example campaign to its end, skipping from the pause menu: the hub opens on the dreams it unlocked.</summary>
     static void FinishCampaign()
     {
-        StartCampaign();
-        SkipMission();
-        Click(PauseMenu().skipLevelButton); // "Skip Scene": the dialog completes
+        Game.PlayTo("SdMsn_3ProvingGroundsUnlock");
         Game.Run(() => Managers.MetaMenu != null && Managers.InGameMenu.MenuMode == MenuMode.dreamSelect && Managers.DreamsPanel.IsActive);
     }
 
@@ -112,6 +110,19 @@ public class MenuJobTests
         Assert.Contains("currentStage = Dialog_Example", Progress);
     }
 
+    // J4: from New Game, skipping each level and scene from the pause menu, leaving the hub by Next, playing the map
+    // and the credits map and moving on from the credits, a player meets every stage of the list in its order.
+    [Fact]
+    public void J4_PlayingOnFromNewGameMeetsEveryStageOfTheList()
+    {
+        var met = Game.PlayTo("SdMsn_3ProvingGroundsUnlock");
+        Assert.Equal(ExampleGame.StageList.stageOrder.Select(s => s.stageID), met);
+        Assert.Equal(MenuMode.dreamSelect, Managers.InGameMenu.MenuMode);
+        Assert.Contains("newSideMission[] = MissionProvingGrounds", Progress); // the end unlocks the dream
+        // The perks panels' character buttons are blank prefabs until issue 14's perks point brings them.
+        Assert.Empty(Game.Errors.Where(e => !e.Contains("PerksPanel")));
+    }
+
     /// <summary>The title menu's Play panel (past the first-launch privacy screen).</summary>
     static PlayPanel PlayPanel()
     {
@@ -153,9 +164,9 @@ public class MenuJobTests
         Click(Managers.MetaMenu.chapterButton);
         Game.Run(() => Managers.InGameMenu.chapterSelectPanel.IsActive);
 
-        var card = Managers.InGameMenu.chapterSelectPanel.missionLevelsPopup;
-        card.SetStageID("Game_Example");
-        card.OnPlayAllClick();
+        var chapters = Managers.InGameMenu.chapterSelectPanel;
+        Game.ClickPolaroid(chapters.chapterLines[0].polaroids.Single(p => p.myStage?.stageID == "Game_Example"));
+        Click(chapters.missionLevelsPopup.playAllButton);
         Game.Run(() => Managers.InGameMenu.MenuMode == MenuMode.missionCharacterSelect && Level == "01 Lobby");
         Click(Managers.InGameMenu.GetComponentInChildren<MissionCharacterSelectPanel>(true).StartButton);
         Game.Run(ExampleGame.InFirstTurn);
@@ -164,15 +175,33 @@ public class MenuJobTests
         Assert.Contains("completedStage[] = Dialog_Example", Progress);
     }
 
+    // J7: a single level, picked by its line on the chapter's card, replays alone.
+    [Fact]
+    public void ALevelLineOnTheChapterCardReplaysThatLevelAlone()
+    {
+        FinishCampaign();
+        Click(Managers.MetaMenu.chapterButton);
+        var chapters = Managers.InGameMenu.chapterSelectPanel;
+        Game.Run(() => chapters.IsActive);
+        Game.ClickPolaroid(chapters.chapterLines[0].polaroids.Single(p => p.myStage?.stageID == "Game_MetaUnlocks"));
+        var line = Assert.Single(chapters.missionLevelsPopup.GetComponentsInChildren<ChapterSelectLevelLine>());
+        Click(line.playLevelButton);
+        Game.Run(() => Managers.InGameMenu.MenuMode == MenuMode.missionCharacterSelect);
+        Click(Managers.InGameMenu.GetComponentInChildren<MissionCharacterSelectPanel>(true).StartButton);
+        Game.Run(() => Managers.Turn.IsWizardTurn() && Lists.RealWizards.Count > 0 && Level == "01 Recruits");
+        Assert.Equal(LevelManager.ReturnMode.FlashbackLevel, Managers.Level.returnMode);
+        Assert.Contains("completedStage[] = Game_ExampleStory", Progress); // the campaign stays done
+    }
+
     [Fact]
     public void J8_AnUnlockedDreamPlaysWithTheChosenSquad()
     {
         FinishCampaign();
-        var folder = LevelFile.Directory(ExampleMenuJobs.Dream, LevelFile.LevelType.Official);
         Assert.Equal(1, Managers.Progress.GetNewMissionCount());
-        var card = Managers.DreamsPanel.missionLevelsPopup;
-        card.SetDirectory(folder);
-        card.OnPlayAllClick();
+        var polaroid = Managers.DreamsPanel.provingGroundsLine.polaroids.Single();
+        Assert.Equal(ExampleMenuJobs.Dream, polaroid.myDreamMission.folder);
+        Game.ClickPolaroid(polaroid);
+        Click(Managers.DreamsPanel.missionLevelsPopup.playAllButton);
         Game.Run(() => Managers.InGameMenu.MenuMode == MenuMode.missionCharacterSelect);
         Click(Managers.InGameMenu.GetComponentInChildren<MissionCharacterSelectPanel>(true).StartButton);
         Game.Run(() => Managers.Turn.IsWizardTurn() && Lists.RealWizards.Count > 0);
@@ -243,7 +272,7 @@ public class MenuJobTests
         var polaroid = chapters.chapterLines[0].polaroids[0];
         Assert.Equal("Game_Example", polaroid.myStage.stageID);
 
-        chapters.MissionPolaroidClicked(polaroid);
+        Game.ClickPolaroid(polaroid);
         Click(chapters.confirmOverwriteButton);
         Game.Run(ExampleGame.InFirstTurn);
         Assert.Equal("Game_Example", Managers.Stage.currentStage.stageID);
