@@ -383,11 +383,12 @@ public class MetaJobTests
     [Fact]
     public void DialogFontAndSpeedAreSetByTheirButtons()
     {
-        Game.Boot();
-        TitleOptions("Gameplay");
-        Click(Object.FindObjectOfType<GameplayOptionsPanel>(true).readableFontButton);
-        Assert.True(Managers.Font.useReadableFont);
-        Managers.Stage.LoadStage(ExampleGame.StageList.GetStageByID("Dialog_Example"));
+        Game.PlayTo("Dialog_Example", atTitle: () =>
+        {
+            TitleOptions("Gameplay");
+            Click(Object.FindObjectOfType<GameplayOptionsPanel>(true).readableFontButton);
+            Assert.True(Managers.Font.useReadableFont);
+        });
         DialogSettingsPanel panel = null;
         Game.Run(() => (panel = Object.FindObjectOfType<DialogSettingsPanel>()) != null && Object.FindObjectsOfType<ConversationSpeechBubble>().Length > 0);
         Game.Frames(1);
