@@ -1,7 +1,7 @@
 // The Dialog scene's own objects: the ConversationCanvas the Dialog stage's ink lines and choices appear on,
 // with a player bubble ("seer"), the default non-player bubble ("narrator"), a stage-direction bubble and the
-// choice button prefab; the in-level speech canvas prefab, and the in-game menu's level rating panel with the
-// analytics encoders its events use; the "Example Story" mission's Briefing level (`dotnet run --project example -- --write-levels`).
+// choice button prefab; the in-level speech canvas prefab, and the in-game menu's level and music rating panels with the
+// analytics encoders their events use; the "Example Story" mission's Briefing level (`dotnet run --project example -- --write-levels`).
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -40,6 +40,9 @@ public static class ExampleStoryJobs
         var rating = Child(menu.transform, "LevelRatingPanel", true);
         rating.SetActive(false);
         BuildRatingPanel(rating.AddComponent<LevelRatingPanel>());
+        var music = Child(menu.transform, "MusicRatingPanel", true);
+        music.SetActive(false);
+        BuildMusicRatingPanel(music.AddComponent<MusicRatingPanel>());
         // The level's events encode the abilities, goals and perks by the codes the editor's refresh (Dev.IAutoRefresh)
         // gives the encoders once every ability is built.
         var analytics = ExampleGame.PermanentEssentials.GetComponentInChildren<Wizards.Analytics.AnalyticsManager>(true);
@@ -61,6 +64,20 @@ public static class ExampleStoryJobs
         panel.problemTextField = Add<TMPro.TMP_InputField>(problems.transform, "Problem");
         panel.problemCancelButton = Add<MainMenuButton>(problems.transform, "Cancel");
         panel.problemSubmitButton = Add<MainMenuButton>(problems.transform, "Submit");
+        foreach (var button in panel.GetComponentsInChildren<Button>(true)) Fill(button, button.transform, null, 1);
+        Fill(panel, panel.transform, null);
+    }
+
+    /// <summary>The music rating panel the level rating leads to while the level names a track: the three ratings, Skip, the text and Submit.</summary>
+    static void BuildMusicRatingPanel(MusicRatingPanel panel)
+    {
+        panel.ratingPositiveButton = RatingButton(panel.transform, "Good");
+        panel.ratingNeutralButton = RatingButton(panel.transform, "Okay");
+        panel.ratingNegativeButton = RatingButton(panel.transform, "Bad");
+        panel.skipRatingButton = Add<MainMenuButton>(panel.transform, "Skip");
+        panel.elaboratePanel = Add<CanvasGroup>(panel.transform, "Elaborate");
+        panel.elaborateTextField = Add<TMPro.TMP_InputField>(panel.elaboratePanel.transform, "Text");
+        panel.submitButton = Add<MainMenuButton>(panel.transform, "Submit");
         foreach (var button in panel.GetComponentsInChildren<Button>(true)) Fill(button, button.transform, null, 1);
         Fill(panel, panel.transform, null);
     }

@@ -152,6 +152,9 @@ public class StoryJobTests
         return Object.FindObjectOfType<LevelRatingPanel>();
     }
 
+    /// <summary>The music rating that follows the level rating (the level names a track): skipped.</summary>
+    static void SkipMusicRating() => Click(Object.FindObjectOfType<MusicRatingPanel>(true).skipRatingButton);
+
     [Fact]
     public void J25_ALevelRatingIsStoredInRatingsAndShownNextTime()
     {
@@ -166,6 +169,7 @@ public class StoryJobTests
         Click(panel.GetComponentsInChildren<NamedCheckboxButton>().Single(c => c.fieldName == "long"));
         Click(panel.problemSubmitButton);
         Assert.Contains(level + " = -1|long", Saved("Ratings.txt"));
+        SkipMusicRating();
         Game.Run(() => Managers.Level.currentFile.filename == "02 Office" && ExampleGame.InFirstTurn(), 1500);
 
         Game.Keys(Key.Escape); // to the title menu, and a new game: the same level again shows the stored rating
@@ -179,6 +183,7 @@ public class StoryJobTests
         Assert.True(panel.GetComponentsInChildren<NamedCheckboxButton>().Single(c => c.fieldName == "long").isChecked);
         Click(panel.problemCancelButton);
         Click(panel.skipRatingButton);
+        SkipMusicRating();
         Game.Run(() => Managers.Level.currentFile.filename == "02 Office" && ExampleGame.InFirstTurn(), 1500);
         Assert.Contains(level + " = -1|long", Saved("Ratings.txt"));
         Assert.Empty(Game.Errors);
