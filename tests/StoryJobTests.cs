@@ -68,6 +68,8 @@ public class StoryJobTests
         var cop = Lists.Enemies.Single();
         foreach (var wizard in new[] { "Seer", "Witch" })
         {
+            // Orders are taken once no one acts: the turn's clock, held while the opening speech spoke, runs out first.
+            Game.Run(() => !Managers.Turn.GetUnitIsActing() && Managers.Turn.ReadyToReceiveWizardOrders(), 600);
             Game.Run(() => Managers.Control.GetSelectedWizard().classSO.className == wizard || Tab());
             Game.Keys(Key.Digit2);
             Assert.IsType<WitchPunch>(Managers.Control.GetSelectedWizard().SelectedAbility);
