@@ -99,7 +99,10 @@ public class MetaJobTests
         var hub = Hub();
         Click(hub.perkButton);
         var panel = Managers.InGameMenu.perksPanel;
-        Game.Run(() => panel.IsActive && panel.selectedCharacter == Seer);
+        Game.Run(() => panel.IsActive && panel.selectedCharacter != CharacterNames.None);
+        PointAndClick((Component)panel.characterButtonPanel.GetComponentsInChildren<IPerkCharacterButton>().Single(b => b.character == Seer)); // the Witch is shown first
+        Assert.Equal(Seer, panel.selectedCharacter);
+        Game.Frames(1); // the row shown before goes at the frame's end
         PointAndClick(PerkButton(panel, ExampleMetaJobs.IronFists)); // its prerequisite first
         Assert.False(perks.IsAcquired(ExampleMetaJobs.IronFists));
         Assert.Equal(1, perks.GetPerkPoints(Seer));
@@ -242,7 +245,9 @@ public class MetaJobTests
         {
             BootWithSeer();
             StartSteam();
-            Assert.Contains("Gala", Costumes(Outfits()).Select(r => r.costume.saveName));
+            var panel = Outfits();
+            PointAndClick(panel.GetButtonForChar(Seer)); // the Witch is shown first
+            Assert.Contains("Gala", Costumes(panel).Select(r => r.costume.saveName));
         }
         finally { Steamworks.SteamApps.TestOwnedDlc.Clear(); }
     }
