@@ -83,11 +83,11 @@ public static class ExampleMenuJobs
     {
         var line = Child(panel, "Chapter", true).AddComponent<ChapterLineBehaviour>();
         line.polaroidParent = Child(line.transform, "Polaroids", true).transform;
-        line.polaroidParent.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
+        line.polaroidParent.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>(); // lays them out in a row from its place
+        ((RectTransform)line.polaroidParent).anchoredPosition = new Vector2(200, 400);
         for (int i = 0; i < polaroids; i++)
         {
             var polaroid = Child(line.polaroidParent, "Polaroid", true).AddComponent<MissionPolaroid>();
-            polaroid.transform.localPosition = new Vector3(200 + 120 * i, 400);
             Fill(polaroid, polaroid.transform, null);
             polaroid.flashFader.gameObject.AddComponent<CanvasGroup>(); // the flash as it is shown
             polaroid.flashFader.gameObject.SetActive(true);
