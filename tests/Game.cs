@@ -185,19 +185,42 @@ public static class Game
     }
 
     /// <summary>
-    /// The Perks stage's points spent on the first open perk, as the perks panel's purchase and commit buttons do
-    /// (PerkManager.AddPerkPoints, AcquirePerk): the hub's Next unlocks once no point is left.
+    /// The Perks stage's points spent by the perks panel's buttons: each character with points picked by her button,
+    /// the first open perk of her ability rows bought until none is left, then Commit (the hub's Next unlocks once no
+    /// point is left).
     /// </summary>
     public static void SpendPerkPoints()
     {
         var perks = Managers.Perks;
-        foreach (var perk in perks.AvailablePerks.ToList())
-            if (perks.GetPerkPoints(perk.ApplicableCharacter) > 0)
-            {
-                perks.AddPerkPoints(perk.ApplicableCharacter, -1);
-                perks.AcquirePerk(perk);
-            }
-        Managers.Save.SavePerksData();
+        var panel = Managers.InGameMenu.perksPanel;
+        Run(() => panel.IsActive && panel.selectedCharacter != Wizards.People.CharacterNames.None);
+        foreach (var character in panel.characterButtonPanel.GetComponentsInChildren<IPerkCharacterButton>().Select(b => b.character).ToList())
+        {
+            if (perks.GetPerkPoints(character) <= 0) continue;
+            PointAndClick((Component)panel.characterButtonPanel.GetComponentsInChildren<IPerkCharacterButton>().Single(b => b.character == character));
+            Frames(1); // the rows shown before go at the frame's end
+            while (perks.GetPerkPoints(character) > 0)
+                PointAndClick(panel.perksByAbilityList.GetComponentsInChildren<PerkPurchaseButton>()
+                    .First(b => b.perk != null && !perks.IsAcquired(b.perk) && Wizards.Perks.PurchasablePerkTools.PrereqsFulfilled(b.perk, false)));
+        }
+        Click(panel.perkCommitButton);
+    }
+
+    /// <summary>The button of a perk in an open perks panel.</summary>
+    public static PerkPurchaseButton PerkButton(Wizards.UI.AbstractPerksPanel panel, Wizards.Perks.CharacterPerk perk)
+        => panel.perksByAbilityList.GetComponentsInChildren<PerkPurchaseButton>().Single(b => b.perk == perk);
+
+    /// <summary>Points the mouse at a button, clicks it with the mouse button given, and moves the pointer off the menus.</summary>
+    public static void PointAndClick(Component button, string mouseButton = "leftButton")
+    {
+        Frames(1); // laid out
+        Mouse.current.MoveTo(button.transform.position);
+        Frames(2);
+        Mouse.current.Press(mouseButton);
+        Frames(1);
+        Mouse.current.Release(mouseButton);
+        Mouse.current.MoveTo(new Vector2(Screen.width / 2, Screen.height / 2));
+        Frames(2);
     }
 
     static MapItem Card(string name) => Managers.Map.FindMapItemByName(name);

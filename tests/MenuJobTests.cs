@@ -119,8 +119,7 @@ public class MenuJobTests
         Assert.Equal(ExampleGame.StageList.stageOrder.Select(s => s.stageID), met);
         Assert.Equal(MenuMode.dreamSelect, Managers.InGameMenu.MenuMode);
         Assert.Contains("newSideMission[] = MissionProvingGrounds", Progress); // the end unlocks the dream
-        // The perks panels' character buttons are blank prefabs until issue 14's perks point brings them.
-        Assert.Empty(Game.Errors.Where(e => !e.Contains("PerksPanel")));
+        Assert.Empty(Game.Errors);
     }
 
     /// <summary>The title menu's Play panel (past the first-launch privacy screen).</summary>

@@ -58,19 +58,6 @@ public class MetaJobTests
 
     static bool InFlashbackTurn() => Managers.Level.InFlashback && Managers.Turn.IsWizardTurn() && Seers().Length > 0;
 
-    /// <summary>Points the mouse at a button, clicks it with the mouse button given, and moves the pointer off the menus.</summary>
-    static void PointAndClick(Component button, string mouseButton = "leftButton")
-    {
-        Game.Frames(1); // laid out
-        Mouse.current.MoveTo(button.transform.position);
-        Game.Frames(2);
-        Mouse.current.Press(mouseButton);
-        Game.Frames(1);
-        Mouse.current.Release(mouseButton);
-        Mouse.current.MoveTo(new Vector2(Screen.width / 2, Screen.height / 2));
-        Game.Frames(2);
-    }
-
     /// <summary>The hub, by the title menu's Play and Chapter Select (past the first-launch screen).</summary>
     static MetaMenu Hub()
     {
@@ -81,10 +68,6 @@ public class MetaJobTests
         Game.Run(() => Managers.MetaMenu != null && Managers.MetaMenu.currentScene == MetaMenu.MetaMenuScene.Chapter);
         return Managers.MetaMenu;
     }
-
-    /// <summary>The button of a perk in an open perks panel.</summary>
-    static PerkPurchaseButton PerkButton(AbstractPerksPanel panel, CharacterPerk perk)
-        => panel.perksByAbilityList.GetComponentsInChildren<PerkPurchaseButton>().Single(b => b.perk == perk);
 
     static int PunchDamage(Wizard seer) => seer.abilityInstanceList.Single(a => a is WitchPunch).damage;
 
@@ -100,19 +83,19 @@ public class MetaJobTests
         Click(hub.perkButton);
         var panel = Managers.InGameMenu.perksPanel;
         Game.Run(() => panel.IsActive && panel.selectedCharacter != CharacterNames.None);
-        PointAndClick((Component)panel.characterButtonPanel.GetComponentsInChildren<IPerkCharacterButton>().Single(b => b.character == Seer)); // the Witch is shown first
+        Game.PointAndClick((Component)panel.characterButtonPanel.GetComponentsInChildren<IPerkCharacterButton>().Single(b => b.character == Seer)); // the Witch is shown first
         Assert.Equal(Seer, panel.selectedCharacter);
         Game.Frames(1); // the row shown before goes at the frame's end
-        PointAndClick(PerkButton(panel, ExampleMetaJobs.IronFists)); // its prerequisite first
+        Game.PointAndClick(Game.PerkButton(panel, ExampleMetaJobs.IronFists)); // its prerequisite first
         Assert.False(perks.IsAcquired(ExampleMetaJobs.IronFists));
         Assert.Equal(1, perks.GetPerkPoints(Seer));
-        PointAndClick(PerkButton(panel, ExampleMetaJobs.HeavyHands));
+        Game.PointAndClick(Game.PerkButton(panel, ExampleMetaJobs.HeavyHands));
         Assert.True(perks.IsAcquired(ExampleMetaJobs.HeavyHands));
         Assert.Equal(0, perks.GetPerkPoints(Seer));
-        PointAndClick(PerkButton(panel, ExampleMetaJobs.HeavyHands), "rightButton"); // refunded: the pick undone
+        Game.PointAndClick(Game.PerkButton(panel, ExampleMetaJobs.HeavyHands), "rightButton"); // refunded: the pick undone
         Assert.False(perks.IsAcquired(ExampleMetaJobs.HeavyHands));
         Assert.Equal(1, perks.GetPerkPoints(Seer));
-        PointAndClick(PerkButton(panel, ExampleMetaJobs.HeavyHands));
+        Game.PointAndClick(Game.PerkButton(panel, ExampleMetaJobs.HeavyHands));
         Click(panel.perkCommitButton);
         Assert.Contains("acquiredPerk[] = SeerHeavyHands", Text(SaveManager.progressFile));
 
@@ -159,17 +142,17 @@ public class MetaJobTests
         Click(Object.FindObjectOfType<QuickPerksButton>());
         var panel = Managers.InGameMenu.quickPerksPanel;
         Game.Run(() => panel.IsActive && panel.GetComponentsInChildren<PerkCharacterButton>().Any(b => b.character == Seer));
-        PointAndClick(panel.GetComponentsInChildren<PerkCharacterButton>().Single(b => b.character == Seer)); // the Witch is shown first
+        Game.PointAndClick(panel.GetComponentsInChildren<PerkCharacterButton>().Single(b => b.character == Seer)); // the Witch is shown first
         Assert.Equal(Seer, panel.selectedCharacter);
         Assert.True(perks.UseTemporaryPerks);
         Assert.Equal(1, perks.GetTempPerkPoints(Seer));
         Game.Frames(1); // the row shown before goes at the frame's end
-        PointAndClick(PerkButton(panel, ExampleMetaJobs.HeavyHands));
+        Game.PointAndClick(Game.PerkButton(panel, ExampleMetaJobs.HeavyHands));
         Assert.Equal(0, perks.GetTempPerkPoints(Seer));
-        Click(PerkButton(panel, ExampleMetaJobs.HeavyHands)); // taken off again
+        Click(Game.PerkButton(panel, ExampleMetaJobs.HeavyHands)); // taken off again
         Assert.Equal(1, perks.GetTempPerkPoints(Seer));
         Game.Frames(1); // the row shown before goes at the frame's end
-        PointAndClick(PerkButton(panel, ExampleMetaJobs.HeavyHands));
+        Game.PointAndClick(Game.PerkButton(panel, ExampleMetaJobs.HeavyHands));
         Click(panel.perkCommitButton);
         Click(panel.confirmAcceptButton);
         Game.Run(() => InFlashbackTurn() && Seers().All(seer => PunchDamage(seer) == 3), 1500);
@@ -201,7 +184,7 @@ public class MetaJobTests
         Managers.ConfidencePoints.AddPoints(Seer, 3);
         var panel = Outfits();
         Assert.Equal(CharacterNames.WitchCop, panel.selectedCharacter);
-        PointAndClick(panel.GetButtonForChar(Seer));
+        Game.PointAndClick(panel.GetButtonForChar(Seer));
         Assert.Equal(Seer, panel.selectedCharacter);
         // The DLC costume is not listed: the costume DLC is not owned.
         Assert.Equal(new[] { "Navy", "Captain" }, Costumes(panel).Select(r => r.costume.saveName));
@@ -246,7 +229,7 @@ public class MetaJobTests
             BootWithSeer();
             StartSteam();
             var panel = Outfits();
-            PointAndClick(panel.GetButtonForChar(Seer)); // the Witch is shown first
+            Game.PointAndClick(panel.GetButtonForChar(Seer)); // the Witch is shown first
             Assert.Contains("Gala", Costumes(panel).Select(r => r.costume.saveName));
         }
         finally { Steamworks.SteamApps.TestOwnedDlc.Clear(); }
@@ -275,7 +258,7 @@ public class MetaJobTests
         var outcomes = Object.FindObjectsOfType<CreditsOutcome>(true);
         Assert.Equal(new[] { "AdviseInKalan" }, outcomes.Where(o => o.gameObject.activeSelf).Select(o => o.mapItemName));
         Assert.Equal(2, outcomes.Length);
-        Assert.Empty(Game.Errors.Where(e => !e.Contains("PerksPanel"))); // the perks panels' buttons: issue 14
+        Assert.Empty(Game.Errors);
     }
 
     // J34: progress and unlocks are saved to text files, read back, and restored from a mission checkpoint.
