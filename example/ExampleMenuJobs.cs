@@ -83,11 +83,12 @@ public static class ExampleMenuJobs
     {
         var line = Child(panel, "Chapter", true).AddComponent<ChapterLineBehaviour>();
         line.polaroidParent = Child(line.transform, "Polaroids", true).transform;
-        line.polaroidParent.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>(); // lays them out in a row from its place
+        line.polaroidParent.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
         ((RectTransform)line.polaroidParent).anchoredPosition = new Vector2(200, 400);
         for (int i = 0; i < polaroids; i++)
         {
             var polaroid = Child(line.polaroidParent, "Polaroid", true).AddComponent<MissionPolaroid>();
+            polaroid.transform.localPosition = new Vector3(100 * i, 0); // where the row's layout group puts it, until the reveal turns it off
             Fill(polaroid, polaroid.transform, null);
             polaroid.flashFader.gameObject.AddComponent<CanvasGroup>(); // the flash as it is shown
             polaroid.flashFader.gameObject.SetActive(true);
