@@ -28,12 +28,7 @@ public class MetaJobTests
 
     static string Text(string file) => File.ReadAllText(file);
 
-    /// <summary>Clicks a button once the game has shown it.</summary>
-    static void Click(Button button)
-    {
-        Game.Run(() => button.IsAvailable());
-        Assert.True(button.SimulateClick(), button.name);
-    }
+    static void Click(Button button) => Game.Click(button);
 
     /// <summary>The shown menu button of that name.</summary>
     static MainMenuButton Named(string name)

@@ -138,12 +138,7 @@ public class StoryJobTests
         Assert.Empty(Game.Errors);
     }
 
-    /// <summary>Clicks a button once the game has shown it.</summary>
-    static void Click(Button button)
-    {
-        Game.Run(() => button.IsAvailable());
-        Assert.True(button.SimulateClick(), button.name);
-    }
+    static void Click(Button button) => Game.Click(button);
 
     /// <summary>Wins the loaded level and advances from its level end: with consent given, the rating panel opens.</summary>
     static LevelRatingPanel RateLevel()

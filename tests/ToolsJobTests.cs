@@ -31,12 +31,7 @@ public class ToolsJobTests
         Game.Run(ExampleGame.InFirstTurn, 1500);
     }
 
-    /// <summary>Clicks a button once the game has shown it.</summary>
-    static void Click(Button button)
-    {
-        Game.Run(() => button.IsAvailable());
-        Assert.True(button.SimulateClick(), button.name);
-    }
+    static void Click(Button button) => Game.Click(button);
 
     /// <summary>Esc during play: the in-game menu's main panel.</summary>
     static MainMenuPanel PauseMenu()
