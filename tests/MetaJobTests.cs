@@ -120,19 +120,24 @@ public class MetaJobTests
         Assert.Equal(5, perks.GetTotalPerkPoints(Seer));
     }
 
-    // J29: in a flashback, the level's Quick Perks button opens the panel; a perk taken by click and confirmed applies
-    // to that level and leaves the player's perks alone.
+    // J29: the campaign played through (its Perks stage buys the Seer's Heavy Hands) and a point more, Meta Unlocks' level
+    // replayed from the hub's chapter select; in that flashback the level's Quick Perks button opens the panel, a perk
+    // taken by click, taken off and taken again, and confirmed applies to that level and leaves the player's perks alone.
     [Fact]
     public void TemporaryPerksApplyInTheFlashbackLevelOnly()
     {
-        BootWithSeer();
+        Game.PlayTo("SdMsn_3ProvingGroundsUnlock");
         var perks = Managers.Perks;
         perks.AddPerkPoints(Seer, 1);
-        Managers.Stage.LoadFlashbackLevel(LevelFile.GetLevelFiles("Meta Unlocks", LevelFile.LevelType.Official)[0]);
-        // A campaign level replays after the squad select.
-        Game.Click(Managers.InGameMenu.GetComponentInChildren<MissionCharacterSelectPanel>(true).StartButton);
+        Click(Managers.MetaMenu.chapterButton);
+        var chapters = Managers.InGameMenu.chapterSelectPanel;
+        Game.Run(() => chapters.IsActive);
+        Game.ClickPolaroid(chapters.chapterLines[0].polaroids.Single(p => p.myStage?.stageID == "Game_MetaUnlocks"));
+        Click(Assert.Single(chapters.missionLevelsPopup.GetComponentsInChildren<ChapterSelectLevelLine>()).playLevelButton);
+        Game.Run(() => Managers.InGameMenu.MenuMode == MenuMode.missionCharacterSelect);
+        Click(Managers.InGameMenu.GetComponentInChildren<MissionCharacterSelectPanel>(true).StartButton);
         Game.Run(InFlashbackTurn, 1500);
-        Assert.All(Seers(), seer => Assert.Equal(2, PunchDamage(seer)));
+        Assert.All(Seers(), seer => Assert.Equal(3, PunchDamage(seer)));
 
         Click(Object.FindObjectOfType<QuickPerksButton>());
         var panel = Managers.InGameMenu.quickPerksPanel;
@@ -142,16 +147,16 @@ public class MetaJobTests
         Assert.True(perks.UseTemporaryPerks);
         Assert.Equal(1, perks.GetTempPerkPoints(Seer));
         Game.Frames(1); // the row shown before goes at the frame's end
-        Game.PointAndClick(Game.PerkButton(panel, ExampleMetaJobs.HeavyHands));
+        Game.PointAndClick(Game.PerkButton(panel, ExampleMetaJobs.IronFists));
         Assert.Equal(0, perks.GetTempPerkPoints(Seer));
-        Click(Game.PerkButton(panel, ExampleMetaJobs.HeavyHands)); // taken off again
+        Click(Game.PerkButton(panel, ExampleMetaJobs.IronFists)); // taken off again
         Assert.Equal(1, perks.GetTempPerkPoints(Seer));
         Game.Frames(1); // the row shown before goes at the frame's end
-        Game.PointAndClick(Game.PerkButton(panel, ExampleMetaJobs.HeavyHands));
+        Game.PointAndClick(Game.PerkButton(panel, ExampleMetaJobs.IronFists));
         Click(panel.perkCommitButton);
         Click(panel.confirmAcceptButton);
-        Game.Run(() => InFlashbackTurn() && Seers().All(seer => PunchDamage(seer) == 3), 1500);
-        Assert.False(perks.IsAcquired(ExampleMetaJobs.HeavyHands));
+        Game.Run(() => InFlashbackTurn() && Seers().All(seer => PunchDamage(seer) == 4), 1500);
+        Assert.False(perks.IsAcquired(ExampleMetaJobs.IronFists));
         Assert.Equal(1, perks.GetPerkPoints(Seer));
         Assert.Empty(Game.Errors);
     }
