@@ -124,14 +124,17 @@ public static class Game
         Run(() => Managers.MainMenu != null && Managers.MainMenu.mainMenuLoaded);
     }
 
-    /// <summary>The title menu's Continue (past the first-launch privacy screen, then Play).</summary>
-    public static void Continue()
+    /// <summary>The title menu's Play panel (past the first-launch privacy screen).</summary>
+    public static Wizards.UI.PlayPanel PlayPanel()
     {
         if (Wizards.UI.MenuHelper.GetMode() == Wizards.UI.MenuMode.privacyFirstLaunch)
             Click(UnityEngine.Object.FindObjectOfType<Wizards.UI.FirstLaunchMenuPanel>(true).playButton);
         Click(UnityEngine.Object.FindObjectsOfType<Wizards.UI.MainMenuButton>().First(b => b.name == "Play"));
-        Click(Managers.MainMenu.GetComponentInChildren<Wizards.UI.PlayPanel>(true).playButton);
+        return UnityEngine.Object.FindObjectOfType<Wizards.UI.PlayPanel>(true);
     }
+
+    /// <summary>The title menu's Continue (past the first-launch privacy screen, then Play).</summary>
+    public static void Continue() => Click(PlayPanel().playButton);
 
     /// <summary>True once the current stage has loaded and waits for the player.</summary>
     static bool StageReady()

@@ -117,14 +117,7 @@ public class MenuJobTests
         Assert.Empty(Game.Errors);
     }
 
-    /// <summary>The title menu's Play panel (past the first-launch privacy screen).</summary>
-    static PlayPanel PlayPanel()
-    {
-        if (MenuHelper.GetMode() == MenuMode.privacyFirstLaunch)
-            Click(UnityEngine.Object.FindObjectOfType<FirstLaunchMenuPanel>(true).playButton);
-        Click(UnityEngine.Object.FindObjectsOfType<MainMenuButton>().First(b => b.name == "Play"));
-        return UnityEngine.Object.FindObjectOfType<PlayPanel>(true);
-    }
+    static PlayPanel PlayPanel() => Game.PlayPanel();
 
     static bool SubSceneShown(string scene) => SceneManager.GetSceneByName(scene).GetRootGameObjects().All(r => r.activeSelf);
 

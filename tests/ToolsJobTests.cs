@@ -15,7 +15,7 @@ public class ToolsJobTests
 
     static void OpenEditor()
     {
-        UnityEngine.Object.FindObjectOfType<PlayPanel>(true).OnLevelEditorClick();
+        Click(Game.PlayPanel().levelEditorButton);
         Game.Run(() => Managers.LevelEditor.on && Mode.LevelEditor());
         Game.Frames(2);
     }
@@ -213,7 +213,7 @@ public class ToolsJobTests
         Assert.False(Managers.Steam.CommentaryDlcAvailable());
         Assert.False(Managers.Steam.CostumeDlcAvailable());
         Game.Run(() => Managers.Steam.statsInitialized);
-        UnityEngine.Object.FindObjectOfType<PlayPanel>(true).OnMissionSelectClick();
+        Click(Game.PlayPanel().missionSelectButton);
         Game.Run(() => SaveFile("achievements.json") != null);
         Assert.Contains("ACH_ALL_DREAMS", File.ReadAllText(SaveFile("achievements.json")));
 
