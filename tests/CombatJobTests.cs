@@ -162,14 +162,20 @@ public class CombatJobTests
         Assert.Contains("currentLevel = Example Mission|02 Office", File.ReadAllText(SaveManager.progressFile));
     }
 
-    [Fact]
-    public void J16_AllWizardsDownInTheEnemyTurnIsGameOverAndRewindGoesBackToTheTurnStart()
+    /// <summary>The Standoff's first turn foreseen and ended; every wizard downed in the enemy turn.</summary>
+    static void DownAllWizardsInTheEnemyTurn()
     {
         Play("01 Standoff");
         Game.Keys(UnityEngine.InputSystem.Key.Enter);
         Game.Run(() => Managers.Turn.ActionsForeseen());
         EndTurn();
-        foreach (var wizard in Lists.RealWizards) wizard.TakeDamage(99, gunman.transform.position, gunman); // downed in the enemy turn
+        foreach (var wizard in Lists.RealWizards) wizard.TakeDamage(99, gunman.transform.position, gunman);
+    }
+
+    [Fact]
+    public void J16_AllWizardsDownInTheEnemyTurnIsGameOverAndRewindGoesBackToTheTurnStart()
+    {
+        DownAllWizardsInTheEnemyTurn();
         Game.Run(() => Managers.Turn.gameOver);
         Assert.Equal(0, Managers.Turn.turnsCompleted);
 
@@ -181,11 +187,7 @@ public class CombatJobTests
     [Fact]
     public void J16_AfterAGameOverTheRestartButtonStartsTheLevelAgain()
     {
-        Play("01 Standoff");
-        Game.Keys(UnityEngine.InputSystem.Key.Enter);
-        Game.Run(() => Managers.Turn.ActionsForeseen());
-        EndTurn();
-        foreach (var wizard in Lists.RealWizards) wizard.TakeDamage(99, gunman.transform.position, gunman);
+        DownAllWizardsInTheEnemyTurn();
         var restart = Object.FindObjectOfType<RestartButton>();
         Game.Run(() => Managers.Turn.gameOver && restart.IsAvailable());
 
