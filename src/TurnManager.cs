@@ -1180,6 +1180,7 @@ public class TurnManager : SingletonSaveBehaviour {
       Managers.Save.LoadPreviewState();
       updatePlanSignal = true;
     }
+    currentPreview?.actor.SetPreviewPosition(Dev.nullVector); // the hover ended: plans are made against where the mover stands
     currentPreview = null;
   }
 

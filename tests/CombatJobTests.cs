@@ -52,11 +52,23 @@ public class CombatJobTests
         Game.Run(() => seer.gridPosition == to && WizardsReady());
     }
 
+    /// <summary>A left click on a wizard selects it.</summary>
+    static void Select(Wizard wizard)
+    {
+        Mouse.current.MoveTo(Managers.Camera.camera.WorldToScreenPoint(wizard.gridPosition.AsVector3()));
+        Game.Frames(2);
+        Mouse.current.Press("leftButton");
+        Game.Frames(1);
+        Mouse.current.Release("leftButton");
+        Game.Frames(2);
+    }
+
     /// <summary>Holds the cursor over a tile (the selected wizard's Move previews there), then takes it off the level.</summary>
-    static void Hover(GridPosition at)
+    static void Hover(GridPosition at, System.Action held = null)
     {
         Mouse.current.MoveTo(Managers.Camera.camera.WorldToScreenPoint(at.AsVector3()));
         Game.Frames(30);
+        held?.Invoke();
         Mouse.current.MoveTo(Vector2.zero);
         Game.Frames(30);
     }
@@ -104,19 +116,18 @@ public class CombatJobTests
     public void J18_AfterAMoveHoverTheGunmansPlanIsBackAndForeseeFiresIt()
     {
         Play("01 Standoff");
-        Mouse.current.MoveTo(Managers.Camera.camera.WorldToScreenPoint(witch.gridPosition.AsVector3()));
-        Game.Frames(2);
-        Mouse.current.Press("leftButton"); // selects the witch the gunman aims at
-        Game.Frames(1);
-        Mouse.current.Release("leftButton");
-        Game.Frames(2);
-        Hover(new GridPosition(5, 1)); // her Move previewed out of its line, without moving
-        var shot = Assert.IsType<PredictedShootWizard>(gunman.predictedAbility);
-        Assert.Same(witch, shot.plannedTarget);
+        Select(witch); // the witch the gunman aims at steps back in its line
+        RightClick(new GridPosition(3, 1));
+        Game.Run(() => witch.gridPosition == new GridPosition(3, 1) && WizardsReady());
+        Select(seer);
+        Person Aimed() => Assert.IsType<PredictedShootWizard>(gunman.predictedAbility).plannedTarget;
+        Hover(new GridPosition(3, 2), () => Assert.Same(seer, Aimed())); // the seer's Move previewed between them re-aims it at her
+        Assert.Same(witch, Aimed()); // the hover over, it aims where the wizards stand
         Assert.True(Managers.Turn.CanForesee());
         Game.Keys(UnityEngine.InputSystem.Key.Enter);
         Game.Run(() => Managers.Turn.ActionsForeseen());
         Assert.Equal(5, witch.currentHealth);
+        Assert.Equal(6, seer.currentHealth);
         Assert.Empty(Game.Errors);
     }
 
