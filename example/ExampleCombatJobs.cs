@@ -78,6 +78,8 @@ public static class ExampleCombatJobs
         for (var t = ui.commitButton.transform; t != null; t = t.parent) t.gameObject.SetActive(true);
         ui.commitButton.gameObject.AddComponent<RoundedPanel>();
         ui.commitButton.buttonArea = area;
+        ui.commitButton.notDoneText = "End Turn";
+        ui.commitButton.doneText = "Done";
     }
 
     /// <summary>A reinforcement door whose queue sends a cop through it at the end of each wizard turn.</summary>

@@ -66,6 +66,7 @@ public class CombatJobTests
     {
         Play("01 Standoff");
         Assert.True(Managers.Turn.CanForesee());
+        Assert.Equal("End Turn", Managers.UI.commitButton.myText.text);
 
         Game.Keys(UnityEngine.InputSystem.Key.Enter);
         Assert.Equal(TurnManager.States.predictedActions, Managers.Turn.state);
@@ -152,6 +153,8 @@ public class CombatJobTests
         Assert.False(Managers.Turn.LevelIsComplete()); // its objective: knock out all enemies
         foreach (var enemy in Lists.Enemies.ToList()) enemy.TakeDamage(99, enemy.transform.position, Lists.RealWizards[0]);
         Game.Run(() => Managers.Turn.LevelIsComplete() && Managers.UI.commitButton.IsAvailable());
+        Game.Frames(1);
+        Assert.Equal("Done", Managers.UI.commitButton.myText.text);
 
         Game.Keys(UnityEngine.InputSystem.Key.Enter); // Done: no confirmation on a completed level
         var advance = Managers.InGameMenu.levelEndPanel.advanceButton;
