@@ -42,11 +42,12 @@ public static class ExampleCampaign
     }
 
     /// <summary>The scene's music: a SceneMusic holding a blank clip, which MusicManager.StartMusicForScene plays.</summary>
-    public static void Music(string name)
+    public static SceneMusic Music(string name)
     {
         var scene = new GameObject("SceneMusic").AddComponent<SceneMusic>();
         scene.track = Clip(name);
         scene.looping = true;
+        return scene;
     }
 
     static AudioClip Clip(string name) => AudioClip.Create(name, 44100, 1, 44100, false);

@@ -82,11 +82,18 @@ public static class ExampleGame
 
     static void RegisterScenes()
     {
-        SceneManager.RegisterScene(MainMenuScene, () => { ExampleCampaign.Music("Title"); Creator(StageType.MainMenu); ExampleMetaJobs.BuildTitleOptions(ExampleToolsJobs.BuildTitlePanels(ExampleMenus.BuildTitleMenu())); });
+        SceneManager.RegisterScene(MainMenuScene, () => { TitleMusic(); Creator(StageType.MainMenu); ExampleMetaJobs.BuildTitleOptions(ExampleToolsJobs.BuildTitlePanels(ExampleMenus.BuildTitleMenu())); });
         SceneManager.RegisterScene(MetaMenuScene, () => { ExampleCampaign.Music("Hub"); Creator(StageType.MetaMenu); ExampleMenuJobs.BuildMetaMenu(); });
         SceneManager.RegisterScene(TitleCardScene, () => { ExampleCampaign.Music("Title Card"); Creator(StageType.TitleCard); });
         SceneManager.RegisterScene(OfficeScene, () => Creator(StageType.Gameplay));
         SceneManager.RegisterScene(DialogScene, () => { ExampleStoryJobs.BuildDialogScene(); ExampleCampaign.Music("Dialog"); Creator(StageType.Dialog); });
+    }
+
+    /// <summary>The title's music: no stage load starts it, so a MusicStarter plays the title's track as the scene starts.</summary>
+    static void TitleMusic()
+    {
+        var music = ExampleCampaign.Music("Title");
+        music.gameObject.AddComponent<Wizards.Music.MusicStarter>().track = music.track;
     }
 
     /// <summary>The EssentialsCreator every scene holds.</summary>
