@@ -316,16 +316,20 @@ public class MetaJobTests
         Assert.False(Managers.Progress.IsCharacterUnlocked(Seer));
     }
 
-    // J35: from the title menu's Options, the sound panel's arrow (shown with the pointer on its slider) changes the live volume and the local options file.
+    // J35: from the title menu's Options, the sound panel's arrow (shown with the pointer on its slider) changes the live
+    // volume (the title's music with it) and the local options file.
     [Fact]
     public void SoundOptionsChangeTheVolumeAndAreSaved()
     {
         Game.Boot();
         TitleOptions("Sound");
+        Assert.Equal("Title", Managers.Music.PlayingClipName);
+        var music = Object.FindObjectsOfType<Wizards.Music.MusicAudioSource>().Single(m => m.isPlaying).GetComponent<AudioSource>();
         var panel = Object.FindObjectOfType<SoundPanel>(true);
         Mouse.current.MoveTo(panel.master.transform.position);
         Click(panel.master.leftButton);
         Assert.Equal(0.9f, Managers.Sound.masterVolumeSetting, 3);
+        Game.Run(() => Mathf.Approximately(music.volume, 0.6f * 0.9f)); // the music's own setting times master, eased to
         Assert.Contains("masterVolume = 0.9", Text(SaveManager.localOptionsFile));
         Managers.Sound.masterVolumeSetting = 1;
         Assert.True(Managers.Save.LoadOptionsData());
