@@ -1,6 +1,7 @@
 // The level screen's own controls: the class panels in a column and the ability buttons in a row, each in a place of
 // its own (so the pointer reaches what is under it), and a column of buttons at the right (and the Foresee button's badges): Rewind, Restart (after
-// a game over), Reset Camera, Event Log (with the scrolling log it opens) and Quick Perks (in a flashback).
+// a game over), Reset Camera, Event Log (with the scrolling log it opens) and Quick Perks (in a flashback); the commentary
+// player.
 using UnityEngine;
 using UnityEngine.UI;
 using Wizards.UI;
@@ -22,6 +23,7 @@ public static class ExampleLevelHud
         HudButton<ResetCameraPositionButton>(column.transform, "RESET CAMERA", essentials);
         HudButton<LogButton>(column.transform, "Event Log", essentials);
         HudButton<QuickPerksButton>(column.transform, "PERKS", essentials);
+        CommentaryPlayer(essentials.GetComponentInChildren<TutorialBoxManager>(true));
 
         // The badges the hovered Foresee button numbers the foreseen actors with.
         var badge = ExamplePrefabs.UIPrefab<ActionButtonBadge>();
@@ -37,6 +39,27 @@ public static class ExampleLevelHud
         events.logPanel.gameObject.AddComponent<LayoutElement>();
         scroll.viewport = events.viewport;
         scroll.content = events.logPanel;
+    }
+
+    /// <summary>
+    /// The commentary player TutorialBoxManager shows while commentary plays, above the bottom of the screen: its title,
+    /// pictures and time left, and below them its Rewind, Play/Pause and Minimize buttons in a row.
+    /// </summary>
+    static void CommentaryPlayer(TutorialBoxManager boxes)
+    {
+        var go = new GameObject("CommentaryPlayerBox", typeof(RectTransform), typeof(VerticalLayoutGroup), typeof(ContentSizeFitter));
+        Host.MakePrefab(go);
+        var player = go.AddComponent<CommentaryPlayerBox>();
+        var content = Child(go.transform, "Content", true);
+        player.contentGroup = content.AddComponent<CanvasGroup>();
+        var row = Child(go.transform, "Buttons", true);
+        row.AddComponent<HorizontalLayoutGroup>();
+        player.rewindButton = HudButton<CommentaryPlayerButton>(row.transform, "Rewind", go);
+        player.playButton = HudButton<CommentaryPlayerButton>(row.transform, "Pause", go);
+        player.minimizeButton = HudButton<CommentaryPlayerButton>(row.transform, "Minimize", go);
+        Fill(player, content.transform, go.transform);
+        player.bottomOffset = new Vector2(0, 400);
+        boxes.commentaryPlayerPrefab = player;
     }
 
     static GameObject Place(GameObject go, Vector2 at)

@@ -350,7 +350,7 @@ public class LevelManager : SingletonSaveBehaviour
 
 	public void PlayDeveloperCommentary()
 	{
-		Managers.Music.PlayDeveloperCommentary(commentaryName);
+		if (Managers.Music.PlayDeveloperCommentary(commentaryName)) Managers.TutorialBox.CreateCommentaryPlayerBox();
 	}
 
 	public void ResetConfidenceGoals()

@@ -356,6 +356,13 @@ public class ToolsJobTests
             Mouse.current.Press("rightButton"); Game.Frames(1); Mouse.current.Release("rightButton"); Game.Frames(1);
             Game.Run(() => Managers.Music.CommentaryIsPlaying());
             Assert.True(tape == null); // picked up
+            var play = UnityEngine.Object.FindObjectOfType<CommentaryPlayerBox>().playButton;
+            Game.Run(() => play.IsAvailable());
+            Game.ClickAt(play.transform.position);
+            Assert.False(Managers.Music.CommentaryIsPlaying());
+            Assert.Equal("Play", play.myText.text);
+            Game.ClickAt(play.transform.position);
+            Assert.True(Managers.Music.CommentaryIsPlaying());
             Game.Skip();
             Game.Run(() => Managers.Level.currentFile.filename != "02 Office");
             Assert.False(Managers.Music.CommentaryIsPlaying());
