@@ -338,15 +338,20 @@ public class ToolsJobTests
         Assert.Empty(Game.Errors);
     }
 
-    // J47: with the commentary DLC and its option on, the Seer picks up the level's commentary tape: the level's
-    // commentary plays over the music, and it stops when the level ends.
+    // J47: the title's music plays; with the commentary DLC and its option on, the Seer picks up the level's commentary
+    // tape: the level's commentary plays over the music, the commentary player's button pauses and resumes it, and it
+    // stops when the level ends.
     [Fact]
     public void CommentaryTapePlaysTheLevelsCommentaryUntilTheLevelEnds()
     {
         Steamworks.SteamApps.TestOwnedDlc.Add(new Steamworks.AppId_t(4));
         try
         {
-            Game.PlayTo("Game_Example", "02 Office", () => Managers.Options.developerCommentary = true);
+            Game.PlayTo("Game_Example", "02 Office", () =>
+            {
+                Game.Run(() => Managers.Music.PlayingClipName == "Title");
+                Managers.Options.developerCommentary = true;
+            });
             Game.Run(() => Managers.Turn.ReadyToReceiveWizardOrders());
             Assert.Equal(ExampleToolsJobs.Commentary, Managers.Level.commentaryName);
             var tape = Assert.Single(Lists.Interactibles.OfType<CommentaryTape>());
