@@ -10,7 +10,7 @@ public static class ExampleLevels
     static readonly (string file, string name, string[] map)[] levels =
     {
         ("01 Lobby", "Lobby", new[] { "#######", "#...E.#", "#.....#", "#S.W..#", "#######" }),
-        ("02 Office", "Office", new[] { "#######", "#E...E#", "#.....#", "#..#..#", "#S...W#", "#######" }),
+        ("02 Office", "Office", new[] { "#######", "#E...E#", "#.....#", "#..#..#", "#SC..W#", "#######" }),
     };
 
     /// <summary>After Boot: loads the gameplay scene, lays out each level from the prefabs and saves it into the mission folder.</summary>
@@ -39,14 +39,15 @@ public static class ExampleLevels
     /// prefabs. '#' is a wall, facing out of the room (ArtFinisher moves a wall that faces a floor onto that floor,
     /// where this whole-cell wall would stand in the room); any other cell is floor (corridor floor for the cells in
     /// darkFloor) with what its letter names on it: 'S'/'W' the wizards, 'E' a cop, 'G' a gunman, 'O' a watcher,
-    /// 'T' a twitcher, 'D' an enemy door, 'P' a starting position, 'I' intel. The first row is the highest z; x0 is
-    /// the map's left edge.
+    /// 'T' a twitcher, 'D' an enemy door, 'P' a starting position, 'I' intel, 'C' a commentary tape (the level then names
+    /// its commentary). The first row is the highest z; x0 is the map's left edge.
     /// </summary>
     public static void Lay(string[] map, int x0 = 0, string darkFloor = "")
     {
         Managers.Level.DestroyLevelContents(false);
         Managers.Instructions.LoadTutorialsByName("None");
         Managers.Level.musicTrackName = ExampleCampaign.LevelTrack;
+        Managers.Level.commentaryName = string.Concat(map).Contains('C') ? ExampleToolsJobs.Commentary : "";
         ExampleGame.RunFrames(1);
         for (int row = 0; row < map.Length; row++)
             for (int x = 0; x < map[row].Length; x++)
@@ -58,7 +59,7 @@ public static class ExampleLevels
                 var placed = c switch
                 {
                     'S' => "Wizard Seer", 'W' => "Wizard Witch", 'E' => "Enemy Cop", 'G' => "Enemy Gunman", 'O' => "Enemy Watcher",
-                    'T' => "Enemy Twitcher", 'D' => "Enemy Door", 'P' => "Starting Position", 'I' => "Intel", _ => null,
+                    'T' => "Enemy Twitcher", 'D' => "Enemy Door", 'P' => "Starting Position", 'I' => "Intel", 'C' => "Commentary Tape", _ => null,
                 };
                 if (placed != null) Place(placed, at);
             }
