@@ -77,7 +77,10 @@ public static class ExampleToolsJobs
         // People walk through a closed door to breach it: its collider stops sight, not paths.
         var breach = Edge("Door", TileType.Door, "Doors");
         breach.GetComponent<BoxCollider>().isTrigger = true;
-        Fill(breach.gameObject.AddComponent<Door>(), breach.transform, breach.transform, 1);
+        var doorway = breach.gameObject.AddComponent<Door>();
+        // Like every interactible's use, a context ability (given where it can be used; analytics leaves it out).
+        doorway.abilityMaster = ExampleAssets.Asset<UseInteractibleSO>("Breach", a => { a.displayName = "Breach"; a.isContextAbility = true; });
+        Fill(doorway, breach.transform, breach.transform, 1);
         var door = Edge("Security Door", TileType.SecurityDoor, "Doors");
         var security = door.gameObject.AddComponent<SecurityDoor>();
         security.myCollider = door.GetComponent<BoxCollider>();
