@@ -30,7 +30,7 @@ public static class ExampleMetaJobs
         var seer = permanentEssentials.GetComponentInChildren<SaveManager>(true).saveablesList
             .Find(s => s.prefabName == "Wizard Seer").GetComponent<Person>().myArtPrefab.transform;
         Costume(seer, "Navy", 0, false, true);
-        Costume(seer, "Captain", 3, false, false);
+        Costume(seer, "Captain", 1, false, false); // the point a character earns in the campaign (Example Story's 02 Goals)
         Costume(seer, "Gala", 0, true, false);
 
         // The window, quality and frame settings the video panel applies, saved with the local options.

@@ -56,10 +56,7 @@ public class MetaJobTests
     /// <summary>The hub, by the title menu's Play and Chapter Select (past the first-launch screen).</summary>
     static MetaMenu Hub()
     {
-        Click(Object.FindObjectOfType<FirstLaunchMenuPanel>(true).playButton);
-        Game.Run(() => Managers.MainMenu.MenuMode == MenuMode.main);
-        Click(Object.FindObjectsOfType<MainMenuButton>(true).First(b => b.name == "Play"));
-        Click(Object.FindObjectOfType<PlayPanel>(true).missionSelectButton);
+        Click(Game.PlayPanel().missionSelectButton);
         Game.Run(() => Managers.MetaMenu != null && Managers.MetaMenu.currentScene == MetaMenu.MetaMenuScene.Chapter);
         return Managers.MetaMenu;
     }
@@ -172,16 +169,15 @@ public class MetaJobTests
 
     static OutfitCostumeEntry[] Costumes(OutfitsPanel panel) => panel.GetComponentsInChildren<OutfitCostumeEntry>();
 
-    // J30: in the hub's outfits tab, the Seer picked by click: a costume short of points is only previewed, then
-    // unlocked with the points and worn; another is re-selected and the unlocked one again. It is saved and worn in
-    // the next level.
+    // J30: in the hub's outfits tab, the Seer picked by click: a costume short of points is only previewed; with the
+    // points the developer panel's Add Confidence gives in a level (developer mode), it is unlocked and worn; another
+    // is re-selected and the unlocked one again. It is saved and worn in the next level.
     [Fact]
     public void ConfidencePointsUnlockACostumeThatIsSavedAndWornInTheLevel()
     {
         BootWithSeer();
         Managers.Progress.GetUnlockableByName("WitchCop").unlocked = true;
         StartSteam();
-        Managers.ConfidencePoints.AddPoints(Seer, 3);
         var panel = Outfits();
         Assert.Equal(CharacterNames.WitchCop, panel.selectedCharacter);
         Game.PointAndClick(panel.GetButtonForChar(Seer));
@@ -190,10 +186,22 @@ public class MetaJobTests
         Assert.Equal(new[] { "Navy", "Captain" }, Costumes(panel).Select(r => r.costume.saveName));
         var captain = Costumes(panel).Single(r => r.costume.saveName == "Captain");
         Assert.False(captain.Unlocked);
-        Click(captain.costumeButton); // not owned: only previewed
+        Click(captain.costumeButton); // no points yet: only previewed
         Assert.Equal("Navy", Managers.Characters.GetAssignedCostume(Seer));
+        Assert.False(captain.unlockButton.gameObject.activeSelf);
+
+        Click(Managers.MetaMenu.nextStageButton);
+        Game.Run(ExampleGame.InFirstTurn, 1500);
+        Game.Keys(Key.LeftCtrl, Key.G);
+        Game.Keys(Key.Escape);
+        Click(Managers.InGameMenu.mainPanel.developerOptionsButton);
+        Click(Object.FindObjectOfType<DeveloperPanel>(true).addConfidenceButton);
+        Game.QuitToTitle();
+        panel = Outfits();
+        Game.PointAndClick(panel.GetButtonForChar(Seer));
+        captain = Costumes(panel).Single(r => r.costume.saveName == "Captain");
         Click(captain.unlockButton);
-        Assert.Equal(0, Managers.ConfidencePoints.GetPoints(Seer));
+        Assert.Equal(4, Managers.ConfidencePoints.GetPoints(Seer)); // 5 given, 1 spent
         Assert.Equal("Captain", Managers.Characters.GetAssignedCostume(Seer));
         Click(Costumes(panel).Single(r => r.costume.saveName == "Navy").costumeButton);
         Assert.Equal("Navy", Managers.Characters.GetAssignedCostume(Seer));
