@@ -275,7 +275,7 @@ public static partial class Dev
 
     public static int LineCountStartingWith(string _path, string _start)
     {
-        return File.ReadLines(_path).Count(_line => _line.StartsWith(_start));
+        return File.ReadLines(_path).Count(_line => _line.TrimStart().StartsWith(_start));
     }
 
     #endregion

@@ -256,14 +256,16 @@ public class MenuJobTests
         Click(PlayPanel().missionSelectButton);
         Game.Run(() => Managers.InGameMenu.chapterSelectPanel.IsActive && Managers.InGameMenu.chapterSelectPanel.NewGameChapterSelect);
         var chapters = Managers.InGameMenu.chapterSelectPanel;
-        var polaroid = chapters.chapterLines[0].polaroids[0];
-        Assert.Equal("Game_Example", polaroid.myStage.stageID);
+        var polaroid = chapters.chapterLines[0].polaroids.Single(p => p.myStage?.stageID == "Game_TacticsExamples");
+        Assert.True(polaroid.isCompleted); // its mission checkpoint is taken
 
         Game.ClickPolaroid(polaroid);
         Click(chapters.confirmOverwriteButton);
-        Game.Run(ExampleGame.InFirstTurn);
-        Assert.Equal("Game_Example", Managers.Stage.currentStage.stageID);
+        Game.Run(() => Managers.Turn != null && Managers.Turn.IsWizardTurn() && Lists.RealWizards.Count > 0);
+        Assert.Equal("Game_TacticsExamples", Managers.Stage.currentStage.stageID);
         Assert.Equal(LevelManager.ReturnMode.Campaign, Managers.Level.returnMode);
-        Assert.DoesNotContain("completedStage", Progress);
+        Assert.Contains("completedStage[] = Game_MetaUnlocks", Progress);
+        Assert.DoesNotContain("completedStage[] = Game_TacticsExamples", Progress);
+        Assert.Empty(Game.Errors);
     }
 }

@@ -1885,8 +1885,8 @@ namespace Wizards.SaveSystem
 
 			if (File.Exists(fileName))
             {
-				// This counts raw lines that start with "completedStage[]". Each list entry is
-				// treated as one completed stage.
+				// This counts lines that start with "completedStage[]" after their indent. Each list
+				// entry is treated as one completed stage.
 				return Dev.LineCountStartingWith(fileName, "completedStage[]");
 			}
 
