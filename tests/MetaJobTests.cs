@@ -248,15 +248,17 @@ public class MetaJobTests
         Assert.Contains("unlocked[] = NavySeer", Text(SaveManager.progressFile));
     }
 
-    // J33: the credits map's choice (the Seer advises in Kalan) is saved, and the credits show its outcome only.
+    // J33: the credits map's choice (the Seer's second string: she retires to Liboli) is saved, and the credits show its outcome only.
     [Fact]
     public void CreditsShowTheOutcomeOfTheCreditsMapsChoice()
     {
-        Game.PlayTo(ExampleCampaign.CreditsStage);
+        Game.PlayTo(ExampleCampaign.CreditsMapStage);
+        Game.PlayCreditsMap("RetireToLiboli");
+        Game.Run(() => Object.FindObjectOfType<CreditsScroller>() != null, 1500);
         Assert.Contains("SeerConnection", Text(SaveManager.creditsMapFile));
         Game.Frames(2);
         var outcomes = Object.FindObjectsOfType<CreditsOutcome>(true);
-        Assert.Equal(new[] { "AdviseInKalan" }, outcomes.Where(o => o.gameObject.activeSelf).Select(o => o.mapItemName));
+        Assert.Equal(new[] { "RetireToLiboli" }, outcomes.Where(o => o.gameObject.activeSelf).Select(o => o.mapItemName));
         Assert.Equal(2, outcomes.Length);
         Assert.Empty(Game.Errors);
     }

@@ -1816,15 +1816,20 @@ namespace Wizards.SaveSystem
 						DataBlock block = DataBlock.CreateFromFileReader(reader);
 
 						// Connections are read from index 0 up and stop at the first missing
-						// index, up to a maximum of 100 per block. The result counts how many
-						// connections point at each destination map item.
+						// index, up to a maximum of 100 per block; an unconnected one (empty
+						// destination) is skipped. The result counts how many connections point
+						// at each destination map item.
 						for (int i = 0; i < 100; i++)
 						{
 							string connectionName = $"{blockname}Connection{i}destinationMapItem";
 							string value = block.GetValueOrDefault(connectionName, null);
-							if (string.IsNullOrEmpty(value))
+							if (value == null)
 							{
 								break;
+							}
+							if (value == "")
+							{
+								continue;
 							}
 
 							if (!toReturn.ContainsKey(value))
