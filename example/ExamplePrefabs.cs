@@ -34,6 +34,7 @@ public static class ExamplePrefabs
         typeof(SoundManager), typeof(MusicManager), typeof(FontManager), typeof(DialogSpeedSettings),
         typeof(InputManager), typeof(VirtualCursor), typeof(CursorManager), typeof(CameraManager), typeof(FadeManager),
         typeof(TimeManager), typeof(StatusItemManager), typeof(FeedbackManager), typeof(ScreenshotManager),
+        typeof(ConversationManager), // its saved flags live in the progress loaded at boot
     };
     // Made again in each scene: the level, its turns, controls and in-game UI.
     static readonly Type[] perScene =
@@ -43,8 +44,8 @@ public static class ExamplePrefabs
         typeof(EventManager), typeof(InstructionManager), typeof(ClickPriorityManager),
         typeof(GameSpeechManager), typeof(CasualSpeechManager), typeof(MissionGenManager), typeof(TurnPhaseGuideManager),
         typeof(TipsManager),
-        // Awake finds the scene's ConversationCanvas; OnEnable listens on the scene's MessageManager.
-        typeof(ConversationManager), typeof(TutorialBoxManager),
+        // OnEnable listens on the scene's MessageManager.
+        typeof(TutorialBoxManager),
     };
 
     public static GameObject BuildPermanentEssentials()

@@ -196,10 +196,19 @@ public class StoryJobTests
         Game.Run(() => choice.IsAvailable());
         Assert.True(choice.SimulateClick());
         Game.Run(() => { Click(); return Managers.Stage.IsStageCompleted("Dialog_Example"); }, 600);
-        // The progress saved as the stage completes holds the chosen branch's #livlives tag; the next mission's
-        // checkpoint keeps that save (the next scene's own ConversationManager starts without the flag).
+        // The chosen branch's #livlives tag is kept as the sparedliv flag: in the next mission's checkpoint, and in the
+        // progress saved once the next stage has been played and read back after a relaunch.
         Assert.Contains("savedFlag[] = sparedliv", File.ReadAllText(Directory.GetFiles(Game.SaveFolder, "*Game_MetaUnlocks*", SearchOption.AllDirectories).Single()));
+        Game.Run(() => Managers.Level?.currentFile.folder == "Meta Unlocks" && Lists.RealWizards.Count > 0 && Managers.Turn.IsWizardTurn(), 1500);
+        Game.Skip();
+        Game.Run(() => Managers.Stage.IsStageCompleted("Game_MetaUnlocks"), 1500);
+        Assert.Contains("savedFlag[] = sparedliv", Saved("Progress.txt"));
+        Assert.True(Managers.Conversation.ProgressFlagSet("sparedliv"));
         Assert.DoesNotContain(Game.Errors, e => e.Contains("Conversation"));
+        Host.Reset();
+        ExampleGame.Boot(Path.Combine(System.AppContext.BaseDirectory, "StreamingAssets"), Game.SaveFolder);
+        Game.Run(() => Managers.MainMenu != null && Managers.MainMenu.mainMenuLoaded);
+        Assert.True(Managers.Conversation.ProgressFlagSet("sparedliv"));
     }
 
     [Fact]

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using Ink.Runtime;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Wizards.People;
 using Wizards.SaveSystem;
 using Wizards.Stages;
@@ -141,6 +142,15 @@ namespace Wizards.Dialog
 			{
 				canvas = FindObjectOfType<ConversationCanvas>();
 			}
+			// Kept across scenes with the progress it saves: each scene's canvas and start delay are looked up as it loads.
+			SceneManager.sceneLoaded += (_scene, _mode) =>
+			{
+				if (_mode == LoadSceneMode.Single)
+				{
+					canvas = (IConversationCanvas)FindObjectOfType<ConversationCanvasCycler>() ?? FindObjectOfType<ConversationCanvas>();
+					Start();
+				}
+			};
 		}
 
 		private void Start()
