@@ -20,7 +20,7 @@ public static class Lists
     public static readonly List<SecurityDoor> SecurityDoors = new List<SecurityDoor>();
     public static readonly List<EnemyDoor> EnemyDoors = new List<EnemyDoor>();
     public static readonly List<Window> Windows = new List<Window>();
-    public static readonly List<Interactible> Interactibles = new List<Interactible>();
+    public static readonly HashSet<Interactible> Interactibles = new HashSet<Interactible>();
     public static readonly List<ControlTerminal> ControlTerminals = new List<ControlTerminal>();
     public static readonly List<ServerObjective> ServerObjectives = new List<ServerObjective>();
     public static readonly List<Grenade> Grenades = new List<Grenade>();

@@ -85,8 +85,9 @@ public class ToolsJobTests
     /// <summary>Every file under the shipped StreamingAssets with its text, to show that the editor wrote none of them.</summary>
     static string Shipped() => string.Join("\n", Directory.GetFiles(Application.streamingAssetsPath, "*", SearchOption.AllDirectories).OrderBy(f => f).Select(f => f + File.ReadAllText(f)));
 
-    // J37, J38: the editor opens a shipped level; renamed, its Save Custom Copy goes to the player's folder and leaves
-    // StreamingAssets as it was; Play plays that copy, and when it ends the editor comes back to it.
+    // J37, J38: the editor opens a shipped level (a developer's: 02 Office, whose commentary tape leaves at the level's
+    // start with commentary off); renamed, its Save Custom Copy goes to the player's folder and leaves StreamingAssets as
+    // it was; Play plays that copy, and when it ends the editor comes back to it.
     [Fact]
     public void EditorPlayButtonPlaysTheLevelAndReturnsToTheEditor()
     {
@@ -94,6 +95,12 @@ public class ToolsJobTests
         var shipped = Shipped();
         OpenEditor();
         Assert.Equal(LevelManager.defaultLevel, Managers.Level.currentFile);
+        Game.Keys(Key.LeftCtrl, Key.G); // a developer opens a campaign level
+        Press($"{Managers.Level.currentFile.folder} (Template)");
+        Press("Act 1");
+        Press(ExampleGame.Mission);
+        Press("02 Office.lvl");
+        Assert.Equal("02 Office", Managers.Level.currentFile.filename);
         Press("Level Settings");
         Type("TextLevelName", "Copy");
         Press("Save Custom Copy");
@@ -108,7 +115,6 @@ public class ToolsJobTests
         Assert.Equal(LevelManager.ReturnMode.LevelEditor, Managers.Level.returnMode);
         Assert.Null(Managers.Stage.currentStage);
 
-        Game.Keys(Key.LeftCtrl, Key.G);
         Game.Keys(Key.N);
         Game.Run(() => Mode.LevelEditor() && Managers.LevelEditor.on && Managers.Level.currentFile == level);
     }
