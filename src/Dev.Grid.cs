@@ -242,11 +242,11 @@ public static partial class Dev
     }
 
     /// <summary>
-    /// The floor object under the point.
+    /// The topmost floor or wall object standing on the point.
     /// </summary>
     public static GameObject GroundObjectAt(Vector3 _position)
     {
-        Collider _ground = CollidersStandingAt(_position, Layers.GroundLayerOnly).FirstOrDefault();
+        Collider _ground = CollidersStandingAt(_position, Layers.GroundLayerOnly | Layers.WallLayerOnly).FirstOrDefault();
         return _ground != null ? _ground.gameObject : null;
     }
 

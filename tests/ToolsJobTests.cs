@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using Wizards.LevelBuilding;
 using Wizards.SaveSystem;
 using Wizards.Steam;
 using Wizards.UI;
@@ -51,8 +52,10 @@ public class ToolsJobTests
 
     static string SaveFile(string pattern) => Directory.GetFiles(Game.SaveFolder, pattern, SearchOption.AllDirectories).SingleOrDefault();
 
-    // J37: from a new level, paint a row of walls (the button held while the pointer moves), name the level and save:
-    // the file is renamed "N name" and reloaded.
+    static PlaceholderTile[] Tiles(TileType type) => Managers.Level.levelContainer.GetComponentsInChildren<PlaceholderTile>().Where(t => t.type == type).ToArray();
+
+    // J37: from a new level, paint a row of walls (the button held while the pointer moves, a wall a cell), name the
+    // level and save: the file is renamed "N name" and reloaded.
     [Fact]
     public void EditorSavesAPaintedLevelUnderItsNumberAndName()
     {
@@ -66,6 +69,8 @@ public class ToolsJobTests
         Mouse.current.MoveTo(new Vector2(Screen.width / 2, Screen.height / 2));
         Game.Frames(1);
         Mouse.current.Press("rightButton");
+        Game.Frames(4);
+        Assert.Single(Tiles(TileType.Wall));
         for (int i = 1; i <= 20; i++) { Mouse.current.MoveTo(new Vector2(Screen.width / 2 + 10 * i, Screen.height / 2)); Game.Frames(1); }
         Mouse.current.Release("rightButton"); Game.Frames(1);
         Assert.True(Managers.LevelEditor.anythingChanged);
