@@ -590,7 +590,7 @@ public class LevelManager : SingletonSaveBehaviour
 
 	public void RebuildLevelTileStore()
 	{
-		levelTiles = new TileStorage(levelContainer.GetComponentsInChildren<PlaceholderTile>(true));
+		levelTiles = new TileStorage(levelContainer.GetComponentsInChildren<PlaceholderTile>());
 	}
 
 	/// <summary>

@@ -54,8 +54,17 @@ public class ToolsJobTests
 
     static PlaceholderTile[] Tiles(TileType type) => Managers.Level.levelContainer.GetComponentsInChildren<PlaceholderTile>().Where(t => t.type == type).ToArray();
 
+    static int Conflicts() => ((System.Collections.Generic.HashSet<GridPosition>)typeof(LevelEditor).GetField("conflictPositions", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Managers.LevelEditor)).Count;
+
+    static void RightClickAt(Vector2 point)
+    {
+        Mouse.current.MoveTo(point); Game.Frames(1);
+        Mouse.current.Press("rightButton"); Game.Frames(1); Mouse.current.Release("rightButton"); Game.Frames(1);
+    }
+
     // J37: from a new level, paint a row of walls (the button held while the pointer moves, a wall a cell), name the
-    // level and save: the file is renamed "N name" and reloaded.
+    // level and save: the file is renamed "N name" and reloaded. A Dark Floor clicked onto a floor is a conflict until
+    // the Delete tool removes one of them.
     [Fact]
     public void EditorSavesAPaintedLevelUnderItsNumberAndName()
     {
@@ -74,6 +83,18 @@ public class ToolsJobTests
         for (int i = 1; i <= 20; i++) { Mouse.current.MoveTo(new Vector2(Screen.width / 2 + 10 * i, Screen.height / 2)); Game.Frames(1); }
         Mouse.current.Release("rightButton"); Game.Frames(1);
         Assert.True(Managers.LevelEditor.anythingChanged);
+        Assert.Equal(0, Conflicts());
+
+        var spot = new Vector2(Screen.width / 2, Screen.height / 2 - 120);
+        Press("Floor");
+        RightClickAt(spot);
+        Press("Dark Floor");
+        RightClickAt(spot);
+        Assert.Equal(1, Conflicts());
+        Press("Delete");
+        RightClickAt(spot);
+        Assert.Single(Tiles(TileType.Floor).Concat(Tiles(TileType.DarkFloor)));
+        Assert.Equal(0, Conflicts());
         Press("Save");
 
         var saved = Managers.Level.currentFile;
