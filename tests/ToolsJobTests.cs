@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using Wizards.LevelBuilding;
 using Wizards.SaveSystem;
 using Wizards.Steam;
 using Wizards.UI;
@@ -51,8 +52,19 @@ public class ToolsJobTests
 
     static string SaveFile(string pattern) => Directory.GetFiles(Game.SaveFolder, pattern, SearchOption.AllDirectories).SingleOrDefault();
 
-    // J37: from a new level, paint a row of walls (the button held while the pointer moves), name the level and save:
-    // the file is renamed "N name" and reloaded.
+    static PlaceholderTile[] Tiles(TileType type) => Managers.Level.levelContainer.GetComponentsInChildren<PlaceholderTile>().Where(t => t.type == type).ToArray();
+
+    static int Conflicts() => ((System.Collections.Generic.HashSet<GridPosition>)typeof(LevelEditor).GetField("conflictPositions", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Managers.LevelEditor)).Count;
+
+    static void RightClickAt(Vector2 point)
+    {
+        Mouse.current.MoveTo(point); Game.Frames(1);
+        Mouse.current.Press("rightButton"); Game.Frames(1); Mouse.current.Release("rightButton"); Game.Frames(1);
+    }
+
+    // J37: from a new level, paint a row of walls (the button held while the pointer moves, a wall a cell), name the
+    // level and save: the file is renamed "N name" and reloaded. A Dark Floor clicked onto a floor is a conflict until
+    // the Delete tool removes one of them.
     [Fact]
     public void EditorSavesAPaintedLevelUnderItsNumberAndName()
     {
@@ -66,9 +78,23 @@ public class ToolsJobTests
         Mouse.current.MoveTo(new Vector2(Screen.width / 2, Screen.height / 2));
         Game.Frames(1);
         Mouse.current.Press("rightButton");
+        Game.Frames(4);
+        Assert.Single(Tiles(TileType.Wall));
         for (int i = 1; i <= 20; i++) { Mouse.current.MoveTo(new Vector2(Screen.width / 2 + 10 * i, Screen.height / 2)); Game.Frames(1); }
         Mouse.current.Release("rightButton"); Game.Frames(1);
         Assert.True(Managers.LevelEditor.anythingChanged);
+        Assert.Equal(0, Conflicts());
+
+        var spot = new Vector2(Screen.width / 2, Screen.height / 2 - 120);
+        Press("Floor");
+        RightClickAt(spot);
+        Press("Dark Floor");
+        RightClickAt(spot);
+        Assert.Equal(1, Conflicts());
+        Press("Delete");
+        RightClickAt(spot);
+        Assert.Single(Tiles(TileType.Floor).Concat(Tiles(TileType.DarkFloor)));
+        Assert.Equal(0, Conflicts());
         Press("Save");
 
         var saved = Managers.Level.currentFile;
@@ -85,8 +111,9 @@ public class ToolsJobTests
     /// <summary>Every file under the shipped StreamingAssets with its text, to show that the editor wrote none of them.</summary>
     static string Shipped() => string.Join("\n", Directory.GetFiles(Application.streamingAssetsPath, "*", SearchOption.AllDirectories).OrderBy(f => f).Select(f => f + File.ReadAllText(f)));
 
-    // J37, J38: the editor opens a shipped level; renamed, its Save Custom Copy goes to the player's folder and leaves
-    // StreamingAssets as it was; Play plays that copy, and when it ends the editor comes back to it.
+    // J37, J38: the editor opens a shipped level (a developer's: 02 Office, whose commentary tape leaves at the level's
+    // start with commentary off); renamed, its Save Custom Copy goes to the player's folder and leaves StreamingAssets as
+    // it was; Play plays that copy, and when it ends the editor comes back to it.
     [Fact]
     public void EditorPlayButtonPlaysTheLevelAndReturnsToTheEditor()
     {
@@ -94,6 +121,12 @@ public class ToolsJobTests
         var shipped = Shipped();
         OpenEditor();
         Assert.Equal(LevelManager.defaultLevel, Managers.Level.currentFile);
+        Game.Keys(Key.LeftCtrl, Key.G); // a developer opens a campaign level
+        Press($"{Managers.Level.currentFile.folder} (Template)");
+        Press("Act 1");
+        Press(ExampleGame.Mission);
+        Press("02 Office.lvl");
+        Assert.Equal("02 Office", Managers.Level.currentFile.filename);
         Press("Level Settings");
         Type("TextLevelName", "Copy");
         Press("Save Custom Copy");
@@ -108,7 +141,6 @@ public class ToolsJobTests
         Assert.Equal(LevelManager.ReturnMode.LevelEditor, Managers.Level.returnMode);
         Assert.Null(Managers.Stage.currentStage);
 
-        Game.Keys(Key.LeftCtrl, Key.G);
         Game.Keys(Key.N);
         Game.Run(() => Mode.LevelEditor() && Managers.LevelEditor.on && Managers.Level.currentFile == level);
     }
