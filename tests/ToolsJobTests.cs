@@ -143,6 +143,7 @@ public class ToolsJobTests
 
         Game.Keys(Key.N);
         Game.Run(() => Mode.LevelEditor() && Managers.LevelEditor.on && Managers.Level.currentFile == level);
+        Assert.Empty(Game.Errors);
     }
 
     /// <summary>From the editor: a new level in a mission titled "Roof Mission", opened in the workshop popup and sent with the given button.</summary>
