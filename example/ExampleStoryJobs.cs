@@ -36,6 +36,15 @@ public static class ExampleStoryJobs
         foreach (var field in typeof(TutorialBoxManager).GetFields())
             if (field.GetValue(boxes) is TutorialBox box) { box.gameObject.AddComponent<VerticalLayoutGroup>(); box.gameObject.AddComponent<ContentSizeFitter>(); }
 
+        // The tips' Previous and Next, side by side at the bottom right, each turning the tips its way.
+        var tips = essentials.GetComponentInChildren<TipsManager>(true);
+        foreach (var (button, turn, x) in new[] { (tips.prevButton, (UnityEngine.Events.UnityAction)tips.PreviousTip, 1500), (tips.nextButton, tips.NextTip, 1600) })
+        {
+            button.gameObject.SetActive(true);
+            ((RectTransform)button.transform).anchoredPosition = new Vector2(x, 100);
+            button.onClickEvent.AddListener(turn);
+        }
+
         var menu = essentials.GetComponentInChildren<InGameMenuManager>(true);
         var rating = Child(menu.transform, "LevelRatingPanel", true);
         rating.SetActive(false);

@@ -147,8 +147,10 @@ public static class ExampleToolsJobs
         var panel = go.AddComponent<Wizards.UI.WorkshopPanel>();
         var entry = ExamplePrefabs.UIPrefab<WorkshopPanelEntry>();
         foreach (var button in new[] { entry.playButton, entry.openWorkshopButton }) button.gameObject.SetActive(true);
+        ((RectTransform)entry.openWorkshopButton.transform).anchoredPosition = new Vector2(100, 0); // beside Play
         panel.customLevelEntryPrefab = entry.gameObject;
         Fill(panel, panel.transform, null);
+        ((RectTransform)panel.workshopItemPanel).anchoredPosition = new Vector2(300, 300); // the list apart from the panel's Open Workshop button
         return scene;
     }
 }

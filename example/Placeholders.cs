@@ -49,7 +49,8 @@ public static class Placeholders
     /// <summary>
     /// Fills the still-null serialized fields of target as Unity's serializer and a finished scene would:
     /// strings, lists, arrays and [Serializable] classes are never null; a reference to a component or
-    /// GameObject gets a blank child under owner (one already in root's hierarchy is used instead), a
+    /// GameObject gets a blank child under owner (one already in root's hierarchy is used instead, but a
+    /// button field gets a control of its own), a
     /// ScriptableObject a blank instance, a "...Prefab" field a prefab root of its own, other assets (clips, sprites, materials) a blank one. Placeholders
     /// are filled in turn, down to depth levels; placeholders of the game's own behaviours start inactive, and
     /// level objects (people, saved prefabs) and the fields the game sets itself get none.
@@ -94,7 +95,7 @@ public static class Placeholders
         {
             if (depth <= 0) return null;
             if (typeof(Wizards.Interactive.ActiveObject).IsAssignableFrom(type) || typeof(Wizards.SaveSystem.AbstractSaveBehaviour).IsAssignableFrom(type)) return null;
-            if (root != null && type.Assembly == typeof(Managers).Assembly) { var found = root.gameObject.GetComponentInChildren(type, true); if (found != null) return found; }
+            if (root != null && type.Assembly == typeof(Managers).Assembly && !typeof(Button).IsAssignableFrom(type)) { var found = root.gameObject.GetComponentInChildren(type, true); if (found != null) return found; }
             var go = Child(owner, name, true);
             // The game's own behaviours stand by inactive: they wake only if the game shows them.
             if (type.Assembly == typeof(Managers).Assembly) go.SetActive(false);

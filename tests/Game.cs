@@ -78,6 +78,13 @@ public static class Game
         Frames(1);
     }
 
+    /// <summary>Clicks a button with the mouse at its place once the game shows it.</summary>
+    public static void ClickAt(Button button)
+    {
+        Run(() => button.IsAvailable());
+        ClickAt(button.transform.position);
+    }
+
     /// <summary>Clicks a mission polaroid of the chapter select or the dreams once it is shown and takes clicks.</summary>
     public static void ClickPolaroid(MissionPolaroid polaroid)
     {

@@ -99,7 +99,9 @@ public class StoryJobTests
     {
         PlayStoryLevel("01 Briefing");
         Assert.Equal(3, Managers.Tips.thisLevelTips.Count); // the default tip and the level's two
-        Managers.Tips.NextTip();
+        Game.ClickAt(Managers.Tips.prevButton.transform.position); // refused at the first tip
+        Assert.Equal(0, Managers.Tips.tipIndex);
+        Game.ClickAt(Managers.Tips.nextButton);
         Assert.Equal("Punch the cop before he shoots.", Managers.Tips.text.text);
 
         var seer = Lists.RealWizards[0];

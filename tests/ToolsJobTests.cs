@@ -172,7 +172,9 @@ public class ToolsJobTests
         data.workshopFileVersion = version;
         Managers.Save.SaveMissionData(mine, data);
         Managers.Steam.UploadNewWorkshopItem(new WorkshopUploadData("Shared Mission", "Two rooms.", mine.FullFolderName, new byte[] { 1 }));
-        Game.Run(() => !Managers.Steam.WorkshopBusy);
+        Game.Run(() => !Managers.Steam.WorkshopBusy && Managers.Steam.overlayOpen);
+        Steamworks.SteamFriends.TestCloseOverlay(); // the player closes the item's page the upload showed
+        Game.Run(() => !Managers.Steam.overlayOpen);
 
         Click(UnityEngine.Object.FindObjectOfType<FirstLaunchMenuPanel>(true).playButton);
         Game.Run(() => Managers.MainMenu.MenuMode == MenuMode.main);
@@ -193,7 +195,7 @@ public class ToolsJobTests
     {
         var entry = DownloadSharedMission(SteamManager.workshopFileVersion);
         Assert.Equal("Shared Mission", entry.title.text);
-        Click(entry.openWorkshopButton);
+        Game.ClickAt(entry.openWorkshopButton);
         Game.Run(() => Managers.Steam.overlayOpen); // the item's page in the Steam overlay
         Game.Run(() => entry.playButton.myText.text == "Play");
         Click(entry.playButton);

@@ -3,7 +3,8 @@
 // true, Init false) unless a test sets SteamApps.TestLaunchedByOwner; calls queue their results, and SteamAPI.RunCallbacks delivers them to the registered
 // Callback<T>/CallResult<T> handlers. Achievements are kept locally and stored (StoreStats) in a file under
 // Application.persistentDataPath/SteamStandIn; workshop items (SteamUGC) are kept in folders there too.
-// DLC is not owned unless a test adds it to SteamApps.TestOwnedDlc.
+// DLC is not owned unless a test adds it to SteamApps.TestOwnedDlc. A web page opened in the overlay stays open until a test
+// closes it (SteamFriends.TestCloseOverlay).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -228,5 +229,7 @@ namespace Steamworks
         {
             Dispatch.Post(new GameOverlayActivated_t { m_bActive = 1 }, false);
         }
+        /// <summary>The player closes the overlay (a test's call, as Shift+Tab in Steam).</summary>
+        public static void TestCloseOverlay() => Dispatch.Post(new GameOverlayActivated_t { m_bActive = 0 }, false);
     }
 }
