@@ -29,16 +29,24 @@ public static class ExampleMenuJobs
         chapters.missionLevelsPopup.levelLinePrefab.playLevelButton.gameObject.SetActive(true); // a line's level, replayed alone
         chapters.chapterLines.Add(ChapterLine(chapters.transform, ExampleAssets.StageList.GetStagesByType(Wizards.Stages.StageType.Gameplay).Count()));
         chapters.actions = Reveal(chapters.transform, chapters.chapterLines[0]);
+        OnPopup(chapters.missionLevelsPopup.transform, chapters.closeLevelCardButton, chapters.levelCardMessageOKButton);
+        OnPopup(chapters.overwriteWarning.transform, chapters.confirmOverwriteButton, chapters.cancelOverwriteButton);
         var dreams = Panel<DreamsPanel>(host);
         dreams.missionLevelsPopup.levelLinePrefab = chapters.missionLevelsPopup.levelLinePrefab;
         dreams.dreamsLine = ChapterLine(dreams.transform, 0);
         dreams.provingGroundsLine = ChapterLine(dreams.transform, 1); // the example's dream is a proving ground
         dreams.actions = Reveal(dreams.transform, dreams.dreamsLine, dreams.provingGroundsLine);
+        OnPopup(dreams.missionLevelsPopup.transform, dreams.closeLevelCardButton, dreams.levelCardMessageOKButton);
         Panel<MissionSelectPanel>(host);
+        // The squad's slots in a column, each slot's characters in a row, and Start below them.
         var squad = Panel<MissionCharacterSelectPanel>(host);
         var slot = ExamplePrefabs.UIPrefab<MissionCharacterSelectSlot>();
         slot.characterButtonPrefab = ExamplePrefabs.UIPrefab<MissionCharacterSelectButton>().gameObject;
+        slot.characterButtonContainer.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
         squad.characterSelectPrefab = slot.gameObject;
+        ((RectTransform)squad.characterSelectContainer).anchoredPosition = new Vector2(700, 700);
+        squad.characterSelectContainer.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
+        ((RectTransform)squad.StartButton.transform).anchoredPosition = new Vector2(700, 300);
         var perks = Panel<PerksPanel>(host).perksByAbilityList;
         perks.AddComponent<CanvasGroup>();
         perks.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
@@ -69,11 +77,15 @@ public static class ExampleMenuJobs
         menu.perkSceneAsset = ExamplePrefabs.Scene(PerksScene);
         menu.outfitSceneAsset = ExamplePrefabs.Scene(OutfitScene);
         menu.mapSceneAsset = ExamplePrefabs.Scene(MapScene);
+        // The tabs in a row at the top; Next and the tips button (the pause menu) beside them, shown also beside the
+        // locked panel that replaces the tabs while perks or the map hold the player.
         menu.buttonPanel = Child(go.transform, "Tabs", true);
+        ((RectTransform)menu.buttonPanel.transform).anchoredPosition = new Vector2(300, 1000);
+        menu.buttonPanel.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
         foreach (var field in new[] { "perkButton", "mapButton", "outfitButton", "chatButton", "chapterButton", "dreamsButton" })
             menu.Set(field, Tab<MetaMenuButton>(menu.buttonPanel.transform, field));
-        // Next stays shown beside the locked panel that replaces the tabs while perks or the map hold the player.
-        menu.nextStageButton = Tab<MetaMenuNextStageButton>(go.transform, "nextStageButton");
+        menu.nextStageButton = Tab<MetaMenuNextStageButton>(go.transform, "nextStageButton", new Vector2(1100, 1000));
+        Tab<ObjectiveHintButton>(go.transform, "Menu", new Vector2(1000, 1000));
         Fill(menu, go.transform, null);
         return menu;
     }
@@ -107,9 +119,20 @@ public static class ExampleMenuJobs
         return list;
     }
 
-    static T Tab<T>(Transform parent, string name) where T : Button
+    /// <summary>A popup's buttons (the level card's close and message OK, the overwrite warning's confirm and cancel) stand on it in a row above its middle, shown with it.</summary>
+    static void OnPopup(Transform popup, params MainMenuButton[] buttons)
+    {
+        for (int i = 0; i < buttons.Length; i++)
+        {
+            buttons[i].transform.SetParent(popup, false);
+            ((RectTransform)buttons[i].transform).anchoredPosition = new Vector2(100 * (i + 1), 200);
+        }
+    }
+
+    static T Tab<T>(Transform parent, string name, Vector2? at = null) where T : Button
     {
         var go = Child(parent, name, true);
+        if (at != null) ((RectTransform)go.transform).anchoredPosition = at.Value;
         go.AddComponent<RoundedPanel>();
         var button = go.AddComponent<T>();
         Fill(button, go.transform, null, 1);

@@ -190,7 +190,7 @@ public static class Game
                 Run(() => Managers.Stage.currentStage != stage, 1500);
                 return;
         }
-        Click(Managers.MetaMenu.nextStageButton);
+        ClickAt(Managers.MetaMenu.nextStageButton);
         Run(() => Managers.Stage.currentStage != stage, 1500);
     }
 

@@ -121,26 +121,29 @@ public class MenuJobTests
 
     static bool SubSceneShown(string scene) => SceneManager.GetSceneByName(scene).GetRootGameObjects().All(r => r.activeSelf);
 
+    // J6: in the hub, each tab and the tips button beside them (the pause menu) clicked with the mouse at its place
+    // (Next at its place leaves each hub stage of Game.PlayTo).
     [Fact]
-    public void J6_TheHubsTabsShowTheirSubScenesAndNextLoadsTheNextStage()
+    public void J6_TheHubsTabsShowTheirSubScenesAndTheTipsButtonOpensThePauseMenu()
     {
-        Game.Boot();
-        Click(PlayPanel().missionSelectButton);
-        Game.Run(() => Managers.MetaMenu != null && Managers.MetaMenu.currentScene == MetaMenu.MetaMenuScene.Chapter);
-        Assert.Equal(MenuMode.newGameChapterSelect, Managers.InGameMenu.MenuMode);
+        FinishCampaign();
         var hub = Managers.MetaMenu;
-
-        Click(hub.perkButton);
+        Game.ClickAt(hub.perkButton);
         Assert.Equal(MenuMode.perks, Managers.InGameMenu.MenuMode);
         Assert.True(SubSceneShown(ExampleMenuJobs.PerksScene));
-        Click(hub.outfitButton);
+        Game.ClickAt(hub.outfitButton);
         Assert.Equal(MenuMode.outfits, Managers.InGameMenu.MenuMode);
         Assert.True(SubSceneShown(ExampleMenuJobs.OutfitScene));
         Assert.False(SubSceneShown(ExampleMenuJobs.PerksScene));
+        Game.ClickAt(hub.chapterButton);
+        Assert.Equal(MenuMode.chapterSelect, Managers.InGameMenu.MenuMode);
 
-        Click(hub.nextStageButton);
-        Game.Run(ExampleGame.InFirstTurn);
-        Assert.Equal("Game_Example", Managers.Stage.currentStage.stageID);
+        Game.ClickAt(UnityEngine.Object.FindObjectOfType<ObjectiveHintButton>());
+        Game.Run(() => Managers.InGameMenu.mainPanel.IsActive);
+        Assert.True(Managers.Tips.panel.HasBorder); // the tips highlighted
+        Click(Managers.InGameMenu.mainPanel.menuButton);
+        Game.Run(() => Managers.MainMenu != null && Managers.MainMenu.mainMenuLoaded);
+        Assert.Empty(Game.Errors);
     }
 
     [Fact]
@@ -155,7 +158,7 @@ public class MenuJobTests
         Game.ClickPolaroid(chapters.chapterLines[0].polaroids.Single(p => p.myStage?.stageID == "Game_Example"));
         Click(chapters.missionLevelsPopup.playAllButton);
         Game.Run(() => Managers.InGameMenu.MenuMode == MenuMode.missionCharacterSelect && Level == "01 Lobby");
-        Click(Managers.InGameMenu.GetComponentInChildren<MissionCharacterSelectPanel>(true).StartButton);
+        Game.ClickAt(Managers.InGameMenu.GetComponentInChildren<MissionCharacterSelectPanel>(true).StartButton);
         Game.Run(ExampleGame.InFirstTurn);
         Assert.Equal(LevelManager.ReturnMode.FlashbackMission, Managers.Level.returnMode);
         Assert.Contains("completedStage[] = Game_Example", Progress);
@@ -187,14 +190,30 @@ public class MenuJobTests
         Assert.Equal(1, Managers.Progress.GetNewMissionCount());
         var polaroid = Managers.DreamsPanel.provingGroundsLine.polaroids.Single();
         Assert.Equal(ExampleMenuJobs.Dream, polaroid.myDreamMission.folder);
+        var close = Managers.DreamsPanel.closeLevelCardButton;
+        Game.ClickAt(close.transform.position); // no card open: its close button is not there
+        Game.ClickPolaroid(polaroid);
+        Game.ClickAt(close);
+        Game.Run(() => Managers.DreamsPanel.Interactive); // the card closed
         Game.ClickPolaroid(polaroid);
         Click(Managers.DreamsPanel.missionLevelsPopup.playAllButton);
         Game.Run(() => Managers.InGameMenu.MenuMode == MenuMode.missionCharacterSelect);
-        Click(Managers.InGameMenu.GetComponentInChildren<MissionCharacterSelectPanel>(true).StartButton);
+
+        // Slot 1's other character, then Start, each clicked at its place.
+        var squad = Managers.InGameMenu.GetComponentInChildren<MissionCharacterSelectPanel>(true);
+        Game.Run(() => squad.IsActive);
+        var slot = squad.GetComponentsInChildren<MissionCharacterSelectSlot>()[0];
+        var characters = Managers.Characters.UnlockedCharacterList.ToList();
+        var other = characters.First(c => c != slot.selectedCharacter);
+        Game.ClickAt(slot.GetComponentsInChildren<MissionCharacterSelectButton>()[characters.IndexOf(other)]);
+        Assert.Equal(other, slot.selectedCharacter);
+        Game.ClickAt(squad.StartButton);
         Game.Run(() => Managers.Turn.IsWizardTurn() && Lists.RealWizards.Count > 0);
         Assert.Equal(ExampleMenuJobs.Dream, Managers.Level.currentFile.folder);
         Assert.Equal(LevelManager.ReturnMode.FlashbackMission, Managers.Level.returnMode);
         Assert.Equal(Managers.Level.currentFile.GetSaveDataString(), Managers.Level.replacementLevelName);
+        Assert.All(Lists.RealWizards, w => Assert.Equal(other, w.classSO.character));
+        Assert.Empty(Game.Errors);
     }
 
     [Fact]
