@@ -72,7 +72,9 @@ public static class ExampleMetaJobs
         entry.mouseBinding = BindingButton(go.transform, "Mouse");
         entry.keyboardBinding = BindingButton(go.transform, "Keyboard");
         entry.GamepadBinding = BindingButton(go.transform, "Gamepad");
-        Panel<RebindControlsPanel>(scene.transform).entryPrefab = entry;
+        var rebind = Shown(Panel<RebindControlsPanel>(scene.transform));
+        rebind.entryPrefab = entry;
+        ((RectTransform)rebind.resetButton.transform).anchoredPosition = new Vector2(300, 300); // Reset apart from the entries
         Panel<SoundPanel>(scene.transform);
         BuildOptionsMenu(scene);
     }

@@ -433,7 +433,7 @@ public class MetaJobTests
         Assert.Equal("<Keyboard>/y", Managers.Input.GetBindingForDevice("Screenshot", InputManager.Device.Keyboard)?.effectivePath);
         Assert.Contains("controlOverride[] = Screenshot:<Keyboard>/y", Text(SaveManager.localOptionsFile));
 
-        Managers.Input.ResetControls();
+        Game.ClickAt(Object.FindObjectOfType<RebindControlsPanel>().resetButton);
         Assert.Equal("<Keyboard>/t", Managers.Input.GetBindingForDevice("Screenshot", InputManager.Device.Keyboard)?.effectivePath);
         File.WriteAllText(SaveManager.localOptionsFile, "<InputMapping>\n  controlOverride[] = Screenshot:<Keyboard>/y\n</InputMapping>\n");
         Assert.True(Managers.Save.LoadOptionsData());
