@@ -18,7 +18,9 @@ public static class ExampleMenuJobs
     {
         BuildDream(ExampleGame.PermanentEssentials);
         var host = essentials.GetComponentInChildren<InGameMenuManager>(true).transform;
-        Panel<MainMenuPanel>(host);
+        var pause = Panel<MainMenuPanel>(host); // the pause menu: its buttons in a column, each in its own place
+        ((RectTransform)pause.transform).anchoredPosition = new Vector2(900, 900);
+        pause.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
         var end = Panel<LevelEndPanel>(host);
         end.portraitPrefab = ExamplePrefabs.UIPrefab<LevelEndCharacterPortrait>().gameObject;
         end.objectivePrefab = ExamplePrefabs.UIPrefab<LevelEndObjectiveResult>().gameObject;

@@ -45,6 +45,8 @@ public static class ExampleMenus
     {
         var go = Child(parent, name, true);
         go.SetActive(false);
+        ((RectTransform)go.transform).anchoredPosition = new Vector2(900, 900); // its buttons in a column, each in its own place
+        go.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
         return go.AddComponent<T>();
     }
 
