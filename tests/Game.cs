@@ -119,7 +119,7 @@ public static class Game
     {
         Keys(Key.Escape);
         Run(() => Managers.InGameMenu.mainPanel.IsActive);
-        Click(Managers.InGameMenu.mainPanel.skipLevelButton);
+        ClickAt(Managers.InGameMenu.mainPanel.skipLevelButton);
     }
 
     /// <summary>The pause menu's Menu button: back to the title menu.</summary>
@@ -127,7 +127,7 @@ public static class Game
     {
         Keys(Key.Escape);
         Run(() => Managers.InGameMenu.mainPanel.IsActive);
-        Click(Managers.InGameMenu.mainPanel.menuButton);
+        ClickAt(Managers.InGameMenu.mainPanel.menuButton);
         Run(() => Managers.MainMenu != null && Managers.MainMenu.mainMenuLoaded);
     }
 
@@ -135,13 +135,13 @@ public static class Game
     public static Wizards.UI.PlayPanel PlayPanel()
     {
         if (Wizards.UI.MenuHelper.GetMode() == Wizards.UI.MenuMode.privacyFirstLaunch)
-            Click(UnityEngine.Object.FindObjectOfType<Wizards.UI.FirstLaunchMenuPanel>(true).playButton);
-        Click(UnityEngine.Object.FindObjectsOfType<Wizards.UI.MainMenuButton>().First(b => b.name == "Play"));
+            ClickAt(UnityEngine.Object.FindObjectOfType<Wizards.UI.FirstLaunchMenuPanel>(true).playButton);
+        ClickAt(UnityEngine.Object.FindObjectsOfType<Wizards.UI.MainMenuButton>().First(b => b.name == "Play"));
         return UnityEngine.Object.FindObjectOfType<Wizards.UI.PlayPanel>(true);
     }
 
     /// <summary>The title menu's Continue (past the first-launch privacy screen, then Play).</summary>
-    public static void Continue() => Click(PlayPanel().playButton);
+    public static void Continue() => ClickAt(PlayPanel().playButton);
 
     /// <summary>True once the current stage has loaded and waits for the player.</summary>
     static bool StageReady()

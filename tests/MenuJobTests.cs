@@ -37,9 +37,9 @@ public class MenuJobTests
     /// <summary>Skips both levels of the example mission from the pause menu: the campaign moves to its dialog stage.</summary>
     static void SkipMission()
     {
-        Click(PauseMenu().skipLevelButton);
+        Game.ClickAt(PauseMenu().skipLevelButton);
         Game.Run(() => Level == "02 Office" && ExampleGame.InFirstTurn());
-        Click(PauseMenu().skipLevelButton);
+        Game.ClickAt(PauseMenu().skipLevelButton);
         Game.Run(() => Managers.Stage.currentStage?.stageID == "Dialog_Example" && Scene == ExampleGame.DialogScene && Mode.Dialogue());
     }
 
@@ -65,7 +65,7 @@ public class MenuJobTests
         StartCampaign();
         SkipMission();
         Reboot();
-        Click(PlayPanel().playButton);
+        Game.ClickAt(PlayPanel().playButton);
         Game.Run(() => Scene == ExampleGame.DialogScene);
         Assert.Equal("Dialog_Example", Managers.Stage.currentStage.stageID);
         Assert.True(Managers.Stage.IsStageCompleted("Game_Example"));
@@ -82,7 +82,7 @@ public class MenuJobTests
         Assert.True(Mode.Game());
 
         var wizard = Lists.RealWizards[0];
-        Click(PauseMenu().restartButton);
+        Game.ClickAt(PauseMenu().restartButton);
         Game.Run(() => wizard == null && ExampleGame.InFirstTurn());
         Assert.Equal("01 Lobby", Level);
         Assert.True(Mode.Game());
@@ -141,7 +141,7 @@ public class MenuJobTests
         Game.ClickAt(UnityEngine.Object.FindObjectOfType<ObjectiveHintButton>());
         Game.Run(() => Managers.InGameMenu.mainPanel.IsActive);
         Assert.True(Managers.Tips.panel.HasBorder); // the tips highlighted
-        Click(Managers.InGameMenu.mainPanel.menuButton);
+        Game.ClickAt(Managers.InGameMenu.mainPanel.menuButton);
         Game.Run(() => Managers.MainMenu != null && Managers.MainMenu.mainMenuLoaded);
         Assert.Empty(Game.Errors);
     }
@@ -226,7 +226,7 @@ public class MenuJobTests
 
         FinishCampaign();
         Reboot();
-        Click(PlayPanel().playButton);
+        Game.ClickAt(PlayPanel().playButton);
         Game.Run(() => Managers.MetaMenu != null && Managers.InGameMenu.MenuMode == MenuMode.chapterSelect);
         Assert.Null(Managers.Stage.currentStage);
     }
@@ -246,7 +246,7 @@ public class MenuJobTests
         Assert.Equal("Restart Scene", menu.restartButton.myText.text);
         Assert.Equal("Skip Scene", menu.skipLevelButton.myText.text);
 
-        Click(menu.menuButton);
+        Game.ClickAt(menu.menuButton);
         Game.Run(() => Managers.MainMenu != null && Managers.MainMenu.mainMenuLoaded);
         Assert.Equal(ExampleGame.MainMenuScene, Scene);
         Assert.Equal(MenuMode.main, Managers.MainMenu.MenuMode);
@@ -257,13 +257,13 @@ public class MenuJobTests
     {
         Game.Boot();
         if (MenuHelper.GetMode() == MenuMode.privacyFirstLaunch)
-            Click(UnityEngine.Object.FindObjectOfType<FirstLaunchMenuPanel>(true).playButton);
-        Click(Managers.MainMenu.quitButton);
+            Game.ClickAt(UnityEngine.Object.FindObjectOfType<FirstLaunchMenuPanel>(true).playButton);
+        Game.ClickAt(Managers.MainMenu.quitButton);
         Assert.True(Host.QuitRequested);
 
         StartCampaign();
         Assert.False(Host.QuitRequested);
-        Click(PauseMenu().quitButton);
+        Game.ClickAt(PauseMenu().quitButton);
         Assert.True(Host.QuitRequested);
     }
 
@@ -272,7 +272,7 @@ public class MenuJobTests
     {
         FinishCampaign();
         Reboot();
-        Click(PlayPanel().missionSelectButton);
+        Game.ClickAt(PlayPanel().missionSelectButton);
         Game.Run(() => Managers.InGameMenu.chapterSelectPanel.IsActive && Managers.InGameMenu.chapterSelectPanel.NewGameChapterSelect);
         var chapters = Managers.InGameMenu.chapterSelectPanel;
         var polaroid = chapters.chapterLines[0].polaroids.Single(p => p.myStage?.stageID == "Game_TacticsExamples");

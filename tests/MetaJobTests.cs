@@ -43,8 +43,8 @@ public class MetaJobTests
     {
         var firstLaunch = Object.FindObjectOfType<FirstLaunchMenuPanel>(true);
         Game.Run(() => firstLaunch.IsActive);
-        Click(firstLaunch.playButton);
-        Click(Named("Options"));
+        Game.ClickAt(firstLaunch.playButton);
+        Game.ClickAt(Named("Options"));
         Click(Named(panel));
     }
 
@@ -56,7 +56,7 @@ public class MetaJobTests
     /// <summary>The hub, by the title menu's Play and Chapter Select (past the first-launch screen).</summary>
     static MetaMenu Hub()
     {
-        Click(Game.PlayPanel().missionSelectButton);
+        Game.ClickAt(Game.PlayPanel().missionSelectButton);
         Game.Run(() => Managers.MetaMenu != null && Managers.MetaMenu.currentScene == MetaMenu.MetaMenuScene.Chapter);
         return Managers.MetaMenu;
     }
@@ -194,7 +194,7 @@ public class MetaJobTests
         Game.Run(ExampleGame.InFirstTurn, 1500);
         Game.Keys(Key.LeftCtrl, Key.G);
         Game.Keys(Key.Escape);
-        Click(Managers.InGameMenu.mainPanel.developerOptionsButton);
+        Game.ClickAt(Managers.InGameMenu.mainPanel.developerOptionsButton);
         Click(Object.FindObjectOfType<DeveloperPanel>(true).addConfidenceButton);
         Game.QuitToTitle();
         panel = Outfits();

@@ -158,7 +158,7 @@ public class StoryJobTests
     public void J25_ALevelRatingIsStoredInRatingsAndShownNextTime()
     {
         Game.Boot();
-        Click(Object.FindObjectOfType<FirstLaunchMenuPanel>(true).playButton); // consent, on the first launch
+        Game.ClickAt(Object.FindObjectOfType<FirstLaunchMenuPanel>(true).playButton); // consent, on the first launch
         ExampleGame.NewGame();
         Game.Run(ExampleGame.InFirstTurn, 1500);
         var level = Managers.Level.currentFile.MetricName;
@@ -172,7 +172,7 @@ public class StoryJobTests
         Game.Run(() => Managers.Level.currentFile.filename == "02 Office" && ExampleGame.InFirstTurn(), 1500);
 
         Game.Keys(Key.Escape); // to the title menu, and a new game: the same level again shows the stored rating
-        Click(Managers.InGameMenu.mainPanel.menuButton);
+        Game.ClickAt(Managers.InGameMenu.mainPanel.menuButton);
         Game.Run(() => Managers.MainMenu != null && Managers.MainMenu.mainMenuLoaded);
         ExampleGame.NewGame();
         Game.Run(ExampleGame.InFirstTurn, 1500);

@@ -16,7 +16,7 @@ public class ToolsJobTests
 
     static void OpenEditor()
     {
-        Click(Game.PlayPanel().levelEditorButton);
+        Game.ClickAt(Game.PlayPanel().levelEditorButton);
         Game.Run(() => Managers.LevelEditor.on && Mode.LevelEditor());
         Game.Frames(2);
     }
@@ -209,7 +209,7 @@ public class ToolsJobTests
         Steamworks.SteamFriends.TestCloseOverlay(); // the player closes the item's page the upload showed
         Game.Run(() => !Managers.Steam.overlayOpen);
 
-        Click(UnityEngine.Object.FindObjectOfType<FirstLaunchMenuPanel>(true).playButton);
+        Game.ClickAt(UnityEngine.Object.FindObjectOfType<FirstLaunchMenuPanel>(true).playButton);
         Game.Run(() => Managers.MainMenu.MenuMode == MenuMode.main);
         Click(UnityEngine.Object.FindObjectsOfType<MainMenuButton>(true).First(b => b.name == "Play"));
         Click(UnityEngine.Object.FindObjectsOfType<MainMenuButton>(true).First(b => b.name == "Workshop Levels"));
@@ -269,9 +269,9 @@ public class ToolsJobTests
         Boot();
         Game.Run(() => Managers.MainMenu.MenuMode == MenuMode.privacyFirstLaunch && Managers.Analytics.DataCollectionEnabled);
         Assert.Contains("dataCollectionStatus = enabled", File.ReadAllText(SaveFile("Options.txt")));
-        Click(UnityEngine.Object.FindObjectOfType<FirstLaunchMenuPanel>(true).playButton);
+        Game.ClickAt(UnityEngine.Object.FindObjectOfType<FirstLaunchMenuPanel>(true).playButton);
         FirstTurn();
-        Click(PauseMenu().menuButton);
+        Game.ClickAt(PauseMenu().menuButton);
         Game.Frames(2);
         var events = File.ReadAllText(Unity.Services.Analytics.AnalyticsService.EventsFile);
         Assert.Contains("level_complete", events);
@@ -290,7 +290,7 @@ public class ToolsJobTests
         Game.Frames(2);
         Assert.NotEmpty(Directory.GetFiles(Managers.Save.screenshotDirectory, "*.png"));
 
-        Click(PauseMenu().bugReportButton);
+        Game.ClickAt(PauseMenu().bugReportButton);
         var form = UnityEngine.Object.FindObjectOfType<FeedbackPanel>(true);
         Game.Run(() => form.IsActive && Managers.Feedback.Ready && !Managers.Screenshot.ScreenshotPending && form.typeButton.IsAvailable());
         Assert.False(form.sendButton.SimulateClick()); // no title yet
@@ -353,7 +353,7 @@ public class ToolsJobTests
 
         Game.Keys(Key.LeftCtrl, Key.G);
         Assert.True(Managers.Debug.DeveloperMode());
-        Click(PauseMenu().developerOptionsButton);
+        Game.ClickAt(PauseMenu().developerOptionsButton);
         var panel = UnityEngine.Object.FindObjectOfType<DeveloperPanel>(true);
         Game.Run(() => panel.IsActive);
         foreach (var label in new[] { "Hide Objectives", "Hide HUD", "Hide Everything", "Show Everything" })
@@ -506,8 +506,8 @@ public class ToolsJobTests
     {
         Boot();
         Game.Run(() => Managers.MainMenu.MenuMode == MenuMode.privacyFirstLaunch && Managers.Analytics.DataCollectionEnabled);
-        Click(UnityEngine.Object.FindObjectOfType<FirstLaunchMenuPanel>(true).playButton);
-        Click(Named("Options"));
+        Game.ClickAt(UnityEngine.Object.FindObjectOfType<FirstLaunchMenuPanel>(true).playButton);
+        Game.ClickAt(Named("Options"));
         Click(UnityEngine.Object.FindObjectOfType<OptionsPanel>(true).privacyOptionsButton);
         var privacy = UnityEngine.Object.FindObjectsOfType<PrivacyMenuPanel>(true).Single(p => !(p is FirstLaunchMenuPanel));
         Click(privacy.dataCollectionToggle);
@@ -515,7 +515,7 @@ public class ToolsJobTests
         Assert.Contains("dataCollectionStatus = disabled", File.ReadAllText(SaveFile("Options.txt")));
         Click(privacy.dataPrivacyLinkButton);
         FirstTurn();
-        Click(PauseMenu().menuButton);
+        Game.ClickAt(PauseMenu().menuButton);
         Game.Frames(2);
         Assert.False(File.Exists(Unity.Services.Analytics.AnalyticsService.EventsFile));
         Assert.Empty(Game.Errors);
