@@ -172,6 +172,8 @@ public static class ExampleMetaJobs
     {
         var go = Child(parent, typeof(T).Name, true);
         go.SetActive(false);
+        ((RectTransform)go.transform).anchoredPosition = new Vector2(900, 900); // its buttons in a column, each in its own place
+        go.AddComponent<VerticalLayoutGroup>();
         var panel = go.AddComponent<T>();
         Fill(panel, panel.transform, null);
         return panel;

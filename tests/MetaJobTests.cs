@@ -45,7 +45,7 @@ public class MetaJobTests
         Game.Run(() => firstLaunch.IsActive);
         Game.ClickAt(firstLaunch.playButton);
         Game.ClickAt(Named("Options"));
-        Click(Named(panel));
+        Game.ClickAt(Named(panel));
     }
 
     /// <summary>The live Seers in the loaded level.</summary>
@@ -361,15 +361,15 @@ public class MetaJobTests
             Click(video.applyButton);
             Assert.Equal(FullScreenMode.Windowed, Screen.fullScreenMode);
             Game.Run(() => Text(SaveManager.localOptionsFile).Contains("fullscreen = Windowed"));
-            Click(Named("Back"));
+            Game.ClickAt(Named("Back"));
 
-            Click(Named("Difficulty"));
+            Game.ClickAt(Named("Difficulty"));
             var difficulty = Object.FindObjectOfType<DifficultyOptionsPanel>(true);
             Click(Object.FindObjectsOfType<DifficultyModeButton>(true).Single(b => b.difficultyMode == Difficulty.Mode.hard));
             Click(difficulty.acceptButton);
             Assert.Equal(Difficulty.Mode.hard, Managers.Options.difficultyMode);
             Assert.Contains("difficultyMode = hard", Text(SaveManager.localOptionsFile));
-            Click(Named("Difficulty"));
+            Game.ClickAt(Named("Difficulty"));
             Click(Object.FindObjectsOfType<EnemyDamageButton>(true).Single(b => b.settingValue == Difficulty.EnemyDamage.normal));
             Assert.Equal(Difficulty.Mode.custom, Managers.Options.difficultyMode);
             Click(difficulty.cancelButton);
@@ -435,7 +435,7 @@ public class MetaJobTests
     {
         Game.Boot();
         TitleOptions("Controls");
-        Click(Named("Rebind"));
+        Game.ClickAt(Named("Rebind"));
         Game.Frames(2);
         var entry = Object.FindObjectsOfType<ControlBindingEntry>().Single(e => e.controlName == "Screenshot");
         Assert.True(entry.keyboardBinding.SimulateClick());

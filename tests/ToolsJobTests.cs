@@ -508,7 +508,7 @@ public class ToolsJobTests
         Game.Run(() => Managers.MainMenu.MenuMode == MenuMode.privacyFirstLaunch && Managers.Analytics.DataCollectionEnabled);
         Game.ClickAt(UnityEngine.Object.FindObjectOfType<FirstLaunchMenuPanel>(true).playButton);
         Game.ClickAt(Named("Options"));
-        Click(UnityEngine.Object.FindObjectOfType<OptionsPanel>(true).privacyOptionsButton);
+        Game.ClickAt(UnityEngine.Object.FindObjectOfType<OptionsPanel>(true).privacyOptionsButton);
         var privacy = UnityEngine.Object.FindObjectsOfType<PrivacyMenuPanel>(true).Single(p => !(p is FirstLaunchMenuPanel));
         Click(privacy.dataCollectionToggle);
         Assert.False(Managers.Analytics.DataCollectionEnabled);
