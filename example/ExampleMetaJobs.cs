@@ -110,6 +110,7 @@ public static class ExampleMetaJobs
         foreach (var damage in new[] { Difficulty.EnemyDamage.normal, Difficulty.EnemyDamage.increased })
             DifficultyButton<EnemyDamageButton>(difficulty.transform, "Enemy damage " + damage).settingValue = damage;
         foreach (var button in new[] { difficulty.cancelButton, difficulty.acceptButton }) button.transform.SetParent(difficulty.changedButtons.transform, false);
+        difficulty.changedButtons.AddComponent<HorizontalLayoutGroup>(); // Cancel and Accept side by side
         foreach (var button in new[] { difficulty.confirmCancelButton, difficulty.confirmAcceptButton }) button.transform.SetParent(difficulty.confirmPopup.transform, false);
 
         // The sound panel's sliders, sized so the pointer can rest on one and show its arrows.
@@ -118,6 +119,8 @@ public static class ExampleMetaJobs
         {
             slider.gameObject.SetActive(true);
             ((RectTransform)slider.transform).sizeDelta = new Vector2(400, 40);
+            ((RectTransform)slider.leftButton.transform).anchoredPosition = new Vector2(-170, 0); // its arrows at its ends, off the bar
+            ((RectTransform)slider.rightButton.transform).anchoredPosition = new Vector2(170, 0);
         }
         MenuButton(Shown(sound).transform, "Back", MenuMode.main, true);
 

@@ -337,7 +337,7 @@ public class MetaJobTests
         var music = Object.FindObjectsOfType<Wizards.Music.MusicAudioSource>().Single(m => m.isPlaying).GetComponent<AudioSource>();
         var panel = Object.FindObjectOfType<SoundPanel>(true);
         Mouse.current.MoveTo(panel.master.transform.position);
-        Click(panel.master.leftButton);
+        Game.ClickAt(panel.master.leftButton);
         Assert.Equal(0.9f, Managers.Sound.masterVolumeSetting, 3);
         Game.Run(() => Mathf.Approximately(music.volume, 0.6f * 0.9f)); // the music's own setting times master, eased to
         Assert.Contains("masterVolume = 0.9", Text(SaveManager.localOptionsFile));
@@ -357,22 +357,22 @@ public class MetaJobTests
         {
             TitleOptions("Video");
             var video = Object.FindObjectOfType<VideoPanel>(true);
-            Click(video.fullscreenButton);
-            Click(video.applyButton);
+            Game.ClickAt(video.fullscreenButton);
+            Game.ClickAt(video.applyButton);
             Assert.Equal(FullScreenMode.Windowed, Screen.fullScreenMode);
             Game.Run(() => Text(SaveManager.localOptionsFile).Contains("fullscreen = Windowed"));
             Game.ClickAt(Named("Back"));
 
             Game.ClickAt(Named("Difficulty"));
             var difficulty = Object.FindObjectOfType<DifficultyOptionsPanel>(true);
-            Click(Object.FindObjectsOfType<DifficultyModeButton>(true).Single(b => b.difficultyMode == Difficulty.Mode.hard));
-            Click(difficulty.acceptButton);
+            Game.ClickAt(Object.FindObjectsOfType<DifficultyModeButton>(true).Single(b => b.difficultyMode == Difficulty.Mode.hard));
+            Game.ClickAt(difficulty.acceptButton);
             Assert.Equal(Difficulty.Mode.hard, Managers.Options.difficultyMode);
             Assert.Contains("difficultyMode = hard", Text(SaveManager.localOptionsFile));
             Game.ClickAt(Named("Difficulty"));
-            Click(Object.FindObjectsOfType<EnemyDamageButton>(true).Single(b => b.settingValue == Difficulty.EnemyDamage.normal));
+            Game.ClickAt(Object.FindObjectsOfType<EnemyDamageButton>(true).Single(b => b.settingValue == Difficulty.EnemyDamage.normal));
             Assert.Equal(Difficulty.Mode.custom, Managers.Options.difficultyMode);
-            Click(difficulty.cancelButton);
+            Game.ClickAt(difficulty.cancelButton);
             Assert.Equal(Difficulty.Mode.hard, Managers.Options.difficultyMode);
             Assert.Equal(Difficulty.EnemyDamage.increased, Managers.Options.enemyDamage);
             Assert.Empty(Game.Errors);
@@ -388,7 +388,7 @@ public class MetaJobTests
         Game.PlayTo("Dialog_Example", atTitle: () =>
         {
             TitleOptions("Gameplay");
-            Click(Object.FindObjectOfType<GameplayOptionsPanel>(true).readableFontButton);
+            Game.ClickAt(Object.FindObjectOfType<GameplayOptionsPanel>(true).readableFontButton);
             Assert.True(Managers.Font.useReadableFont);
         });
         DialogSettingsPanel panel = null;

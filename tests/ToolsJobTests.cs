@@ -510,10 +510,10 @@ public class ToolsJobTests
         Game.ClickAt(Named("Options"));
         Game.ClickAt(UnityEngine.Object.FindObjectOfType<OptionsPanel>(true).privacyOptionsButton);
         var privacy = UnityEngine.Object.FindObjectsOfType<PrivacyMenuPanel>(true).Single(p => !(p is FirstLaunchMenuPanel));
-        Click(privacy.dataCollectionToggle);
+        Game.ClickAt(privacy.dataCollectionToggle);
         Assert.False(Managers.Analytics.DataCollectionEnabled);
         Assert.Contains("dataCollectionStatus = disabled", File.ReadAllText(SaveFile("Options.txt")));
-        Click(privacy.dataPrivacyLinkButton);
+        Game.ClickAt(privacy.dataPrivacyLinkButton);
         FirstTurn();
         Game.ClickAt(PauseMenu().menuButton);
         Game.Frames(2);
