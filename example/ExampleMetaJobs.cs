@@ -72,9 +72,13 @@ public static class ExampleMetaJobs
         entry.mouseBinding = BindingButton(go.transform, "Mouse");
         entry.keyboardBinding = BindingButton(go.transform, "Keyboard");
         entry.GamepadBinding = BindingButton(go.transform, "Gamepad");
+        go.AddComponent<HorizontalLayoutGroup>(); // its name and bindings in a row, the entries in a column low enough to fit the screen
+        ((RectTransform)go.transform).sizeDelta = new Vector2(400, 20);
         var rebind = Shown(Panel<RebindControlsPanel>(scene.transform));
         rebind.entryPrefab = entry;
-        ((RectTransform)rebind.resetButton.transform).anchoredPosition = new Vector2(300, 300); // Reset apart from the entries
+        rebind.bindingEntryContainer.gameObject.AddComponent<VerticalLayoutGroup>();
+        ((RectTransform)rebind.resetButton.transform).anchoredPosition = new Vector2(700, 0); // Reset apart from the entries
+        rebind.resetButton.gameObject.AddComponent<LayoutElement>().ignoreLayout = true;
         Panel<SoundPanel>(scene.transform);
         BuildOptionsMenu(scene);
     }
@@ -186,6 +190,7 @@ public static class ExampleMetaJobs
     {
         var go = Child(parent, name, true);
         go.AddComponent<RoundedPanel>();
+        ((RectTransform)go.transform).sizeDelta = new Vector2(100, 20);
         var button = go.AddComponent<RebindButton>();
         Fill(button, go.transform, null, 1);
         return button;

@@ -438,7 +438,7 @@ public class MetaJobTests
         Game.ClickAt(Named("Rebind"));
         Game.Frames(2);
         var entry = Object.FindObjectsOfType<ControlBindingEntry>().Single(e => e.controlName == "Screenshot");
-        Assert.True(entry.keyboardBinding.SimulateClick());
+        Game.ClickAt(entry.keyboardBinding);
         Assert.True(Managers.Input.RebindInProgress);
         Keyboard.current.Press(Key.Y);
         Game.Frames(2);
