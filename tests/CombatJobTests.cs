@@ -55,12 +55,8 @@ public class CombatJobTests
     /// <summary>A left click on a wizard selects it.</summary>
     static void Select(Wizard wizard)
     {
-        Mouse.current.MoveTo(Managers.Camera.camera.WorldToScreenPoint(wizard.gridPosition.AsVector3()));
-        Game.Frames(2);
-        Mouse.current.Press("leftButton");
+        Game.ClickAt(Managers.Camera.camera.WorldToScreenPoint(wizard.gridPosition.AsVector3()));
         Game.Frames(1);
-        Mouse.current.Release("leftButton");
-        Game.Frames(2);
     }
 
     /// <summary>Holds the cursor over a tile (the selected wizard's Move previews there), then takes it off the level.</summary>
