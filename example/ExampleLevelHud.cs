@@ -23,7 +23,7 @@ public static class ExampleLevelHud
         HudButton<ResetCameraPositionButton>(column.transform, "RESET CAMERA", essentials);
         HudButton<LogButton>(column.transform, "Event Log", essentials);
         HudButton<QuickPerksButton>(column.transform, "PERKS", essentials);
-        CommentaryPlayer(essentials.GetComponentInChildren<TutorialBoxManager>(true));
+        CommentaryPlayer(ExampleGame.PermanentEssentials.GetComponentInChildren<TutorialBoxManager>(true));
 
         // The badges the hovered Foresee button numbers the foreseen actors with.
         var badge = ExamplePrefabs.UIPrefab<ActionButtonBadge>();

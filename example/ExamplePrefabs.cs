@@ -35,6 +35,7 @@ public static class ExamplePrefabs
         typeof(InputManager), typeof(VirtualCursor), typeof(CursorManager), typeof(CameraManager), typeof(FadeManager),
         typeof(TimeManager), typeof(StatusItemManager), typeof(FeedbackManager), typeof(ScreenshotManager),
         typeof(ConversationManager), // its saved flags live in the progress loaded at boot
+        typeof(TutorialBoxManager), // so do its dismissals; it listens on each scene's MessageManager as the scene loads
     };
     // Made again in each scene: the level, its turns, controls and in-game UI.
     static readonly Type[] perScene =
@@ -44,8 +45,6 @@ public static class ExamplePrefabs
         typeof(EventManager), typeof(InstructionManager), typeof(ClickPriorityManager),
         typeof(GameSpeechManager), typeof(CasualSpeechManager), typeof(MissionGenManager), typeof(TurnPhaseGuideManager),
         typeof(TipsManager),
-        // OnEnable listens on the scene's MessageManager.
-        typeof(TutorialBoxManager),
     };
 
     public static GameObject BuildPermanentEssentials()

@@ -31,7 +31,7 @@ public static class ExampleStoryJobs
             Add<Image>(panel.entryPrefab.transform, "Icon");
 
         // The tutorial boxes shrink into their minimized button (TutorialBox.ShrinkBox, MinimizedTutorialBox.SetAlpha).
-        var boxes = essentials.GetComponentInChildren<TutorialBoxManager>(true);
+        var boxes = ExampleGame.PermanentEssentials.GetComponentInChildren<TutorialBoxManager>(true);
         boxes.minimizedTutorialBoxPrefab.gameObject.AddComponent<CanvasGroup>();
         foreach (var field in typeof(TutorialBoxManager).GetFields())
             if (field.GetValue(boxes) is TutorialBox box) { box.gameObject.AddComponent<VerticalLayoutGroup>(); box.gameObject.AddComponent<ContentSizeFitter>(); }

@@ -59,6 +59,8 @@ public class TutorialBoxManager : PermanentProgressBehaviour, ISaveableComponent
 		existingCommentaryPlayer = null;
 		// The flag is only ever reset here; nothing shown sets it to true.
 		hideAllTutorialBoxes = false;
+		// Kept across scenes with the dismissals it saves: it listens on each scene's messages as the scene loads.
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded += (_scene, _mode) => { if (_mode == UnityEngine.SceneManagement.LoadSceneMode.Single) { OnDisable(); OnEnable(); } };
 	}
 
 	private void OnEnable() {

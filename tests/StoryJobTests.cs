@@ -109,9 +109,17 @@ public class StoryJobTests
         Assert.DoesNotContain(Game.Errors, e => e.Contains("TutorialBox"));
         var box = Object.FindObjectsOfType<TutorialBox>(true).Single();
         Assert.Equal("FreeMovement", box.tutorialID);
-        Game.Run(() => box.IsAvailable());
-        Assert.True(box.SimulateClick()); // a click closes it into its minimized button
+        Game.ClickAt(box); // a click closes it into its minimized button
         Game.Run(() => !box.gameObject.activeSelf && box.minimizedBox.gameObject.activeSelf);
+        Assert.Contains("tutorialID[] = FreeMovement", Saved("UnlockProgress.txt"));
+
+        // Dismissed for good: not shown again in the next scene, and still saved.
+        Game.QuitToTitle();
+        Game.Continue();
+        Game.Run(() => Managers.Level?.currentFile.folder == Story && Lists.RealWizards.Count > 0 && Managers.Turn.IsWizardTurn(), 1500);
+        Managers.Message.SendMessage("FreeMovement", Lists.RealWizards[0]);
+        Assert.DoesNotContain(Object.FindObjectsOfType<TutorialBox>(), b => b.tutorialID == "FreeMovement");
+        Managers.Save.SaveProgressData();
         Assert.Contains("tutorialID[] = FreeMovement", Saved("UnlockProgress.txt"));
         Assert.Empty(Game.Errors);
     }
