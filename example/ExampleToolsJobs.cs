@@ -49,19 +49,29 @@ public static class ExampleToolsJobs
             p.perkButtonPrefab = ExamplePrefabs.UIPrefab<DeveloperPerkButton>().gameObject;
         });
         developer.buttonList.SetParent(developer.listPanel, false);
+        // The list of stages or perks in a row along the top of the screen, right of the panel's column, above the pause menu.
+        developer.listPanel.gameObject.AddComponent<UnityEngine.UI.LayoutElement>().ignoreLayout = true;
+        developer.listPanel.anchoredPosition = new Vector2(250, 30);
+        developer.buttonList.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
         MenuPanel<FeedbackPanel>(host, null);
     }
 
-    /// <summary>A panel of the in-game menu with its buttons shown (the panel's code hides the ones it does not offer).</summary>
+    /// <summary>
+    /// A panel of the in-game menu with its buttons shown (the panel's code hides the ones it does not offer), in a
+    /// column at the screen's left, low enough to fit it, each in its own place.
+    /// </summary>
     static T MenuPanel<T>(Transform host, System.Action<T> set) where T : AbstractMenuPanel
     {
         var go = Child(host, typeof(T).Name, true);
         go.SetActive(false);
+        ((RectTransform)go.transform).anchoredPosition = new Vector2(50, 1000);
+        go.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
         var panel = go.AddComponent<T>();
         set?.Invoke(panel);
         Fill(panel, go.transform, null);
         foreach (var button in go.GetComponentsInChildren<Button>(true)) button.gameObject.SetActive(true);
         Child(go.transform, "Back", true).AddComponent<MainMenuButton>().actionType = MainMenuButton.ButtonAction.Back;
+        foreach (RectTransform child in go.transform) child.sizeDelta = new Vector2(200, 60);
         return panel;
     }
 

@@ -195,7 +195,7 @@ public class MetaJobTests
         Game.Keys(Key.LeftCtrl, Key.G);
         Game.Keys(Key.Escape);
         Game.ClickAt(Managers.InGameMenu.mainPanel.developerOptionsButton);
-        Click(Object.FindObjectOfType<DeveloperPanel>(true).addConfidenceButton);
+        Game.ClickAt(Object.FindObjectOfType<DeveloperPanel>(true).addConfidenceButton);
         Game.QuitToTitle();
         panel = Outfits();
         Game.PointAndClick(panel.GetButtonForChar(Seer));

@@ -293,12 +293,13 @@ public class ToolsJobTests
         Game.ClickAt(PauseMenu().bugReportButton);
         var form = UnityEngine.Object.FindObjectOfType<FeedbackPanel>(true);
         Game.Run(() => form.IsActive && Managers.Feedback.Ready && !Managers.Screenshot.ScreenshotPending && form.typeButton.IsAvailable());
-        Assert.False(form.sendButton.SimulateClick()); // no title yet
+        Game.ClickAt(form.sendButton.transform.position);
+        Assert.True(form.IsActive); // no title yet: nothing sent
         form.titleField.text = "Door stuck";
         form.descriptionField.text = "The door does not open.";
-        Click(form.typeButton);
-        Click(form.typeButton);
-        Click(form.sendButton);
+        Game.ClickAt(form.typeButton);
+        Game.ClickAt(form.typeButton);
+        Game.ClickAt(form.sendButton);
         Game.Run(() => !Managers.Feedback.Busy && Managers.InGameMenu.mainPanel.IsActive);
         var board = System.Text.Json.JsonDocument.Parse(File.ReadAllText(SaveFile("board.json"))).RootElement;
         string Id(string part, string name) => board.GetProperty(part).EnumerateArray().Single(e => e.GetProperty("name").GetString() == name).GetProperty("id").GetString();
@@ -358,16 +359,16 @@ public class ToolsJobTests
         Game.Run(() => panel.IsActive);
         foreach (var label in new[] { "Hide Objectives", "Hide HUD", "Hide Everything", "Show Everything" })
         {
-            Click(panel.toggleUIButton);
+            Game.ClickAt(panel.toggleUIButton);
             Game.Frames(1);
             Assert.Equal("Toggle UI: " + label, panel.toggleUIButton.myText.text);
         }
         Assert.Equal(UIManager.Visibility.allOn, Managers.UI.visibility);
-        Click(panel.togglePerksButton);
-        Click(UnityEngine.Object.FindObjectsOfType<DeveloperPerkButton>().Single(b => b.myText.text.EndsWith("Heavy Hands")));
+        Game.ClickAt(panel.togglePerksButton);
+        Game.ClickAt(UnityEngine.Object.FindObjectsOfType<DeveloperPerkButton>().Single(b => b.myText.text.EndsWith("Heavy Hands")));
         Assert.True(Managers.Perks.IsAcquired(ExampleMetaJobs.HeavyHands));
-        Click(panel.loadStageButton);
-        Click(UnityEngine.Object.FindObjectsOfType<DeveloperStageButton>().Single(b => b.myText.text == "Dialog_Example"));
+        Game.ClickAt(panel.loadStageButton);
+        Game.ClickAt(UnityEngine.Object.FindObjectsOfType<DeveloperStageButton>().Single(b => b.myText.text == "Dialog_Example"));
         Game.Run(() => Managers.Stage.currentStage?.stageID == "Dialog_Example");
         Assert.Contains("Game_Example", File.ReadAllText(SaveFile("Progress.txt")));
         Assert.Empty(Game.Errors);
