@@ -140,6 +140,8 @@ public static class ExampleMetaJobs
     public static void BuildDialogSettings(Transform canvas)
     {
         var go = Child(canvas, "DialogSettingsPanel", true);
+        ((RectTransform)go.transform).anchoredPosition = new Vector2(1700, 900); // its buttons in a column, apart from the choices
+        go.AddComponent<VerticalLayoutGroup>();
         go.AddComponent<RectDistanceFadeSource>();
         var panel = go.AddComponent<DialogSettingsPanel>();
         Fill(panel, go.transform, null);

@@ -62,14 +62,19 @@ public static class ExampleStoryJobs
     /// <summary>The level rating panel: the three ratings and Skip, and the problem checklist (the problems analytics takes) with its text, Cancel and Submit.</summary>
     static void BuildRatingPanel(LevelRatingPanel panel)
     {
+        // Each button in its own place: the ratings and Skip in a row; the checklist in a row above its text, Cancel and Submit.
+        ((RectTransform)panel.transform).anchoredPosition = new Vector2(600, 700);
         var ratings = panel.ratingButtonsPanel = Child(panel.transform, "Ratings", true);
+        ratings.AddComponent<HorizontalLayoutGroup>();
         panel.ratingPositiveButton = RatingButton(ratings.transform, "Good");
         panel.ratingNeutralButton = RatingButton(ratings.transform, "Okay");
         panel.ratingNegativeButton = RatingButton(ratings.transform, "Bad");
         panel.skipRatingButton = Add<MainMenuButton>(ratings.transform, "Skip");
         var problems = panel.problemCheckboxesPanel = Child(panel.transform, "Problems", true);
+        problems.AddComponent<VerticalLayoutGroup>();
+        var checklist = Child(problems.transform, "Checklist", true).AddComponent<HorizontalLayoutGroup>().transform;
         foreach (var problem in new[] { "hard", "easy", "grindy", "long", "exhausting", "restrictive", "confused", "other" })
-            Add<NamedCheckboxButton>(problems.transform, problem).fieldName = problem;
+            Add<NamedCheckboxButton>(checklist, problem).fieldName = problem;
         panel.problemTextField = Add<TMPro.TMP_InputField>(problems.transform, "Problem");
         panel.problemCancelButton = Add<MainMenuButton>(problems.transform, "Cancel");
         panel.problemSubmitButton = Add<MainMenuButton>(problems.transform, "Submit");
@@ -80,11 +85,15 @@ public static class ExampleStoryJobs
     /// <summary>The music rating panel the level rating leads to while the level names a track: the three ratings, Skip, the text and Submit.</summary>
     static void BuildMusicRatingPanel(MusicRatingPanel panel)
     {
-        panel.ratingPositiveButton = RatingButton(panel.transform, "Good");
-        panel.ratingNeutralButton = RatingButton(panel.transform, "Okay");
-        panel.ratingNegativeButton = RatingButton(panel.transform, "Bad");
-        panel.skipRatingButton = Add<MainMenuButton>(panel.transform, "Skip");
-        panel.elaboratePanel = Add<CanvasGroup>(panel.transform, "Elaborate");
+        // Each button in its own place: the ratings and Skip in a row above the text and Submit.
+        ((RectTransform)panel.transform).anchoredPosition = new Vector2(600, 700);
+        panel.gameObject.AddComponent<VerticalLayoutGroup>();
+        var ratings = Child(panel.transform, "Ratings", true).AddComponent<HorizontalLayoutGroup>().transform;
+        panel.ratingPositiveButton = RatingButton(ratings, "Good");
+        panel.ratingNeutralButton = RatingButton(ratings, "Okay");
+        panel.ratingNegativeButton = RatingButton(ratings, "Bad");
+        panel.skipRatingButton = Add<MainMenuButton>(ratings, "Skip");
+        panel.elaboratePanel = Child(panel.transform, "Elaborate", true).AddComponent<CanvasGroup>();
         panel.elaborateTextField = Add<TMPro.TMP_InputField>(panel.elaboratePanel.transform, "Text");
         panel.submitButton = Add<MainMenuButton>(panel.transform, "Submit");
         foreach (var button in panel.GetComponentsInChildren<Button>(true)) Fill(button, button.transform, null, 1);
@@ -125,6 +134,8 @@ public static class ExampleStoryJobs
         Bubble(canvas, "narrator");
         canvas.stageDirectionBubble = Bubble(canvas, "stage");
         canvas.choicesPanel = Child(go.transform, "ChoicesPanel", true).GetComponent<RectTransform>();
+        canvas.choicesPanel.anchoredPosition = new Vector2(500, 500); // the choices in a column of their own
+        canvas.choicesPanel.gameObject.AddComponent<VerticalLayoutGroup>();
         canvas.choiceBubblePrefab = ChoiceButton();
         ExampleMetaJobs.BuildDialogSettings(go.transform);
         Fill(canvas, go.transform, go.transform);

@@ -34,6 +34,14 @@ public class MenuJobTests
         return Managers.InGameMenu.mainPanel;
     }
 
+    /// <summary>The level end's Advance, clicked at its place once the summary has shown.</summary>
+    static void Advance()
+    {
+        var end = Managers.InGameMenu.levelEndPanel;
+        Game.Run(() => end.IsActive && !end.running);
+        Game.ClickAt(end.advanceButton);
+    }
+
     /// <summary>Skips both levels of the example mission from the pause menu: the campaign moves to its dialog stage.</summary>
     static void SkipMission()
     {
@@ -94,12 +102,12 @@ public class MenuJobTests
         StartCampaign();
         Assert.True(Managers.Save.StageHasMissionCheckpointFile("Game_Example")); // the mission's start is a checkpoint
         Managers.Turn.CompleteLevel();
-        Click(Managers.InGameMenu.levelEndPanel.advanceButton);
+        Advance();
         Game.Run(() => Level == "02 Office" && ExampleGame.InFirstTurn());
         Assert.DoesNotContain("completedStage", Progress);
 
         Managers.Turn.CompleteLevel();
-        Click(Managers.InGameMenu.levelEndPanel.advanceButton);
+        Advance();
         Game.Run(() => Scene == ExampleGame.DialogScene);
         Assert.Contains("completedStage[] = Game_Example", Progress);
         Assert.Contains("currentStage = Dialog_Example", Progress);

@@ -395,9 +395,9 @@ public class MetaJobTests
         Game.Run(() => (panel = Object.FindObjectOfType<DialogSettingsPanel>()) != null && Object.FindObjectsOfType<ConversationSpeechBubble>().Length > 0);
         Game.Frames(1);
         Assert.All(Object.FindObjectsOfType<ConversationSpeechBubble>(), b => Assert.Equal("Plain", b.text.font.name));
-        Click(panel.speedUp);
+        Game.ClickAt(panel.speedUp);
         Assert.Equal(3, Managers.DialogSpeed.SelectedSpeed);
-        Click(panel.toggleAutoAdvance);
+        Game.ClickAt(panel.toggleAutoAdvance);
         Assert.True(Managers.DialogSpeed.AutoAdvance);
         var saved = Text(SaveManager.localOptionsFile);
         Assert.Contains("useReadableFont = True", saved);

@@ -142,17 +142,19 @@ public class StoryJobTests
 
     static void Click(Button button) => Game.Click(button);
 
-    /// <summary>Wins the loaded level and advances from its level end: with consent given, the rating panel opens.</summary>
+    /// <summary>Wins the loaded level and advances from its level end once shown: with consent given, the rating panel opens.</summary>
     static LevelRatingPanel RateLevel()
     {
         Managers.Turn.CompleteLevel();
-        Click(Managers.InGameMenu.levelEndPanel.advanceButton);
+        var end = Managers.InGameMenu.levelEndPanel;
+        Game.Run(() => end.IsActive && !end.running);
+        Game.ClickAt(end.advanceButton);
         Game.Run(() => Object.FindObjectOfType<LevelRatingPanel>() != null);
         return Object.FindObjectOfType<LevelRatingPanel>();
     }
 
     /// <summary>The music rating that follows the level rating (the level names a track): skipped.</summary>
-    static void SkipMusicRating() => Click(Object.FindObjectOfType<MusicRatingPanel>(true).skipRatingButton);
+    static void SkipMusicRating() => Game.ClickAt(Object.FindObjectOfType<MusicRatingPanel>(true).skipRatingButton);
 
     [Fact]
     public void J25_ALevelRatingIsStoredInRatingsAndShownNextTime()
@@ -164,9 +166,9 @@ public class StoryJobTests
         var level = Managers.Level.currentFile.MetricName;
         var panel = RateLevel();
         Assert.False(panel.ratingNegativeButton.isSelected);
-        Click(panel.ratingNegativeButton);
-        Click(panel.GetComponentsInChildren<NamedCheckboxButton>().Single(c => c.fieldName == "long"));
-        Click(panel.problemSubmitButton);
+        Game.ClickAt(panel.ratingNegativeButton);
+        Game.ClickAt(panel.GetComponentsInChildren<NamedCheckboxButton>().Single(c => c.fieldName == "long"));
+        Game.ClickAt(panel.problemSubmitButton);
         Assert.Contains(level + " = -1|long", Saved("Ratings.txt"));
         SkipMusicRating();
         Game.Run(() => Managers.Level.currentFile.filename == "02 Office" && ExampleGame.InFirstTurn(), 1500);
@@ -178,10 +180,10 @@ public class StoryJobTests
         Game.Run(ExampleGame.InFirstTurn, 1500);
         panel = RateLevel();
         Assert.True(panel.ratingNegativeButton.isSelected);
-        Click(panel.ratingNegativeButton);
+        Game.ClickAt(panel.ratingNegativeButton);
         Assert.True(panel.GetComponentsInChildren<NamedCheckboxButton>().Single(c => c.fieldName == "long").isChecked);
-        Click(panel.problemCancelButton);
-        Click(panel.skipRatingButton);
+        Game.ClickAt(panel.problemCancelButton);
+        Game.ClickAt(panel.skipRatingButton);
         SkipMusicRating();
         Game.Run(() => Managers.Level.currentFile.filename == "02 Office" && ExampleGame.InFirstTurn(), 1500);
         Assert.Contains(level + " = -1|long", Saved("Ratings.txt"));
@@ -195,8 +197,8 @@ public class StoryJobTests
         Game.Run(() => { Click(); return Object.FindObjectOfType<DialogChoiceButton>() != null; }, 600);
         Assert.Equal("Example Dialog", Managers.Conversation.lastDialogFile);
         var choice = Object.FindObjectsOfType<DialogChoiceButton>().Single(b => b.myText.text == "Let him go");
-        Game.Run(() => choice.IsAvailable());
-        Assert.True(choice.SimulateClick());
+        Game.Run(() => choice.CanvasIsInteractible); // faded in
+        Game.ClickAt(choice);
         Game.Run(() => { Click(); return Managers.Stage.IsStageCompleted("Dialog_Example"); }, 600);
         // The chosen branch's #livlives tag is kept as the sparedliv flag: in the next mission's checkpoint, and in the
         // progress saved once the next stage has been played and read back after a relaunch.
