@@ -31,14 +31,14 @@ public static class ExampleMenuJobs
         chapters.missionLevelsPopup.levelLinePrefab.playLevelButton.gameObject.SetActive(true); // a line's level, replayed alone
         chapters.chapterLines.Add(ChapterLine(chapters.transform, ExampleAssets.StageList.GetStagesByType(Wizards.Stages.StageType.Gameplay).Count()));
         chapters.actions = Reveal(chapters.transform, chapters.chapterLines[0]);
-        OnPopup(chapters.missionLevelsPopup.transform, chapters.closeLevelCardButton, chapters.levelCardMessageOKButton);
+        LevelCard(chapters.missionLevelsPopup, chapters.closeLevelCardButton, chapters.levelCardMessageOKButton);
         OnPopup(chapters.overwriteWarning.transform, chapters.confirmOverwriteButton, chapters.cancelOverwriteButton);
         var dreams = Panel<DreamsPanel>(host);
         dreams.missionLevelsPopup.levelLinePrefab = chapters.missionLevelsPopup.levelLinePrefab;
         dreams.dreamsLine = ChapterLine(dreams.transform, 0);
         dreams.provingGroundsLine = ChapterLine(dreams.transform, 1); // the example's dream is a proving ground
         dreams.actions = Reveal(dreams.transform, dreams.dreamsLine, dreams.provingGroundsLine);
-        OnPopup(dreams.missionLevelsPopup.transform, dreams.closeLevelCardButton, dreams.levelCardMessageOKButton);
+        LevelCard(dreams.missionLevelsPopup, dreams.closeLevelCardButton, dreams.levelCardMessageOKButton);
         Panel<MissionSelectPanel>(host);
         // The squad's slots in a column, each slot's characters in a row, and Start below them.
         var squad = Panel<MissionCharacterSelectPanel>(host);
@@ -121,7 +121,15 @@ public static class ExampleMenuJobs
         return list;
     }
 
-    /// <summary>A popup's buttons (the level card's close and message OK, the overwrite warning's confirm and cancel) stand on it in a row above its middle, shown with it.</summary>
+    /// <summary>The level card: its level lines in a column beside the polaroids, its close, message OK and Play All buttons in its row.</summary>
+    static void LevelCard(ChapterSelectLevelsCard card, MainMenuButton close, MainMenuButton ok)
+    {
+        ((RectTransform)card.levelLinesContainer).anchoredPosition = new Vector2(1200, 800);
+        card.levelLinesContainer.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
+        OnPopup(card.transform, close, ok, card.playAllButton);
+    }
+
+    /// <summary>A popup's buttons (the level card's close, message OK and Play All, the overwrite warning's confirm and cancel) stand on it in a row above its middle, shown with it.</summary>
     static void OnPopup(Transform popup, params MainMenuButton[] buttons)
     {
         for (int i = 0; i < buttons.Length; i++)

@@ -210,7 +210,8 @@ public static class ExampleMetaJobs
     /// <summary>
     /// The perks panels' prefabs: the character buttons (the hub's shows the XP bar, the quick panel's the points), the
     /// ability rows (the hub's holds its perk buttons, the quick panel's takes those it makes) and the perk buttons.
-    /// Each list is a row laid out apart from the others, as the scene places them, so the pointer finds one button.
+    /// Each list is a row laid out apart from the others, and each panel's Commit, Rewind and Back a column (the quick panel's
+    /// in its button bars, its confirmation's Accept and Cancel a row), as the scene places them, so the pointer finds one button.
     /// </summary>
     static void BuildPerkPanels(GameObject essentials)
     {
@@ -226,6 +227,8 @@ public static class ExampleMetaJobs
         Row(perks.characterButtonPanel.transform, new Vector2(300, 900));
         Row(perks.perksByAbilityList.transform, new Vector2(300, 600));
         Row(perks.perkList.transform, new Vector2(300, 300));
+        Column(Child(perks.transform, "Buttons", true).transform, new Vector2(1300, 900), perks.perkCommitButton, perks.perkRewindButton,
+            perks.perkBackButton, perks.devResetPerksButton, perks.savePerkProgressButton);
 
         var quick = essentials.GetComponentInChildren<QuickPerksPanel>(true);
         var characterButton = ExamplePrefabs.UIPrefab<PerkCharacterButton>();
@@ -233,7 +236,10 @@ public static class ExampleMetaJobs
         characterButton.shrinkToSize = 60; // the characters not shown stand smaller
         quick.perkCharacterButtonPrefab = characterButton.gameObject;
         quick.perkButtonPrefab = PerkButton(true).gameObject;
-        foreach (var button in new[] { quick.confirmAcceptButton, quick.confirmCancelButton }) button.transform.SetParent(quick.confirmationPopup.transform, false);
+        // The button bars the panel shows (editable or read-only) and the confirmation popup, which hides both, each apart.
+        Column(quick.saveableButtonPanel.transform, new Vector2(1300, 900), quick.perkCommitButton, quick.perkRewindButton, quick.perkBackButton);
+        Column(quick.readOnlyButtonPanel.transform, new Vector2(1300, 900), quick.resumeButton);
+        Row(quick.confirmationPopup.transform, new Vector2(1300, 500), quick.confirmAcceptButton, quick.confirmCancelButton);
         // The suggested points stand on a line of their own in the points panel, which the panel hides when the stage suggests none.
         quick.suggestedLabel.transform.SetParent(Child(quick.pointsPanel.transform, "Suggested", true).transform, false);
         var panel = ExamplePrefabs.UIPrefab<PerkAbilityPanel>(typeof(Image));
@@ -256,11 +262,15 @@ public static class ExampleMetaJobs
         return button;
     }
 
-    /// <summary>A list at its place (relative to its parent), its active children in a row, as the scene's layout group lays them out.</summary>
-    static void Row(Transform list, Vector2 position)
+    /// <summary>A list at its place (relative to its parent) holding the items given, its active children in a row (or a column), as the scene's layout group lays them out.</summary>
+    static void Row(Transform list, Vector2 position, params Component[] items) => Lay<HorizontalLayoutGroup>(list, position, items);
+    static void Column(Transform list, Vector2 position, params Component[] items) => Lay<VerticalLayoutGroup>(list, position, items);
+
+    static void Lay<T>(Transform list, Vector2 position, Component[] items) where T : HorizontalOrVerticalLayoutGroup
     {
+        foreach (var item in items) item.transform.SetParent(list, false);
         ((RectTransform)list).anchoredPosition = position;
-        if (list.GetComponent<HorizontalLayoutGroup>() == null) list.gameObject.AddComponent<HorizontalLayoutGroup>();
+        if (list.GetComponent<T>() == null) list.gameObject.AddComponent<T>();
     }
 
     static void Costume(Transform art, string name, int cost, bool special, bool worn)

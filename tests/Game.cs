@@ -213,7 +213,7 @@ public static class Game
                 PointAndClick(panel.perksByAbilityList.GetComponentsInChildren<PerkPurchaseButton>()
                     .First(b => b.perk != null && !perks.IsAcquired(b.perk) && Wizards.Perks.PurchasablePerkTools.PrereqsFulfilled(b.perk, false)));
         }
-        Click(panel.perkCommitButton);
+        ClickAt(panel.perkCommitButton);
     }
 
     /// <summary>The button of a perk in an open perks panel.</summary>

@@ -156,7 +156,7 @@ public class MenuJobTests
 
         var chapters = Managers.InGameMenu.chapterSelectPanel;
         Game.ClickPolaroid(chapters.chapterLines[0].polaroids.Single(p => p.myStage?.stageID == "Game_Example"));
-        Click(chapters.missionLevelsPopup.playAllButton);
+        Game.ClickAt(chapters.missionLevelsPopup.playAllButton);
         Game.Run(() => Managers.InGameMenu.MenuMode == MenuMode.missionCharacterSelect && Level == "01 Lobby");
         Game.ClickAt(Managers.InGameMenu.GetComponentInChildren<MissionCharacterSelectPanel>(true).StartButton);
         Game.Run(ExampleGame.InFirstTurn);
@@ -173,12 +173,12 @@ public class MenuJobTests
         Click(Managers.MetaMenu.chapterButton);
         var chapters = Managers.InGameMenu.chapterSelectPanel;
         Game.Run(() => chapters.IsActive);
-        Game.ClickPolaroid(chapters.chapterLines[0].polaroids.Single(p => p.myStage?.stageID == "Game_MetaUnlocks"));
-        var line = Assert.Single(chapters.missionLevelsPopup.GetComponentsInChildren<ChapterSelectLevelLine>());
-        Click(line.playLevelButton);
+        Game.ClickPolaroid(chapters.chapterLines[0].polaroids.Single(p => p.myStage?.stageID == "Game_Example"));
+        var line = chapters.missionLevelsPopup.GetComponentsInChildren<ChapterSelectLevelLine>()[1]; // 02 Office's, below 01 Lobby's
+        Game.ClickAt(line.playLevelButton);
         Game.Run(() => Managers.InGameMenu.MenuMode == MenuMode.missionCharacterSelect);
         Click(Managers.InGameMenu.GetComponentInChildren<MissionCharacterSelectPanel>(true).StartButton);
-        Game.Run(() => Managers.Turn.IsWizardTurn() && Lists.RealWizards.Count > 0 && Level == "01 Recruits");
+        Game.Run(() => Managers.Turn.IsWizardTurn() && Lists.RealWizards.Count > 0 && Level == "02 Office");
         Assert.Equal(LevelManager.ReturnMode.FlashbackLevel, Managers.Level.returnMode);
         Assert.Contains("completedStage[] = Game_ExampleStory", Progress); // the campaign stays done
     }
@@ -196,7 +196,7 @@ public class MenuJobTests
         Game.ClickAt(close);
         Game.Run(() => Managers.DreamsPanel.Interactive); // the card closed
         Game.ClickPolaroid(polaroid);
-        Click(Managers.DreamsPanel.missionLevelsPopup.playAllButton);
+        Game.ClickAt(Managers.DreamsPanel.missionLevelsPopup.playAllButton);
         Game.Run(() => Managers.InGameMenu.MenuMode == MenuMode.missionCharacterSelect);
 
         // Slot 1's other character, then Start, each clicked at its place.

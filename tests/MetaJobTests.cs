@@ -88,7 +88,7 @@ public class MetaJobTests
         Assert.False(perks.IsAcquired(ExampleMetaJobs.HeavyHands));
         Assert.Equal(1, perks.GetPerkPoints(Seer));
         Game.PointAndClick(Game.PerkButton(panel, ExampleMetaJobs.HeavyHands));
-        Click(panel.perkCommitButton);
+        Game.ClickAt(panel.perkCommitButton);
         Assert.Contains("acquiredPerk[] = SeerHeavyHands", Text(SaveManager.progressFile));
 
         Click(hub.nextStageButton);
@@ -130,7 +130,7 @@ public class MetaJobTests
         var chapters = Managers.InGameMenu.chapterSelectPanel;
         Game.Run(() => chapters.IsActive);
         Game.ClickPolaroid(chapters.chapterLines[0].polaroids.Single(p => p.myStage?.stageID == "Game_MetaUnlocks"));
-        Click(Assert.Single(chapters.missionLevelsPopup.GetComponentsInChildren<ChapterSelectLevelLine>()).playLevelButton);
+        Game.ClickAt(Assert.Single(chapters.missionLevelsPopup.GetComponentsInChildren<ChapterSelectLevelLine>()).playLevelButton);
         Game.Run(() => Managers.InGameMenu.MenuMode == MenuMode.missionCharacterSelect);
         Click(Managers.InGameMenu.GetComponentInChildren<MissionCharacterSelectPanel>(true).StartButton);
         Game.Run(InFlashbackTurn, 1500);
@@ -150,8 +150,8 @@ public class MetaJobTests
         Assert.Equal(1, perks.GetTempPerkPoints(Seer));
         Game.Frames(1); // the row shown before goes at the frame's end
         Game.PointAndClick(Game.PerkButton(panel, ExampleMetaJobs.IronFists));
-        Click(panel.perkCommitButton);
-        Click(panel.confirmAcceptButton);
+        Game.ClickAt(panel.perkCommitButton);
+        Game.ClickAt(panel.confirmAcceptButton);
         Game.Run(() => InFlashbackTurn() && Seers().All(seer => PunchDamage(seer) == 4), 1500);
         Assert.False(perks.IsAcquired(ExampleMetaJobs.IronFists));
         Assert.Equal(1, perks.GetPerkPoints(Seer));
