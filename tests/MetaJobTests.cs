@@ -132,11 +132,11 @@ public class MetaJobTests
         Game.ClickPolaroid(chapters.chapterLines[0].polaroids.Single(p => p.myStage?.stageID == "Game_MetaUnlocks"));
         Game.ClickAt(Assert.Single(chapters.missionLevelsPopup.GetComponentsInChildren<ChapterSelectLevelLine>()).playLevelButton);
         Game.Run(() => Managers.InGameMenu.MenuMode == MenuMode.missionCharacterSelect);
-        Click(Managers.InGameMenu.GetComponentInChildren<MissionCharacterSelectPanel>(true).StartButton);
+        Game.ClickAt(Managers.InGameMenu.GetComponentInChildren<MissionCharacterSelectPanel>(true).StartButton);
         Game.Run(InFlashbackTurn, 1500);
         Assert.All(Seers(), seer => Assert.Equal(3, PunchDamage(seer)));
 
-        Click(Object.FindObjectOfType<QuickPerksButton>());
+        Game.ClickAt(Object.FindObjectOfType<QuickPerksButton>());
         var panel = Managers.InGameMenu.quickPerksPanel;
         Game.Run(() => panel.IsActive && panel.GetComponentsInChildren<PerkCharacterButton>().Any(b => b.character == Seer));
         Game.PointAndClick(panel.GetComponentsInChildren<PerkCharacterButton>().Single(b => b.character == Seer)); // the Witch is shown first
@@ -146,7 +146,7 @@ public class MetaJobTests
         Game.Frames(1); // the row shown before goes at the frame's end
         Game.PointAndClick(Game.PerkButton(panel, ExampleMetaJobs.IronFists));
         Assert.Equal(0, perks.GetTempPerkPoints(Seer));
-        Click(Game.PerkButton(panel, ExampleMetaJobs.IronFists)); // taken off again
+        Game.PointAndClick(Game.PerkButton(panel, ExampleMetaJobs.IronFists)); // taken off again
         Assert.Equal(1, perks.GetTempPerkPoints(Seer));
         Game.Frames(1); // the row shown before goes at the frame's end
         Game.PointAndClick(Game.PerkButton(panel, ExampleMetaJobs.IronFists));
