@@ -78,8 +78,8 @@ public static class ExampleCampaign
         }
         scroller.lastItem = scroller.stopWhenCentered = Child(column.transform, "End", true);
         scroller.lastItem.transform.localPosition = new Vector3(0, y - 300);
-        scroller.mainMenuButton = Button(canvas.transform, "Main Menu", new Vector2(-200, -450));
-        scroller.moveOnButton = Button(canvas.transform, "Move On", new Vector2(200, -450));
+        scroller.mainMenuButton = Button(canvas.transform, "Main Menu", new Vector2(Screen.width / 2f - 200, 90)); // side by side below the column
+        scroller.moveOnButton = Button(canvas.transform, "Move On", new Vector2(Screen.width / 2f + 200, 90));
         Fill(scroller, column.transform, null);
         scroller.startAtAndResolve = null;
     }

@@ -39,6 +39,11 @@ public static class ExampleLevelHud
         events.logPanel.gameObject.AddComponent<LayoutElement>();
         scroll.viewport = events.viewport;
         scroll.content = events.logPanel;
+        // The log opens left of the button column, down from the Event Log button's top (EventManager.CursorOverLog takes
+        // the strip right of it as the log's own, so the button's click does not close it again).
+        events.viewport.pivot = new Vector2(1, 1);
+        events.viewport.sizeDelta = new Vector2(400, 400);
+        events.viewport.position = new Vector3(1770, 750);
     }
 
     /// <summary>

@@ -165,9 +165,9 @@ public class CombatJobTests
 
         Game.Keys(UnityEngine.InputSystem.Key.Enter); // Done: no confirmation on a completed level
         var advance = Managers.InGameMenu.levelEndPanel.advanceButton;
-        Game.Run(() => advance.IsAvailable());
+        Game.Run(() => advance.IsAvailable() && !Managers.InGameMenu.levelEndPanel.running);
         Assert.True(File.Exists(SaveManager.saveDirectory + "EventLog.txt"));
-        Assert.True(advance.SimulateClick());
+        Game.ClickAt(advance);
         Game.Run(() => Managers.Level.currentFile.FileName.StartsWith("02 Office") && ExampleGame.InFirstTurn(), 1200);
         Assert.Contains("currentLevel = Example Mission|02 Office", File.ReadAllText(SaveManager.progressFile));
     }
@@ -201,7 +201,7 @@ public class CombatJobTests
         var restart = Object.FindObjectOfType<RestartButton>();
         Game.Run(() => Managers.Turn.gameOver && restart.IsAvailable());
 
-        Assert.True(restart.SimulateClick());
+        Game.ClickAt(restart);
         Game.Run(() => !Managers.Turn.gameOver && Lists.RealWizards.Count == 2 && WizardsReady(), 1200);
         Assert.Equal(new[] { 6, 6 }, Lists.RealWizards.Select(w => w.currentHealth));
         Assert.Equal(0, Managers.Turn.turnsCompleted);

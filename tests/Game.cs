@@ -60,13 +60,6 @@ public static class Game
         Frames(1);
     }
 
-    /// <summary>Clicks a button once the game shows it (active and available).</summary>
-    public static void Click(Button button)
-    {
-        Run(() => button.IsAvailable());
-        if (!button.SimulateClick()) throw new Xunit.Sdk.XunitException("Not clickable: " + button.name);
-    }
-
     /// <summary>Moves the mouse onto a point of the screen and clicks there.</summary>
     public static void ClickAt(Vector3 at)
     {
@@ -186,7 +179,7 @@ public static class Game
                 Run(() => Managers.Stage.currentStage != stage, 1500);
                 return;
             case StageType.Scene:
-                Click(UnityEngine.Object.FindObjectOfType<CreditsScroller>().moveOnButton);
+                ClickAt(UnityEngine.Object.FindObjectOfType<CreditsScroller>().moveOnButton);
                 Run(() => Managers.Stage.currentStage != stage, 1500);
                 return;
         }
@@ -262,7 +255,7 @@ public static class Game
             Frames(2);
             Mouse.current.Release("leftButton");
             Run(() => Card(card).detailsRead && !Managers.Map.zoomRunning);
-            Click(Managers.Map.zoomOutButton.GetComponent<Button>());
+            ClickAt(Managers.Map.zoomOutButton.GetComponent<Button>());
             Run(() => !Managers.Map.zoomRunning && !Managers.Map.detailsView);
         }
         Run(() => Card("Seer").currentConnections.Any(c => c.correctDestinationName == choice) && !Managers.Map.zoomRunning);
@@ -271,7 +264,7 @@ public static class Game
         Run(() =>
         {
             foreach (var bubble in new[] { Managers.Map.seerBubble, Managers.Map.customBubble })
-                if (!bubble.IsHidden() && bubble.okButton.activeInHierarchy && !Managers.Map.doneButton.activeInHierarchy) bubble.okButton.GetComponent<Button>().SimulateClick();
+                if (!bubble.IsHidden() && bubble.okButton.activeInHierarchy && !Managers.Map.doneButton.activeInHierarchy) ClickAt(bubble.okButton.transform.position);
             return Managers.Map.doneButton.activeInHierarchy;
         }, 1200);
         // Done by the mouse: the click lands in a frame, as the game saves the choices before the next stage's scene comes.

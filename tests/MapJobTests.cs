@@ -54,8 +54,7 @@ public class MapJobTests
         Assert.Equal(2, Managers.Map.GetConnectionsToSetCount());
 
         var button = Object.FindObjectOfType<DisconnectWrongConnectionsButton>();
-        Game.Run(() => button.IsAvailable());
-        Assert.True(button.SimulateClick());
+        Game.ClickAt(button);
         Assert.False(wrong.IsConnected());
         Assert.Same(Card("Seer"), Card("Witch").currentConnections[0].destinationMapItem);
     }

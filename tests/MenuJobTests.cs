@@ -24,7 +24,7 @@ public class MenuJobTests
         Game.Run(ExampleGame.InFirstTurn, 1200);
     }
 
-    static void Click(Button button) => Game.Click(button);
+    static void Click(Button button) => Game.ClickAt(button);
 
     /// <summary>Esc during play: the in-game menu's main panel.</summary>
     static MainMenuPanel PauseMenu()

@@ -24,11 +24,20 @@ public class MetaJobTests
         Game.QuitToTitle();
     }
 
+    /// <summary>The campaign played to its second mission, back at the title (Continue is offered once a stage is done).</summary>
+    static void BootPastFirstMission()
+    {
+        Game.PlayTo("Game_MetaUnlocks");
+        Game.QuitToTitle();
+    }
+
+    static bool InSecondMission() => Managers.Level?.currentFile.folder == "Meta Unlocks" && Lists.RealWizards.Count > 0 && Managers.Turn.IsWizardTurn();
+
     static void StartSteam() => Assert.True(Managers.Steam.initialized);
 
     static string Text(string file) => File.ReadAllText(file);
 
-    static void Click(Button button) => Game.Click(button);
+    static void Click(Button button) => Game.ClickAt(button);
 
     /// <summary>The shown menu button of that name.</summary>
     static MainMenuButton Named(string name)
@@ -54,10 +63,12 @@ public class MetaJobTests
     static bool InFlashbackTurn() => Managers.Level.InFlashback && Managers.Turn.IsWizardTurn() && Seers().Length > 0;
 
     /// <summary>The hub, by the title menu's Play and Chapter Select (past the first-launch screen).</summary>
+    /// <summary>The hub, reached by Continue while the Seer has a perk point to spend (it opens the perks tab first).</summary>
     static MetaMenu Hub()
     {
-        Game.ClickAt(Game.PlayPanel().missionSelectButton);
-        Game.Run(() => Managers.MetaMenu != null && Managers.MetaMenu.currentScene == MetaMenu.MetaMenuScene.Chapter);
+        Managers.Perks.AddPerkPoints(Seer, 1);
+        Game.Continue();
+        Game.Run(() => Managers.MetaMenu != null && Managers.MetaMenu.currentScene == MetaMenu.MetaMenuScene.Perks);
         return Managers.MetaMenu;
     }
 
@@ -68,11 +79,9 @@ public class MetaJobTests
     [Fact]
     public void SpentPerkPointsBuyAPerkThatIsSavedAndAppliedInTheLevel()
     {
-        BootWithSeer();
+        BootPastFirstMission();
         var perks = Managers.Perks;
-        perks.AddPerkPoints(Seer, 1);
         var hub = Hub();
-        Click(hub.perkButton);
         var panel = Managers.InGameMenu.perksPanel;
         Game.Run(() => panel.IsActive && panel.selectedCharacter != CharacterNames.None);
         Game.PointAndClick((Component)panel.characterButtonPanel.GetComponentsInChildren<IPerkCharacterButton>().Single(b => b.character == Seer)); // the Witch is shown first
@@ -92,7 +101,7 @@ public class MetaJobTests
         Assert.Contains("acquiredPerk[] = SeerHeavyHands", Text(SaveManager.progressFile));
 
         Click(hub.nextStageButton);
-        Game.Run(ExampleGame.InFirstTurn, 1500);
+        Game.Run(InSecondMission, 1500);
         Assert.NotEmpty(Seers());
         Assert.All(Seers(), seer => Assert.Equal(3, PunchDamage(seer)));
         Assert.Empty(Game.Errors);
@@ -161,7 +170,9 @@ public class MetaJobTests
     /// <summary>The hub's outfits tab, open once its character buttons are listed.</summary>
     static OutfitsPanel Outfits()
     {
-        Click(Hub().outfitButton);
+        Hub();
+        Game.SpendPerkPoints(); // the tabs come once no point is left
+        Game.ClickAt(Managers.MetaMenu.outfitButton);
         var panel = Managers.InGameMenu.outfitsPanel;
         Game.Run(() => panel.IsActive && panel.selectedCharacter != CharacterNames.None);
         return panel;
@@ -175,7 +186,7 @@ public class MetaJobTests
     [Fact]
     public void ConfidencePointsUnlockACostumeThatIsSavedAndWornInTheLevel()
     {
-        BootWithSeer();
+        BootPastFirstMission();
         Managers.Progress.GetUnlockableByName("WitchCop").unlocked = true;
         StartSteam();
         var panel = Outfits();
@@ -191,7 +202,7 @@ public class MetaJobTests
         Assert.False(captain.unlockButton.gameObject.activeSelf);
 
         Click(Managers.MetaMenu.nextStageButton);
-        Game.Run(ExampleGame.InFirstTurn, 1500);
+        Game.Run(InSecondMission, 1500);
         Game.Keys(Key.LeftCtrl, Key.G);
         Game.Keys(Key.Escape);
         Game.ClickAt(Managers.InGameMenu.mainPanel.developerOptionsButton);
@@ -209,7 +220,7 @@ public class MetaJobTests
         Assert.Equal("Captain", Managers.Characters.GetAssignedCostume(Seer));
 
         Click(Managers.MetaMenu.nextStageButton);
-        Game.Run(ExampleGame.InFirstTurn, 1500);
+        Game.Run(InSecondMission, 1500);
         string unlocks = Text(SaveManager.permanentProgressFile);
         Assert.Contains("NavySeerCostume[] = Captain", unlocks);
         Assert.Contains("costumeNavySeer = Captain", unlocks);
@@ -234,7 +245,7 @@ public class MetaJobTests
         Steamworks.SteamApps.TestOwnedDlc.Add(new Steamworks.AppId_t(5));
         try
         {
-            BootWithSeer();
+            BootPastFirstMission();
             StartSteam();
             var panel = Outfits();
             Game.PointAndClick(panel.GetButtonForChar(Seer)); // the Witch is shown first

@@ -148,7 +148,7 @@ public class StoryJobTests
         Assert.Empty(Game.Errors);
     }
 
-    static void Click(Button button) => Game.Click(button);
+    static void Click(Button button) => Game.ClickAt(button);
 
     /// <summary>Wins the loaded level and advances from its level end once shown: with consent given, the rating panel opens.</summary>
     static LevelRatingPanel RateLevel()

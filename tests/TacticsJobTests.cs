@@ -128,8 +128,7 @@ public class TacticsJobTests
         Mouse.current.Release("rightButton");
 
         var reset = Object.FindObjectOfType<ResetCameraPositionButton>();
-        Game.Run(() => reset.IsAvailable()); // once the turn number has faded
-        Assert.True(reset.SimulateClick());
+        Game.ClickAt(reset); // once the turn number has faded
         Game.Frames(120);
         Assert.Equal(distance, Distance(), 1);
         Assert.True(Vector3.Distance(look, Managers.Camera.lookPosition) < 0.1f);

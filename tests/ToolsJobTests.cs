@@ -32,7 +32,7 @@ public class ToolsJobTests
         Game.Run(ExampleGame.InFirstTurn, 1500);
     }
 
-    static void Click(Button button) => Game.Click(button);
+    static void Click(Button button) => Game.ClickAt(button);
 
     /// <summary>Esc during play: the in-game menu's main panel.</summary>
     static MainMenuPanel PauseMenu()
@@ -320,13 +320,12 @@ public class ToolsJobTests
         Boot();
         FirstTurn();
         var log = UnityEngine.Object.FindObjectOfType<LogButton>();
-        Game.Run(() => log.IsAvailable());
-        Assert.True(log.SimulateClick()); // the log opens with its entries
+        Game.ClickAt(log); // the log opens with its entries
         Game.Frames(2);
         Assert.True(Managers.Events.summoned);
         var lobbyEntries = Managers.Events.logPanel.GetComponentsInChildren<LogItem>();
         Assert.NotEmpty(lobbyEntries);
-        Assert.True(log.SimulateClick());
+        Game.ClickAt(log);
         Game.Frames(2);
         Assert.False(Managers.Events.summoned);
 
