@@ -58,6 +58,7 @@ public static class ExampleCombatJobs
         // The confidence goals have a panel of their own beside the objectives panel (which the placeholders shared).
         var goals = Child(ui.instructionPanel.transform.parent, "confidenceGoalPanel", true);
         goals.SetActive(false);
+        ((RectTransform)goals.transform).anchoredPosition = new Vector2(500, 1000); // on the screen, with room below for the tip box on the goals
         goals.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
         goals.AddComponent<UnityEngine.UI.LayoutElement>();
         ui.confidenceGoalPanel = goals.AddComponent<InstructionPanel>();

@@ -107,6 +107,14 @@ public static class Game
         }
     }
 
+    /// <summary>The level won as a player finishes it: its enemies knocked out (the objective of the example's levels), then Done (Enter).</summary>
+    public static void WinLevel()
+    {
+        foreach (var enemy in Lists.Enemies.ToList()) enemy.TakeDamage(99, enemy.transform.position, Lists.RealWizards[0]);
+        Run(() => Managers.Turn.LevelIsComplete() && Managers.UI.commitButton.IsAvailable());
+        Keys(Key.Enter);
+    }
+
     /// <summary>The pause menu, then its Skip button (a level or a dialog scene).</summary>
     public static void Skip()
     {

@@ -24,8 +24,6 @@ public class MenuJobTests
         Game.Run(ExampleGame.InFirstTurn, 1200);
     }
 
-    static void Click(Button button) => Game.ClickAt(button);
-
     /// <summary>Esc during play: the in-game menu's main panel.</summary>
     static MainMenuPanel PauseMenu()
     {
@@ -101,12 +99,12 @@ public class MenuJobTests
     {
         StartCampaign();
         Assert.True(Managers.Save.StageHasMissionCheckpointFile("Game_Example")); // the mission's start is a checkpoint
-        Managers.Turn.CompleteLevel();
+        Game.WinLevel();
         Advance();
         Game.Run(() => Level == "02 Office" && ExampleGame.InFirstTurn());
         Assert.DoesNotContain("completedStage", Progress);
 
-        Managers.Turn.CompleteLevel();
+        Game.WinLevel();
         Advance();
         Game.Run(() => Scene == ExampleGame.DialogScene);
         Assert.Contains("completedStage[] = Game_Example", Progress);
@@ -159,7 +157,7 @@ public class MenuJobTests
     {
         FinishCampaign();
         Assert.True(Managers.Stage.LastStageCompleted);
-        Click(Managers.MetaMenu.chapterButton);
+        Game.ClickAt(Managers.MetaMenu.chapterButton);
         Game.Run(() => Managers.InGameMenu.chapterSelectPanel.IsActive);
 
         var chapters = Managers.InGameMenu.chapterSelectPanel;
@@ -178,14 +176,14 @@ public class MenuJobTests
     public void ALevelLineOnTheChapterCardReplaysThatLevelAlone()
     {
         FinishCampaign();
-        Click(Managers.MetaMenu.chapterButton);
+        Game.ClickAt(Managers.MetaMenu.chapterButton);
         var chapters = Managers.InGameMenu.chapterSelectPanel;
         Game.Run(() => chapters.IsActive);
         Game.ClickPolaroid(chapters.chapterLines[0].polaroids.Single(p => p.myStage?.stageID == "Game_Example"));
         var line = chapters.missionLevelsPopup.GetComponentsInChildren<ChapterSelectLevelLine>()[1]; // 02 Office's, below 01 Lobby's
         Game.ClickAt(line.playLevelButton);
         Game.Run(() => Managers.InGameMenu.MenuMode == MenuMode.missionCharacterSelect);
-        Click(Managers.InGameMenu.GetComponentInChildren<MissionCharacterSelectPanel>(true).StartButton);
+        Game.ClickAt(Managers.InGameMenu.GetComponentInChildren<MissionCharacterSelectPanel>(true).StartButton);
         Game.Run(() => Managers.Turn.IsWizardTurn() && Lists.RealWizards.Count > 0 && Level == "02 Office");
         Assert.Equal(LevelManager.ReturnMode.FlashbackLevel, Managers.Level.returnMode);
         Assert.Contains("completedStage[] = Game_ExampleStory", Progress); // the campaign stays done
@@ -287,7 +285,7 @@ public class MenuJobTests
         Assert.True(polaroid.isCompleted); // its mission checkpoint is taken
 
         Game.ClickPolaroid(polaroid);
-        Click(chapters.confirmOverwriteButton);
+        Game.ClickAt(chapters.confirmOverwriteButton);
         Game.Run(() => Managers.Turn != null && Managers.Turn.IsWizardTurn() && Lists.RealWizards.Count > 0);
         Assert.Equal("Game_TacticsExamples", Managers.Stage.currentStage.stageID);
         Assert.Equal(LevelManager.ReturnMode.Campaign, Managers.Level.returnMode);

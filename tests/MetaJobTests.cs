@@ -37,8 +37,6 @@ public class MetaJobTests
 
     static string Text(string file) => File.ReadAllText(file);
 
-    static void Click(Button button) => Game.ClickAt(button);
-
     /// <summary>The shown menu button of that name.</summary>
     static MainMenuButton Named(string name)
     {
@@ -62,7 +60,6 @@ public class MetaJobTests
 
     static bool InFlashbackTurn() => Managers.Level.InFlashback && Managers.Turn.IsWizardTurn() && Seers().Length > 0;
 
-    /// <summary>The hub, by the title menu's Play and Chapter Select (past the first-launch screen).</summary>
     /// <summary>The hub, reached by Continue while the Seer has a perk point to spend (it opens the perks tab first).</summary>
     static MetaMenu Hub()
     {
@@ -100,7 +97,7 @@ public class MetaJobTests
         Game.ClickAt(panel.perkCommitButton);
         Assert.Contains("acquiredPerk[] = SeerHeavyHands", Text(SaveManager.progressFile));
 
-        Click(hub.nextStageButton);
+        Game.ClickAt(hub.nextStageButton);
         Game.Run(InSecondMission, 1500);
         Assert.NotEmpty(Seers());
         Assert.All(Seers(), seer => Assert.Equal(3, PunchDamage(seer)));
@@ -135,7 +132,7 @@ public class MetaJobTests
         Game.PlayTo("SdMsn_3ProvingGroundsUnlock");
         var perks = Managers.Perks;
         perks.AddPerkPoints(Seer, 1);
-        Click(Managers.MetaMenu.chapterButton);
+        Game.ClickAt(Managers.MetaMenu.chapterButton);
         var chapters = Managers.InGameMenu.chapterSelectPanel;
         Game.Run(() => chapters.IsActive);
         Game.ClickPolaroid(chapters.chapterLines[0].polaroids.Single(p => p.myStage?.stageID == "Game_MetaUnlocks"));
@@ -197,11 +194,11 @@ public class MetaJobTests
         Assert.Equal(new[] { "Navy", "Captain" }, Costumes(panel).Select(r => r.costume.saveName));
         var captain = Costumes(panel).Single(r => r.costume.saveName == "Captain");
         Assert.False(captain.Unlocked);
-        Click(captain.costumeButton); // no points yet: only previewed
+        Game.ClickAt(captain.costumeButton); // no points yet: only previewed
         Assert.Equal("Navy", Managers.Characters.GetAssignedCostume(Seer));
         Assert.False(captain.unlockButton.gameObject.activeSelf);
 
-        Click(Managers.MetaMenu.nextStageButton);
+        Game.ClickAt(Managers.MetaMenu.nextStageButton);
         Game.Run(InSecondMission, 1500);
         Game.Keys(Key.LeftCtrl, Key.G);
         Game.Keys(Key.Escape);
@@ -211,15 +208,15 @@ public class MetaJobTests
         panel = Outfits();
         Game.PointAndClick(panel.GetButtonForChar(Seer));
         captain = Costumes(panel).Single(r => r.costume.saveName == "Captain");
-        Click(captain.unlockButton);
+        Game.ClickAt(captain.unlockButton);
         Assert.Equal(4, Managers.ConfidencePoints.GetPoints(Seer)); // 5 given, 1 spent
         Assert.Equal("Captain", Managers.Characters.GetAssignedCostume(Seer));
-        Click(Costumes(panel).Single(r => r.costume.saveName == "Navy").costumeButton);
+        Game.ClickAt(Costumes(panel).Single(r => r.costume.saveName == "Navy").costumeButton);
         Assert.Equal("Navy", Managers.Characters.GetAssignedCostume(Seer));
-        Click(captain.costumeButton);
+        Game.ClickAt(captain.costumeButton);
         Assert.Equal("Captain", Managers.Characters.GetAssignedCostume(Seer));
 
-        Click(Managers.MetaMenu.nextStageButton);
+        Game.ClickAt(Managers.MetaMenu.nextStageButton);
         Game.Run(InSecondMission, 1500);
         string unlocks = Text(SaveManager.permanentProgressFile);
         Assert.Contains("NavySeerCostume[] = Captain", unlocks);

@@ -33,8 +33,6 @@ public class StoryJobTests
         Game.Frames(1);
     }
 
-    static void Defeat(Person enemy) => enemy.TakeDamage(99, enemy.transform.position, Lists.RealWizards[0]);
-
     static string Saved(string file) => File.ReadAllText(Path.Combine(SaveManager.saveDirectory, file));
 
     [Fact]
@@ -104,23 +102,23 @@ public class StoryJobTests
         Game.ClickAt(Managers.Tips.nextButton);
         Assert.Equal("Punch the cop before he shoots.", Managers.Tips.text.text);
 
-        var seer = Lists.RealWizards[0];
-        Managers.Message.SendMessage("FreeMovement", seer);
-        Assert.DoesNotContain(Game.Errors, e => e.Contains("TutorialBox"));
-        var box = Object.FindObjectsOfType<TutorialBox>(true).Single();
-        Assert.Equal("FreeMovement", box.tutorialID);
-        Game.ClickAt(box); // a click closes it into its minimized button
+        // On to 02 Goals: its goals panel brings the tip box on the goals; a click closes it into its minimized button.
+        Game.Skip();
+        TutorialBox box = null;
+        Game.Run(() => { if (Mode.GameSpeech()) Click(); return Mode.Game() && (box = Object.FindObjectsOfType<TutorialBox>().SingleOrDefault(b => b.tutorialID == "ConfidenceGoals")) != null; }, 1500);
+        var at = new Vector3(-1, -1, -1);
+        Game.Run(() => { bool still = box.transform.position == at; at = box.transform.position; return still; }); // slid in
+        Game.ClickAt(box);
         Game.Run(() => !box.gameObject.activeSelf && box.minimizedBox.gameObject.activeSelf);
-        Assert.Contains("tutorialID[] = FreeMovement", Saved("UnlockProgress.txt"));
+        Assert.Contains("tutorialID[] = ConfidenceGoals", Saved("UnlockProgress.txt"));
 
-        // Dismissed for good: not shown again in the next scene, and still saved.
+        // Dismissed for good: not shown again in the next scene, and kept by the saves that follow.
         Game.QuitToTitle();
         Game.Continue();
-        Game.Run(() => Managers.Level?.currentFile.folder == Story && Lists.RealWizards.Count > 0 && Managers.Turn.IsWizardTurn(), 1500);
-        Managers.Message.SendMessage("FreeMovement", Lists.RealWizards[0]);
-        Assert.DoesNotContain(Object.FindObjectsOfType<TutorialBox>(), b => b.tutorialID == "FreeMovement");
-        Managers.Save.SaveProgressData();
-        Assert.Contains("tutorialID[] = FreeMovement", Saved("UnlockProgress.txt"));
+        Game.Run(() => { if (Mode.GameSpeech()) Click(); return Mode.Game() && Managers.Level?.currentFile.filename == "02 Goals" && Managers.UI.confidenceGoalPanel.gameObject.activeInHierarchy; }, 1500);
+        Game.Frames(10);
+        Assert.DoesNotContain(Object.FindObjectsOfType<TutorialBox>(), b => b.tutorialID == "ConfidenceGoals");
+        Assert.Contains("tutorialID[] = ConfidenceGoals", Saved("UnlockProgress.txt"));
         Assert.Empty(Game.Errors);
     }
 
@@ -130,30 +128,21 @@ public class StoryJobTests
         PlayStoryLevel("02 Goals");
         var goals = Managers.Level.confidenceGoals.ToList();
         Assert.Equal(2, goals.Count);
-        foreach (var enemy in Lists.Enemies.ToList()) Defeat(enemy);
-        Game.Frames(5);
-
-        foreach (var goal in goals) Managers.ConfidencePoints.ProcessGoal(goal); // as the level end results do
-        foreach (var goal in goals) Managers.ConfidencePoints.ProcessGoal(goal);
-        Managers.Save.SaveProgressData();
-        Assert.Equal(1, Managers.ConfidencePoints.GetPoints(CharacterNames.NavySeer));
+        Game.WinLevel(); // the level end's results take the goals done
+        var end = Managers.InGameMenu.levelEndPanel;
+        Game.Run(() => end.IsActive && !end.running);
+        Assert.Equal(2, Managers.ConfidencePoints.GetPoints(CharacterNames.NavySeer)); // both goals are the Seer's: clear by turn 3, finish at full health
         Assert.Throws<System.ArgumentOutOfRangeException>(() => Managers.ConfidencePoints.ProcessGoal(new AllWizardsFullHealthGoal())); // not this level's
-        var saved = Saved("UnlockProgress.txt");
+        var saved = Saved("UnlockProgress.txt"); // recorded as done, so a replay gives no point again
         Assert.Contains("02 Goals|Official|ZanClearEnemiesByTurnGoal", saved);
-        Assert.DoesNotContain("AllWizardsFullHealthGoal", saved);
-
-        // The goals panel shows, and with it the tip box on the goals (J23).
-        Game.Run(() => Managers.UI.confidenceGoalPanel.gameObject.activeInHierarchy
-            && Object.FindObjectsOfType<TutorialBox>().Any(b => b.tutorialID == "ConfidenceGoals"));
+        Assert.Contains("02 Goals|Official|AllWizardsFullHealthGoal", saved);
         Assert.Empty(Game.Errors);
     }
-
-    static void Click(Button button) => Game.ClickAt(button);
 
     /// <summary>Wins the loaded level and advances from its level end once shown: with consent given, the rating panel opens.</summary>
     static LevelRatingPanel RateLevel()
     {
-        Managers.Turn.CompleteLevel();
+        Game.WinLevel();
         var end = Managers.InGameMenu.levelEndPanel;
         Game.Run(() => end.IsActive && !end.running);
         Game.ClickAt(end.advanceButton);

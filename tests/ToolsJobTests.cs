@@ -32,8 +32,6 @@ public class ToolsJobTests
         Game.Run(ExampleGame.InFirstTurn, 1500);
     }
 
-    static void Click(Button button) => Game.ClickAt(button);
-
     /// <summary>Esc during play: the in-game menu's main panel.</summary>
     static MainMenuPanel PauseMenu()
     {
@@ -111,6 +109,16 @@ public class ToolsJobTests
     /// <summary>Every file under the shipped StreamingAssets with its text, to show that the editor wrote none of them.</summary>
     static string Shipped() => string.Join("\n", Directory.GetFiles(Application.streamingAssetsPath, "*", SearchOption.AllDirectories).OrderBy(f => f).Select(f => f + File.ReadAllText(f)));
 
+    /// <summary>In the editor, a developer opens a campaign level: the example mission's 02 Office.</summary>
+    static void OpenOffice()
+    {
+        Game.Keys(Key.LeftCtrl, Key.G);
+        Press($"{Managers.Level.currentFile.folder} (Template)");
+        Press("Act 1");
+        Press(ExampleGame.Mission);
+        Press("02 Office.lvl");
+    }
+
     // J37, J38: the editor opens a shipped level (a developer's: 02 Office, whose commentary tape leaves at the level's
     // start with commentary off); renamed, its Save Custom Copy goes to the player's folder and leaves StreamingAssets as
     // it was; Play plays that copy, and when it ends the editor comes back to it.
@@ -121,11 +129,7 @@ public class ToolsJobTests
         var shipped = Shipped();
         OpenEditor();
         Assert.Equal(LevelManager.defaultLevel, Managers.Level.currentFile);
-        Game.Keys(Key.LeftCtrl, Key.G); // a developer opens a campaign level
-        Press($"{Managers.Level.currentFile.folder} (Template)");
-        Press("Act 1");
-        Press(ExampleGame.Mission);
-        Press("02 Office.lvl");
+        OpenOffice();
         Assert.Equal("02 Office", Managers.Level.currentFile.filename);
         Press("Level Settings");
         Type("TextLevelName", "Copy");
@@ -211,12 +215,12 @@ public class ToolsJobTests
 
         Game.ClickAt(UnityEngine.Object.FindObjectOfType<FirstLaunchMenuPanel>(true).playButton);
         Game.Run(() => Managers.MainMenu.MenuMode == MenuMode.main);
-        Click(UnityEngine.Object.FindObjectsOfType<MainMenuButton>(true).First(b => b.name == "Play"));
-        Click(UnityEngine.Object.FindObjectsOfType<MainMenuButton>(true).First(b => b.name == "Workshop Levels"));
+        Game.ClickAt(UnityEngine.Object.FindObjectsOfType<MainMenuButton>(true).First(b => b.name == "Play"));
+        Game.ClickAt(UnityEngine.Object.FindObjectsOfType<MainMenuButton>(true).First(b => b.name == "Workshop Levels"));
         Game.Run(() => UnityEngine.Object.FindObjectOfType<WorkshopPanelEntry>() != null);
         var entry = UnityEngine.Object.FindObjectOfType<WorkshopPanelEntry>();
         Game.Run(() => entry.playButton.myText.text == "Download");
-        Click(entry.playButton);
+        Game.ClickAt(entry.playButton);
         Game.Run(() => Managers.Steam.subscribedItems.Single().state == SubscribedItem.State.Ready);
         Game.Frames(1);
         return entry;
@@ -231,7 +235,7 @@ public class ToolsJobTests
         Game.ClickAt(entry.openWorkshopButton);
         Game.Run(() => Managers.Steam.overlayOpen); // the item's page in the Steam overlay
         Game.Run(() => entry.playButton.myText.text == "Play");
-        Click(entry.playButton);
+        Game.ClickAt(entry.playButton);
         Game.Run(() => Mode.Game() && Lists.RealWizards.Count > 0 && Managers.Turn.IsWizardTurn());
         Assert.Equal(LevelFile.LevelType.Workshop, Managers.Level.currentFile.levelType);
         Assert.Equal("01 Lobby", Managers.Level.currentFile.filename);
@@ -248,7 +252,7 @@ public class ToolsJobTests
         Assert.False(Managers.Steam.CommentaryDlcAvailable());
         Assert.False(Managers.Steam.CostumeDlcAvailable());
         Game.Run(() => Managers.Steam.statsInitialized);
-        Click(Game.PlayPanel().missionSelectButton);
+        Game.ClickAt(Game.PlayPanel().missionSelectButton);
         Game.Run(() => SaveFile("achievements.json") != null);
         Assert.Contains("ACH_ALL_DREAMS", File.ReadAllText(SaveFile("achievements.json")));
 
@@ -470,9 +474,10 @@ public class ToolsJobTests
     public void DevModeTestOfAnOfficialLevelContinuesTheCampaignFromItsStage()
     {
         Boot();
-        Game.Keys(Key.LeftCtrl, Key.G);
-        var level = new LevelFile(ExampleGame.Mission, "02 Office");
-        Managers.Stage.EnterPlayModeFromLevelEditor(level);
+        OpenEditor();
+        OpenOffice();
+        var level = Managers.Level.currentFile;
+        Press("Play");
         Game.Run(() => Mode.Game() && Lists.RealWizards.Count > 0 && Managers.Turn.IsWizardTurn());
         Assert.Equal(level, Managers.Level.currentFile);
         Assert.Equal(LevelManager.ReturnMode.Campaign, Managers.Level.returnMode);
