@@ -356,12 +356,14 @@ public abstract class AbilitySO : ScriptableObject
 			string saveEvent = string.Format("{0} used {1}", user.name, AbilityClassName);
 			// The move state is saved before committing so the use can be undone or replayed. It
 			// is removed again if nothing could be targeted.
-			Managers.Save.SaveMoveState(saveEvent, GetUsageString(FindBestTargetPosition(user.gridPosition)));
-			if (!CommitAbilityAtBestPosition())
+			GridPosition _targetPosition = FindBestTargetPosition(user.gridPosition);
+			Managers.Save.SaveMoveState(saveEvent, GetUsageString(_targetPosition));
+			if (_targetPosition == GridPosition.NullGridPosition && !adaptive)
 			{
 				Managers.Save.DeleteLastMoveState();
 				return;
 			}
+			CommitAbility(_targetPosition);
 		}
 		else
 		{

@@ -555,12 +555,16 @@ public class ControlManager : MonoBehaviour {
                     if (Managers.Input.ControlIsPressed(InputManager.Control.IssueOrder)) {
                         Managers.ClickPriority.Request(ClickPriority.issueOrderPriority);
                         var usageString = string.Format("{0} used {1}", selectedWizard.name, selectedWizard.SelectedAbility.AbilityClassName);
-                        var extraUsageString = selectedWizard.SelectedAbility.GetUsageString(selectedWizard.SelectedAbility.FindBestTargetPosition(selectedWizard.gridPosition));
+                        var targetPosition = selectedWizard.SelectedAbility.FindBestTargetPosition(selectedWizard.gridPosition);
+                        var extraUsageString = selectedWizard.SelectedAbility.GetUsageString(targetPosition);
                         Managers.Save.SaveMoveState(usageString, extraUsageString);
                         // The same save-then-undo pattern as the targeted path: the state is kept
                         // only if the ability commits.
-                        if (!selectedWizard.SelectedAbility.CommitAbilityAtBestPosition()) {
+                        if (targetPosition == GridPosition.NullGridPosition && !selectedWizard.SelectedAbility.adaptive) {
                             Managers.Save.DeleteLastMoveState();
+                        }
+                        else {
+                            selectedWizard.SelectedAbility.CommitAbility(targetPosition);
                         }
                     }
                 }
