@@ -71,7 +71,7 @@ public abstract class AbstractThrowDrone : AbilitySO
 				if (
 					//compare this position to the best so far.
 					posRank > _bestRank //this one has a better rank, so it's better
-					|| (posRank == _bestRank && posDist < _bestDist) //it has the same rank but is closer.
+					|| (posRank == _bestRank && posRank > 0 && posDist < _bestDist) //it has the same rank but is closer.
 					)
 				{
 					_bestPos = _targetPos;

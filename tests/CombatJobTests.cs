@@ -223,6 +223,19 @@ public class CombatJobTests
     }
 
     [Fact]
+    public void J18_ADroneWithNoTurretOrIntelInReachFindsNoTile()
+    {
+        Play("01 Standoff");
+        var drone = ScriptableObject.CreateInstance<ThrowDrone>();
+        drone.user = gunman;
+        drone.maxUses = -1;
+        drone.actionPointCost = 0;
+        Assert.True(drone.CanTargetPositionFrom(new GridPosition(4, 3), gunman.gridPosition)); // clear ground it could be thrown at
+        Assert.Equal(GridPosition.NullGridPosition, drone.FindBestTargetPosition(gunman.gridPosition));
+        Assert.Equal(0, drone.RankSourcePosition(gunman.gridPosition));
+    }
+
+    [Fact]
     public void J19_AShotUsedOnSelectionSavesTheCopItHits()
     {
         Play("01 Reinforcements", ExampleCombatJobs.DoorMission);
