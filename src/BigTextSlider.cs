@@ -27,6 +27,7 @@ public class BigTextSlider : MonoBehaviour
 
     private void Awake()
     {
+        OnValidate();
         // Cleared so nothing slides until ShowCredit picks a text, even if one was assigned in the
         // inspector.
         thingToSlide = null;
