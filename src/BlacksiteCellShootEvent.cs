@@ -26,6 +26,7 @@ public class BlacksiteCellShootEvent : DialogAnimTrigger
     ManualTimer fadeDelay = new ManualTimer(0.05f);
     ManualTimer fadeOutDuration = new ManualTimer(1.0f);
     ManualTimer timeToStayBlack = new ManualTimer(4.0f);
+    private bool stageCompleted;
 
     private void Awake()
     {
@@ -94,10 +95,11 @@ public class BlacksiteCellShootEvent : DialogAnimTrigger
             bloodout.SetAlpha(0);
         }
 
-        // This timer is never stopped, so CompleteStage is called on every frame after it
+        // This timer is never stopped, so a flag keeps CompleteStage to a single call after it
         // completes.
-        if(timeToStayBlack.Complete)
+        if(timeToStayBlack.Complete && !stageCompleted)
         {
+            stageCompleted = true;
             Managers.Conversation.paused = false;
             Managers.Stage.CompleteStage();
         }
