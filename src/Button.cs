@@ -175,6 +175,7 @@ public class Button : MonoBehaviour
             if (requestUnderPriority) { bufferClickNoPriority = true; }
             else { bufferClickNoPriority = false; }
         }
+        else { bufferClickNoPriority = false; }
         SetBorderVisible(ShouldShowBorder());
         SetBackgroundVisible(ShouldShowBackground());
         UpdateImageColour();
