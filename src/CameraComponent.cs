@@ -103,9 +103,9 @@ public class CameraComponent : MonoBehaviour
             // https://www.mathopenref.com/degrees.html
             // there is a function to calculate the required FOV for another ratio given one ratio
             // 54 degree FOV at 16x9 = 
-            // 2 * asin[ sin(27°) * (16/9) / (3/2) ] = 75.099 deg FOV
+            // 2 * atan[ tan(27°) * (16/9) / (3/2) ] = 62.26 deg FOV
 
-            return Mathf.Asin(Mathf.Sin(_verticalFOV / 2 * Mathf.Deg2Rad) * goalScreenRatio / currentRatio) * 2 * Mathf.Rad2Deg;
+            return Mathf.Atan(Mathf.Tan(_verticalFOV / 2 * Mathf.Deg2Rad) * goalScreenRatio / currentRatio) * 2 * Mathf.Rad2Deg;
         }
         // Screens at or wider than 16:9 keep the requested FOV unchanged.
         return _verticalFOV;

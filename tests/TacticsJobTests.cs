@@ -182,6 +182,25 @@ public class TacticsJobTests
         Assert.True(Vector3.Distance(dragged, Managers.Camera.lookPosition) > 1f);
     }
 
+    // J14: a window resized narrower than 16:9 (here portrait) widens the view so it still shows the 16:9 width.
+    [Fact]
+    public void ANarrowWindowKeepsTheWidthOfTheSixteenByNineView()
+    {
+        FirstTurn();
+        var (width, height) = (Screen.width, Screen.height);
+        try
+        {
+            Screen.width = 900;
+            Screen.height = 1200;
+            Game.Frames(2);
+            Camera camera = Managers.Camera.camera;
+            float requested = CameraComponent.FromCamera(camera).FOV;
+            float halfWidth = Mathf.Tan(camera.fieldOfView / 2 * Mathf.Deg2Rad) * 900f / 1200f;
+            Assert.Equal(Mathf.Tan(requested / 2 * Mathf.Deg2Rad) * 16f / 9f, halfWidth, 3);
+        }
+        finally { (Screen.width, Screen.height) = (width, height); }
+    }
+
     // J11
     [Fact]
     public void OnTheDeployTurnAWizardInTheCorridorRepositionsToAStartingPositionOnlyAndForFree()
