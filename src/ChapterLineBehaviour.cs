@@ -286,10 +286,10 @@ public class ChapterLineBehaviour : MonoBehaviour
             }
         }
 
-        // Not stopped after firing, so CompleteStage can be called on every later frame while it
-        // reads Complete.
+        // Stopped after firing, so CompleteStage is called only once.
         if(nextStageDelay.Complete)
         {
+            nextStageDelay.Stop();
             Dev.Log("ChapterLines", gameObject.name, "CompleteStage");
             Managers.Stage.CompleteStage();
         }
