@@ -605,6 +605,22 @@ public class ChaseMelee : PredictedAbilitySO, IReactionAbility
         {
             ForeseeAttackPreview.Hide();
         }
+        if (myForeseeAttackPreviewOverlap != null)
+        {
+            ForeseeAttackPreviewOverlap.Hide();
+        }
+        if (myForeseeMovePreview != null)
+        {
+            ForeseeMovePreview.Hide();
+        }
+        if (myReactiveAttackPreview != null)
+        {
+            ReactiveAttackPreview.Hide();
+        }
+        if (myReactiveMovePreview != null)
+        {
+            ReactiveMovePreview.Hide();
+        }
     }
 
     protected override void StartAction(GridPosition _position)
