@@ -10,7 +10,7 @@ public class ConfirmButton : Button
     public AudioClip firstClickSound;
     protected bool wasClickedOnce;
     bool simulateOverride = false;
-    protected virtual bool SkipConfirmation => true;
+    protected virtual bool SkipConfirmation => false;
     public bool ClickedOnce => wasClickedOnce || SkipConfirmation;
     protected override void Start()
     {
