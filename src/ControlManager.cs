@@ -241,11 +241,12 @@ public class ControlManager : MonoBehaviour {
         }
         // Zoom
         if (Mode.Game() || LevelEditorEnabled) {
-            var controlPressed = Keyboard.current.ctrlKey.IsPressed();
+            var controlPressed = Keyboard.current != null && Keyboard.current.ctrlKey.IsPressed();
             // In developer mode, Shift makes the zoom axis change the clip lerp instead of the
             // distance. Ctrl passes the level editor flag to either call.
             if (Mode.Game() &&
                 Managers.Debug.DeveloperMode() &&
+                Keyboard.current != null &&
                 Keyboard.current.shiftKey.IsPressed()) {
                 if (Managers.Input.AxisValue(InputManager.Control.Zoom) > 0) {
                     Managers.Camera.DecreaseClipLerp(levelEditor: controlPressed);

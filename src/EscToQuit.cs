@@ -8,13 +8,10 @@ public class EscToQuit : MonoBehaviour
         
     }
 
-    /// <summary>
-    /// Keyboard.current is null when no keyboard is present.
-    /// </summary>
     void Update()
     {
         // Application.Quit has no effect in the editor.
-        if (Keyboard.current.escapeKey.wasPressedThisFrame)
+        if (Keyboard.current != null && Keyboard.current.escapeKey.wasPressedThisFrame)
             Application.Quit();
     }
 }

@@ -77,7 +77,7 @@ public class MapBehaviour : MonoBehaviour
 
         // Ctrl swaps the scroll steps for fineZoomStep; scroll-out divides by zoomOutStep, so with
         // the defaults one scroll in doubles zoom but one out only divides by 1.25.
-        bool fineZoomDown = Keyboard.current.ctrlKey.IsPressed();
+        bool fineZoomDown = Keyboard.current != null && Keyboard.current.ctrlKey.IsPressed();
         if (Managers.Input.AxisValue("Zoom") > 0)
         {
             currentZoom *= fineZoomDown ? fineZoomStep : zoomInStep;

@@ -954,7 +954,7 @@ namespace Wizards.Instructions
         public override void Update()
         {
             base.Update();
-            if (Keyboard.current.spaceKey.wasPressedThisFrame)
+            if (Keyboard.current != null && Keyboard.current.spaceKey.wasPressedThisFrame)
             {
                 completed = true;
             }
