@@ -56,7 +56,7 @@ public class CoroutineTimer
 				while (_child.MoveNext()) // Pause this coroutine until child coroutine is finished
 				{
 					// this coroutine is now stopped to allow child to run. Do NOT add any code here
-					yield return null;
+					yield return _child.Current;
 				}
 			}
 			else
