@@ -21,6 +21,7 @@ public class CrushHour : PredictedAbilitySO
     List<GridPosition> targetedTiles = new List<GridPosition>();
     GridPosition targetDirection = NullGridPosition;
     GridPosition positionWhenPlanned = NullGridPosition;
+    List<GameObject> spawnedFire = new List<GameObject>();
 
 
 
@@ -52,7 +53,7 @@ public class CrushHour : PredictedAbilitySO
             AddFireTilesToList(user.gridPosition, targetDirection, fireTiles);
             foreach (GridPosition tile in fireTiles)
             {
-                Instantiate(fireObject, tile.AsVector3(), Quaternion.identity, Managers.Level.levelContainer);
+                spawnedFire.Add(Instantiate(fireObject, tile.AsVector3(), Quaternion.identity, Managers.Level.levelContainer));
             }
         }
         
@@ -110,7 +111,7 @@ public class CrushHour : PredictedAbilitySO
     }
 
     /// <summary>
-    /// Scales the best lane score, which is about 0 to 1 for a lane with no hostile, by the level's
+    /// Scales the best lane score, which is 0 for a lane with no hostile, by the level's
     /// diagonal, so a lane with any seen hostile scores at least 1 and is not flattened by floor
     /// rounding.
     /// </summary>
@@ -138,8 +139,8 @@ public class CrushHour : PredictedAbilitySO
         //gets 1 point per tile in the largest possible level 
     }
     /// <summary>
-    /// Score is +2 per hostile seen by the AI and -1 per friendly in the lane, plus lane size
-    /// divided by the level diagonal. Any seen hostile makes the result at least 1, even when
+    /// Score is +2 per hostile seen by the AI and -1 per friendly in the lane, plus, when a seen
+    /// hostile is in the lane, lane size divided by the level diagonal. Any seen hostile makes the result at least 1, even when
     /// friendlies cancel it out.
     /// </summary>
     float RankTargetPosition(GridPosition _fromPosition, GridPosition _targetPosition)
@@ -184,7 +185,10 @@ public class CrushHour : PredictedAbilitySO
         float levelMinSize = Managers.Level.LevelBounds.size.magnitude;
         // Tie-breaker for longer lanes: 30 tiles on a level of diagonal 20 adds 1.5.
         float scorePerTileAffected = 1 / levelMinSize;
-        score += scorePerTileAffected * targettedPositions.Count;
+        if (nonDamagingScore > 0)
+        {
+            score += scorePerTileAffected * targettedPositions.Count;
+        }
         Dev.Log("CrushScore", "Score after _scorePerTileAffected", score);
 
         score = Mathf.Max(nonDamagingScore, score);
@@ -295,6 +299,14 @@ Dev.Log("CrushSaving", "SetTargetFromDirection");
             Dev.Log("CrushSaving", "user.transform.position", user.transform.position, "targetDirection.AsVector3()", targetDirection.AsVector3());;
             // Goes through TargetThisPosition so the tiles, facing and planned position are
             // rebuilt from the current position.
+            foreach (GameObject fire in spawnedFire)
+            {
+                if (fire != null)
+                {
+                    Destroy(fire);
+                }
+            }
+            spawnedFire.Clear();
             TargetThisPosition(user.gridPosition + targetDirection); //this is dumb but avoids circularity
             Dev.Log("CrushSaving", "targeting");
         }
