@@ -662,6 +662,16 @@ public class CustomChainLightning : AbilitySO, ILineOfSightAbility
 					ResetEverything();
 					return false;
 				}
+				TargetableObject target = Dev.SolidTargetAtPosition(_targets[i]);
+				if (!currentVictims.Contains(target))
+				{
+					currentVictims.Add(target);
+					sourcePosition = target.transform.position.AsGridPosition();
+					if (MaxVictims() < CurrentVictimCount() && CanActivateSuperchain())
+					{
+						superchainActive = true;
+					}
+				}
 			}
 			ResetEverything();
 			return true;
