@@ -42,7 +42,7 @@ public class DogBecomeHuman : AbilitySO
 	public override bool IsAvailable()
 	{
 		// Dog-only variant is unavailable in human form; negative maxUses means unlimited uses.
-		if (!onlyUsableAsDog || (user as DruidWizard).isDog)
+		if (!onlyUsableAsDog || (user as DruidWizard)?.isDog == true)
 		{
 			if (usesRemainingInternal > 0 || maxUses < 0)
 			{
