@@ -62,7 +62,7 @@ public class FlashbackNavySeer : Wizard
             if(!(ab is Move))
             { // hide it, as if you'd clicked it this level
                 // Non-move abilities start out used up.
-                ab.UsesRemaining = ab.maxUses;
+                ab.UsesRemaining = 0;
             }
             Managers.UI.CreateButtonForAbility(ab, this);
             Dev.Log("AbSwitch", "created new button for ability", ab);
