@@ -212,6 +212,7 @@ public class DeathsDoor : WizardPreciseAbility
 			}
 		}
 		needPreviewState = needPreviewSignal;
+		needPreviewSignal = false;
 	}
 
 	void DestroyPreview()

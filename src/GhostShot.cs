@@ -272,6 +272,7 @@ public class GhostShot : WizardPreciseAbility {
 
         }
         needPreviewState = needPreviewSignal;
+        needPreviewSignal = false;
     }
 
     /// <summary>
