@@ -8,9 +8,10 @@ public class GoToNextStageAfter: MonoBehaviour
     void Update()
     {
         seconds -= Time.deltaTime;
-        // CompleteStage is called again every frame while this object stays active after the time
-        // runs out.
+        // CompleteStage is called once when the time runs out, then this component disables
+        // itself.
         if (seconds <= 0) {
+            enabled = false;
             Managers.Stage.CompleteStage();
         }
     }
