@@ -537,6 +537,8 @@ public class InstructionManager : SingletonSaveBehaviour
 
         Dev.Log("TutorialSkipping", "instructionsCompleted loaded, was", instructionsCompleted);
 
+        var startedInstruction = CurrentInstruction;
+
         // Throws if the saved count exceeds the queue length, for example after a tutorial's type
         // list shrinks.
         for (int i = 0; i < instructionsCompleted; ++i)
@@ -559,6 +561,11 @@ public class InstructionManager : SingletonSaveBehaviour
         while (instructionQueue.Count > 1 && CurrentInstruction != null && CurrentInstruction.completed)
         {
             instructionQueue.RemoveAt(0);
+        }
+
+        if (CurrentInstruction != null && CurrentInstruction != startedInstruction)
+        {
+            CurrentInstruction.OnStart();
         }
     }
 
