@@ -54,7 +54,7 @@ public class LaunchMissiles: ThrowGrenade, IReactionAbility
         bool safeToTarget = true; //Will be set to false if something dangerous is in the line of fire
         
         // A tile is rejected when any tile in the blast holds a person, a grenade or an enemy
-        // door, whichever side it belongs to.
+        // door, whichever side it belongs to, unless that door is the target and can still be sealed.
         SiegeMissile.StaticForEachTileInExplosion(_targetPosition, 
             (tile) => 
             {
@@ -72,7 +72,8 @@ public class LaunchMissiles: ThrowGrenade, IReactionAbility
                         safeToTarget = false;
                         return;
                     }
-                    if(Dev.ListMemberAtPosition(tile,Lists.EnemyDoors) != null)
+                    if(Dev.ListMemberAtPosition(tile,Lists.EnemyDoors) != null
+                        && !(tile == _targetPosition && Lists.EnemyDoors.OfType<EnemyDoor>().Any(ed => ed.gridPosition == tile && !ed.IsSealed && ed.CanBeSealed)))
                     {
                         Dev.Log("MissileAI", "Enemy Door there", _targetPosition);
                         safeToTarget = false;
