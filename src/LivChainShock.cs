@@ -49,9 +49,8 @@ public class LivChainShock: PredictedAbilitySO
             // is no second hit.
             if(overr != null && overr == _secondPlannedTarget)//second target should always be taken over by reaction target
             {
-                // _firstPlannedTarget is dereferenced here without a null check, so the first
-                // target must be set before a reaction override matches the second.
-                if(RankTargetFrom(overr, _firstPlannedTarget.gridPosition) > 0) //Unless that would break the no consecutive targets rule
+                // The old first target is ranked from the override's tile, where the chain now starts.
+                if(RankTargetFrom(_firstPlannedTarget, overr.gridPosition) > 0) //Unless that would break the no consecutive targets rule
                 {
                     return _firstPlannedTarget;
                 }
@@ -165,11 +164,8 @@ public class LivChainShock: PredictedAbilitySO
         // the tile clicked.
         TargetableObject possible = FindBestSecondTarget(Dev.SolidTargetAtPosition(_targetPosition), out dummy);
 
-        // A null result keeps the old second target instead of clearing it.
-        if(possible != null)
-        {
-            secondPlannedTarget = possible;
-        }
+        // A null result clears the old second target.
+        secondPlannedTarget = possible;
 
         Dev.Log("LivChainShock", "targeting", _targetPosition, "firstPlannedTarget", firstPlannedTarget, "second", secondPlannedTarget);
     }
