@@ -321,6 +321,8 @@ public class MapItem : SaveMapBehaviour, ISaveableComponent {
 						}
 					}
 				}
+
+				distanceDragged = 0f;
 			}
 
 			// Release after a drag: leave the old group first, then join the hovered one, so an

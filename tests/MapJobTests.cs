@@ -58,4 +58,27 @@ public class MapJobTests
         Assert.False(wrong.IsConnected());
         Assert.Same(Card("Seer"), Card("Witch").currentConnections[0].destinationMapItem);
     }
+
+    // J32: a card clicked three times, the mouse shaking a little during each click, opens its details each time.
+    [Fact]
+    public void ClicksWithALittleShakeEachOpenTheCardsDetails()
+    {
+        OpenMap();
+        for (int click = 0; click < 3; click++)
+        {
+            Vector3 at = Card("Seer").transform.position;
+            Mouse.current.MoveTo(at);
+            Game.Frames(2);
+            Mouse.current.Press("leftButton");
+            Game.Frames(1);
+            Mouse.current.MoveTo(at + new Vector3(15, 0));
+            Game.Frames(1);
+            Mouse.current.Release("leftButton");
+            Game.Frames(2);
+            Assert.True(Managers.Map.detailsView); // a click, not a drag
+            Game.Run(() => !Managers.Map.zoomRunning);
+            Game.ClickAt(Managers.Map.zoomOutButton.GetComponent<Button>());
+            Game.Run(() => !Managers.Map.zoomRunning && !Managers.Map.detailsView);
+        }
+    }
 }
