@@ -1876,6 +1876,10 @@ public class MapManager : MonoBehaviour
 
 
 
+            if(_conn.destinationMapItem == null)
+            {
+                continue;
+            }
             Dev.Log("GroupHide", "checking", _conn, "its group is", _conn.destinationMapItem.myGroup);
 
 
