@@ -14,6 +14,7 @@ public class MiniConfPanelRow: MonoBehaviour
     [TextArea]
     public string description = "Tricky optional objectives. You can't always get them all at once, but you can always come back later with new perks to try again. Confidence unlocks outfits but never gameplay advantages.";
     private string keyTip = "";
+    private bool keyTipHovered = false;
     public List<ConfidenceGoalMiniPanel> confPanels;
     public Transform rowTransform;
     public Transform columnTransform;
@@ -34,10 +35,15 @@ public class MiniConfPanelRow: MonoBehaviour
         if (Dev.MouseWithinRecTra(rect))
         {
             Dev.Log("ConfPanel", "mouse in rect");
-            // keyTip is added once and then cleared, so the "press Space" line appears only the
+            // keyTip is added once and cleared when the mouse leaves, so the "press Space" line appears only the
             // first time the row is hovered after ShowConfGoalsTip.
             Managers.UI.ShowInfoPanel("Confidence Goals", description + keyTip);
+            keyTipHovered = keyTip != "";
+        }
+        else if (keyTipHovered)
+        {
             keyTip = "";
+            keyTipHovered = false;
         }
     }
 
