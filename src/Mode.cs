@@ -170,7 +170,7 @@ public static class Mode
 	public static void ChangeToInGameMenu()
 	{
 		// The guard stops a nested call from storing inGameMenu as its own restore mode.
-		if (!InGameMenu())
+		if (mode != Modes.inGameMenu)
 		{
 			Managers.InGameMenu.restoreMode = mode;
 		}

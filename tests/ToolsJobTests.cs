@@ -317,6 +317,21 @@ public class ToolsJobTests
         Assert.Empty(Game.Errors);
     }
 
+    // J44: Esc while the bug report's screenshot is pending reopens the pause menu; leaving it goes back to play.
+    [Fact]
+    public void EscWhileTheBugReportScreenshotIsPendingStillLeavesTheMenuToPlay()
+    {
+        Boot();
+        FirstTurn();
+        Game.ClickAt(PauseMenu().bugReportButton);
+        Game.Run(() => Managers.Screenshot.ScreenshotPending);
+        Game.Keys(Key.Escape);
+        Game.Run(() => !Managers.Screenshot.ScreenshotPending && Managers.InGameMenu.mainPanel.IsActive);
+        Game.Keys(Key.Escape);
+        Assert.True(Mode.Game());
+        Assert.Empty(Game.Errors);
+    }
+
     // J45: the level's event log is written when it ends; an uncaught exception goes to crash.log.
     [Fact]
     public void LevelEndWritesTheEventLogAndExceptionsGoToTheCrashLog()
