@@ -64,6 +64,9 @@ public class OutfitCharacterButton : Button
             myText.text = points.ToString();
             myText.enabled = points > 0;
 			if(pip != null) pip.enabled = points > 0;
+
+			Sprite background = IsActive() ? selectedBackground : unselectedBackground;
+			if (background != null) backgroundImage.sprite = background;
 		}
 
         // Keeps the border on for the selected character even when the base hid it this frame.

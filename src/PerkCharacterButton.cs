@@ -141,6 +141,9 @@ public class PerkCharacterButton : Button, IPerkCharacterButton
                 myText.text = displayText;
                 myText.color = data.signatureColour;
             }
+
+            Sprite background = IsActive() ? selectedBackground : unselectedBackground;
+            if (background != null) backgroundImage.sprite = background;
         }
 
 
