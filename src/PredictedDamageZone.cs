@@ -217,7 +217,7 @@ public class PredictedDamageZone : PredictedAbilitySO
                 Person _target = Dev.LivingPersonAtPosition(_pos);
                 if (_target != null)
                 {
-                    _target.PreviewDamageAndKnockback(damage, knockback, TargetPosition);
+                    _target.PreviewDamageAndKnockback(damage, knockback, user.gridPosition);
                 }
             });
             user.InstantFacePosition(TargetPosition);
