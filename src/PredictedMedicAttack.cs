@@ -195,7 +195,16 @@ public class PredictedMedicAttack : PredictedAbilitySO
     public override int RankSourcePosition(GridPosition _position)
     {
         float _distance;
-        GridPosition _bestTargetPosition = FindBestTargetPosition(_position, out _distance);
+        scoringOnly = true;
+        GridPosition _bestTargetPosition;
+        try
+        {
+            _bestTargetPosition = FindBestTargetPosition(_position, out _distance);
+        }
+        finally
+        {
+            scoringOnly = false;
+        }
         bool _cantHit = _bestTargetPosition == null;
         if (_cantHit)
         {
@@ -206,6 +215,8 @@ public class PredictedMedicAttack : PredictedAbilitySO
             return 1 + Mathf.RoundToInt((moveRange - _distance) * 100);
         }
     }
+
+    private bool scoringOnly;
 
     public override GridPosition FindBestTargetPosition (GridPosition _fromPosition)
     {
@@ -244,9 +255,12 @@ public class PredictedMedicAttack : PredictedAbilitySO
         }
         if (_currentTarget != null)
         {
-            // Claims the ally so other medics planning this turn choose someone else. Note that
-            // this also happens during RankSourcePosition scoring.
-            Managers.ResurrectionPlanner.AssignResurrectionToPerson(_targetPerson);
+            // Claims the ally so other medics planning this turn choose someone else. This is
+            // skipped during RankSourcePosition scoring.
+            if (!scoringOnly)
+            {
+                Managers.ResurrectionPlanner.AssignResurrectionToPerson(_targetPerson);
+            }
         }
         else if (canTargetHostiles)
         {
