@@ -167,7 +167,7 @@ public class PredictedMeleeAttack : PredictedAbilitySO
                 if (FindBestMovePositionToAttackPositionFrom(_hostilePerson.PreviewedGridPosition, _fromPosition, out _thisDistance) != null)
                 {
                     Dev.Log("MeleePaths", "Found a route to spot", _hostilePerson.displayName, "distance", _thisDistance);
-                    if (_thisDistance < _currentDistance)
+                    if (_currentTarget == null || _thisDistance < _currentDistance)
                     {
                         _currentDistance = _thisDistance;
                         _currentTarget = _hostilePerson.PreviewedGridPosition;
