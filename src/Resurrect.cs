@@ -59,8 +59,12 @@ public class Resurrect : AbilitySO, ILineOfSightAbility
                     if (o != user && o.gridPosition == _targetPosition)
                     {
                         Person p = o as Person;
-                        // p can be null here for a non-person target; a living unit passes before
-                        // corpses are considered.
+                        if (p == null)
+                        {
+                            LogIf(log, o, "not a person");
+                            continue;
+                        }
+
                         if (Dev.ShotBlockedByOtherUnit(_fromPosition, p, user, true))
                         {
                             // Is there a dude in the way
