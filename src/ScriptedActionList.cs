@@ -44,7 +44,7 @@ public class ScriptedActionList : MonoBehaviour
 
 	void Start()
 	{
-		if (playOnStart)
+		if (playOnStart && !restartOnEnable)
 		{
 			TriggerNextAction();
 		}
@@ -75,7 +75,7 @@ public class ScriptedActionList : MonoBehaviour
 	}
 
 	/// <summary>
-	/// OnEnable runs before Start, so with both flags set the first action is triggered twice.
+	/// OnEnable runs before Start, so with both flags set Start does not trigger the first action again.
 	/// </summary>
 	void OnEnable()
 	{
