@@ -14,6 +14,7 @@ public class ScriptedWaitForClick : TimedScriptedAction
     public override void WhenReachedInList()
     {
         base.WhenReachedInList();
+        complete = false;
 
         if(autoProgressAfter != -1f)
         {

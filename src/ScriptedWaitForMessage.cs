@@ -20,6 +20,12 @@ public class ScriptedWaitForMessage : ScriptedAction
         Managers.Message.StopListening(message, MarkAsComplete);
     }
 
+    public override void ResetAction()
+    {
+        base.ResetAction();
+        isComplete = false;
+    }
+
     void MarkAsComplete()
     {
         Dev.Log("ScriptedWaitForMessage", "MarkAsComplete", message);
