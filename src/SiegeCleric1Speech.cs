@@ -31,6 +31,7 @@ public class SiegeCleric1Speech : GameSpeechScript
             {
                 Progress();
                 Progress();
+                Progress();
                 // skip stages
             }
             else
