@@ -111,6 +111,7 @@ public class Swap : AbilitySO, ILineOfSightAbility
 		if ( _target == null )
 		{
 			Dev.LogError( "Nothing found to swap with at", _position );
+			return;
 		}
 		// Target goes to the user's old spot before the user moves, so both positions are read
 		// before being overwritten.
