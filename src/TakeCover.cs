@@ -146,7 +146,7 @@ public class TakeCover : AbilitySO
 			// Falls back to the door's other side when no full path to the door tile exists.
 			_path = Dev.FindPathFromAndTo(_userPosition.AsVector3(), _door.OtherSide.AsVector3(), true);
 		}
-		if (_path.status == NavMeshPathStatus.PathComplete && _path.corners.Length > 1)
+		if (_path != null && _path.status == NavMeshPathStatus.PathComplete && _path.corners.Length > 1)
 		{
 			foreach (GridPosition _pathPos in Dev.PositionsAlongPath(_path, (p) => ValidPathPoint(p, _userPosition)))
 			{
