@@ -180,7 +180,7 @@ public class ThrowableCover : Throwable, IActionQueueEntry
 
     private void Configure(bool _hasSpikes, bool _explosive, bool _recall, int _ownerID)
     {
-        hasSpikes = true;
+        hasSpikes = _hasSpikes;
         explosive = _explosive;
         recall = _recall;
         ownerID = _ownerID;
