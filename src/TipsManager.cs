@@ -19,7 +19,7 @@ public class TipsManager : MonoBehaviour
     /// <summary>
     /// Index 0 holds defaultTip once tips are loaded; the saved level tips start at 1.
     /// </summary>
-    public int tipIndex = -1;
+    public int tipIndex = 0;
 
     private string lastLevelFilename;
 
