@@ -396,7 +396,7 @@ public class UIManager : MonoBehaviour
         var flip = new List<Transform>();
         // Panels from the last one down to the selected one are moved to the front in that order,
         // so the selected panel ends up first and the panels after it keep their order behind it.
-        for (int i = numChildren - 1; i >= selectedIndex; i--)
+        for (int i = numChildren - 1; i >= Math.Max(selectedIndex, 0); i--)
         {
             flip.Add(classPanelArea.transform.GetChild(i));
         }
