@@ -24,7 +24,8 @@ namespace Wizards.Analytics
             {
                 try
                 {
-                    result[index++] = (byte)Managers.Analytics.abilityEncoder.Encode(kvp.Key);
+                    byte code = (byte)Managers.Analytics.abilityEncoder.Encode(kvp.Key);
+                    result[index++] = code;
                     result[index++] = (byte)kvp.Value.uses;
                     result[index++] = (byte)kvp.Value.turnsAvailable;
                 }
@@ -33,6 +34,7 @@ namespace Wizards.Analytics
                     Dev.LogError("AbilityEncoder", ex.Message);
                 }
             }
+            Array.Resize(ref result, index);
             return result;
         }
 
