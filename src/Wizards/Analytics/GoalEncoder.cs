@@ -37,8 +37,8 @@ namespace Wizards.Analytics
 					}
 					// The cast to byte keeps only the low 8 bits, so the index has to fit in 0–255
 					// to decode back correctly.
-					data[i++] = (byte)Encode(goal.SaveName);
-					data[i++] = (byte)state;
+					data[i] = (byte)Encode(goal.SaveName);
+					data[i + 1] = (byte)state;
 				}
 				catch (KeyNotFoundException e)
 				{
@@ -46,6 +46,7 @@ namespace Wizards.Analytics
 					// the decoder reads a pair of index 0 and state failed.
 					Dev.LogError("GoalEncoder", e.Message, goal.SaveName);
 				}
+				i += 2;
 			}
 			return Convert.ToBase64String(data);
 		}
