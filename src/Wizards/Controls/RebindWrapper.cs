@@ -118,9 +118,12 @@ namespace Wizards.Controls
                     {
                         rebinding.Dispose();
                         rebindIndex = nextIndex;
-                        // Later parts are started without the path, control type and cancel
-                        // settings of the first.
-                        rebinding = action.PerformInteractiveRebinding(rebindIndex);
+                        // Later parts are started with the same path, control type and cancel
+                        // settings as the first.
+                        rebinding = action.PerformInteractiveRebinding(rebindIndex).
+                            WithControlsHavingToMatchPath(Managers.Input.DeviceToPath(device)).
+                            WithExpectedControlType("Button");
+                        rebinding = ConfigureCancelling(rebinding, Managers.Input.GamepadMode);
                         rebinding.Start();
                         return false;
                     }
