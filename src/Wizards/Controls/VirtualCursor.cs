@@ -30,8 +30,8 @@ namespace Wizards.Controls
             for(int i = 0; i < devices.Count; i++)
             {
                 var device = devices[i];
-                // Only a native mouse is used; with none found, systemMouse stays null and warping
-                // would throw.
+                // Only a native mouse is used; with none found, systemMouse stays null and nothing
+                // is warped.
                 if (device.native)
                 {
                     if(device is Mouse mouseDevice)
@@ -104,7 +104,7 @@ namespace Wizards.Controls
         public void WarpTo(Vector2 _position)
         {
             position = _position;
-            systemMouse.WarpCursorPosition(position);
+            systemMouse?.WarpCursorPosition(position);
         }
 
         private int lockedFrame = -1;
@@ -141,7 +141,7 @@ namespace Wizards.Controls
                     position += joystickValue * (float)(currentSpeed * time);
                     // Kept inside the screen, from 0,0 to width,height.
                     position = position.Clamp(Vector2.zero, new Vector2(Screen.width, Screen.height));
-                    systemMouse.WarpCursorPosition(position);
+                    systemMouse?.WarpCursorPosition(position);
                 }
 
                 active = true;
@@ -151,7 +151,7 @@ namespace Wizards.Controls
                 lastUpdateTime = InputState.currentTime;
                 currentSpeed = 0;
                 currentTime = 0;
-                float mouseMoved = systemMouse.delta.ReadValue().magnitude;
+                float mouseMoved = systemMouse != null ? systemMouse.delta.ReadValue().magnitude : 0f;
                 // A real mouse move over 1 pixel hands control back to the mouse.
                 if (active && mouseMoved > 1)
                     active = false;
