@@ -58,6 +58,7 @@ namespace Wizards.Dialog
 		private CharacterNames lastWizardSpeaker = CharacterNames.None;
 		private CharacterNames willLoseMana = CharacterNames.None;
 		private bool livWillBeShaken = false;
+		private bool suppressTagEffects = false;
 
 		private bool waitingForBubble = false;
 		public bool waitingOnScroll { get; private set; }
@@ -483,11 +484,17 @@ namespace Wizards.Dialog
 				{
 					// Targets whichever wizard spoke last, which is None before any wizard has
 					// spoken in this story.
-					willLoseMana = lastWizardSpeaker;
+					if (!suppressTagEffects)
+					{
+						willLoseMana = lastWizardSpeaker;
+					}
 				}
 				else if (tag == "livmanaloss")
 				{
-					livWillBeShaken = true;
+					if (!suppressTagEffects)
+					{
+						livWillBeShaken = true;
+					}
 				}
 				else if (tag == "witchcostume")
 				{
@@ -497,11 +504,17 @@ namespace Wizards.Dialog
 				{
 					// Story outcome flags live in the saved progress set and are pushed into
 					// matching ink variables on the next StartDialog.
-					saveProgressFlags.Add("sparedliv");
+					if (!suppressTagEffects)
+					{
+						saveProgressFlags.Add("sparedliv");
+					}
 				}
 				else if (tag == "livdies")
 				{
-					saveProgressFlags.Remove("sparedliv");
+					if (!suppressTagEffects)
+					{
+						saveProgressFlags.Remove("sparedliv");
+					}
 				}
 				else if (tag == "norating")
 				{
@@ -836,6 +849,7 @@ namespace Wizards.Dialog
 			dialogFileName = GetDialogFileForLevel(_level);
 			if (dialogFileName != null)
 			{
+				dialogJSON = null;
 				conversationLoaded = false;
 			}
 			else
@@ -1115,6 +1129,7 @@ namespace Wizards.Dialog
 
 				//tell ink to show us the result of this choice
 				inkStory.ChooseChoiceIndex(_index);
+				suppressTagEffects = true;
 
 				//these lines are technically *after* the choice,
 				//so we need to briefly progress the story one line
@@ -1138,6 +1153,7 @@ namespace Wizards.Dialog
 					HandleTags();
 					AddCurrentLine(true, true);
 				}
+				suppressTagEffects = false;
 
 				previewChoiceIndex = _index;
 			}
@@ -1150,7 +1166,9 @@ namespace Wizards.Dialog
 			{
 				//if there was a preview showing
 				//remove the unconfirmed lines of dialog
+				suppressTagEffects = true;
 				RewindHistory(false);
+				suppressTagEffects = false;
 
 				//reset index tracker
 				previewChoiceIndex = -1;
