@@ -58,6 +58,9 @@ namespace Wizards.Dialog
                     .Select(p => p.classSO.character)
                     .Where(c => c != CharacterNames.None));
 
+            if (knotTags == null)
+                return -1;
+
             // Descending order makes higher knot numbers win whenever several knots are eligible.
             foreach (var _knot in knotTags.Keys.SortDescending())
             {
