@@ -141,11 +141,11 @@ namespace Wizards.Dialog.Speech {
 
         public void OnPersonDoored(Person _person) {
             Dev.Log("CasualSpeechDebug", "first dd onpersondoored");
-            // This records the enemy but does not call TriggerSpeech, so some other caller has to
-            // start the speech.
+            // This records the enemy and starts the speech.
             if (stage == 0) {
                 if (_person.allegiance == Allegiance.Enemies) {
                     personDoored = _person;
+                    TriggerSpeech();
                 }
             }
         }
