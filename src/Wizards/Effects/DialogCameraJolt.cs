@@ -20,6 +20,13 @@ namespace Wizards.Effects
 
         private bool		isRunning;
 
+        private void OnDisable()
+        {
+            // Unity stops the coroutine on deactivation; clear the flag so Update can start it again.
+            StopAllCoroutines();
+            isRunning = false;
+        }
+
         private void Update()
         {
             // isRunning keeps Update from starting a second coroutine while one is still waiting.
