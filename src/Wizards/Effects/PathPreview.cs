@@ -230,32 +230,33 @@ namespace Wizards.Effects
 
                 linePositions.Clear();
                 Vector3 previous        = Dev.nullVector;
+                Vector3[] corners       = path.corners;
 
-                for (int i = 0; i < path.corners.Length; i++)
+                for (int i = 0; i < corners.Length; i++)
                 {
                     // A corner within endCutOff of the goal is pulled back to exactly endCutOff
                     // from the goal, toward the previous corner, so the line stops short of the
                     // end.
-                    if (i > 0 && Vector3.Distance(path.corners[i], _end.AsVector3()) < endCutOff)
+                    if (i > 0 && Vector3.Distance(corners[i], _end.AsVector3()) < endCutOff)
                     {
-                        path.corners[i] = Vector3.MoveTowards(_end.AsVector3(), path.corners[i - 1], endCutOff);
+                        corners[i] = Vector3.MoveTowards(_end.AsVector3(), corners[i - 1], endCutOff);
                     }
 
-                    float distance          = Vector3.Distance(previous, path.corners[i]);
+                    float distance          = Vector3.Distance(previous, corners[i]);
                     if (i > 0 && distance > maxSegmentLength)
                     {
                         // divide the current segment into segments smaller than the max
                         int smallSegments   = Mathf.CeilToInt(distance / maxSegmentLength);
                         for (int j = 1; j <= smallSegments; j++)
                         {
-                            linePositions.Add(Vector3.Lerp(previous, path.corners[i], (float)j / (float)smallSegments) + Vector3.up * height);
+                            linePositions.Add(Vector3.Lerp(previous, corners[i], (float)j / (float)smallSegments) + Vector3.up * height);
                         }
                     }
                     else
                     {
-                        linePositions.Add(path.corners[i] + Vector3.up * height);
+                        linePositions.Add(corners[i] + Vector3.up * height);
                     }
-                    previous            = path.corners[i];
+                    previous            = corners[i];
                 }
 
                 if (reverseLine)
