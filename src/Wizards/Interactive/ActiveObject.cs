@@ -35,7 +35,7 @@ namespace Wizards.Interactive
             /// Falling is marked by comparing to a private sentinel object, never to null, since
             /// null means nothing was hit.
             /// </summary>
-            public bool FallOffLevel => objectHit == fallOffLevel;
+            public bool FallOffLevel => object.ReferenceEquals(objectHit, fallOffLevel);
 
             public override string ToString()
             {
