@@ -34,7 +34,7 @@ namespace Wizards.Interactive
 				{
 					return totalEnemiesToSpawnInNormalMode;
 				}
-				if(Managers.Options.reinforcementTotal == Difficulty.ReinforcementTotal.increased)
+				if(Managers.Options.reinforcementTotal == Difficulty.ReinforcementTotal.increased && !IgnoreReinforcementDifficulty)
 				{
 					return totalEnemiesToSpawnInHardMode;
 				}
