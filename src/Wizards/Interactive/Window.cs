@@ -49,8 +49,8 @@ namespace Wizards.Interactive
         /// </summary>
         public void BreakImmediate(bool _removeCollider = false)
         {
-            // The last call decides whether the collider goes, though a window only breaks once.
-            colliderRemoved = _removeCollider;
+            // Once removed, the collider stays removed, and a window only breaks once.
+            colliderRemoved = colliderRemoved || _removeCollider;
 
             if (!broken)
             {
@@ -65,7 +65,7 @@ namespace Wizards.Interactive
 
         public virtual void BreakFrom(Vector3 _fromPosition, bool _removeCollider = false)
         {
-            colliderRemoved = _removeCollider;
+            colliderRemoved = colliderRemoved || _removeCollider;
 
             if (!broken)
             {
