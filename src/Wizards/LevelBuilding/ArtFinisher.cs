@@ -214,11 +214,11 @@ namespace Wizards.LevelBuilding
             // used as its key, so the skip check below matches cells already holding a corner.
             HashSet<GridPosition> cornerPositions = new HashSet<GridPosition>(placeholders.TilesOfType(TileType.Corner, TileType.LowCorner).Select(_tile => (_tile.transform.position + new Vector3(0.5f, 0f, 0.5f)).AsGridPosition()));
 
-            // x runs one past XMax because corner points sit half a unit before each cell, so the
-            // far edge needs one more column.
+            // x and z run one past XMax and ZMax because corner points sit half a unit before each
+            // cell, so the far edges need one more column and row.
             for (int x = Managers.Level.XMin; x <= Managers.Level.XMax + 1; x++)
             {
-                for (int z = Managers.Level.ZMin; z <= Managers.Level.ZMax; z++)
+                for (int z = Managers.Level.ZMin; z <= Managers.Level.ZMax + 1; z++)
                 {
                     GridPosition gridPosition = new GridPosition(x, z);
                     if (cornerPositions.Contains(gridPosition))
