@@ -232,6 +232,7 @@ public class MetaJobTests
     {
         BootWithSeer();
         var points = Managers.ConfidencePoints;
+        Assert.True(points.UnlockCostume(Seer, "Navy", 0)); // free, before the Seer has any point
         points.AddPoints(Seer, 2);
         Assert.False(points.UnlockCostume(Seer, "Captain", 3));
         points.AddPoints(Seer, 4);

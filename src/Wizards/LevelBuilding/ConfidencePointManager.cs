@@ -230,9 +230,9 @@ namespace Wizards.LevelBuilding
 					unlockedCostumes.Add(_name, new List<string>());
 				}
 				unlockedCostumes[_name].Add(_costume);
-				// The key exists here, because the points check above only passes with a cost of 0
-				// or less when the character has no entry.
-				confidencePoints[_name] -= _cost;
+				// A character with no entry passes the points check above only with a cost of 0
+				// or less, so the entry may have to be created here.
+				AddPoints(_name, -_cost);
 
 				// Both costume achievements are queued without syncing and then sent with a single
 				// sync, so a cost of 15 or more unlocks both.
