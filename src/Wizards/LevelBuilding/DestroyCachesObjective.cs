@@ -101,8 +101,9 @@ namespace Wizards.LevelBuilding
 		override public bool IsObjectiveFailed()
 		{
 			bool wereDestroyed = this.CachesRemaining < 1;
-			// TurnsRemaining is clamped at zero, so this check never returns true as written.
-			return (this.TurnsRemaining < 0 && !wereDestroyed);
+			// Fails on the last turn once the planned actions are foreseen with caches still
+			// remaining, which blocks the commit.
+			return (this.TurnsRemaining <= 1 && !wereDestroyed && Managers.Turn.ActionsForeseen());
 		}
 
 
