@@ -3189,6 +3189,7 @@ namespace Wizards.LevelBuilding {
                         Managers.ClickPriority.Request(ClickPriority.startPlacingPriority);
                         this.ClearHighlightedObject();
                         this.currentSaveableInstance = _instance;
+                        this.enemyDoorSpawnPopup = -1;
                         this.HighlightObject(this.currentSaveableInstance.gameObject);
                         if (this.mode == Modes.moveObject) {
                             // The prefab is selected without switching mode, which would clear the
