@@ -114,9 +114,10 @@ namespace Wizards.LevelBuilding
             {
                 if(Managers.LevelEditor.LayoutButton(characterName.ToString()))
                 {
-                    // Choosing a character button changes the selection without setting
-                    // wasChanged, so the return value reports only the turn field.
+                    // Choosing a character button changes the selection and sets
+                    // wasChanged, so the return value reports it as well as the turn field.
                     setCharacter = characterName;
+                    wasChanged = true;
                 }
             }
             GUILayout.EndVertical();
