@@ -87,6 +87,7 @@ namespace Wizards.Music {
 
             if (_fadeInTime <= 0f)
             {
+                if (running != null) { StopCoroutine(running); running = null; }
                 mySource.clip = _clip;
                 mySource.Play();
             }
