@@ -21,6 +21,7 @@ namespace Wizards.Music
 
         private bool playedBreachSting;
         private AudioClip breachStingPendingClip;
+        private Coroutine pendingBreachStingRoutine;
         public float musicDelayAfterBreachSting;
         private MusicAudioSource currentSource;
         private MusicAudioSource commentarySource;
@@ -232,6 +233,7 @@ namespace Wizards.Music
             // gameplay music started afterwards skips the sting.
             if ( _permanent)
             {
+                CancelBreachSting();
                 playedBreachSting = true;
                 currentSource = permanentMusicSource;
                 currentSource.PlayTrack(_toPlay, 0.5f, _volumeAdjust);
@@ -259,12 +261,23 @@ namespace Wizards.Music
             }
             else
             {
-                StartCoroutine(BreachStingRoutine(_toPlay));
+                pendingBreachStingRoutine = StartCoroutine(BreachStingRoutine(_toPlay));
+            }
+        }
+
+        private void CancelBreachSting()
+        {
+            if (pendingBreachStingRoutine != null)
+            {
+                StopCoroutine(pendingBreachStingRoutine);
+                pendingBreachStingRoutine = null;
+                breachStingPendingClip = null;
             }
         }
 
         public void StopMusic(float _fadeOutTime = 0f)
         {
+            CancelBreachSting();
             if (currentSource != null)
             {
                 if( currentSource == permanentMusicSource)
@@ -298,6 +311,7 @@ namespace Wizards.Music
             currentSource = InstantiateMusicSource();
             currentSource.PlayTrack(_musicClip, 0.1f);
             breachStingPendingClip = null;
+            pendingBreachStingRoutine = null;
         }
 
         private void PlayCommentaryClip(AudioClip _toPlay)
