@@ -153,8 +153,11 @@ namespace Wizards.SaveSystem
         #region public static LevelFile DirectoryFromFullPath(string _fullFolderPath)
         public static LevelFile DirectoryFromFullPath(string _fullFolderPath)
         {
-            // Generated paths are not matched here, so a generated folder maps to none with a
-            // warning.
+            // A path under none of the known prefixes maps to none with a warning.
+            if (_fullFolderPath.StartsWith(generatedPrefix))
+            {
+                return new LevelFile(_fullFolderPath.Remove(0, generatedPrefix.Length), "", LevelType.Generated);
+            }
             if (_fullFolderPath.StartsWith(playerPrefix))
             {
                 return new LevelFile(_fullFolderPath.Remove(0, playerPrefix.Length), "", LevelType.PlayerMade);
