@@ -135,7 +135,7 @@ namespace Wizards.SaveSystem
             returnMode = data.GetNullableEnumValue<LevelManager.ReturnMode>("returnMode");
 
             // There is no default here; a block without "timestamp" fails to load.
-            time = DateTime.FromFileTimeUtc( data["timestamp"].valueAsLong );
+            time = DateTime.FromFileTimeUtc( data["timestamp"].valueAsLong ).ToLocalTime();
         }
 
         public void FinishLoadingData()
