@@ -49,4 +49,22 @@ public class SaveFormatTests
         }
         File.Delete(file);
     }
+
+    [Fact]
+    public void SkippedBlockTakesItsNestedBlockAndUnreadableLinesAreOnlyLogged()
+    {
+        string file = Path.Combine(Path.GetTempPath(), "wizards-format-" + System.Guid.NewGuid() + ".txt");
+        File.WriteAllText(file, "<Outer>\ncount = 3\n<Inner>\ncount = 9\n</Inner>\nmore = 1\n</Outer>\n"
+            + "<Notes>\nnote = a = b\nhint = c = d\nkept = 4\n</Notes>\n");
+
+        using (var reader = new FileReader(file))
+        {
+            DataBlock.SkipBlock(reader);
+            Assert.Equal("", reader.currentBlock); // at Outer's end tag, as after reading a block
+            reader.ReadLine();
+            Assert.Equal("Notes", reader.currentBlock);
+            Assert.Equal(4, DataBlock.CreateFromFileReader(reader).GetIntValueOrDefault("kept"));
+        }
+        File.Delete(file);
+    }
 }

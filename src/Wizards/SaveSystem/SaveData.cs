@@ -40,7 +40,7 @@ namespace Wizards.SaveSystem
         public static void SkipBlock(FileReader _reader)
         { 
             string topBlock = _reader.currentBlock;
-            while (!_reader.endOfFile && _reader.currentBlock == topBlock)
+            while (!_reader.endOfFile && (_reader.currentBlock == topBlock || _reader.BlockInProgress(topBlock)))
             {
                 _reader.ReadLine();
             }
@@ -363,7 +363,7 @@ namespace Wizards.SaveSystem
                         dataPair = new DataPair(keyName, dataPair.value);
                         AddDataListElement(dataPair);
                     }
-                    else
+                    else if (!(dataPair.key == "!ERROR!" && dataPairs.ContainsKey(dataPair.key)))
                     {
                         AddDataPair(dataPair);
                     }

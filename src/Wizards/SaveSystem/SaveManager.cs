@@ -516,10 +516,10 @@ namespace Wizards.SaveSystem
 				                reader.lineNumber);
 				            //Skip past this broken chunk
 				            string skipBlock = reader.currentBlock;
-				            // An unknown block is skipped by reading lines until the block name
-				            // changes. A following block with the same name would be swallowed as
-				            // well.
-				            while (reader.currentBlock == skipBlock)
+				            // An unknown block is skipped by reading lines until it and any block
+				            // nested in it have closed. A following block with the same name would be
+				            // swallowed as well.
+				            while (reader.currentBlock == skipBlock || reader.BlockInProgress(skipBlock))
 				            {
 				                reader.ReadLine();
 				            }
@@ -540,7 +540,7 @@ namespace Wizards.SaveSystem
 				            Dev.Log("Error", "No SingletonSaveBehaviour with name:", className, ", skipping block",
 				                reader.currentBlock, "in file:", reader.filename, "line", reader.lineNumber);
 				            string skipBlock = reader.currentBlock;
-				            while (reader.currentBlock == skipBlock)
+				            while (reader.currentBlock == skipBlock || reader.BlockInProgress(skipBlock))
 				            {
 				                reader.ReadLine();
 				            }
@@ -1121,7 +1121,7 @@ namespace Wizards.SaveSystem
 							{
 								Dev.Log("Warn", "When loading", buildingFile.FullName, "No prefab with the name:", prefabName, ", skipping block", reader.currentBlock, "in file:", reader.filename, "line", reader.lineNumber);
 								string skipBlock = reader.currentBlock;
-								while(reader.currentBlock == skipBlock)
+								while(reader.currentBlock == skipBlock || reader.BlockInProgress(skipBlock))
 								{
 									reader.ReadLine();
 								}
