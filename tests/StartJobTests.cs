@@ -43,4 +43,12 @@ public class StartJobTests
         Assert.Equal(Difficulty.Mode.hard, Managers.Options.difficultyMode);
         Assert.Equal(System.Linq.Enumerable.First(ExampleGame.StageList.stageOrder).stageID, Managers.Stage.currentStage.stageID);
     }
+
+    [Fact]
+    public void TheNextStageOfATypeIsOneNotYetCompleted()
+    {
+        // As a gameplay scene started on its own asks (StageManager's developer start): the first mission done, the dialog after it not.
+        Game.Boot();
+        Assert.Equal("Game_MetaUnlocks", ExampleGame.StageList.GetNextStage(new[] { "Game_Example" }, Wizards.Stages.StageType.Gameplay).stageID);
+    }
 }

@@ -284,8 +284,8 @@ public class StageListSO : ScriptableObject
 
 
 
-	// Get the first stage not yet completed whose preceding stage was completed. If that's not found, return the very
-	//	first stage (of the given type, if any) instead.
+	// Get the first stage not yet completed whose preceding stage was completed. If that's not found, return the first
+	//	stage of the given type not yet completed, if any, or else the very first stage (of that type) instead.
 	[CanBeNull]
 	public LoadableStage GetNextStage(IEnumerable<string> _completedStageIDs, StageType? _stageType = null)
 	{
@@ -302,13 +302,16 @@ public class StageListSO : ScriptableObject
 			// be of any type.
 			if (_stageType != null && _stageType.Value != this[i].Type)
 				continue;
+			if (_completedStageIDs.Contains(this[i].stageID))
+				continue;
 			if (_completedStageIDs.Contains(prevStage.stageID))
 				return this[i];
 		}
 
 		Dev.Log("StageManager", "No Next Stage Found, returning first stage");
 		if (_stageType != null)
-			return GetFirstStageOfType(_stageType.Value);
+			return GetStagesByType(_stageType.Value).FirstOrDefault(_stage => !_completedStageIDs.Contains(_stage.stageID))
+				?? GetFirstStageOfType(_stageType.Value);
 		return FirstStage;
 	}
 
