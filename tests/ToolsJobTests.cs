@@ -199,6 +199,17 @@ public class ToolsJobTests
         Assert.NotEmpty(Directory.GetFiles(Path.Combine(item, "content"), "*.lvl"));
     }
 
+    // J40: an upload that Steam turns down (its folder is gone) frees the workshop, so the next upload goes through.
+    [Fact]
+    public void FailedWorkshopUploadDoesNotBlockTheNextOne()
+    {
+        NewTitledMission();
+        Managers.Steam.UploadNewWorkshopItem(new WorkshopUploadData("Gone", "Moved away.", Path.Combine(Game.SaveFolder, "Gone"), new byte[] { 1 }));
+        Game.Run(() => !Managers.Steam.WorkshopBusy);
+        var item = Publish("Upload to Steam Workshop");
+        Assert.Contains("Roof Mission", File.ReadAllText(Path.Combine(item, "item.json")));
+    }
+
     /// <summary>The example mission, published to the workshop with the given file version, listed in Workshop Levels and downloaded.</summary>
     static WorkshopPanelEntry DownloadSharedMission(string version)
     {

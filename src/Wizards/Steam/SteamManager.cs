@@ -44,8 +44,8 @@ namespace Wizards.Steam {
         public List<SubscribedItem> subscribedItems { get; private set; }
         public bool subscribedItemsBusy { get; private set; }
         public bool WorkshopBusy {
-            // True from the moment an upload or update is accepted until the submit succeeds or
-            // UpdateItem gives up. While it is true, both upload entry points refuse new work.
+            // True from the moment an upload or update is accepted until the create or submit
+            // finishes or UpdateItem gives up. While it is true, both upload entry points refuse new work.
             get { return uploadData != null; }
         }
         public bool overlayOpen { get; private set; }
@@ -65,6 +65,7 @@ namespace Wizards.Steam {
         Callback<UserStatsReceived_t> userStatsReceivedCallback;
         Callback<UserStatsStored_t> userStatsStoredCallback;
         Callback<UserAchievementStored_t> userAchievementStoredCallback;
+        Callback<DownloadItemResult_t> downloadItemResultCallback;
 
         public Dictionary<string, PlayerWorkshopData> workshopItemData;
         public class PlayerWorkshopData {
@@ -624,6 +625,7 @@ namespace Wizards.Steam {
                 }
             } else {
                 LogFailure("SteamUGC.CreateItem", _ioFail, _result.m_eResult);
+                uploadData = null;
             }
         }
 
@@ -683,6 +685,7 @@ namespace Wizards.Steam {
                 Dev.Log("Steam", "Upload New Workshop Item workflow complete.");
             } else {
                 LogFailure("SteamUGC.SubmitItemUpdate", _ioFail, _result.m_eResult);
+                uploadData = null;
             }
         }
 
@@ -697,6 +700,7 @@ namespace Wizards.Steam {
                     // A single-ID details query. The result is written back into workshopItemData
                     // in OnQueryItemResult.
                     SteamAPICall_t apiCall = SteamUGC.SendQueryUGCRequest(SteamUGC.CreateQueryUGCDetailsRequest(new PublishedFileId_t[] { fileID }, 1));
+                    itemQueryResultCallback = CallResult<SteamUGCQueryCompleted_t>.Create(OnQueryItemResult);
                     itemQueryResultCallback.Set(apiCall);
                 }
             }
@@ -780,6 +784,7 @@ namespace Wizards.Steam {
             userStatsReceivedCallback = Callback<UserStatsReceived_t>.Create(OnUserStatsReceived);
             userStatsStoredCallback = Callback<UserStatsStored_t>.Create(OnUserStatsStored);
             userAchievementStoredCallback = Callback<UserAchievementStored_t>.Create(OnUserAchievementStored);
+            downloadItemResultCallback = Callback<DownloadItemResult_t>.Create(_result => OnDownloadItemResult(_result, false));
 
             Dev.Log("Steam", "Configured Steam API callbacks");
         }
