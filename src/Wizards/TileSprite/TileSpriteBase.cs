@@ -13,6 +13,7 @@ namespace Wizards.TileSprite
         public string infoDescription { get; private set; }
 
         public PoolableObject createdFrom { get; set; }
+        private int[] defaultAreas;
         GameObject PoolableObject.gameObject { get => gameObject; }
         Transform TileInfo.transform { get => transform; }
 
@@ -37,8 +38,16 @@ namespace Wizards.TileSprite
             navModifier?.gameObject.SetActive(_config.dangerousToMoveThrough);
             // For enemy-only danger, every volume under the modifier, including its own, moves to
             // the "Enemy Danger" area.
-            if(_config.dangerousToMoveThrough && _config.onlyDangerousForEnemies)
-                navModifier?.GetComponentsInChildren<NavMeshModifierVolume>().ForEach(v => v.area = NavMesh.GetAreaFromName("Enemy Danger"));
+            // Otherwise each volume gets back the area it had when first configured.
+            if(_config.dangerousToMoveThrough && navModifier != null)
+            {
+                var volumes = navModifier.GetComponentsInChildren<NavMeshModifierVolume>();
+                if(defaultAreas == null)
+                    defaultAreas = System.Array.ConvertAll(volumes, v => v.area);
+                for(int i = 0; i < volumes.Length; i++)
+                    volumes[i].area = _config.onlyDangerousForEnemies ? NavMesh.GetAreaFromName("Enemy Danger")
+                        : (i < defaultAreas.Length ? defaultAreas[i] : volumes[i].area);
+            }
         }
 
         protected void SetTitleDescription(string _title, string _description)
