@@ -163,6 +163,9 @@ namespace Wizards.UI
 				active = false;
 				showPanel = false;
 				showElaborate = false;
+				pendingSubmit = false;
+				submitCompleted = false;
+				submitButton.SetButtonEnabled(true);
 			}
 		}
 
