@@ -121,7 +121,10 @@ namespace Wizards.UI
             SelectCharacter(selectedCharacter);
             
             // Unlocks made earlier are counted again after the outfit data reload.
-            Managers.MetaMenu.UpdateButtonCounts();
+            if (Managers.MetaMenu != null)
+            {
+                Managers.MetaMenu.UpdateButtonCounts();
+            }
         }
 
         private void MoveCharacterButton(CharacterNames _name, bool _toEnd = true)
