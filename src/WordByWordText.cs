@@ -37,7 +37,10 @@ public class WordByWordText : MonoBehaviour
 
     void Awake()
     {
-        Initialise();
+        if (!intitialised)
+        {
+            Initialise();
+        }
     }
 
     public void Initialise()
