@@ -241,11 +241,12 @@ public class ControlManager : MonoBehaviour {
         }
         // Zoom
         if (Mode.Game() || LevelEditorEnabled) {
-            var controlPressed = Keyboard.current.ctrlKey.IsPressed();
+            var controlPressed = Keyboard.current != null && Keyboard.current.ctrlKey.IsPressed();
             // In developer mode, Shift makes the zoom axis change the clip lerp instead of the
             // distance. Ctrl passes the level editor flag to either call.
             if (Mode.Game() &&
                 Managers.Debug.DeveloperMode() &&
+                Keyboard.current != null &&
                 Keyboard.current.shiftKey.IsPressed()) {
                 if (Managers.Input.AxisValue(InputManager.Control.Zoom) > 0) {
                     Managers.Camera.DecreaseClipLerp(levelEditor: controlPressed);
@@ -555,12 +556,16 @@ public class ControlManager : MonoBehaviour {
                     if (Managers.Input.ControlIsPressed(InputManager.Control.IssueOrder)) {
                         Managers.ClickPriority.Request(ClickPriority.issueOrderPriority);
                         var usageString = string.Format("{0} used {1}", selectedWizard.name, selectedWizard.SelectedAbility.AbilityClassName);
-                        var extraUsageString = selectedWizard.SelectedAbility.GetUsageString(selectedWizard.SelectedAbility.FindBestTargetPosition(selectedWizard.gridPosition));
+                        var targetPosition = selectedWizard.SelectedAbility.FindBestTargetPosition(selectedWizard.gridPosition);
+                        var extraUsageString = selectedWizard.SelectedAbility.GetUsageString(targetPosition);
                         Managers.Save.SaveMoveState(usageString, extraUsageString);
                         // The same save-then-undo pattern as the targeted path: the state is kept
                         // only if the ability commits.
-                        if (!selectedWizard.SelectedAbility.CommitAbilityAtBestPosition()) {
+                        if (targetPosition == GridPosition.NullGridPosition && !selectedWizard.SelectedAbility.adaptive) {
                             Managers.Save.DeleteLastMoveState();
+                        }
+                        else {
+                            selectedWizard.SelectedAbility.CommitAbility(targetPosition);
                         }
                     }
                 }
