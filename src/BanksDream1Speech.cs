@@ -12,7 +12,7 @@ public class BanksDream1Speech : GameSpeechScript
     {
         base.Update();
         // Looked up every frame; stage 1 dereferences it, so NecroMedic must be in play.
-        Person banks = Managers.Characters.FindCharacterInGameplay(CharacterNames.NecroMedic) as Person;
+        Person banks = Managers.Characters.FindCharacterInGameplay(CharacterNames.NecroMedic);
  
         if(stage == 0)
         {

@@ -79,7 +79,7 @@ public class DogPounce : Move
         // used in the preview.
         GridPosition movePosition = MoveDestinationForTargetTile(targetPosition, user.gridPosition);
         // The bite distance is rounded, so for example 2.6 tiles gives 3.
-        var biteDistance = (int)Mathf.RoundToInt(GridPosition.Distance(user.gridPosition, movePosition));
+        var biteDistance = Mathf.RoundToInt(GridPosition.Distance(user.gridPosition, movePosition));
         Managers.Message.SendMessage("RabidBiteDistance", biteDistance.ToString());
         Dev.Log("DogIntel", "start moving target", targetPosition, "movedest", movePosition);
         // Already beside the target, so no pathfinding happens and the bite starts straight away.

@@ -34,7 +34,7 @@ namespace Wizards.LevelBuilding
             "Prevent " + Dev.CountStringPluralised(reinforcementsNeeded, "reinforcement") + " in total";
 
         public override string progressString =>
-            string.Format("{0} done", (object)reinforcementsPrevented);
+            string.Format("{0} done", reinforcementsPrevented);
 
         public void OnReinforcementBlocked(string _countString)
         {
