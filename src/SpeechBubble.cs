@@ -349,7 +349,6 @@ public abstract class SpeechBubble : MonoBehaviour
 				text.text = eventualText;
 				wordIndex = words.Length;
 				UpdateLayout();
-                var down = Managers.Conversation.fastSkipping;
 				skipped = true;
 			}
 		}
