@@ -330,20 +330,20 @@ public abstract class SpeechBubble : MonoBehaviour
 		// tick, with skipped set to true.
 		if(words != null && wordIndex < words.Length)
 		{
-            var fastSkipush = false;
+            var fastSkip = false;
             if (Managers.ClickPriority.Request(ClickPriority.speechBubbleCompletePriority) && Managers.Input.ControlDown("SkipLine"))
             {
                 Dev.Log("FastSkip", "LineSkip detected by bubbble");
-                fastSkipush = true;
+                fastSkip = true;
             }
 
             if (Managers.Conversation.fastSkipping)
             {
-                fastSkipush = true;
+                fastSkip = true;
                 Dev.Log("FastSkip", "Bubble knows we're fast skipping");
             }
 
-            if (fastSkipush)
+            if (fastSkip)
 			{
                 Dev.Log("FastSkip", "autofinish text");
 				text.text = eventualText;

@@ -67,7 +67,7 @@ namespace Wizards.People
             foreach (Condition preventer in conditions.Values)
             {
                 Dev.Log("Preventables", "Checking if ", preventer, "prevents", _conditionName);
-                if (preventer.preventConditions.Any(asd => asd.SaveName == _conditionName))
+                if (preventer.preventConditions.Any(_prevented => _prevented.SaveName == _conditionName))
                 {
                     Dev.Log("Preventables", "preventer != null");
                     Managers.Events.Log(preventer.displayName + " prevented " + owner.displayName + " from gaining " + master.displayName);
@@ -277,8 +277,8 @@ namespace Wizards.People
         {
             // Copied before iterating because the damage dealt here can kill the owner and clear
             // conditions.
-            var asd = new List<Condition>(conditions.Values).Select(c => c as ForseeableCondition).ExcludeNull();
-            foreach (ForseeableCondition condition in asd)
+            var foreseeableConditions = new List<Condition>(conditions.Values).Select(c => c as ForseeableCondition).ExcludeNull();
+            foreach (ForseeableCondition condition in foreseeableConditions)
             {
                 condition.OnEndOfForeseePhase();
             }

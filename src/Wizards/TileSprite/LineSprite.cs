@@ -39,8 +39,8 @@ namespace Wizards.TileSprite
             line.positionCount = segments + 1;
             for(int i = 0; i < segments; i++)
             {
-                float sginal = (float)i / (float)segments;
-                line.SetPosition(i, Vector3.Lerp(_start, _end, sginal));
+                float fraction = (float)i / (float)segments;
+                line.SetPosition(i, Vector3.Lerp(_start, _end, fraction));
             }
             line.SetPosition(segments, _end);
         }
