@@ -50,13 +50,13 @@ public static class ExampleAssets
                 Mission("Game_CombatDrills", ExampleCombatJobs.Mission),
                 Mission("Game_ReinforcementDrills", ExampleCombatJobs.DoorMission),
                 Mission("Game_ExampleStory", "Example Story"),
-                // J28: points for the recruited characters (PerkManager.experienceData shares them out).
+                // Points for the recruited characters (PerkManager.experienceData shares them out).
                 Stage("Perk_ExampleStory", StageType.Perks),
                 Stage(ExampleMapJobs.StageID, StageType.Map).Set("stageData", ExampleMapJobs.Script),
                 Stage(ExampleCampaign.CreditsMapStage, StageType.MapCredits).Set("stageData", ExampleCampaign.CreditsScript)
                     .Set("scene", ExamplePrefabs.Scene(ExampleCampaign.CreditsMapScene)),
                 Stage(ExampleCampaign.CreditsStage, StageType.Scene).Set("scene", ExamplePrefabs.Scene(ExampleCampaign.CreditsScene)),
-                // J39: a mission generated from a recipe (ExampleToolsJobs.BuildGenerator fills it in).
+                // A mission generated from a recipe (ExampleToolsJobs.BuildGenerator fills it in).
                 Stage(ExampleToolsJobs.GeneratedStage, StageType.Generated).Set("stageRecipe", Asset<Wizards.LevelBuilding.MissionRecipe>(ExampleToolsJobs.Recipe)),
                 // The campaign's end stage, which StageManager looks for by this ID.
                 Stage("SdMsn_3ProvingGroundsUnlock", StageType.MissionUnlock).Set("stageMissionUnlock", Asset<UnlockableMission>("Proving Grounds")),

@@ -1,6 +1,6 @@
-// The campaign's close and what runs under all of it: the credits map scene (J33, MapCredits3 on its own board), the
-// credits scene with its CreditsScroller and an outcome for each choice, the perk points the Perks stage shares out
-// (J28), and the music (J47): a SceneMusic in each scene, the levels' tracks in the music data (blank clips).
+// The campaign's close and what runs under all of it: the credits map scene (MapCredits3 on its own board), the
+// credits scene with its CreditsScroller and an outcome for each choice, the perk points the Perks stage shares out,
+// and the music: a SceneMusic in each scene, the levels' tracks in the music data (blank clips).
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;

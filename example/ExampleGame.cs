@@ -66,7 +66,7 @@ public static class ExampleGame
     }
 
     /// <summary>
-    /// J3 from the title menu, as its buttons do: Play's "New Game" (PlayPanel.OnNewGameClick), then a difficulty
+    /// A new game from the title menu, as its buttons do: Play's "New Game" (PlayPanel.OnNewGameClick), then a difficulty
     /// (NewGameDifficultyPanel.OnStartButtonAnimate: the camera zoom, then OnStartButtonClick). Step frames afterwards.
     /// </summary>
     public static void NewGame(Difficulty.Mode mode = Difficulty.Mode.normal)

@@ -1,4 +1,4 @@
-// The hub's Map sub-scene (J32): the MapManager on the scene's root canvas with the board it pans and zooms,
+// The hub's Map sub-scene: the MapManager on the scene's root canvas with the board it pans and zooms,
 // the clue cards MapStageWitch1 names, the seer's, witch's and speaker's bubbles and the map's buttons; the
 // connection and label prefabs the cards' strings are made from. The map stage (in the stage list) runs the script.
 using System.Collections.Generic;

@@ -84,7 +84,7 @@ public static class ExampleMetaJobs
     }
 
     /// <summary>
-    /// J35, J43: the main panel's Options button and the options menu it opens, with the video, gameplay (font),
+    /// The main panel's Options button and the options menu it opens, with the video, gameplay (font),
     /// difficulty, controls and privacy panels; the first-launch privacy panel's data collection toggle.
     /// </summary>
     static void BuildOptionsMenu(MainMenuScene scene)
@@ -136,7 +136,7 @@ public static class ExampleMetaJobs
         Shown(scene.GetComponentInChildren<FirstLaunchMenuPanel>(true));
     }
 
-    /// <summary>J35: the dialog scene's speed and auto-advance panel, which fades in when the pointer comes near.</summary>
+    /// <summary>The dialog scene's speed and auto-advance panel, which fades in when the pointer comes near.</summary>
     public static void BuildDialogSettings(Transform canvas)
     {
         var go = Child(canvas, "DialogSettingsPanel", true);

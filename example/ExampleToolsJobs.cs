@@ -1,4 +1,4 @@
-// What the editor tools, Steam, feedback, logging and music jobs (J37-J47) need from the scene: the feedback
+// What the editor tools, Steam, feedback, logging and music jobs need from the scene: the feedback
 // board's name, the crash logger, the music manager's sources and commentary tapes, and the mission generator's
 // recipe, level prefabs and progress panel.
 using System.Collections.Generic;
@@ -14,7 +14,7 @@ using static Placeholders;
 public static class ExampleToolsJobs
 {
     public const string Commentary = "Lobby Commentary";
-    /// <summary>J39: the recipe, its stage and the template rooms (StreamingAssets/Templates, out of the editor's template list).</summary>
+    /// <summary>The recipe, its stage and the template rooms (StreamingAssets/Templates, out of the editor's template list).</summary>
     public const string Recipe = "Example Recipe", GeneratedStage = "Gen_ExampleRecipe", GeneratorTemplate = "Example Template/Rooms";
 
     public static void Build(GameObject permanentEssentials)
@@ -26,7 +26,7 @@ public static class ExampleToolsJobs
         music.musicSourcePrefab = ExamplePrefabs.UIPrefab<MusicAudioSource>(typeof(AudioSource)).gameObject;
         music.musicData.commentaryTracks = new List<AudioClip> { AudioClip.Create(Commentary, 44100 * 60, 1, 44100, false) };
         var saveables = permanentEssentials.GetComponentInChildren<SaveManager>(true).saveablesList;
-        // J37: the editor paints the floor and the wall while its button is held.
+        // The editor paints the floor and the wall while its button is held.
         ExampleGame.Essentials.GetComponentInChildren<LevelEditor>(true).prefabsThatUsePaintMode.AddRange(saveables.FindAll(s => s.prefabName == "Floor" || s.prefabName == "Wall"));
         saveables.Add(CommentaryTape());
         BuildGenerator(saveables);
@@ -34,7 +34,7 @@ public static class ExampleToolsJobs
     }
 
     /// <summary>
-    /// J44, J46: the in-game menu's feedback / bug report form and its developer panel (the pause menu's developer
+    /// The in-game menu's feedback / bug report form and its developer panel (the pause menu's developer
     /// button opens it in developer mode), with the list prefabs the panel fills with stages and perks.
     /// </summary>
     static void BuildMenuPanels(Transform host)
@@ -76,7 +76,7 @@ public static class ExampleToolsJobs
     }
 
     /// <summary>
-    /// J39: the level prefabs of the generator's template rooms (walls on a floor tile's edge, the door the wizards
+    /// The level prefabs of the generator's template rooms (walls on a floor tile's edge, the door the wizards
     /// breach) and those it places (the security door to the next level, the laptop that opens it, cover, space fill,
     /// corners), the recipe of the generated stage and the in-game menu's progress panel.
     /// </summary>
@@ -129,7 +129,7 @@ public static class ExampleToolsJobs
         Fill(panel.AddComponent<GeneratorProgressPanel>(), panel.transform, null);
     }
 
-    /// <summary>J47: the commentary tape a level holds (Meta Unlocks' first level): a wizard beside it picks it up and its commentary plays.</summary>
+    /// <summary>The commentary tape a level holds (Meta Unlocks' first level): a wizard beside it picks it up and its commentary plays.</summary>
     static PrefabSaveBehaviour CommentaryTape()
     {
         var go = new GameObject("Commentary Tape");
@@ -152,7 +152,7 @@ public static class ExampleToolsJobs
     static PrefabSaveBehaviour Low(string name, TileType type, float width)
         => ExampleLevelPrefabs.Tile(name, type, "Low Cover", new Vector3(0, 0.4f, 0), new Vector3(width, 0.8f, width));
 
-    /// <summary>J41: the title menu's Workshop Levels panel, with the entry it lists each subscribed item by (its Play/Download and Open buttons).</summary>
+    /// <summary>The title menu's Workshop Levels panel, with the entry it lists each subscribed item by (its Play/Download and Open buttons).</summary>
     public static Wizards.UI.MainMenuScene BuildTitlePanels(Wizards.UI.MainMenuScene scene)
     {
         var go = Child(scene.transform, "WorkshopPanel", true);
