@@ -42,7 +42,7 @@ public class DogIntelBite : DogPounce
     {
         target = IntelAtPosition(_position);
         targetPosition = _position;
-        Dev.Log("DogIntel", new object[] { "SetTarget to", target });
+        Dev.Log("DogIntel", "SetTarget to", target);
     }
     /// <summary>
     /// Replaces the pounce damage entirely: the dog uses the intel, and every Druid wizard gains

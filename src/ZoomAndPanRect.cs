@@ -75,7 +75,7 @@ public class ZoomAndPanRect : MonoBehaviour
                 // after that the else branch only pins progress at 1.
                 if(zoomProgress >= 1.0f)
                 {
-                    Dev.Log("ZoomFade",  new object[] {"zoomprogress 1"});
+                    Dev.Log("ZoomFade", "zoomprogress 1");
                     Managers.Message.SendMessage(messageOnComplete);
                 }
             }

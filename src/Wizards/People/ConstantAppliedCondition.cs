@@ -34,7 +34,7 @@ namespace Wizards.People
                 count = appliedCount;
             }
             ChangeCountBy(-1);
-            Dev.Log("Corroding", new object[] { "removed it", Managers.Turn.frame });
+            Dev.Log("Corroding", "removed it", Managers.Turn.frame);
         }
     }
 }

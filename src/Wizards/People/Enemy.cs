@@ -175,11 +175,11 @@ namespace Wizards.People
 
         public void UseTakeCoverIfWeHaveIt()
         {
-            Dev.Log("MedicCover", new object[] { "UseTakeCoverIfWeHaveIt" });
+            Dev.Log("MedicCover", "UseTakeCoverIfWeHaveIt");
 
             if (!takeCoverPending)
             {
-                Dev.Log("MedicCover", new object[] { "takeCoverPending false" });
+                Dev.Log("MedicCover", "takeCoverPending false");
                 StartCoroutine(TakeCoverRoutine());
             }
         }
@@ -189,7 +189,7 @@ namespace Wizards.People
             var takeCover = abilityInstanceList.Find(ab => ab is TakeCover);
             if (takeCover != null)
             {
-                Dev.Log("MedicCover", new object[] { "coroutine found cover ability" });
+                Dev.Log("MedicCover", "coroutine found cover ability");
                 takeCoverPending = true;
                 // The pending flag is raised before the first yield so CanRecalculatePlan refuses
                 // replanning while the routine waits for the acting unit to finish.
@@ -202,9 +202,9 @@ namespace Wizards.People
                 // flag is simply cleared and nothing is used.
                 if (takeCover.RankSourcePosition(gridPosition) > 0)
                 {
-                    Dev.Log("MedicCover", new object[] { "takecover can be used" });
+                    Dev.Log("MedicCover", "takecover can be used");
                     takeCover.CommitAbilityAtBestPosition();
-                    Dev.Log("LivAct", new object[] { "takecover" });
+                    Dev.Log("LivAct", "takecover");
                 }
                 takeCoverPending = false;
             }
@@ -343,16 +343,16 @@ namespace Wizards.People
         public override void OnMoveActionFinished()
         {
             base.OnMoveActionFinished();
-            Dev.Log("FirstStrike", new object[] { "onmoveaction finished, selected ability", this.SelectedAbility });
+            Dev.Log("FirstStrike", "onmoveaction finished, selected ability", this.SelectedAbility);
             if (this.SelectedAbility != null && this.SelectedAbility.IsAvailable())
             {
-                Dev.Log("FirstStrike", new object[] { "onmoveaction finished, selected ability isavail?", this.SelectedAbility.IsAvailable() });
-                Dev.Log("Adaptive", new object[] { "onmoveaction finished checks passed" });
+                Dev.Log("FirstStrike", "onmoveaction finished, selected ability isavail?", this.SelectedAbility.IsAvailable());
+                Dev.Log("Adaptive", "onmoveaction finished checks passed");
                 // A false result from CommitAbilityAtBestPosition means the ability could not be
                 // used.
                 if (!this.SelectedAbility.CommitAbilityAtBestPosition())
                 {
-                    Dev.Log("FirstStrike", new object[] { "committed" });
+                    Dev.Log("FirstStrike", "committed");
                     // Limited-use abilities are spent entirely so they are not chosen again; the
                     // early return skips the action point deduction.
                     if (this.SelectedAbility.maxUses > 0)

@@ -20,7 +20,7 @@ namespace Wizards.UI
 
         void Awake()
         {
-            Dev.Log("PopupCalled", new object[]{"object created"});
+            Dev.Log("PopupCalled", "object created");
             group = GetComponent<CanvasGroup>();
             group.alpha = 0;
             button.AssignAction(OnDismissed);
