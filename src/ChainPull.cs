@@ -13,16 +13,15 @@ public class ChainPull : CustomChainLightning
         if (currentVictims.Count > 0)
         {
             firstBolt = null;
-            // Despite its name, this holds the start point of the beam segment currently being
-            // drawn.
-            Vector3 previousSize = user.myMuzzle.transform.position - Dev.bulletOffset;
+            // The start point of the beam segment currently being drawn.
+            Vector3 segmentStart = user.myMuzzle.transform.position - Dev.bulletOffset;
 
             for (int i = 0; i < currentVictims.Count; i++)
             {
                 Dev.Log("Chaining", "victim", i.ToString());
                 CreateImpactEffectAt(currentVictims[i].gridPosition);
                 Vector3 thisSpot = currentVictims[i].transform.position;
-                LineRenderer thisBolt = CreateBeamBetween(previousSize, thisSpot, beamObject).GetComponent<LineRenderer>();
+                LineRenderer thisBolt = CreateBeamBetween(segmentStart, thisSpot, beamObject).GetComponent<LineRenderer>();
 
                 if (firstBolt == null)
                 {
@@ -35,11 +34,11 @@ public class ChainPull : CustomChainLightning
                     // toward the previous link and pulls the victim along the chain.
                     currentVictims[i].TakeDamageAndKnockback(damage,
                         PullStrength(),
-                        currentVictims[i].gridPosition + (currentVictims[i].gridPosition - previousSize.AsGridPosition()),
+                        currentVictims[i].gridPosition + (currentVictims[i].gridPosition - segmentStart.AsGridPosition()),
                         user);
                 }
 
-                previousSize = thisSpot;
+                segmentStart = thisSpot;
             }
 
             PlayUseSound();

@@ -366,9 +366,8 @@ public class CustomChainLightning : AbilitySO, ILineOfSightAbility
 		TargetableObject target = Dev.SolidTargetAtPosition(_targetPosition);
 		if (!currentVictims.Contains(target)) 
 		{
-			// Despite its name this holds the knockback value, restored after the preview so the
-			// perk bonus is not kept.
-			int intendedDamage = knockback;
+			// Restored after the preview so the perk bonus is not kept.
+			int intendedKnockback = knockback;
 			if (user.HasSpecialPerk("ChainShockForce"))
 			{
 				// Preview adds the Force bonus only when this pick would be the last, which is not
@@ -389,7 +388,7 @@ public class CustomChainLightning : AbilitySO, ILineOfSightAbility
 			{
 				base.WizardPreviewUseOnPosition(_targetPosition, sourcePosition);
 			}
-			knockback = intendedDamage;
+			knockback = intendedKnockback;
 		}
 		else 
 		{

@@ -74,11 +74,10 @@ public class DeathsDoor : WizardPreciseAbility
 	GameObject FindWall(GridPosition from, Vector3 to, out Vector3 positionHit)
 	{
 		Vector3 start = from.AsVector3() + Dev.bulletOffset;
-		// Despite the name this is the raised target point, not a direction.
-		Vector3 difference = to + Dev.bulletOffset;
+		Vector3 raisedTarget = to + Dev.bulletOffset;
 
 		RaycastHit _hit;
-		bool hit = Physics.Raycast(start, (difference - start), out _hit, Dev.maxDistanceInALevel, (int)Layers.WallsAndDoors);
+		bool hit = Physics.Raycast(start, (raisedTarget - start), out _hit, Dev.maxDistanceInALevel, (int)Layers.WallsAndDoors);
 		positionHit = _hit.point;
 		if (!hit)
 		{

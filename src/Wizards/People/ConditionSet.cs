@@ -298,17 +298,16 @@ namespace Wizards.People
         public string ConditionString(string _separator = "\n")
         {
             StringBuilder output = new StringBuilder();
-            // Despite its name, this flag becomes true after the first item and puts the separator
-            // before every later one.
-            bool firstPass = false;
+            // True after the first item; puts the separator before every later one.
+            bool anyWritten = false;
             foreach (Condition condition in conditions.Values)
             {
-                if (firstPass) { output.Append(_separator);}
+                if (anyWritten) { output.Append(_separator);}
                 output.Append(condition.ToString());
-                firstPass = true;
+                anyWritten = true;
             }
 
-            if (firstPass) { return output.ToString(); }
+            if (anyWritten) { return output.ToString(); }
             // An empty set returns "none" rather than an empty string.
             return "none";
         }
