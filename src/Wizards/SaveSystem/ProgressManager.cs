@@ -249,10 +249,9 @@ namespace Wizards.SaveSystem
             return newChats.Contains(_chat.saveName) && !launchedChats.Contains(_chat.saveName);
         }
         /// <summary>
-        /// Returns true when the chat is not in launchedChats, the opposite of what the name reads
-        /// as.
+        /// Returns true when the chat is not in launchedChats.
         /// </summary>
-        public bool ChatHasBeenLaunched(Unlockable _chat)
+        public bool ChatNotYetLaunched(Unlockable _chat)
         {
             return !launchedChats.Contains(_chat.saveName);
         }

@@ -24,7 +24,7 @@ namespace Wizards.UI {
 			Dev.DestroyChildren(unplayedContainer);
 			var chatList = Managers.Progress.AllUnlockableChats.Where(_chat => _chat.unlocked);
 			foreach (var chat in chatList) {
-				Transform container = Managers.Progress.ChatHasBeenLaunched(chat) ? unplayedContainer : playedContainer;
+				Transform container = Managers.Progress.ChatNotYetLaunched(chat) ? unplayedContainer : playedContainer;
 				GameObject obj = Instantiate(chatEntryPrefab, container);
 				ChatSelectEntry entry = obj.GetComponent<ChatSelectEntry>();
 				entry.SetChat(chat);
