@@ -73,7 +73,7 @@ public class LaunchMissiles: ThrowGrenade, IReactionAbility
                         return;
                     }
                     if(Dev.ListMemberAtPosition(tile,Lists.EnemyDoors) != null
-                        && !(tile == _targetPosition && Lists.EnemyDoors.OfType<EnemyDoor>().Any(ed => ed.gridPosition == tile && !ed.IsSealed && ed.CanBeSealed)))
+                        && !(tile == _targetPosition && Lists.EnemyDoors.Any(ed => ed.gridPosition == tile && !ed.IsSealed && ed.CanBeSealed)))
                     {
                         Dev.Log("MissileAI", "Enemy Door there", _targetPosition);
                         safeToTarget = false;

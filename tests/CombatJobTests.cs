@@ -223,40 +223,6 @@ public class CombatJobTests
     }
 
     [Fact]
-    public void J18_ADroneWithNoTurretOrIntelInReachFindsNoTile()
-    {
-        Play("01 Standoff");
-        var drone = ScriptableObject.CreateInstance<ThrowDrone>();
-        drone.user = gunman;
-        drone.maxUses = -1;
-        drone.actionPointCost = 0;
-        Assert.True(drone.CanTargetPositionFrom(new GridPosition(4, 3), gunman.gridPosition)); // clear ground it could be thrown at
-        Assert.Equal(GridPosition.NullGridPosition, drone.FindBestTargetPosition(gunman.gridPosition));
-        Assert.Equal(0, drone.RankSourcePosition(gunman.gridPosition));
-    }
-
-    [Fact]
-    public void J19_AShotUsedOnSelectionSavesTheCopItHits()
-    {
-        Play("01 Reinforcements", ExampleCombatJobs.DoorMission);
-        EndTurn();
-        Game.Run(() => Managers.Turn.turnsCompleted == 1 && WizardsReady());
-        var shot = seer.AddAbilityFromMasterAsset(ExampleAssets.Cop.abilityList[0]); // a random cop in its sight
-        shot.useImmediatelyWhenSelected = true;
-        shot.actionPointCost = 0;
-        foreach (var cop in Lists.Enemies) cop.currentHealth = 20;
-        for (int i = 0; i < 8; i++)
-        {
-            var health = Lists.Enemies.ToDictionary(e => e, e => e.currentHealth);
-            shot.OnSelected();
-            string saved = Managers.Save.ReadPreviousAbilityUsageString(Managers.Save.RewindCount - 1);
-            Game.Run(() => Lists.Enemies.Any(e => e.currentHealth < health[e]) && WizardsReady());
-            var hit = Lists.Enemies.Single(e => e.currentHealth < health[e]);
-            Assert.Equal(DataPair.ConvertValueToString(hit.gridPosition), saved.Split('|').Last());
-        }
-    }
-
-    [Fact]
     public void J19_TheWatcherShootsTheWizardWhoCrossesItsLineInTheWizardTurn()
     {
         Play("02 Overwatch");

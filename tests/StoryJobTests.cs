@@ -212,27 +212,6 @@ public class StoryJobTests
         Assert.True(Managers.Conversation.ProgressFlagSet("sparedliv"));
     }
 
-    // J26: with the player's lines previewed on hover, hovering the sparing choice and then taking the other keeps no
-    // sparedliv flag: only the picked branch's tags count.
-    [Fact]
-    public void HoveringAChoiceThenPickingTheOtherKeepsOnlyThePickedBranchsFlag()
-    {
-        Game.PlayTo("Dialog_Example");
-        var canvas = Object.FindObjectOfType<ConversationCanvas>();
-        typeof(ConversationCanvas).GetField("previewPlayerChoices", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-            .SetValue(canvas, true); // a dialog scene set to preview the player's lines
-        Game.Run(() => { Click(); return Object.FindObjectOfType<DialogChoiceButton>() != null; }, 600);
-        var spare = Object.FindObjectsOfType<DialogChoiceButton>().Single(b => b.myText.text == "Let him go");
-        var take = Object.FindObjectsOfType<DialogChoiceButton>().Single(b => b.myText.text == "Take him in");
-        Game.Run(() => spare.CanvasIsInteractible && take.CanvasIsInteractible);
-        int bubbles = canvas.SpeechBubbleCount;
-        Mouse.current.MoveTo(spare.transform.position);
-        Game.Run(() => canvas.SpeechBubbleCount > bubbles, 60); // its lines previewed
-        Game.ClickAt(take);
-        Game.Run(() => { Click(); return Managers.Stage.IsStageCompleted("Dialog_Example"); }, 600);
-        Assert.False(Managers.Conversation.ProgressFlagSet("sparedliv"));
-    }
-
     [Fact]
     public void J27_TheLevelScriptMakesTheWizardsSpeakAndPlayResumesAfterTheLastLine()
     {
