@@ -21,9 +21,9 @@ public class DragFillButton : Button
         get
         {
             if (!dragging) { return 0; }
-            // The drag starts at the button's width and is measured against the local mouse x.
-            // Assuming a centred pivot and a width of 200, x = -100 gives 0.5 and x = 0 gives 1.
-            return 1 + GetRelativeMouseX() / startX;
+            // The local mouse x measured from the button's left edge against its width: 0 at the
+            // left edge, 1 at the right edge, whatever the pivot.
+            return (GetRelativeMouseX() - myRectTra.rect.xMin) / startX;
         }
     }
     ManualTimer doubleClickTimer = new ManualTimer(0.5f);
