@@ -61,8 +61,8 @@ public abstract class TargetableObject : ActiveObject {
         // then sealed rooms are recalculated without it.
         if(Mode.Game() && PreviewPositionSet && overrideSetFrame < Time.frameCount)
         {
-            Managers.Rooms.RecalculateSealedRooms();
             positionOverride = Dev.nullVector;
+            Managers.Rooms.RecalculateSealedRooms();
         }
 
         if (untargetableForSeconds > 0f && Mode.Game())
