@@ -79,6 +79,12 @@ namespace Wizards
             return updated;
         }
 
+        public override void ResetProgress()
+        {
+            base.ResetProgress();
+            damageAchieved = 0;
+        }
+
         public override void SaveData(IDataBlockRecorder _writer)
         {
             base.SaveData(_writer);

@@ -7,7 +7,7 @@ namespace Wizards.LevelBuilding
 {
     /// <summary>
     /// Completes permanently once the summed knockback from "PriestKnockback" messages reaches
-    /// kbNeeded; no ResetProgress override clears kbDealt.
+    /// kbNeeded.
     /// </summary>
     public class PriestTotalKnockbackGoal : ConfidenceGoal
     {
@@ -63,6 +63,12 @@ namespace Wizards.LevelBuilding
             }
 
             return changed;
+        }
+
+        public override void ResetProgress()
+        {
+            base.ResetProgress();
+            kbDealt = 0;
         }
 
         public override void SaveData(IDataBlockRecorder _writer)

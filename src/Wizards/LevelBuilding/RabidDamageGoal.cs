@@ -99,6 +99,12 @@ namespace Wizards.LevelBuilding
             return changed;
         }
 
+        public override void ResetProgress()
+        {
+            base.ResetProgress();
+            damageDealt.Clear();
+        }
+
         public override void SaveData(IDataBlockRecorder _writer)
         {
             base.SaveData(_writer);

@@ -74,6 +74,12 @@ namespace Wizards.LevelBuilding
             return wasChanged;
         }
 
+        public override void ResetProgress()
+        {
+            base.ResetProgress();
+            highestDamage = 0;
+        }
+
         public override void SaveData(IDataBlockRecorder _writer)
         {
             base.SaveData(_writer);

@@ -69,6 +69,12 @@ namespace Wizards.LevelBuilding
             return wasChanged;
         }
 
+        public override void ResetProgress()
+        {
+            base.ResetProgress();
+            kbDealt = 0;
+        }
+
         public override void SaveData(IDataBlockRecorder _writer)
         {
             base.SaveData(_writer);
