@@ -24,7 +24,7 @@ namespace Wizards.Stages
         }
 
         /// <summary>
-        /// Only these four types count as meta menu stages; every other type, including Stage and
+        /// Only these four types count as meta menu stages; every other type, including Gameplay and
         /// Dialog, returns false.
         /// </summary>
         public static bool IsMetaMenuStage(this StageType _type)

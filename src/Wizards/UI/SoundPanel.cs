@@ -29,8 +29,8 @@ namespace Wizards.UI
             music.AssignChangeAction(OnChanged);
             commentary.AssignChangeAction(OnChanged);
 
-            // The change actions are assigned before the values are set, so setting these values
-            // may trigger OnChanged and save the same values back.
+            // Setting Value does not call the change action, so showing the stored volumes saves
+            // nothing.
             master.Value = Managers.Sound.masterVolumeSetting;
             gameplay.Value = Managers.Sound.effectVolumeSetting;
             ambient.Value = Managers.Sound.ambientVolumeSetting;
